@@ -1,0 +1,40 @@
+using System;
+using OpenNETCF.ComponentModel2;
+using System.Windows.Forms;
+using Calleno.OpenCNC;
+using System.Net.NetworkInformation;
+using Calleno.OpenCNC.Cnc;
+using Calleno.MMICommon.Toolkit;
+using System.Windows.Threading;
+using Calleno.MMICommon.Database;
+using OpenNETCF.Windows.Forms;
+using Calleno.MMICommon.Function_Group;
+using Calleno.MMICommon.UI;
+using Calleno.MMICommon.Panels;
+using Calleno.MMICommon.BackupRestore;
+
+namespace Calleno.MMICommon.Tools
+{
+    public class Str
+    {
+        public static bool Equ(string szA, string szB)
+        {
+            return String.Compare(szA, szB, true) == 0;
+        }
+
+        public static bool Equ(string szA, string szB, bool bIgnoreCase)
+        {
+            return String.Compare(szA, szB, bIgnoreCase) == 0;
+        }
+
+        public static bool NotEqu(string szA, string szB)
+        {
+            return !(String.Compare(szA, szB, true) == 0);
+        }
+
+        public static bool NotEqu(string szA, string szB, bool bIgnoreCase)
+        {
+            return !(String.Compare(szA, szB, bIgnoreCase) == 0);
+        }
+    }
+}
