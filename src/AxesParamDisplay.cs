@@ -342,7 +342,7 @@ namespace Calleno.MMICommon
                         }
 
                         // Read-only parameters are locked and drawn in yellow instead of white.
-                        if (ParamInfo[nOffsetCol - 1, nOffsetRow - 1].Property == Cnc.EParamProperty.READ)
+                        if (ParamInfo[nOffsetCol - 1, nOffsetRow - 1].Property == ParamEnum.EParamProperty.ReadOnly)
                         {
                             szInputable = "False";
                             szInputTexrColor = "255,255,0";

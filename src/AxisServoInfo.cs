@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Calleno.OpenCNC;
 using Calleno.KrnlAPI.SerialServo;
-using Calleno.OpenCNC.ResMapSpace;
 
 namespace Calleno.MMICommon
 {

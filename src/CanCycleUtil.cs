@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
-using Calleno.Internal;
 using Calleno.MMICommon.Tools;
 namespace Calleno.MMICommon
 {
@@ -365,9 +364,9 @@ namespace Calleno.MMICommon
                                                 // general system cycle folder, with the lathe code
                                                 // mapping applied first.
                                                 if (Machine.isLathe)
-                                                    TempCycleInfo.CycleFileName = Calleno.Internal.Paths.Res.RePath("\\Common\\CanCycle\\SysCycleLatheXml\\" + Calleno.MMICommon.Init.m_CanCycle.InvLatheTypeTransform(cstring.Substring(6, cstring.Length - 6)) + ".xml");
+                                                    TempCycleInfo.CycleFileName = Paths.Res.RePath("\\Common\\CanCycle\\SysCycleLatheXml\\" + Calleno.MMICommon.Init.m_CanCycle.InvLatheTypeTransform(cstring.Substring(6, cstring.Length - 6)) + ".xml");
                                                 else
-                                                    TempCycleInfo.CycleFileName = Calleno.Internal.Paths.Res.RePath("\\Common\\CanCycle\\SysCycleXml\\" + Calleno.MMICommon.Init.m_CanCycle.InvLatheTypeTransform(cstring.Substring(6, cstring.Length - 6)) + ".xml");
+                                                    TempCycleInfo.CycleFileName = Paths.Res.RePath("\\Common\\CanCycle\\SysCycleXml\\" + Calleno.MMICommon.Init.m_CanCycle.InvLatheTypeTransform(cstring.Substring(6, cstring.Length - 6)) + ".xml");
                                             }
 
                                             TempCycleInfo.DataReady = false;

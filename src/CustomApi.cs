@@ -3,8 +3,6 @@ using System.Windows.Forms; // for DialogResult.OK
 using System.Xml.Serialization;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
-using Calleno.OpenCNC.Cnc.PLC;
 using System.Runtime.InteropServices;
 
 
@@ -831,9 +829,9 @@ namespace Calleno.MMICommon
 		}
 
 		[Obsolete("CustomApi.GetPanelRectangle 不再支援! 請改用 PanelRectangle class", true )]
-		public static PanelRectangle GetPanelRectangle( string XmlFile, string PanelName )
+		internal static PanelRectangle GetPanelRectangle( string XmlFile, string PanelName )
 		{
-			return new PanelRectangle();
+			return new PanelRectangle(XmlFile, PanelName);
 		}
 
 		[Obsolete("CustomApi.GetXmlObjectStatus 不再支援!", true )]

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Calleno.MMICommon.Paths;
+using static Calleno.MMICommon.Paths;
 using System.IO;
 using System.Xml;
 using Calleno.MMICommon.Tools;

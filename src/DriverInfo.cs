@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Calleno.MMICommon.SerialParamDef;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.SerialServoStruct1;
 
 namespace Calleno.MMICommon
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.OpenCNC.SerialServoEnum;
 
 namespace Calleno.MMICommon
 {

@@ -5,13 +5,9 @@ using Calleno.OpenCNC.Threading;
 using System.Windows.Forms;
 using System.Collections;
 using System.IO;
-using Calleno.OpenCNC.Enumration;
 using System.Runtime.InteropServices;
-using Calleno.OpenCNC.ControlConst;
-using Calleno.OpenCNC.ExtOCXHost;
-using Calleno.OpenCNC.Service;
 using Calleno.MMICommon.OBControl;
-using Calleno.OpenCNC.StackFrame;
+using Control = System.Windows.Forms.Control;
 namespace Calleno.MMICommon
 {
     /// <summary>

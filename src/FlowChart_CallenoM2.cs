@@ -1,6 +1,6 @@
 using System;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.OpenCNC.SerialServoEnum;
 using Calleno.OpenCNC.Threading;
 
 namespace Calleno.MMICommon

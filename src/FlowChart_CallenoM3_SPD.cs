@@ -1,4 +1,3 @@
-using Machine;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
 using System;

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.MMICommon.Tools;           //for system disk
-using Calleno.MMICommon.Tools.DiskEnum;
+using static Calleno.MMICommon.Tools.DiskEnum;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.MMICommon.GlobalObject;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Status;
 
 namespace Calleno.MMICommon
 {

@@ -1,6 +1,6 @@
 namespace Calleno.MMICommon
 {
-    using Calleno.OpenCNC.OcApiTCP;
+    using static Calleno.OpenCNC.OcApiTCP;
     /// <summary>
     /// Progress dialog that fetches files from the controller.
     /// </summary>

@@ -6,8 +6,8 @@ namespace Calleno.MMICommon
     using System.Drawing;
 
     using Calleno.OpenCNC;
-    using Calleno.OpenCNC.OcApiTCP;
-    using Calleno.MMICommon.Tools.Disk;
+    using static Calleno.OpenCNC.OcApiTCP;
+    using static Calleno.MMICommon.Tools.Disk;
     using Calleno.OpenCNC.Threading;
     /// <summary>
     /// Base for the send and download progress dialogs; a subclass must assign m_Fp and hook its

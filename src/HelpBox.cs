@@ -5,10 +5,10 @@ using System;
 using System.Drawing;
 using System.IO;
 
-using ScreenBase;
+using static Calleno.MMICommon.ScreenBase;
 
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Paths;
+using static Calleno.MMICommon.Paths;
 using Calleno.OpenCNC;
 
 
@@ -176,14 +176,14 @@ namespace Calleno.MMICommon
         {
             Help_Browser.Location = new System.Drawing.Point(0, 0);
 
-            if (WinOS.Ver == WinOS.WinOSVer.WinCE)
+            if (Environment.OSVersion.Platform == PlatformID.WinCE)
             {
                 WinApi.SetCursorPos((int)(750 * m_HStretch), (int)(70 * m_VStretch));
                 // On WinCE a left click is sent at the same scaled point once a page loads. At
                 // stretch 1 that is x=750, y=70, inside the form, which spans 35 to 759 across and
                 // 40 to 490 down.
-                WinApi.mouse_event(WinApi.MOUSEEVENTF_LEFTDOWN, 0, 0, 0, new IntPtr());
-                WinApi.mouse_event(WinApi.MOUSEEVENTF_LEFTUP, 0, 0, 0, new IntPtr());
+                WinApi.mouse_event(WinApi.MEF_LEFTDOWN, 0, 0, 0, new IntPtr());
+                WinApi.mouse_event(WinApi.MEF_LEFTUP, 0, 0, 0, new IntPtr());
 
                 // The cursor stays visible when parameter 3251 is 9, matching the check in
                 // OnClosed.

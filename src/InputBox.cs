@@ -37,10 +37,10 @@ namespace Calleno.MMICommon
                 mBox.ActionArriveTimeTick = Environment.TickCount & Int32.MaxValue;
                 // The keyboard is placed right under the form, so the form must be laid out before
                 // this call.
-                CallenoMI.SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
+                SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
                 enuResult = MMIApi.ShowDialogAndChangeFenu(mBox, Frm_MMIMessageBox.InputButton.OKCancel);
                 // Hidden after the modal call returns, whichever button closed the dialog.
-                CallenoMI.SIPKeyBoard.Hide();
+                SIPKeyBoard.Hide();
                 m_szInputValue = mBox.InputValue;
                 // The password char applies to one dialog only. Callers must call SetPasswordChar
                 // again before each masked input.
@@ -65,9 +65,9 @@ namespace Calleno.MMICommon
                 DialogResult enuResult = System.Windows.Forms.DialogResult.Cancel;
                 mBox.SetLayout(Prompt, Title, "", (Screen.PrimaryScreen.Bounds.Width - mBox.Width) / 2, (Screen.PrimaryScreen.Bounds.Height - mBox.Height) / 2 - 50);
                 mBox.ActionArriveTimeTick = Environment.TickCount & Int32.MaxValue;
-                CallenoMI.SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
+                SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
                 enuResult = MMIApi.ShowDialogAndChangeFenu(mBox, Frm_MMIMessageBox.InputButton.OKCancel);
-                CallenoMI.SIPKeyBoard.Hide();
+                SIPKeyBoard.Hide();
                 m_szInputValue = mBox.InputValue;
                 m_PasswordChar = '\0';
                 return enuResult;
@@ -90,9 +90,9 @@ namespace Calleno.MMICommon
                                         (Screen.PrimaryScreen.Bounds.Width - mBox.Width) / 2,
                                         (Screen.PrimaryScreen.Bounds.Height - mBox.Height) / 2 - 50);
                 mBox.ActionArriveTimeTick = Environment.TickCount & Int32.MaxValue;
-                CallenoMI.SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
+                SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
                 enuResult = MMIApi.ShowDialogAndChangeFenu(mBox, Frm_MMIMessageBox.InputButton.OKCancel);
-                CallenoMI.SIPKeyBoard.Hide();
+                SIPKeyBoard.Hide();
                 m_szInputValue = mBox.InputValue;
                 m_PasswordChar = '\0';
                 return enuResult;
@@ -119,9 +119,9 @@ namespace Calleno.MMICommon
                                       x,
                                       (Screen.PrimaryScreen.Bounds.Height - mBox.Height) / 2 - 50);
                 mBox.ActionArriveTimeTick = Environment.TickCount & Int32.MaxValue;
-                CallenoMI.SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
+                SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);                
                 enuResult = MMIApi.ShowDialogAndChangeFenu(mBox, Frm_MMIMessageBox.InputButton.OKCancel);
-                CallenoMI.SIPKeyBoard.Hide();
+                SIPKeyBoard.Hide();
                 m_szInputValue = mBox.InputValue;
                 m_PasswordChar = '\0';
                 return enuResult;
@@ -148,9 +148,9 @@ namespace Calleno.MMICommon
                                x,
                                y);
                 mBox.ActionArriveTimeTick = Environment.TickCount & Int32.MaxValue;
-                CallenoMI.SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);
+                SIPKeyBoard.Show(mBox.Left, mBox.Top + mBox.Height);
                 enuResult = MMIApi.ShowDialogAndChangeFenu(mBox, Frm_MMIMessageBox.InputButton.OKCancel);
-                CallenoMI.SIPKeyBoard.Hide();
+                SIPKeyBoard.Hide();
                 m_szInputValue = mBox.InputValue;
                 m_PasswordChar = '\0';
                 return enuResult;

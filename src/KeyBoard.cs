@@ -3,6 +3,15 @@ namespace Calleno.MMICommon
     class KeyBoard
     {
         /// <summary>
+        /// keybd_event 旗標 (KEYEVENTF_KEYUP)
+        /// </summary>
+        public enum ActionFlag
+        {
+            KeyDown = 0,
+            KeyUp = 2
+        }
+
+        /// <summary>
         /// Takes a Windows virtual key code and returns true for keys that change text in an edit
         /// field.
         /// </summary>

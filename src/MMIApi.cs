@@ -4,11 +4,8 @@ using System.Text;
 using System.Windows.Forms;
 
 using Calleno.OpenCNC;
-using ScreenBase;
-using Calleno.Interface;
-using Calleno.MMICommon.SIOMng;
+using static Calleno.MMICommon.ScreenBase;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.FileBrowser;
 
 namespace Calleno.MMICommon
 {
@@ -1127,7 +1124,7 @@ namespace Calleno.MMICommon
 
             NcFile.EFileStatus fs = NcFile.CheckNCFileValid(szPath, szFileName);
 
-            if (fs != NcFile.EFileStatus.NCFILE_OK)
+            if (fs != NcFile.EFileStatus.Normal)
             {
                 return false;
             }

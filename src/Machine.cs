@@ -5,11 +5,8 @@ using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.OpenCNC.Logging;
-using Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.OpenCNC.SerialServoEnum;
 using Calleno.OpenCNC.Threading;
-using Calleno.OpenCNC.Windows.Forms;
-using Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon
 {
@@ -2541,6 +2538,14 @@ namespace Calleno.MMICommon
             }
         }
         #endregion
+
+        /// <summary>
+        /// 常數
+        /// </summary>
+        internal class Def
+        {
+            public const double MilliPerInch = 25.4;
+        }
 
         #region CNC Key
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Calleno.MMICommon.Machine.SerialServo;
+using static Calleno.MMICommon.Machine.SerialServo;
 using Calleno.KrnlAPI.SerialServo;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using Calleno.MMICommon.Tools.File;
-using Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon
 {

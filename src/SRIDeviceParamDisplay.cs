@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.GraphicProcess;
-using Calleno.OpenCNC.Utility;
 using TStationInfo = Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TStationInfo;
 using TModuleInfo = Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TModuleInfo;
 using SRI = Calleno.MMICommon.CallenoRemoteInterface.SRI;

@@ -1,8 +1,6 @@
-using Machine;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Status;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

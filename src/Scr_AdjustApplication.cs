@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 
-using Machine;
-using Calleno.Serial;
-using Packets.Serial.Parameter;
 using System.Drawing;
 using Calleno.MMICommon;
 using SerialParamConverter;
 using System.Windows.Forms;
-using Calleno.MMICommon.Setting;
 
 namespace Calleno.MMICommon
 {
@@ -156,7 +152,7 @@ namespace Calleno.MMICommon
         #region --- private function ---
         private void EnableFastKey(bool bEnabled)
         {
-            KeyBoard.FastKey fastKey = KeyBoard.FastKey.GetFastKey();
+            Machine.KeyBoard.FastKey fastKey = Machine.KeyBoard.FastKey.GetFastKey();
             if (bEnabled)
                 fastKey.Enable();
             else

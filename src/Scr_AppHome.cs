@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
-using Machine;
 namespace Calleno.MMICommon
 {
     /// <summary>
@@ -12,7 +11,7 @@ namespace Calleno.MMICommon
     {
         private ListView m_AppListView;
         private ImageList m_AppImageList;
-        private KeyBoard.FastKey m_FastKey = KeyBoard.FastKey.GetFastKey();
+        private Machine.KeyBoard.FastKey m_FastKey = Machine.KeyBoard.FastKey.GetFastKey();
         public Scr_AppHome()
         {
             CreateScreen();

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.WinCE.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Authority;
 using Calleno.MMICommon.BackupRestore;
@@ -104,7 +103,7 @@ namespace Calleno.MMICommon
 
             m_ocbNameList = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbNameList);
-            m_ocbNameList.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbNameList.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbNameList.Location = ReLayout.Point(2, 2);
             m_ocbNameList.Size = ReLayout.Size(118, 468);
             m_ocbNameList.RefreshEnabled = false;
@@ -114,7 +113,7 @@ namespace Calleno.MMICommon
 
             m_ocbAuthoSetting = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbAuthoSetting);
-            m_ocbAuthoSetting.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbAuthoSetting.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbAuthoSetting.Size = ReLayout.Size(680, 470);
             m_ocbAuthoSetting.BackColor = Color.FromArgb(0xC0, 0xC0, 0xC0);
             m_ocbAuthoSetting.RefreshEnabled = false;

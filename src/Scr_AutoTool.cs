@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Authority;
-using Calleno.MMICommon.ConfigData;
 using Calleno.MMICommon.Tools;
 #if !__MonoCS__
-using OpenCNCExpress;
 #endif
 
 namespace Calleno.MMICommon

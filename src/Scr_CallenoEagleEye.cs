@@ -7,6 +7,7 @@ using System.Text;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
 using System.MessagingCE;
+using Message = System.MessagingCE.Message;
 
 namespace Calleno.MMICommon
 {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Components;
 
 namespace Calleno.MMICommon
 {

@@ -9,7 +9,6 @@ namespace Calleno.MMICommon
     using Calleno.MMICommon.Tools;
     using Calleno.OpenCNC;
     using Calleno.OpenCNC.Forms;
-    using Calleno.OpenCNC.HMIData.Tools.Xml;
     using Control = Calleno.OpenCNC.Forms.Control;
 
     /// <summary>

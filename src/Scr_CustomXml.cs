@@ -6,14 +6,9 @@ using System.IO;
 using System.Collections.Generic;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.MotionFlow;
-using Calleno.MMICommon.Devices;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
-using Calleno.OpenCNC.OcApiTCP;
-using Calleno.MMICommon.CStorage;
-using InstallChannel;
-using Calleno.Utility;
+using static Calleno.OpenCNC.OcApiTCP;
 
 namespace Calleno.MMICommon
 {
@@ -2521,7 +2516,7 @@ namespace Calleno.MMICommon
 
         private void Download_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus == Frm_TCPFileTransfer.EFinishStatus.Success)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
             {
                 return;
             }

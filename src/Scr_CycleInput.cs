@@ -163,7 +163,7 @@ namespace Calleno.MMICommon
             m_ocbCycleInput = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbCycleInput);
 
-            m_ocbCycleInput.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbCycleInput.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbCycleInput.Location = Calleno.MMICommon.Tools.ReLayout.Point(0, 0);
             m_ocbCycleInput.Size = new Size(Width, Height);
             m_ocbCycleInput.BorderStyle = BorderStyle.Fixed3D;

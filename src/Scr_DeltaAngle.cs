@@ -42,7 +42,7 @@ namespace Calleno.MMICommon
                 case "SetDeltaAngleGroup1":
                 case "SetDeltaAngleGroup2":
                 case "SetDeltaAngleGroup3":
-                    int n = OpenCNC.Num.FastIntParse(e.Action.Substring(18));
+                    int n = Num.FastIntParse(e.Action.Substring(18));
                     SpindleSync.SetDeltaAngle(n);
                     break;
             }
@@ -85,8 +85,8 @@ namespace Calleno.MMICommon
             this.SetPopupbase(true);
 
             this.InitFenuActionDic();
-            this.Location = ReLayout.Point(200, 210);
-            this.Size = ReLayout.Size(400, 130);
+            this.Location = Tools.ReLayout.Point(200, 210);
+            this.Size = Tools.ReLayout.Size(400, 130);
         }//private void CreateScreen()
 
         private void tmr_100ms_Tick(object sender, EventArgs e)

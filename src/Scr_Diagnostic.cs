@@ -4,7 +4,6 @@ using Calleno.OpenCNC.Forms;
 
 using Calleno.OpenCNC;
 
-using Calleno.MMICommon.Config;
 namespace Calleno.MMICommon
 {
     /// <summary>

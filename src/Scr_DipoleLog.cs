@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Cnc.DataInterface;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon
@@ -191,7 +190,7 @@ namespace Calleno.MMICommon
 
       // On timeout the load is skipped and the stored write time stays old, so the next tick sees
       // a change and tries again.
-      if (result != (int)WinApi.WaitEvent.WAIT_TIMEOUT)
+      if (result != WinApi.WAIT_TIMEOUT)
       {
         this.m_octDipoleLog.Text = "";
         this.m_octDipoleLog.LoadFile(this.m_szServLogPath);

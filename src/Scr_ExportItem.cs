@@ -562,7 +562,7 @@ namespace Calleno.MMICommon
 
         private void Download_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus == Frm_TCPFileTransfer.TFinishStatus.PASSED)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
                 ShowMessageBox.Show((String)m_stoppedParam.SuccessMessage, ResMap.Lookup("MMI::SysFile::Export::MsgTitle"));
             else
                 ShowMessageBox.Show((String)m_stoppedParam.FailMessage, ResMap.Lookup("MMI::SysFile::Export::MsgTitle"));

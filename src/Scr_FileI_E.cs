@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
-using Calleno.MMICommon.Enum;
 using Calleno.OpenCNC.Forms;
-using Calleno.Diagnostics;
 using Calleno.OpenCNC;
 
 namespace Calleno.MMICommon

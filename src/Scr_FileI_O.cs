@@ -8,7 +8,6 @@ using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
-using nTCP;
 
 namespace Calleno.MMICommon
 {
@@ -876,7 +875,7 @@ namespace Calleno.MMICommon
         /// </summary>
         void Upload_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus != Frm_TCPFileSend.TFinishState.Success)
+            if (e.FinishStatus != Frm_TCPFileSend.TFinish.Successed)
             {
                 ShowMessageBox.Show(m_uploadStoppedParam.FailMessage);
                 return;
@@ -1033,7 +1032,7 @@ namespace Calleno.MMICommon
 
         private void Download_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus == Frm_TCPFileDownload.TFinishState.Success)
+            if (e.FinishStatus == Frm_TCPFileDownload.TFinish.Successed)
             {
                 ShowMessageBox.Show(m_downloadStoppedParam.SuccessMessage, ResMap.Lookup("MMI::SysFile::Export::MsgTitle"));
             }

@@ -260,7 +260,7 @@ namespace Calleno.MMICommon
             Cnc.NcSubDirEditName = m_szSelectSubFolder;
 
             NcFile.EFileStatus Status = NcFile.CheckNCFileValid(Paths.CncDir.CurEditNC + "\\" + szSelectFileName, szSelectFileName);
-            if (Status != NcFile.EFileStatus.Correct)
+            if (Status != NcFile.EFileStatus.Normal)
             {
                 SetChildFocus();
                 return;
@@ -378,7 +378,7 @@ namespace Calleno.MMICommon
 
         private void FileDownloadWnd_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus == Frm_TCPFileTransfer.EFinishStatus.Succeed)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
                 return;
 
             ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::CopyFail"));
@@ -610,7 +610,7 @@ namespace Calleno.MMICommon
             string szSelectFileName = m_OBFileList.GetFileName(m_OBFileList.FileIndex);
             NcFile.EFileStatus Status = NcFile.CheckNCFileValid(szSelectFileName);
 
-            if (Status != NcFile.EFileStatus.Correct)
+            if (Status != NcFile.EFileStatus.Normal)
             {
                 SetChildFocus();
                 return;
@@ -630,7 +630,7 @@ namespace Calleno.MMICommon
             PathName = Path.Combine(PathName, szSelectFileName);
 
             NcFile.EFileStatus Status = NcFile.CheckNCFileValid(PathName, szSelectFileName);
-            if (Status != NcFile.EFileStatus.Correct)
+            if (Status != NcFile.EFileStatus.Normal)
             {
                 SetChildFocus();
                 return;
@@ -647,7 +647,7 @@ namespace Calleno.MMICommon
         private void DoOpenFile(object sender, EventArgs e)
         {
             NcFile.EFileStatus Status = NcFile.CheckNCFileValid(InputBox.InputValue);
-            if (Status != NcFile.EFileStatus.Correct)
+            if (Status != NcFile.EFileStatus.Normal)
             {
                 SetChildFocus();
                 return;

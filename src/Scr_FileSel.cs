@@ -3,9 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Toolbox;
 using Calleno.MMICommon.OBControl;
-using MCCRELEASE;
 namespace Calleno.MMICommon
 {
     class Scr_FileSel : ScreenBase 

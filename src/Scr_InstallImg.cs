@@ -41,7 +41,7 @@ namespace Calleno.MMICommon
         protected override void On_Init()
         {
             m_ocbDiagTable = new OCBrowser();
-            m_ocbDiagTable.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbDiagTable.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbDiagTable.Location = new Point(0, 0);
             m_ocbDiagTable.Size = new Size(Width, Height);
             m_ocbDiagTable.RefreshEnabled = false;
@@ -187,7 +187,7 @@ namespace Calleno.MMICommon
         
         void Install_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus == Frm_TCPFileTransfer.FinishType.Finished)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
             {
                 return;
             }

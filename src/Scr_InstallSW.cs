@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
-using Calleno.OpenCNC.ClientAPI.Io;
 using Calleno.MMICommon.Event;
 using Calleno.MMICommon.Install_Backup;
-using Calleno.MMICommon.Controls;
 using Disk = Calleno.MMICommon.Tools.Disk;
 using DiskUI = Calleno.MMICommon.Tools.DiskUI;
 using File = Calleno.MMICommon.Tools.Disk.File;
@@ -343,7 +341,7 @@ namespace Calleno.MMICommon
         void Install_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
             // 是否完全成功
-            if (e.FinishStatus == Frm_TCPFileTransfer.TFinishStatus.Complete)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
             {
 
                 #region 顯示正在安裝等待畫面

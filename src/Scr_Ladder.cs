@@ -5,7 +5,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Calleno.MMICommon.BackupRestore;
-using Calleno.MMICommon.Tools.DiskEnum;
+using static Calleno.MMICommon.Tools.DiskEnum;
 
 namespace Calleno.MMICommon
 {

@@ -5,7 +5,7 @@ using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.BackupRestore;
-using Calleno.MMICommon.Tools.DiskEnum;
+using static Calleno.MMICommon.Tools.DiskEnum;
 
 namespace Calleno.MMICommon
 {
@@ -14,7 +14,7 @@ namespace Calleno.MMICommon
         #region Callbacks
 
         //For multithreaded context...  
-        private delegate void SafeReleaseCallback(Calleno.OpenCNC.Forms.Frm_TCPFileTransfer.TStoppedArgs e);
+        private delegate void SafeReleaseCallback(Frm_TCPFileTransfer.TStoppedArgs e);
 
         private void Download_Success(Frm_TCPFileTransfer.TStoppedArgs e)
         {
@@ -29,7 +29,7 @@ namespace Calleno.MMICommon
             {
                 // Any finish state other than "not finished" counts as done here, so the screen
                 // switches and loads the downloaded copy.
-                if (e.FinishStatus != ExecuteStatus.E_NOT_FINISH)
+                if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
                 {
                     // Set so that later DoShowLadder calls skip a new download and switch screens
                     // directly.
@@ -58,7 +58,7 @@ namespace Calleno.MMICommon
             {
                 // A new download window is created each time a download is needed, with the
                 // success handler attached before Start.
-                m_frmFileDownloadWindow = new Calleno.OpenCNC.Forms.Frm_TCPFileDownload();
+                m_frmFileDownloadWindow = new Frm_TCPFileDownload();
                 m_frmFileDownloadWindow.Stopped += Download_Success;
                 TFileTransferParameter parm = new TFileTransferParameter();
                 List<TFileTransferParameter> parmlist = new List<TFileTransferParameter>();
@@ -156,7 +156,7 @@ namespace Calleno.MMICommon
 		/// </summary>
         private void DoExitLadderDebugMode(object sender, EventArgs e)
         {
-            DialogResult result = ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CheckExit"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.YesNo, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button2);
+            DialogResult result = ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CheckExit"), "", Frm_MMIMessageBox.InputButton.YesNo, Frm_MMIMessageBox.ButtonDefault.Button2);
             // Answering No keeps debug mode: the debug menu is restored and forcing stays enabled.
             if (result == DialogResult.No)
             {
@@ -463,7 +463,7 @@ namespace Calleno.MMICommon
             }
 
             // show alert, sure to stop edit mode...
-            DialogResult result = ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CheckExitEditMode"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.YesNo, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button2);
+            DialogResult result = ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CheckExitEditMode"), "", Frm_MMIMessageBox.InputButton.YesNo, Frm_MMIMessageBox.ButtonDefault.Button2);
             if (result == DialogResult.No)
             {
                 // Answering No keeps edit mode and its menu; unsaved edits stay in place.
@@ -493,7 +493,7 @@ namespace Calleno.MMICommon
                 return;
             if (!isSupportedCell(nCol, nRow))
             {
-                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellNotSupport"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OK, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button1);
+                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellNotSupport"), "", Frm_MMIMessageBox.InputButton.OK, Frm_MMIMessageBox.ButtonDefault.Button1);
                 return;
             }
             bool bEdited = EditCell(nCol, nRow);
@@ -508,7 +508,7 @@ namespace Calleno.MMICommon
 		/// </summary>
         private void FireStoreLadderFile(object sender, EventArgs e)
         {
-            if (ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::StoreOrNot"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OKCancel) != DialogResult.OK)
+            if (ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::StoreOrNot"), "", Frm_MMIMessageBox.InputButton.OKCancel) != DialogResult.OK)
                 return;
 
             int nSyntaxErrLine = m_ocladCncLadder.GetSyntaxErrorLine();            
@@ -520,7 +520,7 @@ namespace Calleno.MMICommon
                 string szSyntaxErrHint = ResMap.Lookup("CncLadder::Hint::SyntaxCheckError");
                 string szAskForJump = ResMap.Lookup("CncLadder::Hint::AskForJump");
                 string szMsg = szSyntaxErrHint + "  Line: " + nSyntaxErrLine + "\n" + szAskForJump;
-                DialogResult yesNo = ShowMessageBox.Show(szMsg, "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.YesNo, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button1);
+                DialogResult yesNo = ShowMessageBox.Show(szMsg, "", Frm_MMIMessageBox.InputButton.YesNo, Frm_MMIMessageBox.ButtonDefault.Button1);
                 if (yesNo == DialogResult.Yes)
                 {
                     // ScrollTo takes a 0-based row, so line 5 becomes row 4.
@@ -550,7 +550,7 @@ namespace Calleno.MMICommon
             m_bLadderFileDirty = false;
 
             // Cancel is the default button, so a plain confirm does not reload the PLC.
-            DialogResult ok = ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::AskForReloadPLC"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OKCancel, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button2, Keys.F2, Keys.F3);
+            DialogResult ok = ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::AskForReloadPLC"), "", Frm_MMIMessageBox.InputButton.OKCancel, Frm_MMIMessageBox.ButtonDefault.Button2, Keys.F2, Keys.F3);
             if (ok == DialogResult.OK)
             {
                 ReloadPLC();
@@ -594,12 +594,12 @@ namespace Calleno.MMICommon
             int nRow = m_ocladCncLadder.GetCurrentRow();
             if (!m_ocladCncLadder.IsCell(nCol, nRow))
             {
-                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellNotSupport"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OK, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button1);
+                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellNotSupport"), "", Frm_MMIMessageBox.InputButton.OK, Frm_MMIMessageBox.ButtonDefault.Button1);
                 return;
             }
             if (!isSupportedCell(nCol, nRow))
             {
-                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellNotSupport"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OK, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button1);               
+                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellNotSupport"), "", Frm_MMIMessageBox.InputButton.OK, Frm_MMIMessageBox.ButtonDefault.Button1);               
                 return;
             }
             m_ocladCncLadder.CopyCellToTemp(nCol, nRow);

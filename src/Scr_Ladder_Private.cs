@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.DiskEnum;
+using static Calleno.MMICommon.Tools.DiskEnum;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 
@@ -231,7 +231,7 @@ namespace Calleno.MMICommon
                         bInputCheckOk = false;
                         // Every invalid entry gets its own message before the dialog is shown
                         // again.
-                        ShowMessageBox.Show(MultiInputBox.InputValueList[i] + " " + ResMap.Lookup("CncLadder::AddressExpressionIllegal"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OK, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button1);
+                        ShowMessageBox.Show(MultiInputBox.InputValueList[i] + " " + ResMap.Lookup("CncLadder::AddressExpressionIllegal"), "", Frm_MMIMessageBox.InputButton.OK, Frm_MMIMessageBox.ButtonDefault.Button1);
                     }
                 }
                 if (bInputCheckOk) break;
@@ -256,7 +256,7 @@ namespace Calleno.MMICommon
             bool bInputCntOK = m_ocladCncLadder.SetCellArgs(nCol, nRow, szArgList);
             if (!bInputCntOK)
             {
-                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellEditFail"), "", global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OK, global::Calleno.OpenCNC.Forms.Frm_MMIMessageBox.ButtonDefault.Button1);
+                ShowMessageBox.Show(ResMap.Lookup("CncLadder::Hint::CellEditFail"), "", Frm_MMIMessageBox.InputButton.OK, Frm_MMIMessageBox.ButtonDefault.Button1);
                 return false;
             }
             return true;

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.Threading;
-using Calleno.OpenCNC.FileTransfer;
 using Calleno.MMICommon.OBControl;
 
 using Calleno.MMICommon.Tools;
@@ -655,7 +654,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private void Upload_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus != Frm_TCPFileTransfer.TStoppedArgs.TFinishStatus.Success)
+            if (e.FinishStatus != Frm_TCPFileTransfer.TFinish.Successed)
             {
                 ShowMessageBox.Show(m_uploadStoppedParam.FailMessage);
                 return;
@@ -711,7 +710,7 @@ namespace Calleno.MMICommon
 
         private void Download_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
-            if (e.FinishStatus == Frm_TCPFileTransfer.TStoppedArgs.TFinishStatus.Success)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
             {
                 // Wait for written data to reach the disk before reporting success and exiting, so
                 // the operator does not remove the drive too early.

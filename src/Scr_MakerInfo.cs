@@ -4,16 +4,8 @@ using System.Windows.Forms;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Paths;
-using Calleno.OpenCNC.Comm;
 
-using _CString = Calleno.OpenCNC.CString;
-using _CTime = Calleno.OpenCNC.CTime;
 
-using LIB_Calleno_FRONT = Calleno.OpenCNC.Paths.LIB_Calleno.FRONT;
-using LIB_Calleno = Calleno.OpenCNC.Paths.LIB_Calleno;
-using Paths = Calleno.OpenCNC.Paths;
-using Calleno.Resources;
 using Calleno.MMICommon.Authority;
 using Calleno.MMICommon;
 
@@ -44,7 +36,7 @@ namespace Calleno.MMICommon
         {
             this.m_ocbMakerInfo = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbMakerInfo);
-            this.m_ocbMakerInfo.ScreenStretchType = (int)this.MMIConfig.ScreenStretchType;
+            this.m_ocbMakerInfo.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             this.m_ocbMakerInfo.Location = new Point(0, 0);
             this.m_ocbMakerInfo.Size = new Size(this.Width, this.Height);
             this.m_ocbMakerInfo.BorderStyle = BorderStyle.None;

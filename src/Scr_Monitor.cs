@@ -26,7 +26,7 @@ namespace Calleno.MMICommon
         private int m_nPreR21 = 0;
 	    private int m_nSimuGroupID = 1;
 		private int m_nSimuStartLineNo = 1;
-		private O888800_BPHandler m_LineSearch;
+		private BreakPointHandler m_LineSearch;
 		private Scr_PopupMessage m_scrMsgDisplay = new Scr_PopupMessage();
 		private String m_szFocusField = "";
 		private bool m_bKeepToolWearVisible;
@@ -379,9 +379,9 @@ namespace Calleno.MMICommon
 			m_scrSpindleInfo.Visible = false;
 			m_scrSpindleInfo.DoBrowserAction += new DoBrowserActionEventHandler(RaiseBrowserAction);
 
-			//O888800_BPHandler
-			m_LineSearch = new O888800_BPHandler();
-			m_LineSearch.GetPercentage += new O888800_BPHandler.GetPercentageHandler(LineSearch_GetPercentage);
+			//BreakPointHandler
+			m_LineSearch = new BreakPointHandler();
+			m_LineSearch.GetPercentage += new BreakPointHandler.GetPercentageHandler(LineSearch_GetPercentage);
 
 			//Timer
 			m_tmr100ms.Enabled = true;

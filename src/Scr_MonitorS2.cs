@@ -294,18 +294,18 @@ namespace Calleno.MMICommon
             // size unchanged.
             if (gpCount == 4)
             {
-                this.Location = ReLayout.Point(0, 151);
-                this.Size = ReLayout.Size(800, 138);
+                this.Location = Tools.ReLayout.Point(0, 151);
+                this.Size = Tools.ReLayout.Size(800, 138);
             }
             else if (gpCount == 3)
             {
-                this.Location = ReLayout.Point(0, 110);
-                this.Size = ReLayout.Size(800, 180);
+                this.Location = Tools.ReLayout.Point(0, 110);
+                this.Size = Tools.ReLayout.Size(800, 180);
             }
             else if (gpCount == 2)
             {
-                this.Location = ReLayout.Point(0, 110);
-                this.Size = ReLayout.Size(800, 180);
+                this.Location = Tools.ReLayout.Point(0, 110);
+                this.Size = Tools.ReLayout.Size(800, 180);
             }
         }//private void SetSizeLocaiotn()
 

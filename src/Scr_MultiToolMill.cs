@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.MMICore;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 
@@ -1035,7 +1034,7 @@ namespace Calleno.MMICommon
             switch (inpType)
             {
                 case InpFormat.nonPrefix:
-                    return Calleno.OpenCNC.Num.isNumber(szRootPart);
+                    return Num.isNumber(szRootPart);
                 case InpFormat.prefix_axis:
                     if (m_TableType != ToolSetType.Length)
                     {
@@ -1043,7 +1042,7 @@ namespace Calleno.MMICommon
                     }
                     else
                     {
-                        return Calleno.OpenCNC.Num.isNumber(szRootPart);
+                        return Num.isNumber(szRootPart);
                     }
                 case InpFormat.prefix_mode:
                     //增減只有刀徑和刀補，因此只會進到這個位子
@@ -1054,7 +1053,7 @@ namespace Calleno.MMICommon
                         return false;
                         
 
-                    return (szRootPart.Length == 0 || Calleno.OpenCNC.Num.isNumber(szRootPart));
+                    return (szRootPart.Length == 0 || Num.isNumber(szRootPart));
                 default:
                     return false;
             }

@@ -6,7 +6,7 @@ using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Authority;
 using Paths = Calleno.MMICommon.Paths;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.Tools.CE;
+using static Calleno.MMICommon.Tools.CE;
 using System.Collections.Generic;
 using System.IO;
 

@@ -8,7 +8,7 @@ namespace Calleno.MMICommon
     using Calleno.KrnlAPI;
     using Calleno.OpenCNC;
     using Calleno.OpenCNC.Forms;
-    using Calleno.OpenCNC.SerialServoEnum;
+    using static Calleno.OpenCNC.SerialServoEnum;
     using Calleno.MMICommon.ParamEnum;
 
     internal class Scr_NotchFilter_Axis : ScreenBase

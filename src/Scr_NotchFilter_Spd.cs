@@ -4,6 +4,7 @@ using System.Linq;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.Windows.Forms;
+using Control = System.Windows.Forms.Control;
 using System.IO;
 using Calleno.KrnlAPI;
 

@@ -5,9 +5,7 @@ using System.Drawing;
 
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
-using OcUtility = Calleno.OpenCNC.Utility;
 using OcForms = Calleno.OpenCNC.Forms;
-using OcPanel = Calleno.OpenCNC.Panel;
 
 namespace Calleno.MMICommon
 {

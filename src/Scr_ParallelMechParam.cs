@@ -107,7 +107,7 @@ namespace Calleno.MMICommon
         {
             m_ocbNormalParam = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbNormalParam);
-            m_ocbNormalParam.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbNormalParam.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbNormalParam.Location = new Point(0, 0);
             m_ocbNormalParam.Size = new Size(Width, Height);
             m_ocbNormalParam.BorderStyle = BorderStyle.None;
@@ -116,7 +116,7 @@ namespace Calleno.MMICommon
 
             m_ocbOffsetParam = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbOffsetParam);
-            m_ocbOffsetParam.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbOffsetParam.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbOffsetParam.Location = new Point(0, 0);
             m_ocbOffsetParam.Size = new Size(Width, Height);
             m_ocbOffsetParam.BorderStyle = BorderStyle.None;
@@ -125,7 +125,7 @@ namespace Calleno.MMICommon
 
             m_ocbCoordParam = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbCoordParam);
-            m_ocbCoordParam.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbCoordParam.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbCoordParam.Location = new Point(0, 0);
             m_ocbCoordParam.Size = new Size(Width, Height);
             m_ocbCoordParam.BorderStyle = BorderStyle.None;

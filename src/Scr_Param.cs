@@ -1027,6 +1027,17 @@ namespace Calleno.MMICommon
 ERROR_RETURN:
             return false;
         }
+        /// <summary>
+        /// Splits an RTL line into its words at blanks, tabs, ':' and ','. The array holds at least
+        /// three entries and missing words are null, so an empty line gives a null first word.
+        /// </summary>
+        private string[] SeparateString(string szLine)
+        {
+            string[] szWords = szLine.Split(new char[] { ' ', '\t', ':', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] szTokens = new string[Math.Max(3, szWords.Length)];
+            szWords.CopyTo(szTokens, 0);
+            return szTokens;
+        }
         //input block code
         //The word we're lookinh for, match means text with target is the same
         private bool isMatchString(string szSource, string szTarget)

@@ -8,7 +8,6 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.OpenCNC.Status;
 #endregion
 
 namespace Calleno.MMICommon

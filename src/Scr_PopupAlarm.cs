@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Event;
-using Calleno.MMICommon.Language;
 using Calleno.MMICommon.Authority;
 using Calleno.MMICommon.Tools;
 

@@ -325,7 +325,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private void CreateScreen()
         {
-            this.ClientSize = ReLayout.Size(724, 410);
+            this.ClientSize = Tools.ReLayout.Size(724, 410);
             this.ScreenName = "PosCoord";
 
             // Both menu actions switch screens the same way.

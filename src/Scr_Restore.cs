@@ -9,9 +9,7 @@ using System.IO;
 using System.Xml;
 using Calleno.MMICommon;
 using Calleno.MMICommon.BackupRestore;
-using Calleno.MMICommon.VersionInstall;
 using Calleno.MMICommon.Install_Backup;
-using Calleno.MMICommon.Internal;
 using Calleno.MMICommon.Event;
 using Calleno.OpenCNC.Threading;
 
@@ -114,7 +112,7 @@ namespace Calleno.MMICommon
             GetPostionAnadSize("Lab_TextFileComment", ref position, ref size);
             m_TextFileComment = new TextBox();
             this.Controls.Add(m_TextFileComment);
-            m_TextFileComment.Font = new System.Drawing.Font(MMIConfig.DefAppFontType, 12f * MMIConfig.ScreenStretch, FontStyle.Regular);
+            m_TextFileComment.Font = new System.Drawing.Font(MMIConfig.DefAppFontType, 12f * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             m_TextFileComment.Size = size;
             m_TextFileComment.Location = position;
             m_TextFileComment.Text = "";
@@ -126,7 +124,7 @@ namespace Calleno.MMICommon
             GetPostionAnadSize("Lab_TextFileName", ref position, ref size);
             m_TextFileName = new TextBox();
             this.Controls.Add(m_TextFileName);
-            m_TextFileName.Font = new System.Drawing.Font(MMIConfig.DefAppFontType, 12f * MMIConfig.ScreenStretch, FontStyle.Regular);
+            m_TextFileName.Font = new System.Drawing.Font(MMIConfig.DefAppFontType, 12f * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             m_TextFileName.Size = size;
             m_TextFileName.Location = position;
             m_TextFileName.Text = "";

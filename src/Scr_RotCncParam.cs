@@ -1,6 +1,6 @@
 using Calleno.KrnlAPI.Rot;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
 using System;
 using System.Security.Cryptography;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Machine;
 
 namespace Calleno.MMICommon
 {
@@ -95,7 +94,7 @@ namespace Calleno.MMICommon
             m_tmr100ms.Interval = 100;
             m_tmr100ms.Enabled = false;
             m_tmr100ms.Tick += new System.EventHandler(tmr_100ms_Tick);
-            Param.DoLanguageChange += new Machine.Param.LanguageChange(Param_DoLanguageChange);
+            Machine.Param.DoLanguageChange += new Machine.Param.LanguageChange(Param_DoLanguageChange);
 
             //===============================
             //自行初始化

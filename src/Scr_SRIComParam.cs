@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.Threading;
+using CallenoRemoteInterfaceStruct = Calleno.OpenCNC.CallenoRemoteInterfaceStruct;
+using CallenoRemoteInterfaceEnum = Calleno.OpenCNC.CallenoRemoteInterfaceEnum;
 
 namespace Calleno.MMICommon
 {

@@ -7,7 +7,6 @@ using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.CallenoRemoteInterface;
 using Calleno.MMICommon.Tools;
 using System.Drawing;
-using Machine;
 
 
 namespace Calleno.MMICommon
@@ -109,7 +108,7 @@ namespace Calleno.MMICommon
             this.Controls.Add(m_ModuleListView);
             
             Cnc.OnSriEventHappen                            += new SriEventHandler(Cnc_OnSriEventHappen);
-            Param.DoLanguageChange                          += new Machine.Param.LanguageChange(Param_DoLanguageChange);
+            Machine.Param.DoLanguageChange                  += new Machine.Param.LanguageChange(Param_DoLanguageChange);
         }
         protected override void On_Show()
         {

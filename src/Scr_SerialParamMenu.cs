@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Component;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.SerialParamDef;
-using Calleno.OpenCNC.SerialServoStruct1;
 
 namespace Calleno.MMICommon
 {

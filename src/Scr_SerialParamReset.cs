@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using Calleno.Drive.Serial;
-using Calleno.GeneralLib.Language;
-using Calleno.MMI.Servo.Control.Frm;
-using Calleno.MMI.Servo.Control.Utils;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.MMITools;
 using Calleno.OpenCNC.Threading;
-using Calleno.OpenCNC.Utils;
 
 namespace Calleno.MMICommon
 {

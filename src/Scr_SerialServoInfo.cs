@@ -76,7 +76,7 @@ namespace Calleno.MMICommon
         {
             m_ocbSerialServoInfo = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbSerialServoInfo);
-            m_ocbSerialServoInfo.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbSerialServoInfo.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbSerialServoInfo.Location = new Point(0, 0);
             m_ocbSerialServoInfo.Size = new System.Drawing.Size(this.Width, this.Height);
             m_ocbSerialServoInfo.BorderStyle = BorderStyle.Fixed3D;

@@ -2,6 +2,7 @@
 using System;
 using Calleno.MMICommon.Authority;
 using Calleno.MMICommon.Dipole;
+using ConfigFile = Calleno.MMICommon.Scr_ClientConf.ConfigFile;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;

@@ -1,4 +1,4 @@
-using Machine.KeyBoard;
+using FastKey = Calleno.MMICommon.Machine.KeyBoard.FastKey;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.Drawing;

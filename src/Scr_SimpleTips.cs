@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Language;
 
 namespace Calleno.MMICommon
 {

@@ -128,7 +128,7 @@ namespace Calleno.MMICommon
 
         private void CreateScreen()
         {
-            this.ClientSize = ReLayout.Size(724, 410);
+            this.ClientSize = Tools.ReLayout.Size(724, 410);
             this.ScreenName = "SpindleInfo";
             m_szHelpFile = this.ScreenName;
         }

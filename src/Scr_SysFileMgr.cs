@@ -558,7 +558,7 @@ namespace Calleno.MMICommon
         {
             // Any status other than Finished is reported as a failure, and no install is
             // attempted.
-            if (e.FinishStatus != Frm_TCPFileTransfer.ProceedStatus.Finished)
+            if (e.FinishStatus != Frm_TCPFileTransfer.TFinish.Successed)
             {
                 ShowMessageBox.Show(m_stoppedParam.FailMessage );
                 return;

@@ -3,9 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Controls;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Forms.UIModel;
 
 namespace Calleno.MMICommon
 {

@@ -67,7 +67,7 @@ namespace Calleno.MMICommon
             m_tmr300ms = new System.Windows.Forms.Timer();
             AddBrowserControlIntoScreen(m_ocbParamSet);
 
-            this.m_ocbParamSet.ScreenStretchType = MMIConfig.ScreenStretchType;
+            this.m_ocbParamSet.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbParamSet.Size = new System.Drawing.Size(Width, Height);
             m_ocbParamSet.Text = "OCB_ParamSet";
             this.m_ocbParamSet.OnRequestEdit += new OCBrowser.RequestEditEventHandler(OCB_ParamSet_OnRequestEdit);

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Manager;
 using Calleno.OpenCNC.Forms;
 using System.Text.RegularExpressions;
 

@@ -1,7 +1,6 @@
 using System;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
-using Calleno.OpenCNC.Toolbox;
+using static Calleno.OpenCNC.Cnc;
 using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC.Forms;

@@ -6,12 +6,11 @@ using System.Windows.Forms;
 using System.Xml;
 
 using Calleno.MMICommon.Authority;
-using Calleno.MMICommon.Screen;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
+using File = Calleno.MMICommon.Tools.Disk.File;
+using Dir = Calleno.MMICommon.Tools.Disk.Dir;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.System.Screen;
 
 namespace Calleno.MMICommon
 {
@@ -1510,7 +1509,7 @@ namespace Calleno.MMICommon
 
                 RelayoutText(m_nPreR21);
 
-                if (m_bFileLoadErr && NcFile.CheckNCFileValid(Cnc.State.CurrentExeProgram(1)) == NcFile.EFileType.IsValid)
+                if (m_bFileLoadErr && NcFile.CheckNCFileValid(Cnc.State.CurrentExeProgram(1)) == NcFile.EFileStatus.Normal)
                 {
                     ShowMessageBox.Show(m_szLoadErr, ResMap.Lookup("MMI::Program::Title"));
                 }

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Calleno.GCode;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.Threading;
-using Calleno.OpenCNC.Error;
-using Calleno.OpenCNC.HAL;
-using Calleno.OpenCNC.CNC;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.Authority;
-using Calleno.OpenCNC.Debuger;
 using System.Drawing;
 using System.Net;
 using System.IO;
@@ -100,23 +95,23 @@ namespace Calleno.MMICommon
         {
             m_ocbWifiSet = new OCBrowser();
             this.AddBrowserControlIntoScreen(m_ocbWifiSet);
-            m_ocbWifiSet.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbWifiSet.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbWifiSet.Location = new System.Drawing.Point(0, 0);
             m_ocbWifiSet.Size = new Size(this.Width, this.Height);
             m_ocbWifiSet.RefreshEnabled = false;
             m_ocbWifiSet.OnRequestEdit += new OCBrowser.RequestEditEventHandler(OCB_WifiSet_OnRequestEdit);
             m_ocbWifiSet.OnEditorClose += new OCBrowser.EditorCloseEventHandler(OCB_WifiSet_OnEditorClose);
-            m_ocbWifiSet.LoadPage(Calleno.OpenCNC.Paths.Res.RePath("Screen\\WifiSet\\Brw_WifiSet_Main.xml"), true);
+            m_ocbWifiSet.LoadPage(Paths.Res.RePath("Screen\\WifiSet\\Brw_WifiSet_Main.xml"), true);
 
             m_ocbSSIDList = new OCBrowser();
             this.AddBrowserControlIntoScreen(m_ocbSSIDList);
-            m_ocbSSIDList.ScreenStretchType = MMIConfig.ScreenStretchType;
+            m_ocbSSIDList.ScreenStretchType = (int)MMIConfig.ScreenStretchType;
             m_ocbSSIDList.Location = ReLayout.Point(419, 220);
             m_ocbSSIDList.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_SSIDList_OnFocusChanged);
             m_ocbSSIDList.Size = ReLayout.Size(300, 186);
             m_ocbSSIDList.RefreshEnabled = false;
             m_ocbSSIDList.XmlDefaultSize = m_ocbSSIDList.Size;
-            m_ocbSSIDList.LoadPage(Calleno.OpenCNC.Paths.Res.RePath("Screen\\WifiSet\\Brw_WifiSet_SSIDList.xml"), true);
+            m_ocbSSIDList.LoadPage(Paths.Res.RePath("Screen\\WifiSet\\Brw_WifiSet_SSIDList.xml"), true);
         }
 
         protected override void On_Show()

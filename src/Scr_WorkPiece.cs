@@ -3,12 +3,9 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Calleno.InputOutputSetting;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Hal;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
-using Calleno.InputOutputSetting.Config.Builder;
 using Calleno.MMICommon.Authority;
 
 namespace Calleno.MMICommon

@@ -7,8 +7,6 @@ using System.Reflection;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.GlobalObject;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Option;
-using MI.OpenInstaller.Utility;
 
 namespace Calleno.MMICommon
 {

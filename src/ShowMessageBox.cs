@@ -2,9 +2,6 @@ using System;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.ExtOCXHost;
-using Calleno.OpenCNC.Enumration;
-using Calleno.OpenCNC.ControlConst;
 
 namespace Calleno.MMICommon
 {

@@ -4,10 +4,8 @@ using System.Text;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
 using System.Windows.Forms;
-using CallenoMI;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using ExtendableManager;
 
 namespace Calleno.MMICommon
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Calleno.OpenCNC.Forms;
-using Machine;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
@@ -172,7 +171,7 @@ namespace Calleno.MMICommon
             string szAxisGroupInput = m_szAxisGroupInputName + ".Value";
             // When axis groups are off the input is disabled and m_nCurAxisGroup keeps its last
             // value.
-            if (Param.isEnableAxesGroup())
+            if (Machine.Param.isEnableAxesGroup())
             {
                 m_ocbBrowser.ComponentProperty[szAxisGroupInputEnabled] = "True";
                 string szValue = m_ocbBrowser.ComponentProperty[szAxisGroupInput];

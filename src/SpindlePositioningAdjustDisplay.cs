@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.OpenCNC.SerialServoEnum;
 using System.Collections.Generic;
 
 namespace Calleno.MMICommon

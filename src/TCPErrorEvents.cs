@@ -9,7 +9,6 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.Threading;
 using System.Diagnostics;
-using Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon
 {
@@ -115,7 +114,7 @@ namespace Calleno.MMICommon
 
         public static void LoadKernelServerConfig()
         {
-           string szRunServer = Dipole.ConfigFile.GetConfigNodeValue("KernelServer");
+           string szRunServer = Scr_ClientConf.ConfigFile.GetConfigNodeValue("KernelServer");
             if(szRunServer == "1")
             {
                 RunKernelServer();

@@ -5,11 +5,7 @@ using Sys = Calleno.OpenCNC.Cnc;
 
 //Calleno.OpenCNC
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Main;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Internal;
-using Calleno.OpenCNC.Comm.Framework;
-using Calleno.OpenCNC.Call.Framework;
 
 namespace Calleno.MMICommon
 {
@@ -543,7 +539,7 @@ namespace Calleno.MMICommon
         {
             String ret = "0.";
 
-            for (int i = 0; i < Sys.State[260 + nAxisID]; i++)
+            for (int i = 0; i < Cnc.State[260 + nAxisID]; i++)
                 ret += "0";
 
             return ret;
@@ -565,7 +561,7 @@ namespace Calleno.MMICommon
                 if ((iAxisSet_temp != 0) && (IsPLCAxis(i) == 0))
                 {
                     // The position is a scaled integer. A raw 12345 with 3 decimals gives 12.345.
-                    double dCoordTemp = Sys.State[181 + i] / Math.Pow(10.0, Sys.State[261 + i]);
+                    double dCoordTemp = Cnc.State[181 + i] / Math.Pow(10.0, Cnc.State[261 + i]);
                     szAxisTeachName = Machine.Axis.GetName(i);      // name
                     szFormat = GetCoordFormat(i + 1);
 
@@ -676,8 +672,8 @@ namespace Calleno.MMICommon
         /// </summary>
         private String GetABSCoordValue(int nAxisID)
         {
-            int iCoorLength = Sys.State[260 + nAxisID];
-            double nAxisValue = Sys.State[180 + nAxisID] / Math.Pow(10.0, iCoorLength);
+            int iCoorLength = Cnc.State[260 + nAxisID];
+            double nAxisValue = Cnc.State[180 + nAxisID] / Math.Pow(10.0, iCoorLength);
             String szFormat = "0";
             if (iCoorLength > 0)
             {

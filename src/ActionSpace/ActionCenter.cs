@@ -1,6 +1,5 @@
 using System;
 
-using Machine;
 using System.Windows.Forms;
 using Calleno.MMICommon.Authority;
 
@@ -29,7 +28,7 @@ namespace Calleno.MMICommon.ActionSpace
         {
             // The fenu bar is bound in Init rather than in the constructor; ChangeFenu actions
             // need Init to have run first.
-            m_iFenubar = Machine.Sys.Fenubar;
+            m_iFenubar = Sys.Fenubar;
             m_pSpecialAction.Init();
         }
 
@@ -69,7 +68,7 @@ namespace Calleno.MMICommon.ActionSpace
                     {
                         OpenCNC.Forms.ActionEventArgs pArgs;
                         pArgs = new OpenCNC.Forms.ActionEventArgs(pAction.szName);
-                        Machine.Sys.ScreenManager.ProcessAction(sender, pArgs, pAction.szName);
+                        Sys.ScreenManager.ProcessAction(sender, pArgs, pAction.szName);
                         break;
                     }
                 default:
@@ -120,9 +119,9 @@ namespace Calleno.MMICommon.ActionSpace
                             if (!bResult)
                             {
                                 //6.ActiveScreen process
-                                if (Machine.Sys.ScreenManager.ActiveScreen != null)
+                                if (Sys.ScreenManager.ActiveScreen != null)
                                 {
-                                    Machine.Sys.ScreenManager.ActiveScreen.ProcessAction(sender, pArgs);
+                                    Sys.ScreenManager.ActiveScreen.ProcessAction(sender, pArgs);
                                 }
                             }
                         }

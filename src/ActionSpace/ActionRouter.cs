@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using Calleno.MMICommon.Action;
-using Calleno.MMICommon.Action.Event;
 
 namespace Calleno.MMICommon.ActionSpace
 {

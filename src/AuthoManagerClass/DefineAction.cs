@@ -1,7 +1,6 @@
 using System;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon;
 
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.Utility;
-using Calleno.MMICommon.Collection;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.Authority;
 namespace Calleno.MMICommon.BackupRestore

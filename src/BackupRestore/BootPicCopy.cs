@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Calleno.OpenCNC;
 
 namespace Calleno.MMICommon.BackupRestore
 {

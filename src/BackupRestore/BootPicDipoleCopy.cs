@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Calleno.MMICommon.Tools.Disk;
-using Calleno.OpenCNC.ResMapSpace;
+using File = Calleno.MMICommon.Tools.Disk.File;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.Install_Backup.Upgrade;
+using static Calleno.MMICommon.Install_Backup.Upgrade;
 
 namespace Calleno.MMICommon.BackupRestore
 {

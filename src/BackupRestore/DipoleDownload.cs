@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Calleno.MMICommon.Tools.Disk;
-using Calleno.MMICommon.Tools.Reflection;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
 namespace Calleno.MMICommon.BackupRestore

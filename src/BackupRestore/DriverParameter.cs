@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using OpenCNC.Help;
 
 namespace Calleno.MMICommon.BackupRestore
 {

@@ -1,17 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using Calleno.MMICommon.Tools;
-using OpenNETCF.ComponentModel;
 using Calleno.MMICommon.BackupRestore;
-using OpenNETCF.Windows.Forms;
 using System.Windows.Forms;
-using Calleno.MMICommon.IOCFG;
-using Calleno.MMICommon.UI;
-using Calleno.MMICommon.Function_Group;
-using Calleno.MMICommon.Actron;
-using Calleno.MMICommon.Panels.Installation.IAI;
-using Calleno.MMICommon.Panels.Installation;
-using Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.KrnlAPI.SerialServo;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Automation;
-using Calleno.ExtensionMethod;
 
 namespace Calleno.MMICommon.BackupRestore
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using Calleno.ExtensionMethod;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using OpenCNC.Help;
 using System;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.BridgeAPI;

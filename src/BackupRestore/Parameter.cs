@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using OpenCNC.Help;
 
 
 namespace Calleno.MMICommon.BackupRestore

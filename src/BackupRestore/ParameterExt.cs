@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Automation;
-using Calleno.ExtensionMethod;
 
 namespace Calleno.MMICommon.BackupRestore
 {

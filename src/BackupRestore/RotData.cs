@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Calleno.MMICommon.Message;
 using Calleno.OpenCNC;
 using Calleno.KrnlAPI;
 

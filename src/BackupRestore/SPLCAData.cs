@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Calleno.MMICommon.Message;
 using Calleno.OpenCNC;
-using Calleno.KrnlAPI;
+using SerialPLCAxis = Calleno.KrnlAPI.SerialPLCAxis;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon.BackupRestore

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
+using Dir = Calleno.MMICommon.Tools.Disk.Dir;
 
 namespace Calleno.MMICommon.BackupRestore
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Calleno.MMICommon.GlobalObject.ScreenSaver;
+using static Calleno.MMICommon.GlobalObject.ScreenSaver;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.IO;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
-using Sys = Calleno.OpenCNC.Sys;
 
 namespace Calleno.MMICommon.Dialog
 {

@@ -5,10 +5,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Macro;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.MiscUtil;
-using Calleno.OpenCNC.MiscUtil.Forms;
 using Control = System.Windows.Forms.Control;
 
 namespace Calleno.MMICommon.GlobalObject
@@ -38,7 +35,7 @@ namespace Calleno.MMICommon.GlobalObject
         /// </summary>
         internal OCBrowser GetControl(string szMagicString)
         {
-            if (Str.NotEqu(szMagicString, "DO_NOT_USING_THIS_FUNCTION", false))
+            if (Tools.Str.NotEqu(szMagicString, "DO_NOT_USING_THIS_FUNCTION", false))
             {
                 return null;
             }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Windows.Forms;
-using Calleno.MMICommon.Manual;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Runtime.InteropServices;   //for dll lib
 using Calleno.OpenCNC;
 using System.Drawing;
-using Calleno.MMICommon.Tools.Reflection;
 using Calleno.MMICommon.OBControl;
 using System.Reflection;	//for reflection
 

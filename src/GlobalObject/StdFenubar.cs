@@ -5,7 +5,7 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.Drawing;
 using System.Windows.Forms;
-using Calleno.MMICommon.ActionSpace.ActionCenter;
+using static Calleno.MMICommon.ActionSpace.ActionCenter;
 
 namespace Calleno.MMICommon.GlobalObject
 {

@@ -2,17 +2,15 @@ using System.Xml;
 using System.Text.RegularExpressions;
 
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
-using Calleno.MMICommon.Tools.Backup;
-using Calleno.MMICommon.Tools.Log;
+using File = Calleno.MMICommon.Tools.Disk.File;
 
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 namespace Calleno.MMICommon.Install_Backup
 {
     public class Package
     {
-        public enum Err { Success = 0, IncorrectCPU = 1, IncorrectProduct = 2, IncorrectWindowsVER = 3, IncorrectMachineModel = 4, IncorrectDriverType = 5 }
+        public enum Err { Success = 0, IncorrectCPU = 1, IncorrectProduct = 2, IncorrectWindowsVER = 3, IncorrectMachineModel = 4, IncorrectDriverType = 5, All_Correct = Success }
 
         public struct pkgInfo
         {

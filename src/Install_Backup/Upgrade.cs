@@ -15,6 +15,7 @@ namespace Calleno.MMICommon.Install_Backup
         public enum ErrorCode
         {
             SUCCESS                 = 0,    // SUCCESS
+            NO_ERROR = SUCCESS, OK = SUCCESS,
             ERR_CREATE_PROC         = 0x1,  // CreateProcess failed
             ERR_EXCEPTION_IMG_UPDATE = 0x2,  // Image upgrade process throws exception
 

@@ -7,9 +7,8 @@ using Calleno.MMICommon.Tools;
 using System.Collections;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Component;
-using Calleno.MMICommon.OBControl.ToolsUI;
-using Calleno.OpenCNC.MiscUtil;
 using System.Runtime.InteropServices;
+using FILETIME = Calleno.OpenCNC.FILETIME;
 
 namespace Calleno.MMICommon.OBControl
 {

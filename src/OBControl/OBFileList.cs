@@ -6,12 +6,8 @@ using System.Collections.Generic;
 using System.IO;           
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.Install_Backup;
-using Calleno.OpenCNC.Data.Strings;
-using Calleno.OpenCNC.IO.Drive.Mount.Request;
-using Calleno.OpenCNC.IO.Drive.Mount.udev;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Logger;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Threading;
 
 namespace Calleno.MMICommon.OBControl

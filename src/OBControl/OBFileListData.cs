@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon;
 
 namespace Calleno.MMICommon.OBControl

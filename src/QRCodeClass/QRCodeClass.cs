@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 
 using System.IO.Ports;
 using System.Security.Cryptography;
-using Newtonsoft.Json;
 
 using System.Net.NetworkInformation;
 using Calleno.OpenCNC.Forms;

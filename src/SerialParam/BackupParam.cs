@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Util.Debugger;
-using Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.OpenCNC.SerialServoEnum;
 using FileProcess = Calleno.MMICommon.Tools.Disk.File;
 using System.Windows.Forms;
 

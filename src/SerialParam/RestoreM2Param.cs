@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
-using Machine;
 using SerialParamConverter;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Status;
 using Calleno.OpenCNC.Threading;
 
 namespace Calleno.MMICommon.SerialParam

@@ -2,18 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using MI.Setup;
-using Calleno.Drive.Serial;
-using Calleno.GeneralLib.Language;
-using Calleno.MMI.Servo.Control;
-using Calleno.MMI.Servo.Control.Frm;
-using Calleno.MMI.Servo.Control.Utils;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.MMITools;
 using Calleno.OpenCNC.Threading;
-using Calleno.OpenCNC.Utils;
-using Calleno.OpenCNC.Utils.Serialization;
 
 namespace Calleno.MMICommon.SerialParam
 {

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.IO.Ports;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.OpenCNC.SerialServoEnum;
 
 namespace Calleno.MMICommon.SerialParamDef
 {

@@ -16,7 +16,7 @@ namespace Calleno.MMICommon.Startup
 		  	    // Core mode is set before any other initialisation so that the later calls run as
 		  	    // the operator interface.
 		  	    CoreAPI.SetMMICore();
-            AutoTest.Init();
+            Tools.AutoTest.Init();
             CncSetting.StartUp = false; // Let OcApi know UI has already started
             Sys.Init();
             MMI_Entry(args);

@@ -1,4 +1,3 @@
-using Calleno.MMICommon.Tools.Disk;
 using Calleno.OpenCNC.Threading;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;

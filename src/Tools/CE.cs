@@ -1,35 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Calleno.MMICommon.Component.Component8;
-using Calleno.MMICommon.UI;
-using Calleno.MMICommon.Plc.SynCom;
-using Calleno.MMICommon.IOCFG;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
-using Calleno.Remoting;
-using Calleno.Remoting.Remote;
-using Calleno.MMICommon.Plc.Plc32K;
-using Calleno.MMICommon.Function_Group;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.Install_Backup;
 using System.Management;
 using System.IO;
-using Calleno.MMICommon.Classes;
-using Calleno.MMICommon.Spindle;
 using OpenNETCF.Win32;
 using System.Security.Cryptography;
 using System.Xml;
-using Calleno.MMICommon.FormMonitoring;
 using System.Security.AccessControl;
-using Microsoft.WindowsCE;
-using Parameter;
-using Calleno.MMICommon.Panels;
-using Calleno.MMICommon.Database;
-using Calleno.MMICommon.Chart;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.BackupRestore;
 using System.Xml.XPath;
-using Calleno.OpenCNC.GCode;
 
 namespace Calleno.MMICommon.Tools
 {

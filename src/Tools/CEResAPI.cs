@@ -1,4 +1,3 @@
-using Calleno.MMICommon.Controls.MMIControls;
 
 namespace Calleno.MMICommon.Tools
 {

@@ -15,7 +15,7 @@ using MI.OpenInstaller;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
 using Calleno.MMICommon.Tools;           //for system disk
-using Calleno.MMICommon.Tools.DiskEnum;
+using static Calleno.MMICommon.Tools.DiskEnum;
 
 namespace Calleno.MMICommon.Tools
 {

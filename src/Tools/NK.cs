@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Calleno.MMICommon.Database;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.OpenCNC;
 using System.IO;

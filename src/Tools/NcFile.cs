@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using Calleno.MMICommon.Disk;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.WinApiStruct;
@@ -160,7 +159,7 @@ namespace Calleno.MMICommon.Tools
             string szNcDstDir = Disk.File.Path(szDst);
             // The destination folder is created before Export so the merged file has somewhere to
             // go.
-            Dir.CheckAndCreate(szNcDstDir);
+            Disk.Dir.CheckAndCreate(szNcDstDir);
             HugeFile.ProgressFn fn = null;
             if (null != callback)
             {

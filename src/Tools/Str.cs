@@ -1,16 +1,8 @@
 using System;
-using OpenNETCF.ComponentModel2;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using System.Net.NetworkInformation;
-using Calleno.OpenCNC.Cnc;
-using Calleno.MMICommon.Toolkit;
-using System.Windows.Threading;
-using Calleno.MMICommon.Database;
-using OpenNETCF.Windows.Forms;
-using Calleno.MMICommon.Function_Group;
-using Calleno.MMICommon.UI;
-using Calleno.MMICommon.Panels;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.BackupRestore;
 
 namespace Calleno.MMICommon.Tools

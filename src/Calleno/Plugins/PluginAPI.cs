@@ -1,7 +1,7 @@
 using System.Windows;
 using Calleno.MMICommon;
 using Calleno.MMICommon.ActionSpace;
-using Calleno.MMICommon.ScreenBase;
+using static Calleno.MMICommon.ScreenBase;
 
 namespace Calleno.Plugins
 {

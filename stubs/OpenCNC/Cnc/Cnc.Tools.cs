@@ -1,0 +1,173 @@
+// Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): tool tables, work coordinates, precision records,
+// DNC, drive stations and general parameters, kept in memory. Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>,
+// <WorkPieces Count=".."/>, <Precision Records=".."/>; drive stations from <Station ID=".." Type=".." Version=".."/>.
+using System;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Calleno.OpenCNC
+{
+    public static partial class Cnc
+    {
+        const int AxisCount = 18;
+
+        /// <summary>Which value of a tool changed (the low nibble of the operator-log record).</summary>
+        public enum ToolCompenstation
+        {
+            LengthGeometry = 0, WR_LENGTH_GEO = LengthGeometry, TOOL_GEOMETRY_LENGTH = LengthGeometry,
+            LengthWear = 1, WR_LENGTH_WEAR = LengthWear, TOOL_WEAR_LENGTH = LengthWear,
+            RadiusGeometry = 2, WR_RADIUS_GEO = RadiusGeometry, TOOL_GEOMETRY_RADIUS = RadiusGeometry,
+            RadiusWear = 3, WR_RADIUS_WEAR = RadiusWear, TOOL_WEAR_RADIUS = RadiusWear,
+            ToolNose = 4, WR_TOOL_NOSE = ToolNose, X_1 = 5, Z_1 = 6
+        }
+
+        public class TMillTool
+        {
+            public double LengthGeometry, LengthWear, RadiusGeometry, RadiusWear;
+            internal TMillTool Copy() { return (TMillTool)MemberwiseClone(); }
+        }
+        /// <summary>Lengths per axis (0-based).</summary>
+        public class TLatheTool
+        {
+            public double[] LengthGeometry = new double[AxisCount], LengthWear = new double[AxisCount];
+            public double RadiusGeometry, RadiusWear;
+            public short ToolNose;
+            internal TLatheTool Copy()
+            {
+                TLatheTool t = (TLatheTool)MemberwiseClone();
+                t.LengthGeometry = (double[])LengthGeometry.Clone(); t.LengthWear = (double[])LengthWear.Clone();
+                return t;
+            }
+        }
+        public class TMillMultiTool : TLatheTool
+        {
+            internal new TMillMultiTool Copy() { return (TMillMultiTool)base.Copy(); }
+        }
+
+        /// <summary>Stores a tool and logs the change (eTOP_LOG_TOOL_COMP_ON_CHANGE: tool number in the high byte, group and value in the low).</summary>
+        static void LogToolChange(int nToolNo, int nGroup, ToolCompenstation what)
+        {
+            OPLogPost((ushort)EOPLog.eTOP_LOG_TOOL_COMP_ON_CHANGE, (ushort)(((nToolNo & 0xFF) << 8) | ((nGroup & 0xF) << 4) | ((int)what & 0xF)));
+        }
+
+        /// <summary>Tools are numbered 1..Length.</summary>
+        public class CncMillTable : CncTable<TMillTool>
+        {
+            internal CncMillTable(int n) : base(n, () => new TMillTool(), t => t?.Copy(), true) { }
+            public void PutMillTool(TMillTool tool, int nToolNo, ToolCompenstation what) { this[nToolNo] = tool; LogToolChange(nToolNo, 0, what); }
+        }
+        public class CncLatheTable : CncTable<TLatheTool>
+        {
+            internal CncLatheTable(int n) : base(n, () => new TLatheTool(), t => t?.Copy(), true) { }
+            public void PutLatheTool(TLatheTool tool, int nToolNo, int nAxisID, ToolCompenstation what) { this[nToolNo] = tool; LogToolChange(nToolNo, nAxisID, what); }
+        }
+        public class CncMultiMillTable : CncTable<TMillMultiTool>
+        {
+            internal CncMultiMillTable(int n) : base(n, () => new TMillMultiTool(), t => t?.Copy(), true) { }
+            public void PutMillMultiTool(TMillMultiTool tool, int nToolNo, int nAxisID, ToolCompenstation what) { this[nToolNo] = tool; LogToolChange(nToolNo, nAxisID, what); }
+        }
+
+        public static class ToolTable
+        {
+            public static readonly CncMillTable Mill = new CncMillTable(CncStore.Int("ToolTable", "Mill"));
+            public static readonly CncLatheTable Lathe = new CncLatheTable(CncStore.Int("ToolTable", "Lathe"));
+            public static readonly CncMultiMillTable MultiMill = new CncMultiMillTable(CncStore.Int("ToolTable", "MultiMill"));
+        }
+
+        public static readonly CncTable<TWorkpieceFrame> WorkpieceFrame = new CncTable<TWorkpieceFrame>(CncStore.Int("WorkPieces", "Count"),
+            () => new TWorkpieceFrame(), f => new TWorkpieceFrame { Origin = (double[])f.Origin.Clone() });
+
+        /// <summary>Record 0 is the working set (parameters 401, 402, 404, 406, 408, 3808); the others are stored records.</summary>
+        public class CncPrecision
+        {
+            internal static readonly int[] ParamNo = { 401, 402, 404, 406, 408, 3808 };
+            readonly CncTable<TPrecisionRecord> m_Records = new CncTable<TPrecisionRecord>(CncStore.Int("Precision", "Records"), () => new TPrecisionRecord(), r => r);
+            public TPrecisionRecord this[int nIndex]
+            {
+                get
+                {
+                    if (nIndex != 0) return m_Records[nIndex];
+                    int[] p = ParamNo.Select(n => Param[n]).ToArray();
+                    return new TPrecisionRecord { CuttingTA = p[0], BellShapeTA = p[1], PostTA = p[2], CornerFeedrate = p[3], ArcRefFeedrate = p[4], RadialCmpsEnable = p[5] };
+                }
+                set
+                {
+                    if (nIndex != 0) { m_Records[nIndex] = value; return; }
+                    int[] p = { value.CuttingTA, value.BellShapeTA, value.PostTA, value.CornerFeedrate, value.ArcRefFeedrate, value.RadialCmpsEnable };
+                    for (int i = 0; i < p.Length; i++) Param[ParamNo[i]] = p[i];
+                }
+            }
+        }
+        public static readonly CncPrecision PrecisionRecord = new CncPrecision();
+
+        /// <summary>Sets the working precision parameters back to their values in the settings file.</summary>
+        public static void RestorePrecisionParamDefault()
+        {
+            CncIntBank defaults = new CncIntBank("Param", 0);
+            foreach (int n in CncPrecision.ParamNo) Param[n] = defaults[n];
+        }
+
+        /// <summary>DNC feed: with no interpreter here the controller takes blocks at once, so its buffer stays empty.</summary>
+        public static class DNC
+        {
+            public static void Reset() { }
+            public static int GetBufferSize() { return 0; }
+            public static void PutBlocks(string szBlocks) { ExecuteBlocks(szBlocks); }
+        }
+
+        /// <summary>Drive stations of the settings file; no firmware can be written to them here.</summary>
+        public static class DriverDevice
+        {
+            static XElement[] Stations { get { return CncStore.Items("Station").ToArray(); } }
+            static XElement Station(int nID) { return Stations.FirstOrDefault(e => CncStore.Int(e, "ID") == nID); }
+            public static int SynDevNum { get { return Stations.Length; } }
+            public static bool isReady { get { return CncStore.Int("Stations", "Ready") != 0; } }
+            public static int GetID(int nIndex) { return nIndex >= 0 && nIndex < Stations.Length ? CncStore.Int(Stations[nIndex], "ID") : -1; }
+            public static int GetType(int nStationID) { XElement e = Station(nStationID); return e == null ? 0 : CncStore.Int(e, "Type"); }
+            public static TDevInfo GetInfo(int nStationID)
+            {
+                XElement e = Station(nStationID);
+                return e == null ? new TDevInfo() : new TDevInfo { nVersion = CncStore.Int(e, "Version"), nModNum = CncStore.Int(e, "Modules") };
+            }
+            public static TDevModule GetModuleInfo(int nStationID, int nModuleNo) { return new TDevModule { szSN = "" }; }
+            public static TModuleUnit GetUnitInfo(int nStationID, int nModuleNo, int nUnitNo) { return new TModuleUnit { lpszKey = "" }; }
+            public static bool ModuleBurnin(int nStationID, System.Collections.Generic.List<TUnitBurnin> units) { return false; }
+            public static bool OpenBootMode(int nStationID, ref bool bFailed) { bFailed = true; return true; }
+            public static bool CloseBootMode(int nStationID, ref bool bFailed) { bFailed = true; return true; }
+            public static int GetBurninProgress(int nStationID, ref bool bFailed, ref bool bDone) { bFailed = true; bDone = true; return 0; }
+        }
+
+        /// <summary>General parameter groups: sizes from &lt;GeneralParam Type=".." Params=".." Ctrl=".." Descrip=".."/&gt;, values kept per (group, axis, number).</summary>
+        public static class GeneralParam
+        {
+            static readonly System.Collections.Generic.Dictionary<Tuple<int, int, int>, BridgeAPIStruct.TOcVariant> m_Values = new System.Collections.Generic.Dictionary<Tuple<int, int, int>, BridgeAPIStruct.TOcVariant>();
+            static XElement Group(int nType) { return CncStore.Items("GeneralParam").FirstOrDefault(e => CncStore.Int(e, "Type") == nType); }
+            public static TGeneralParamCapacity GetCapacity(int nType)
+            {
+                XElement e = Group(nType);
+                return e == null ? new TGeneralParamCapacity() : new TGeneralParamCapacity
+                { nNumOfParam = CncStore.Int(e, "Params"), nParamCtrlDimension = CncStore.Int(e, "Ctrl"), nParamDescripDimension = CncStore.Int(e, "Descrip") };
+            }
+            static TocKey[] Keys(int nType, string szPrefix, int nCount) { return Enumerable.Range(0, nCount).Select(i => new TocKey { szKey = szPrefix + nType + "::" + i }).ToArray(); }
+            public static void GetDescriptionTitles(int nType, ref TocKey[] keys) { keys = Keys(nType, "GeneralParam::Descrip::", keys.Length); }
+            public static void GetCtrlTitles(int nType, ref TocKey[] keys) { keys = Keys(nType, "GeneralParam::Ctrl::", keys.Length); }
+            public static bool GetParamInfos(int nType, int nStart, int nCount, int nKeys, ref TParamInfo[] infos)
+            {
+                for (int i = 0; i < nCount && i < infos.Length; i++)
+                    infos[i] = new TParamInfo { pParamNameKeys = Keys(nType, "GeneralParam::Name::" + (nStart + i) + "::", Math.Max(nKeys, 1)) };
+                return Group(nType) != null;
+            }
+            /// <summary>The resource text of the key, else szDefault.</summary>
+            public static string GetStringByKey(TocKey key, string szDefault)
+            {
+                string s = key.szKey == null ? null : ResMap.Lookup(key.szKey);
+                return string.IsNullOrEmpty(s) || s == key.szKey ? szDefault : s;
+            }
+            public static BridgeAPIStruct.TOcVariant GetValue(int nGroup, int nAxisID, int nNo)
+            {
+                lock (m_Values) { BridgeAPIStruct.TOcVariant v; m_Values.TryGetValue(Tuple.Create(nGroup, nAxisID, nNo), out v); return v; }
+            }
+            public static void PutValue(int nGroup, int nAxisID, int nNo, BridgeAPIStruct.TOcVariant value) { lock (m_Values) m_Values[Tuple.Create(nGroup, nAxisID, nNo)] = value; }
+        }
+    }
+}

@@ -1,0 +1,144 @@
+// Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): parameters, states, registry values, macro and
+// system variables, axis variables. State numbers: 5 CNC mode (ECncMode), 6 CNC status (ECncStatus), 13 metric (0)
+// or inch, 16 current tool; per axis (0-based) 101.. absolute, 141.. relative, 181.. machine, 221.. remaining, 261.. decimal
+// places of the positions (NCStructure). Writes to 5, 6 and the absolute block raise their events.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Calleno.OpenCNC
+{
+    public static partial class Cnc
+    {
+        /// <summary>Own numbering; MDI = 3 matches State[KState.EOperating_Mode] == 3 in the program.</summary>
+        public enum ECncMode { MODE_EDIT = 0, EDIT_AUTO = 1, AUTO = 2, Auto = AUTO, MDI = 3, MODE_MDI = MDI, EDIT_MANUAL = 4, EXE_MANUAL = 5, EXE_TEACH = 6, Dnc = 7, AUTO_MACRO = 8 }
+        /// <summary>Ordered as the program expects: above READY is busy; up to Break moves the editors back to row 1.</summary>
+        public enum ECncStatus { NOT_READY = 0, READY = 1, EStatus_Transferable = READY, B_STOP = 2, Break = B_STOP, CYCLE_START = 3, Busy = CYCLE_START, FEED_HOLD = 4 }
+
+        public static readonly CncParam Param = new CncParam();
+        public static readonly CncState State = new CncState();
+        public static readonly CncRegistry RegistryVar = new CncRegistry();
+        public static readonly CncIntBank DebugVar = new CncIntBank("DebugVar", 0);
+        /// <summary>Macro variables (group 0); an unset one reads as Vacant.</summary>
+        public static readonly CncVars GlobalVar = new CncVars("Global", true);
+        /// <summary>System variables by axis group.</summary>
+        public static readonly CncVars SystemVar = new CncVars("SystemVar", false);
+        public static readonly CncVars CoordStateVar = new CncVars("CoordStateVar", false);
+        public static readonly CncAxisVar AxisVar = new CncAxisVar();
+
+        public class CncParam : CncIntBank
+        {
+            internal CncParam() : base("Param", 0) { Changed += n => Raise(OnParamChanged); }
+
+            /// <summary>The parameters of the settings file that give bounds or a title, by number.</summary>
+            public TParamSpec[] GetSchema()
+            {
+                return CncStore.Items("Param").Where(e => e.Attribute("Min") != null || e.Attribute("Title") != null)
+                    .Select(e => new TParamSpec { No = CncStore.Int(e, "No"), LBound = CncStore.Int(e, "Min"), UBound = CncStore.Int(e, "Max"), Title = (string)e.Attribute("Title") ?? "" })
+                    .OrderBy(s => s.No).ToArray();
+            }
+
+            public bool isCoordExist(int nGroupID) { return nGroupID >= 1 && nGroupID <= OptionProtect.getModeGroupCoordNumber(); }
+        }
+
+        public class CncState : CncIntBank
+        {
+            internal const int StatusNo = 6;
+            internal CncState() : base("State", 0)
+            {
+                Changed += n =>
+                {
+                    if (n == KState.EOperating_Mode) Raise(OnCncModeChanged);
+                    else if (n == StatusNo) Raise(OnCncStatusChanged);
+                    else if (n >= (int)NCStructure.eAbsolute && n < (int)NCStructure.eFeedbackREL) Raise(OnAbsCoordChanged);
+                };
+                RelativePosition = new CncView(this, (int)NCStructure.eFeedbackREL);
+            }
+            public ECncMode CncMode { get { return (ECncMode)this[KState.EOperating_Mode]; } }
+            public ECncStatus CncStatus { get { return (ECncStatus)this[StatusNo]; } }
+            /// <summary>Relative position by axis (0-based).</summary>
+            public readonly CncView RelativePosition;
+
+            public string MainProgram(int nGroup) { return Program(nGroup).szName; }
+            public string SysMainProgram(int nGroup) { return Program(nGroup).szSysName; }
+            /// <summary>Nothing executes here, so the executing program is the main program.</summary>
+            public string CurrentExeProgram(int nGroup) { return Program(nGroup).szName; }
+            public int CurrentExecuteBlockLineno(int nGroup) { return Program(nGroup).nLine; }
+        }
+
+        /// <summary>A run of numbered values seen from a base number.</summary>
+        public class CncView
+        {
+            readonly CncIntBank m_Bank;
+            readonly int m_nBase;
+            internal CncView(CncIntBank bank, int nBase) { m_Bank = bank; m_nBase = nBase; }
+            public int this[int nIndex] { get { return m_Bank[m_nBase + nIndex]; } set { m_Bank[m_nBase + nIndex] = value; } }
+        }
+
+        public class CncRegistry : CncIntBank
+        {
+            internal CncRegistry() : base("Registry", 0) { }
+            public int RegistryVersion { get { return CncStore.Int("Registry", "Version"); } }
+            public string PollingString(int nNo) { return GetString(nNo); }
+        }
+
+        /// <summary>Variables by (group, number): numbers are kept as double, text as string; unset ones read Vacant or 0.0.</summary>
+        public class CncVars
+        {
+            readonly Dictionary<long, object> m_Values = new Dictionary<long, object>();
+            readonly bool m_bVacant;
+            internal CncVars(string szSetting, bool bVacant)
+            {
+                m_bVacant = bVacant;
+                foreach (XElement e in CncStore.Items(szSetting))
+                {
+                    string s = (string)e.Attribute("Value") ?? "";
+                    double d;
+                    this[CncStore.Int(e, "Group"), CncStore.Int(e, "No")] = double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? (object)d : s;
+                }
+            }
+            static long Key(int nGroup, int nNo) { return ((long)nGroup << 32) | (uint)nNo; }
+
+            public object this[int nGroup, int nNo]
+            {
+                get { lock (m_Values) { object o; return m_Values.TryGetValue(Key(nGroup, nNo), out o) ? o : m_bVacant ? new Vacant() : (object)0.0; } }
+                set
+                {
+                    lock (m_Values)
+                        if (value == null || value is Vacant) m_Values.Remove(Key(nGroup, nNo));
+                        else m_Values[Key(nGroup, nNo)] = value is string ? value : Convert.ToDouble(value);
+                }
+            }
+            public object this[int nNo] { get { return this[0, nNo]; } set { this[0, nNo] = value; } }
+            public object Polling(int nGroup, int nNo) { return this[nGroup, nNo]; }
+            public object Polling(int nNo) { return this[0, nNo]; }
+            public object[] Dump(int nGroup, int nStart, int nCount)
+            {
+                object[] a = new object[nCount];
+                for (int i = 0; i < nCount; i++) a[i] = this[nGroup, nStart + i];
+                return a;
+            }
+            public string GetString(int nNo) { object o = this[0, nNo]; return o is Vacant ? "" : Convert.ToString(o, System.Globalization.CultureInfo.InvariantCulture); }
+            public void PutString(int nNo, string szValue) { this[0, nNo] = szValue ?? ""; }
+        }
+
+        /// <summary>
+        /// Axis variables from &lt;Axis Types=".." ID=".." NameKey=".." Hidden="0|1" Home=".." PitchSpace=".." PitchHome=".." V{n}=".."/&gt;:
+        /// item 0 is the name key (resource AxisName::ID=..), item n reads attribute V{n}.
+        /// </summary>
+        public class CncAxisVar
+        {
+            static XElement Axis(SerialServoEnum.AxisType type, int nID) { return Axes(type).FirstOrDefault(e => CncStore.Int(e, "ID") == nID); }
+            static int Attr(SerialServoEnum.AxisType type, int nID, string szName) { XElement e = Axis(type, nID); return e == null ? 0 : CncStore.Int(e, szName); }
+
+            public double this[SerialServoEnum.AxisType type, int nID, int nItem] { get { return Attr(type, nID, nItem == 0 ? "NameKey" : "V" + nItem); } }
+            public double this[SerialServoEnum.AxisType type, int nID, EAxisVarNo item] { get { return this[type, nID, (int)item]; } }
+            public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "Hidden") != 0; }
+            public int AxisNameKey(SerialServoEnum.AxisType type, int nID) { return Attr(type, nID, "NameKey"); }
+            public int SearchOriginStatus(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "Home"); }
+            public int PitchCompSpace(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "PitchSpace"); }
+            public int PitchCompHomeIndex(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "PitchHome"); }
+        }
+    }
+}

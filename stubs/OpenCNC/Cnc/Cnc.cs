@@ -1,0 +1,248 @@
+// Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): directories, events, programs, part counts,
+// NC folder listings and the other controller calls. There is no interpreter or motion here: programs are
+// assigned and blocks accepted, but nothing moves; every value read is the one last written or set in
+// CncSettings.xml (&lt;Value Name=".." Value=".."/&gt; holds the named values such as overrides and part counts).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Calleno.OpenCNC
+{
+    public static partial class Cnc
+    {
+        #region Directories
+        /// <summary>&lt;MMIDir Key=".." Folder=".."/&gt; answers that folder below the output folder; Value=".." answers the text.</summary>
+        public static string LookupMMIDirs(string szKey)
+        {
+            XElement e = CncStore.Items("MMIDir").FirstOrDefault(x => (string)x.Attribute("Key") == szKey);
+            if (e == null) return null;
+            string szFolder = (string)e.Attribute("Folder");
+            return szFolder != null ? Path.GetFullPath(Path.Combine(CncStore.OutDir, CncStore.OsPath(szFolder))) : (string)e.Attribute("Value");
+        }
+
+        /// <summary>A folder of the controller's work tree (&lt;Dirs Work=".."/&gt; below the output folder), created when first asked.</summary>
+        public static string LookupDirs(string szKey)
+        {
+            string szSub = CncStore.Str("Dirs", szKey, szKey);
+            string szDir = Path.GetFullPath(Path.Combine(CncStore.OutDir, CncStore.OsPath(CncStore.Str("Dirs", "Work", "work")), CncStore.OsPath(szSub)));
+            Directory.CreateDirectory(szDir);
+            return szDir;
+        }
+        public static string LookupCncDirs(string szKey) { return LookupDirs(szKey); }
+
+        /// <summary>The entries of a controller folder: folders first, then files; null if the folder does not exist.</summary>
+        public static TMyFileInfo[] GetCncDirFilesInfo(string szPath)
+        {
+            DirectoryInfo di = new DirectoryInfo(CncStore.OsPath(szPath));
+            if (!di.Exists) return null;
+            return di.GetDirectories().Cast<FileSystemInfo>().Concat(di.GetFiles()).Select(fi =>
+            {
+                long t = fi.LastWriteTimeUtc.ToFileTimeUtc();
+                long n = fi is FileInfo ? ((FileInfo)fi).Length : 0;
+                return new TMyFileInfo
+                {
+                    dwFileAttributes = (uint)fi.Attributes & 0xFFFF,
+                    ftLastWriteTime = new FILETIME { dwLowDateTime = (uint)t, dwHighDateTime = (uint)(t >> 32) },
+                    nFileSizeHigh = (uint)(n >> 32), nFileSizeLow = (uint)n,
+                    cFileName = fi.Name,
+                    FileDescription = fi is FileInfo ? Description(fi.FullName) : ""
+                };
+            }).ToArray();
+        }
+        static string Description(string szFile)
+        {
+            try { return System.Diagnostics.FileVersionInfo.GetVersionInfo(szFile).FileDescription ?? ""; }
+            catch (Exception) { return ""; }
+        }
+        #endregion
+
+        #region Events
+        public static event EventHandler OnAlarmChanged, OnParamChanged, OnCncShutdown, OnResetHappen, OnCncModeChanged,
+            OnCncStatusChanged, OnAbsCoordChanged, SvoPowerOff, OnReloadPLC;
+        public static event CheckedRegisterEventHandler OnCheckedRegisterValueChanged;
+        public static event SriEventHandler OnSriEventHappen;
+        static void Raise(EventHandler h) { h?.Invoke(null, EventArgs.Empty); }
+        #endregion
+
+        #region Named values
+        static readonly Dictionary<string, int> m_Values = CncStore.Items("Value").ToDictionary(e => (string)e.Attribute("Name"), e => CncStore.Int(e, "Value"));
+        static int Value(string szName) { lock (m_Values) { int n; return m_Values.TryGetValue(szName, out n) ? n : 0; } }
+        static void SetValue(string szName, int n) { lock (m_Values) m_Values[szName] = n; }
+
+        public static int GetPartCountNumber() { return Value("PartCount"); }
+        public static void PutPartCountNumber(int n) { SetValue("PartCount", n); }
+        public static int GetTotalPartCountNumber() { return Value("TotalPartCount"); }
+        public static void PutTotalPartCountNumber(int n) { SetValue("TotalPartCount", n); }
+        public static int GetRequiredPartCountNumber() { return Value("RequiredPartCount"); }
+        public static void PutRequiredPartCountNumber(int n) { SetValue("RequiredPartCount", n); }
+        public static int GetRapidTravelOverride() { return Value("RapidTravelOverride"); }
+        public static long GetSpindleOverride(int nSpindleID) { return Value("SpindleOverride" + nSpindleID); }
+        public static int GetAxisLoad(int nAxisID) { return Value("AxisLoad" + nAxisID); }
+        public static int GetLoaderAxesNumber() { return Value("LoaderAxes"); }
+        public static bool IsRecordModeEnabled() { return Value("RecordMode") != 0; }
+        public static void RecordModeStart() { SetValue("RecordModeStarted", 1); }
+        public static void ClearAccCycleTime() { SetValue("AccCycleTime", 0); }
+        public static void ClearHint() { SetValue("Hint", 0); }
+
+        public static int GetSpdPosingHomeOffset(int nSpindleID) { return Value("SpdHomeOffset" + nSpindleID); }
+        public static void SetSpdPosingHomeOffset(int nSpindleID, int nOffset) { SetValue("SpdHomeOffset" + nSpindleID, nOffset); }
+        /// <summary>Keeps the offset as the spindle's saved one.</summary>
+        public static bool SaveSpdPosingHomeOffset(int nSpindleID) { SetValue("SpdHomeOffsetSaved" + nSpindleID, GetSpdPosingHomeOffset(nSpindleID)); return true; }
+        public static int GetSpdEncFeedbackPos(int nSpindleID) { return Value("SpdEncFeedbackPos" + nSpindleID); }
+
+        /// <summary>Takes the group's current spindle angle difference (thousandths of a degree) as its delta angle.</summary>
+        public static void SetSyncSpdPosData(int nGroupID) { SetValue("SyncSpdDelta" + nGroupID, Value("SyncSpdDiff" + nGroupID)); }
+        public static bool GetSyncSpdPosData(int nGroupID, ref double dDeltaAngle, ref double dDiffAngle)
+        {
+            dDeltaAngle = Value("SyncSpdDelta" + nGroupID) / 1000.0;
+            dDiffAngle = Value("SyncSpdDiff" + nGroupID) / 1000.0;
+            return true;
+        }
+
+        static TMakerConfigInfo m_MakerConfig = new TMakerConfigInfo
+        {
+            Model = CncStore.Str("MakerConfig", "Model"), MachSN = CncStore.Str("MakerConfig", "MachSN"), Date = CncStore.Str("MakerConfig", "Date"),
+            DevSN = CncStore.Str("MakerConfig", "DevSN"), Phone = CncStore.Str("MakerConfig", "Phone")
+        };
+        public static bool GetMakerConfigInfo(ref TMakerConfigInfo info) { info = m_MakerConfig; return true; }
+        public static bool PutMakerConfigInfo(TMakerConfigInfo info) { m_MakerConfig = info; return true; }
+        #endregion
+
+        #region Programs
+        public static string EditProgramName = CncStore.Str("Program", "Edit");
+        public static string NcSubDirEditName = CncStore.Str("Program", "EditSubDir");
+        public static string NcSubDirProgName = CncStore.Str("Program", "MainSubDir");
+        public static bool bWorkRecordAccess;
+
+        class TProgram { public string szName = "", szSysName = ""; public int nLine; }
+        static readonly Dictionary<int, TProgram> m_Programs = new Dictionary<int, TProgram>();
+        static TProgram Program(int nGroup)
+        {
+            lock (m_Programs)
+            {
+                TProgram p;
+                if (!m_Programs.TryGetValue(nGroup, out p))
+                {
+                    string s = nGroup == 1 ? CncStore.Str("Program", "Main") : "";
+                    m_Programs[nGroup] = p = new TProgram { szName = s, szSysName = s };
+                }
+                return p;
+            }
+        }
+
+        /// <summary>Makes the file (or DNC name) the group's main program, starting at nStartLine.</summary>
+        public static void AssignMainProgram(int nGroup, string szPath, int nMode, int nStartLine)
+        {
+            TProgram p = Program(nGroup);
+            p.szName = p.szSysName = Path.GetFileName(CncStore.OsPath(szPath ?? ""));
+            p.nLine = nStartLine;
+        }
+
+        /// <summary>Sets the line a restart of the group begins at (nCode: the searched code, -1 for a line number).</summary>
+        public static void PutBreakLineNo(int nGroup, int nCode, int nLine) { Program(nGroup).nLine = nLine; }
+
+        static string m_szLastBlocks = "";
+        /// <summary>Accepts NC blocks for immediate execution; this stand-in has no interpreter, so they are only kept.</summary>
+        public static void ExecuteBlocks(string szBlocks) { m_szLastBlocks = szBlocks; }
+
+        public static class Robot
+        {
+            public static string MainProgramWithCYCExt
+            {
+                get { string s = Program(1).szName; return s.Length == 0 ? "" : Path.ChangeExtension(s, ".CYC"); }
+            }
+        }
+        #endregion
+
+        #region Control
+        /// <summary>Moves pending alarms to the history and leaves a not-ready controller ready.</summary>
+        public static void ResetCNC()
+        {
+            Alarm.Clear();
+            if (State.CncStatus == ECncStatus.NOT_READY) State[CncState.StatusNo] = (int)ECncStatus.READY;
+            Raise(OnResetHappen);
+        }
+
+        public static void NcStartControlSystem()
+        {
+            if (State.CncStatus == ECncStatus.NOT_READY) State[CncState.StatusNo] = (int)ECncStatus.READY;
+        }
+
+        /// <summary>Sets the machine position (in the axis' least input units) of axis nAxisID (0-based).</summary>
+        public static void NcSetMachinePosition(int nAxisID, int nValue) { State[(int)NCStructure.eFeedbackMACH + nAxisID] = nValue; }
+
+        /// <summary>A work coordinate can be written while the controller is not running a program.</summary>
+        public static bool IsCoordSysWritable(int nCoordSysType, int nIndex)
+        {
+            return nIndex >= 0 && nIndex < WorkpieceFrame.Length && State.CncStatus <= ECncStatus.READY;
+        }
+
+        static readonly Dictionary<IntPtr, List<CncDeviceObject>> m_DeviceBuffers = new Dictionary<IntPtr, List<CncDeviceObject>>();
+        /// <summary>Registers the values a window polls.</summary>
+        public static void RegisterDeviceBuffer(IntPtr hWnd, IEnumerable<CncDeviceObject> devices) { lock (m_DeviceBuffers) m_DeviceBuffers[hWnd] = devices.ToList(); }
+        public static void UnRegisterDeviceBuffer(IntPtr hWnd) { lock (m_DeviceBuffers) m_DeviceBuffers.Remove(hWnd); }
+
+        /// <summary>A device's value as text, e.g. "R100", "@1000", "L4004" (strings) or "P17", "#1822".</summary>
+        public static string GetDeviceValueString(string szDevice, string szType)
+        {
+            szDevice = (szDevice ?? "").Trim();
+            if (szDevice.Length < 2) return "";
+            int n = CncStore.ParseInt(szDevice.Substring(1));
+            bool bString = szType == "String";
+            switch (char.ToUpperInvariant(szDevice[0]))
+            {
+                case 'R': return bString ? PLC.RRegister.GetString(n) : PLC.RRegister[n].ToString();
+                case 'L': return bString ? RegistryVar.GetString(n) : RegistryVar[n].ToString();
+                case '@': return GlobalVar.GetString(n);
+                case '#': return Convert.ToString(SystemVar[1, n]);
+                case 'P': return Param[n].ToString();
+            }
+            return "";
+        }
+        #endregion
+
+        #region Servo devices
+        /// <summary>The configured axes (&lt;Axis Types=".." ID=".."/&gt;) of a type; AType_All and AXIS_NULL mean every axis.</summary>
+        static IEnumerable<XElement> Axes(SerialServoEnum.AxisType type)
+        {
+            string t = type.ToString();
+            return CncStore.Items("Axis").Where(e => type == SerialServoEnum.AxisType.AType_All || type == SerialServoEnum.AxisType.AXIS_NULL
+                || ((string)e.Attribute("Types") ?? "").Split(' ').Contains(t));
+        }
+        public static int GetSvoDevNum(SerialServoEnum.AxisType type) { return Axes(type).Count(); }
+        public static int[] GetSvoDevIDArray(SerialServoEnum.AxisType type, int nCount) { return Axes(type).Take(nCount).Select(e => CncStore.Int(e, "ID")).ToArray(); }
+        #endregion
+
+        #region I/O mapping
+        /// <summary>No I/O mapping table is set up here: lengths are 0; a stored table is what SaveTable last wrote.</summary>
+        static readonly Dictionary<int, TMapTable[][]> m_IOMaps = new Dictionary<int, TMapTable[][]>();
+        public static bool IOMap_isSRIEnabled { get { return CncStore.Int("IOMap", "SRI") != 0; } }
+        public static bool IOMap_isRestorable { get { return false; } }
+        public static int IOMap_Hint { get { return CncStore.Int("IOMap", "Hint"); } }
+        public static bool IOMap_GetTableLength(int nType, ref int nLengthI, ref int nLengthO, ref bool bFileGood)
+        {
+            TMapTable[][] t = IOMap(nType);
+            nLengthI = t[0].Length; nLengthO = t[1].Length; bFileGood = true;
+            return true;
+        }
+        public static bool IOMap_LoadTable(int nType, int nLengthI, int nLengthO, ref TMapTable[] tableI, ref TMapTable[] tableO)
+        {
+            TMapTable[][] t = IOMap(nType);
+            tableI = t[0].Take(nLengthI).ToArray(); tableO = t[1].Take(nLengthO).ToArray();
+            return true;
+        }
+        public static void IOMap_SaveTable(int nType, int nLengthI, int nLengthO, TMapTable[] tableI, TMapTable[] tableO, ref bool bSave, ref int nMsgID, ref string szErrIO)
+        {
+            lock (m_IOMaps) m_IOMaps[nType] = new[] { tableI.Take(nLengthI).ToArray(), tableO.Take(nLengthO).ToArray() };
+            bSave = true; nMsgID = 0; szErrIO = "";
+        }
+        public static bool IOMap_RestoreDefaultTable(int nType, ref int nMsgID) { nMsgID = 0; return false; }
+        static TMapTable[][] IOMap(int nType)
+        {
+            lock (m_IOMaps) { TMapTable[][] t; return m_IOMaps.TryGetValue(nType, out t) ? t : new[] { new TMapTable[0], new TMapTable[0] }; }
+        }
+        #endregion
+    }
+}

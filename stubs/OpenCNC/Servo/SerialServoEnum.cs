@@ -1,0 +1,78 @@
+// Stand-in for the maker's Calleno.OpenCNC.SerialServoEnum: the enums of the serial servo-drive API.
+// Values are this stand-in's own; names the callers use as synonyms share one value.
+namespace Calleno.OpenCNC
+{
+    public static class SerialServoEnum
+    {
+        public enum AxisType
+        {
+            AType_All, AType_Normal, AType_ROT, AType_SPLC, AXIS, AXIS_NORMAL, AXIS_NULL, AXIS_SPINDLE, AXIS_TYPE_MOTION,
+            AXIS_TYPE_ROT, AXIS_TYPE_SERIAL, AXIS_TYPE_SPLC, Axis, CNC, Calleno, EAT_Axis, EAT_Axis_1, EAT_Rot, EAT_Spindle,
+            EAT_Virtual_SV, Ecat_NAx, Feed, Linear, MainSpd, NORMAL_AXIS, NorAxis, NormalAxis, PLC, ROT, ROT_Axis, ROT_TURRET,
+            RUNNING_AXIS, Reset, RotTurrent, RotaryTable, SPD, SPINDLE, SPLA, SPLCA, SPLCA_Axis, SPLC_AXIS, SPindle, ST_SPINDLE,
+            SVO, SerialPLC, Spindle, Tool, XYZ_AXIS, X_Axis, axis
+        }
+        public enum EAxisVar { MachCoord = 2, UnitIndex = 10 }
+        public enum EClearMultiTurnAbsEncResult { Success, Fail, NotSvOff, Unsupport }
+        public enum EDisplayFormat { INT = 0, EDF_INT = INT, Hex = 1 }
+        public enum EFunctionType { CNC, SPindle, RotaryTable }
+        public enum ELimitCheck { Normal, MIN_LIMIT, MAX_LIMIT }
+        public enum EMotorStatus { Off }
+        public enum EParamDef { NORMAL_PARAM = 0, COMM_PARAM = 1 }
+        public enum EParamListUMIII { ABSAxes, NotchFilter0, NotchFilter1, VelInterpolatorSwitch }
+        public enum EParamResetStatus { EPrm_DONE, EPrm_GOING, EPrm_ERROR }
+        public enum EParamSaveResult
+        {
+            Success = 0, Successful = Success, Sucess = Success, Fail = 1, FAIL = Fail, Failed = Fail, Failure = Fail, fail = Fail,
+            CNC_Fail = Fail, NotSupport = 2, Not_Support = NotSupport, IF_Discuss = NotSupport
+        }
+        public enum EParamSaveStatus
+        {
+            Done = 0, IN_PROGRESS = 1, PARAMMEMORYSAVE_INIT = IN_PROGRESS, IAP_DISCUSS = IN_PROGRESS, Querying = IN_PROGRESS,
+            FAIL = 2, PARAMMEMORYSAVE_FAIL = FAIL, IAP_ERROR = FAIL, Error = FAIL, Unsaved = 3
+        }
+        public enum EParamStatus { Success = 0, GET_SUCCESS = Success, PARAMSTATUS_READY = Success, Ready = Success, Fail = 1 }
+        public enum EProtocol { Undefined, Mechatrolink, Mechatrolink3, EtherCat, E_SYN_MIIPLUS, E_SYN_MIII, ECAT_SYN_MIIPLUS, ECAT_SYN_MIII, ModbusRtuSlave }
+        public enum ETuningResult
+        {
+            ETUNINGRESULT_NORESULT = 0, None = ETUNINGRESULT_NORESULT, ETUNING_RESULT_NONE = ETUNINGRESULT_NORESULT,
+            BeforeAutoTuning = ETUNINGRESULT_NORESULT, Success = 1, nResultSucceed = Success, BreakByUser, ETUNINGRESULT_ALM_OCCUR,
+            ETUNINGRESULT_INERTIA_ESTIMATE_ERR, ETUNINGRESULT_INTERUP_BYABNORMAL, ETUNINGRESULT_OPERATION_ERR,
+            ETUNINGRESULT_STOP_BY_PLC, ETUNINGRESULT_STOP_BY_POWEROFF, ETUNINGRESULT_TUNING_FAIL, ETUNING_RESULT_BREAK,
+            ETUNING_RESULT_STOP, Error, nAbnormalFactor, nInertiaEstimateError, nServoError, nStopByUserCancel, nTunningFail,
+            nWrongOperation
+        }
+        public enum ETuningSelect { ETUNINGSELECT_MACHINETYPE, ETUNINGSELECT_TUNINGMODE, MODE, Machine, Position, Spindle, TYPE, Velocity }
+        public enum ETuningStatus
+        {
+            Idle = 0, ETUNINGSTATUS_NORMAL = 1, ETUNING_STATUS_BUSY = ETUNINGSTATUS_NORMAL, Working = ETUNINGSTATUS_NORMAL,
+            nTuningProcessing = ETUNINGSTATUS_NORMAL, onTuning = ETUNINGSTATUS_NORMAL
+        }
+        public enum EVendorID
+        {
+            Unknown, CALLENO, CALLENO_Extend, CALLENO_V2, CALLENO_Virtual, Calleno, Calleno3rdParty, CallenoSPEJH, CallenoSPJH,
+            Calleno_FAGOR_5oV, Calleno_Fagor, Calleno_M2, Calleno_M3, Calleno_M3_EtherCAT, Calleno_YaskawaSigmaII,
+            Calleno_YaskawaSigmaII_PA, DeltaA2E, EVednor_PANASONIC_A6B, EVednor_PANASONIC_A6N, EVenID_Driver22, EVenID_Driver28,
+            EVenID_Driver32, EVenID_Driver52, EVenID_Driver53, EVenID_Driver54, EVenID_Driver55, EVenID_Driver81, EVenID_DriverR22,
+            EVenID_DriverR28, EVendorID_YASKAWA_SIGMA_Generic, EVendor_3rd_PARTY, EVendor_3rd_PARTY_Extend, EVendor_DELTA_ECAT_A2E,
+            EVendor_Invalid, EVendor_PANASONIC_A5B, EcatCalleno, FUJI_SCSAP2, FUJI_SCSAP2_NEW_PROLOG, FUJI_SCSAP2_SV_NET,
+            FUJI_SCSAP2_SYN_STAR, FUJI_SCSAP2_XINJE, HIGHLIGHT_MECHATROLINKII_1, HIGHLIGHT_MECHATROLINKII_2, HT,
+            MITSUBISHI_ECAT_J3, MITSUBISHI_ECAT_J4, MITSUBISHI_JE_SERIES, MITSUBISHI_MR_E_SERIES, MITSUBISHI_MR_J2S_SERIES,
+            MITSUBISHI_MR_J4_SERIES, MechatrolinkVendor1, MechatrolinkVendor2, MechatrolinkVendor3, MechatrolinkVendor5,
+            MechatrolinkVendor7, MitsubishiJ4, PANASONIC_A_SERIES, PANASONIC_MINAS_A4, PANASONIC_MINAS_A5, PANASONIC_MINAS_A5B,
+            PANASONIC_MINAS_A5L, PANASONIC_MINAS_A5N_P1, PANASONIC_MINAS_A5N_P2, PANASONIC_MINAS_A5N_P3, PANASONIC_MINAS_A6B,
+            PHASE_AMP_TAMAGAWA2500LINE__10450, PanasonicA5B, PanasonicA6B, PanasonicA6N, RENISHAW_T_GRID, SANYO, SANYO_1, SANYO_2,
+            SPACE_VECTOR_TAMAGAWA17bitABS_10472, SPACE_VECTOR_TAMAGAWA17bitInc_10475, SYN1040, SYN2040, SYN9040,
+            TAMAGAWA13bitABS__10440, TAMAGAWA13bitINC__10441, TAMAGAWA13bit__10443, TAMAGAWA17_10471, TAMAGAWA17bitABS_10470,
+            TAMAGAWA1Mlinear_type1_10521, TAMAGAWA1Mlinear_type2_10523, TC, VID_ALLEN_BRADLEY, VID_ALLEN_BRADLEY_C2,
+            VID_ALLEN_BRADLEY_C3, VID_ALLEN_BRADLEY_C4, VID_ALLEN_BRADLEY_VND_DRIVE, VID_COPLEY, VID_COPLEY_PRT,
+            VID_COPLEY_WITH_CUSTOM_PL, YASKAWA_1, YASKAWA_2, YASKAWA_3, YASKAWA_MECHATROLINKIII_1, YASKAWA_MECHATROLINKII_1,
+            YASKAWA_MECHATROLINKII_2, YASKAWA_SERVOPACK, YASKAWA_SIGMA_2, YASKAWA_SIGMA_5, YASKAWA_SIGMA_5_Extend,
+            YASKAWA_SIGMA_7S, YASKAWA_SIGMA_7S_Extend, YASKAWA_SIGMA_M, YASKAWA_SIGMA_M_Extend, YASKAWA_Spindle,
+            YASKAWA_Spindle_2019, Yaskawa, Yaskawa2, YaskawaEtherCAT, YaskawaEtherCAT_Spindle, YaskawaExAdvanced, YaskawaExG4,
+            YaskawaMp2600ia, YaskawaMp3000ia, YaskawaMp3200asme2_CC_In, YaskawaSigma5, YaskawaSigma7S, YaskawaSigmaM,
+            Yaskawa_SERVO_AXIS, Yaskawa_SERVO_SPINDLE
+        }
+        public enum SI_UNIT { PLC }
+    }
+}

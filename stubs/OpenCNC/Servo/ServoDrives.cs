@@ -1,0 +1,267 @@
+// Stand-in for the controller's servo-drive side: the drives named under <Servo> in CncSettings.xml, kept in memory.
+// The drive list, names and vendors are the controller's <Axis Types=".." ID=".."/> entries (Cnc.GetSvoDevIDArray, Cnc.AxisVar); <Servo> holds what
+// the drives themselves keep, by axis type and ID: <Servo ready="1"> <Drive type="ST_SPINDLE" id="1" abs="1" tuning="1" limit="1" reset="1" save="1" notch="Axis" hex="0">
+//   <P no="1" size="2" count="1" common="0" hex="0" signed="0" write="1" min="0" max="100" def="0" bits="0-3,4-7"/> (drive parameters)
+//   <S no="16" common="1" signed="0" value="0"/> (state variables)  <Monitor bReady="1" CurPos="0"/> (ROT/SPLCA monitor record)
+// </Drive> <SPLCAParam no="1" min="0" max="10" def="0"/> <RotParam .../> <RotPosParam .../> <Convert from="1" to="2" old="10" new="12"/> </Servo>
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AxisType = Calleno.OpenCNC.SerialServoEnum.AxisType;
+using EParamStatus = Calleno.OpenCNC.SerialServoEnum.EParamStatus;
+
+namespace Calleno.OpenCNC
+{
+    internal static class ServoSettings
+    {
+        /// <summary>The named child of the settings file's root, or an empty element.</summary>
+        internal static XElement Load(string szName)
+        {
+            foreach (string dir in new[] { Path.GetDirectoryName(typeof(ServoSettings).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory })
+            {
+                string f = Path.Combine(dir ?? "", "CncSettings.xml");
+                if (File.Exists(f)) return XDocument.Load(f).Root.Element(szName) ?? new XElement(szName);
+            }
+            return new XElement(szName);
+        }
+        internal static long L(XElement e, string a, long d = 0) { var x = e.Attribute(a); return x == null ? d : x.Value.StartsWith("0x") ? Convert.ToInt64(x.Value.Substring(2), 16) : long.Parse(x.Value); }
+        internal static int I(XElement e, string a, int d = 0) { return (int)L(e, a, d); }
+        internal static bool B(XElement e, string a) { return I(e, a) != 0; }
+        internal static T E<T>(XElement e, string a, T d) { var x = e.Attribute(a); return x == null ? d : (T)Enum.Parse(typeof(T), x.Value, true); }
+        /// <summary>Sets the fields of a struct from the element's attributes.</summary>
+        internal static object Fill(object o, XElement e)
+        {
+            if (e != null)
+                foreach (var a in e.Attributes())
+                {
+                    var f = o.GetType().GetField(a.Name.LocalName);
+                    if (f != null) f.SetValue(o, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, a.Value) : Convert.ChangeType(a.Value, f.FieldType));
+                }
+            return o;
+        }
+    }
+
+    internal enum DriveFamily { Serial, Normal, SPLCA, ROT }
+
+    internal class ParamDef
+    {
+        public int No, Size, Count, Common, Hex, Signed, Write;
+        public long Min, Max, Def;
+        public List<int[]> Bits = new List<int[]>();
+        public ParamDef(XElement e)
+        {
+            No = ServoSettings.I(e, "no"); Size = ServoSettings.I(e, "size", 2); Count = ServoSettings.I(e, "count", 1);
+            Common = ServoSettings.I(e, "common"); Hex = ServoSettings.I(e, "hex"); Signed = ServoSettings.I(e, "signed");
+            Write = ServoSettings.I(e, "write", 1); Min = ServoSettings.L(e, "min"); Max = ServoSettings.L(e, "max", int.MaxValue);
+            Def = ServoSettings.L(e, "def", ServoSettings.L(e, "value"));
+            foreach (string b in ((string)e.Attribute("bits") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                Bits.Add(b.Split('-').Select(int.Parse).ToArray());
+        }
+        public TParamSpec ToSpec() { return new TParamSpec { No = No, LBound = (int)Min, UBound = (int)Max }; }
+    }
+
+    /// <summary>One drive: its parameter table and values, state variables and monitor record.</summary>
+    internal class Drive
+    {
+        public DriveFamily Family; public AxisType Type; public int ID;
+        public bool Abs, Tuning, Limit, Reset, NeedSave; public string NotchFor; public int HexFormat;
+        public List<ParamDef> Params, StateVars;
+        public Dictionary<int, object> Values = new Dictionary<int, object>();
+        public Dictionary<int, int> Status = new Dictionary<int, int>(), StateValues = new Dictionary<int, int>(), Adv = new Dictionary<int, int>();
+        public object Monitor;
+        public SerialServoEnum.EParamSaveStatus SaveStatus = SerialServoEnum.EParamSaveStatus.Done;
+        public SerialServoEnum.EParamResetStatus ResetStatus = SerialServoEnum.EParamResetStatus.EPrm_DONE;
+        public int TuningMode, MachineType;
+        public TNotchFilterData[] Filters = new TNotchFilterData[4];
+
+        public Drive(XElement e)
+        {
+            Type = ServoSettings.E(e, "type", AxisType.ST_SPINDLE); Family = ServoDrives.FamilyOf(Type);
+            ID = ServoSettings.I(e, "id");
+            Abs = ServoSettings.B(e, "abs"); Tuning = ServoSettings.B(e, "tuning"); Limit = ServoSettings.B(e, "limit");
+            Reset = ServoSettings.B(e, "reset"); NeedSave = ServoSettings.B(e, "save"); NotchFor = (string)e.Attribute("notch");
+            HexFormat = ServoSettings.I(e, "hex");
+            Params = e.Elements("P").Select(p => new ParamDef(p)).ToList();
+            StateVars = e.Elements("S").Select(p => new ParamDef(p)).ToList();
+            foreach (var p in Params) Values[p.No] = (int)p.Def;
+            foreach (var s in StateVars) StateValues[s.No] = (int)s.Def;
+            Monitor = ServoSettings.Fill(Family == DriveFamily.ROT ? (object)new TRotMonitor() : new TSPLCAMonitor(), e.Element("Monitor"));
+        }
+
+        public ParamDef Param(int nNo) { return Params.FirstOrDefault(p => p.No == nNo); }
+
+        /// <summary>Stores a value inside the parameter's range; status 1 = written, 3 = refused.</summary>
+        public void Put(int nNo, object value)
+        {
+            var p = Param(nNo);
+            if (p == null) return;
+            long v;
+            try { v = Convert.ToInt64(value); } catch { Status[nNo] = 3; return; }
+            if (v < p.Min || v > p.Max) { Status[nNo] = 3; return; }
+            Values[nNo] = (int)v; Status[nNo] = 1;
+            if (NeedSave) SaveStatus = SerialServoEnum.EParamSaveStatus.Unsaved;
+        }
+    }
+
+    internal static class ServoDrives
+    {
+        private static List<Drive> m_Drives;
+        private static XElement m_Root;
+        private static readonly Dictionary<int, Drive> m_StateHandles = new Dictionary<int, Drive>();
+        private static int m_nNextHandle = 1;
+
+        internal static XElement Root { get { Init(); return m_Root; } }
+        internal static List<Drive> All { get { Init(); return m_Drives; } }
+        internal static bool Ready { get { return ServoSettings.B(Root, "ready"); } }
+
+        private static void Init()
+        {
+            lock (m_StateHandles)
+            {
+                if (m_Drives != null) return;
+                m_Root = ServoSettings.Load("Servo");
+                m_Drives = m_Root.Elements("Drive").Select(e => new Drive(e)).ToList();
+            }
+        }
+
+        internal static DriveFamily FamilyOf(AxisType t)
+        {
+            switch (t)
+            {
+                case AxisType.SPLCA: case AxisType.SPLCA_Axis: case AxisType.SPLC_AXIS: case AxisType.AType_SPLC: case AxisType.AXIS_TYPE_SPLC: case AxisType.SerialPLC: case AxisType.SPLA:
+                    return DriveFamily.SPLCA;
+                case AxisType.ROT: case AxisType.ROT_Axis: case AxisType.AType_ROT: case AxisType.AXIS_TYPE_ROT: case AxisType.EAT_Rot: case AxisType.ROT_TURRET: case AxisType.RotTurrent: case AxisType.RotaryTable:
+                    return DriveFamily.ROT;
+                case AxisType.NORMAL_AXIS: case AxisType.NormalAxis: case AxisType.NorAxis: case AxisType.AType_Normal: case AxisType.AXIS_NORMAL:
+                    return DriveFamily.Normal;
+                default:
+                    return DriveFamily.Serial;
+            }
+        }
+
+        private static bool IsAll(AxisType t) { return t == AxisType.AXIS_NULL || t == AxisType.AType_All; }
+
+        /// <summary>Drives of an axis type (AXIS_NULL / AType_All: every drive).</summary>
+        internal static List<Drive> Of(AxisType t) { return All.Where(d => IsAll(t) || d.Family == FamilyOf(t)).ToList(); }
+        internal static Drive Find(DriveFamily f, int nID) { return All.FirstOrDefault(d => d.Family == f && d.ID == nID); }
+        internal static Drive Find(AxisType t, int nID) { return Of(t).FirstOrDefault(d => d.ID == nID); }
+
+        internal static EParamStatus Dump(Drive d, int nLength, ref List<SerialServoStruct.TSerialParamSpec> specs, ref int nHexFormat)
+        {
+            if (d == null) return EParamStatus.Fail;
+            specs = new List<SerialServoStruct.TSerialParamSpec>();
+            foreach (var p in d.Params.Take(nLength))
+            {
+                var s = new SerialServoStruct.TSerialParamSpec { nNo = p.No };
+                s.ParamSchema = new SerialServoStruct.TSerialParamSchema
+                {
+                    nSize = p.Size, nCount = p.Count, nCommon = p.Common, nHex = p.Hex, nSigned = p.Signed, nPermission = p.Write,
+                    nMin = Var(p.Min), nMax = Var(p.Max),
+                    SubParam = p.Bits.Select(b => new SerialServoStruct.TSubParam { nStart = b[0], nEnd = b[1], nMin = Var(0), nMax = Var((1L << (b[1] - b[0] + 1)) - 1) }).ToArray()
+                };
+                specs.Add(s);
+            }
+            nHexFormat = d.HexFormat;
+            return EParamStatus.Success;
+        }
+
+        private static BridgeAPIStruct.TOcVariant Var(long v) { return new BridgeAPIStruct.TOcVariant { nValType = EOcVariantType.OCVT_Int, nIntVal = (int)v }; }
+
+        internal static EParamStatus Get(Drive d, int nNo, ref object value)
+        {
+            object v;
+            if (d == null || !d.Values.TryGetValue(nNo, out v)) return EParamStatus.Fail;
+            value = v;
+            return EParamStatus.Success;
+        }
+
+        internal static int Capacity(Drive d) { return d == null ? 0 : d.Params.Count; }
+        internal static int GetStatus(Drive d, int nNo) { int s; return d != null && d.Status.TryGetValue(nNo, out s) ? s : 0; }
+        internal static void Reload(Drive d, int nNo) { if (d != null && d.Values.ContainsKey(nNo)) d.Status[nNo] = 1; }
+
+        /// <summary>Sets every parameter back to its default value.</summary>
+        internal static void Reset(Drive d)
+        {
+            if (d == null) return;
+            if (!d.Reset) { d.ResetStatus = SerialServoEnum.EParamResetStatus.EPrm_ERROR; return; }
+            foreach (var p in d.Params) d.Values[p.No] = (int)p.Def;
+            d.ResetStatus = SerialServoEnum.EParamResetStatus.EPrm_DONE;
+        }
+
+        internal static SerialServoEnum.EParamResetStatus ResetStatus(Drive d) { return d == null ? SerialServoEnum.EParamResetStatus.EPrm_ERROR : d.ResetStatus; }
+
+        /// <summary>Keeps the drive's values as saved; false when the drive has no parameter memory to save to.</summary>
+        internal static bool MemorySave(Drive d)
+        {
+            if (d == null || !d.NeedSave) return false;
+            d.SaveStatus = SerialServoEnum.EParamSaveStatus.Done;
+            return true;
+        }
+
+        internal static SerialServoEnum.EParamSaveStatus SaveResult(Drive d) { return d == null ? SerialServoEnum.EParamSaveStatus.Error : d.SaveStatus; }
+
+        internal static bool TuningSupport(Drive d, ref bool isSupportLimit)
+        {
+            isSupportLimit = d != null && d.Limit;
+            return d != null && d.Tuning;
+        }
+
+        internal static bool TuningGetDefault(Drive d, ref int nMode, ref int nMachine)
+        {
+            if (d == null || !d.Tuning) return false;
+            nMode = d.TuningMode; nMachine = d.MachineType;
+            return true;
+        }
+
+        internal static bool TuningSetData(Drive d, int nMode, int nMachine)
+        {
+            if (d == null || !d.Tuning) return false;
+            d.TuningMode = nMode; d.MachineType = nMachine;
+            return true;
+        }
+
+        /// <summary>No drive hardware answers here, so a tuning run never starts and no result exists.</summary>
+        internal static SerialServoEnum.ETuningStatus TuningStatus(Drive d, ref int nResult)
+        {
+            nResult = (int)SerialServoEnum.ETuningResult.ETUNINGRESULT_NORESULT;
+            return SerialServoEnum.ETuningStatus.Idle;
+        }
+
+        internal static int Register(AxisType t, int nID, out int nHandle)
+        {
+            var d = Find(t, nID);
+            nHandle = 0;
+            if (d == null) return -1;
+            lock (m_StateHandles) { nHandle = m_nNextHandle++; m_StateHandles[nHandle] = d; }
+            return 0;
+        }
+
+        internal static void UnRegister(int nHandle) { lock (m_StateHandles) m_StateHandles.Remove(nHandle); }
+
+        internal static Drive ByHandle(int nHandle) { Drive d; lock (m_StateHandles) m_StateHandles.TryGetValue(nHandle, out d); return d; }
+
+    }
+    /// <summary>A parameter table held by the kernel (ROT card, serial PLC axes), indexed by parameter number.</summary>
+    public class KrnlParamTable
+    {
+        private readonly string m_szName;
+        private readonly Dictionary<long, int> m_Values = new Dictionary<long, int>();
+        internal KrnlParamTable(string szName) { m_szName = szName; }
+
+        private int Read(long key, int nNo)
+        {
+            int v;
+            if (m_Values.TryGetValue(key, out v)) return v;
+            var e = ServoDrives.Root.Elements(m_szName).FirstOrDefault(x => ServoSettings.I(x, "no") == nNo);
+            return e == null ? 0 : (int)ServoSettings.L(e, "def", ServoSettings.L(e, "value"));
+        }
+
+        public int this[int nNo] { get { return Read(nNo, nNo); } set { m_Values[nNo] = value; } }
+        public int this[int nAxis, int nNo] { get { return Read(((long)nAxis << 32) | (uint)nNo, nNo); } set { m_Values[((long)nAxis << 32) | (uint)nNo] = value; } }
+        public TParamSpec[] GetSchema() { return ServoDrives.Root.Elements(m_szName).Select(e => new ParamDef(e).ToSpec()).ToArray(); }
+        /// <summary>The schema of one axis (1-based), or null for an axis that does not exist.</summary>
+        public TParamSpec[] GetSchema(int nAxis) { return nAxis >= 1 && nAxis <= Cnc.GetSvoDevNum(AxisType.SPLCA) ? GetSchema() : null; }
+    }
+}
