@@ -5,7 +5,6 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.IO;
 using System.Windows.Forms;
-using OpenCNC.Help;
 using System.Runtime.InteropServices;
 
 namespace Calleno.MMICommon

@@ -67,7 +67,7 @@ namespace Calleno.MMICommon.BackupRestore
         private void Download_Stopped(Frm_TCPFileTransfer.TStoppedArgs e)
         {
             // Success shows nothing here; only a failed finish shows a message.
-            if (e.FinishStatus == Frm_TCPFileTransfer.TFinishStatus.Success)
+            if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
 				return;
 
             ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::CopyFail"), ResMap.Lookup("MMI::Backup::MsgTitle"));

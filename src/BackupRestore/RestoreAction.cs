@@ -626,7 +626,7 @@ namespace Calleno.MMICommon.BackupRestore
             {
                 return ESerialParamRestoreResult.E_NO_DRIVER_PARAM_DATA;
             }
-            else if (zipStatus != Tools.ZipFunc.EStatus.OK)
+            else if (zipStatus != Tools.ZipFunc.EStatus.Success)
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::SerialParamRestore::UnzipFailed"));
                 return ESerialParamRestoreResult.E_FAIL;

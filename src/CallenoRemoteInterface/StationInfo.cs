@@ -1,6 +1,7 @@
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC.CallenoRemoteInterfaceStruct;
+using Calleno.OpenCNC.CallenoRemoteInterfaceEnum;
 
 namespace Calleno.MMICommon.CallenoRemoteInterface {
 	internal class StationInfo

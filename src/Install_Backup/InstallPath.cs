@@ -33,7 +33,7 @@ namespace Calleno.MMICommon.Install_Backup
     {
         OcResData = (int)BackupRestore.EBackupItem.OCRes,
         NCFile = (int)BackupRestore.EBackupItem.DriverParameter,
-        Restore = (int)BackupRestore.EBackupItem.LogRestore
+        Restore = (int)BackupRestore.EBackupItem.SysData
     }
 
     /// <summary>

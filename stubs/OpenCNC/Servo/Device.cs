@@ -67,11 +67,19 @@ namespace Calleno.OpenCNC
     public enum AxisVar { NAME = 0, AXISCONFIG_VENDORID = 1 }
     public enum EAxis_Description { NET_AS_NAME = 0 }
     public enum OpAxis { Axis19 = 18 }
-    public enum UCRG_TYPE { OM }
-    public enum ModulParameterSetting { eInputScalingBasic_0_01 = 0, eInputScalingBasic_0_001 = 1, eInputScalingBasic_0_0001 = 2, eInputScalingBasic = 17 }
+    /// <summary>Controller state numbers (Cnc.State): 5 = operating mode.</summary>
+    public enum UCRG_TYPE { OM = 5 }
+    /// <summary>Parameter 17 (control precision) and its values, as the controller stand-in numbers them (CtrlPrecision).</summary>
+    public enum ModulParameterSetting { eInputScalingBasic = 17, eInputScalingBasic_0_01 = 1, eInputScalingBasic_0_001 = 2, eInputScalingBasic_0_0001 = 3 }
 
     public struct TDevInfo { public int nVersion, nModNum; }
     public struct TDevModule { public ushort nType, nSlotType; public int nUnitNum, nVer; public string szSN; }
     public struct TModuleUnit { public string lpszKey; }
     public struct TUnitBurnin { public int nModuleNo, nUnitNo; public short nModuleVer, nUnitVer; public string lpszFullFilename; }
+}
+
+namespace Calleno.OpenCNC
+{
+    /// <summary>Axis-variable numbers of serial PLC axes (Cnc.AxisVar): 0 = name node address, 1 = vendor ID.</summary>
+    public static class Axis { public enum AXIS_PAR { AX_NAME = 0, SERIALNO = 1 } }
 }

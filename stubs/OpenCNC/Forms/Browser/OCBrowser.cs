@@ -30,8 +30,9 @@
 //   ListInput ListItems <ListItems><Item><ItemCaption/><ItemValue/></Item>..</ListItems>; Value is
 //             an ItemValue; Enter takes the typed caption/value, or steps to the next item.
 //   InputLine the shared input line typed characters go to.
-//   Button, CheckBox, Radio   Caption, Action; boxes and radios have Select True|False and, with
-//             no Action, toggle on Enter/click; radios with the same GroupName exclude each other.
+//   Button, CheckBox, Radio   Caption, Action (";" between several); a button's PageUrl (a page
+//             file next to this one) is loaded on Enter/click; boxes and radios have Select
+//             True|False and, with no Action, toggle; radios of the same GroupName exclude each other.
 //   Picture   Picture: a file relative to the page's folder or a folder above it.
 //   Panel     a plain rectangle (no children); BorderStyle 0 none, 1 single, 2 3D (any kind).
 //   Marquee   items (Component[name].AddItem) shown one after another.
@@ -357,6 +358,7 @@ namespace Calleno.OpenCNC.Forms
             foreach (string s in m_Attached)
                 if (OnCustomComponentDetached != null) OnCustomComponentDetached(s);
             m_Attached.Clear();
+            if (s_InputLine != null && s_InputLine.Owner == this) s_InputLine = null;
             SuspendLayout();
             m_bBuilding = true;
             foreach (PageComponent c in m_Order) if (c.Ctl != null) { Controls.Remove(c.Ctl); c.Ctl.Dispose(); }
@@ -434,6 +436,12 @@ namespace Calleno.OpenCNC.Forms
             System.Windows.Forms.Control[] a = new System.Windows.Forms.Control[Controls.Count];
             Controls.CopyTo(a, 0);
             return a;
+        }
+
+        protected override void OnFontChanged(EventArgs e)
+        {
+            base.OnFontChanged(e);
+            foreach (PageComponent c in m_Order) c.Restyle();
         }
 
         /// <summary>Controls the code adds to the browser stay above the page's components.</summary>
@@ -563,8 +571,9 @@ namespace Calleno.OpenCNC.Forms
         {
             Focus();
             if (c.Focusable && c != m_Focus) { PageComponent old = m_Focus; m_Focus = c; FocusMoved(old); }
-            if (c.Kind == "Input" || c.Kind == "ListInput") { if (bDouble) Edit(c); }
-            else if (!bDouble) Press(c);
+            // Run after the click, as pressing may load another page and drop the clicked control.
+            if (c.Kind == "Input" || c.Kind == "ListInput") { if (bDouble) BeginInvoke(new MethodInvoker(() => Edit(c))); }
+            else if (!bDouble) BeginInvoke(new MethodInvoker(() => Press(c)));
         }
 
         protected override bool IsInputKey(Keys keyData)
@@ -624,13 +633,12 @@ namespace Calleno.OpenCNC.Forms
                 best = list[(list.IndexOf(m_Focus) + (k == Keys.Tab ? 1 : list.Count - 1)) % list.Count];
             else
             {
-                Rectangle f = m_Focus.Ctl.Bounds;
+                Rectangle f = m_Focus.Bounds;
                 double dBest = double.MaxValue;
                 foreach (PageComponent c in list)
                 {
                     if (c == m_Focus) continue;
                     Rectangle r = c.Bounds;
-                r.Offset(Location);
                     double dx = (r.Left + r.Width / 2.0) - (f.Left + f.Width / 2.0), dy = (r.Top + r.Height / 2.0) - (f.Top + f.Height / 2.0);
                     double dMain = k == Keys.Up ? -dy : k == Keys.Down ? dy : k == Keys.Left ? -dx : dx;
                     double dSide = (k == Keys.Up || k == Keys.Down) ? Math.Abs(dx) : Math.Abs(dy);
@@ -652,34 +660,44 @@ namespace Calleno.OpenCNC.Forms
         }
 
         /// <summary>
-        /// Takes the input line's text, asks the screen (OnRequestEdit; bHandled stops the edit),
-        /// checks it against InputFormat/InputRange (OnErrorMessage), stores it and reports
-        /// OnValueChanged and OnEditorClose.
+        /// Asks the screen (OnRequestEdit; bHandled stops the edit). When the screen left the input
+        /// line's text in place, the text is checked against InputFormat/InputRange
+        /// (OnErrorMessage), stored and reported (OnValueChanged); a screen that took the text
+        /// itself sets the value itself. OnEditorClose ends every edit that was not stopped.
         /// </summary>
         void Edit(PageComponent c)
         {
             if (!c.Focusable || Str(c.GetProp("Inputable")) == "FALSE") return;
-            string szText = s_InputLine == null ? "" : s_InputLine.Text.Trim();
+            string szText = InputText();
             RequestEditEventArgs re = new RequestEditEventArgs(c.Name);
             if (OnRequestEdit != null) OnRequestEdit(this, re);
             if (re.bHandled) return;
+            if (InputText() == szText) Commit(c, szText);
+            Close(c);
+        }
+
+        static string InputText()
+        {
+            return s_InputLine == null ? "" : s_InputLine.Text.Trim();
+        }
+
+        void Commit(PageComponent c, string szText)
+        {
             if (s_InputLine != null) s_InputLine.SetProp("Value", "");
             string szNew = c.Kind == "ListInput" ? c.NextListValue(szText) : szText;
-            if (szNew.Length == 0 && c.Kind == "Input" && Str(c.GetProp("EmptyVal")) != "ACCEPT") { Close(c); return; }
+            if (szNew.Length == 0 && c.Kind == "Input" && Str(c.GetProp("EmptyVal")) != "ACCEPT") return;
             string szErr = c.Kind == "Input" ? Check(c, szNew) : null;
             if (szErr != null)
             {
                 ErrorMessageEventArgs ee = new ErrorMessageEventArgs(ResText("STR::" + szErr));
                 if (OnErrorMessage != null) OnErrorMessage(this, ee);
                 if (!ee.bHandled) MessageBox.Show(ee.ErrorMessageID);
-                Close(c);
                 return;
             }
             c.SetProp("Value", szNew);
             string szStorage = c.GetProp("InputStorage");
             if (szStorage.Length > 0) WriteStorage(szStorage, szNew);
             if (OnValueChanged != null) OnValueChanged(this, new BrowserEventArgs(c.Name, m_szPageName));
-            Close(c);
         }
 
         void Close(PageComponent c)
@@ -705,11 +723,15 @@ namespace Calleno.OpenCNC.Forms
             return null;
         }
 
-        /// <summary>A button, check box or radio with an Action raises it; without one a box toggles.</summary>
+        /// <summary>
+        /// A button, check box or radio with an Action raises it; without one a box toggles. A
+        /// PageUrl loads that page.
+        /// </summary>
         void Press(PageComponent c)
         {
             if (!c.Focusable) return;
-            string szAction = c.GetProp("Action");
+            string szAction = c.GetProp("Action"), szUrl = c.GetProp("PageUrl");
+            if (szUrl.Length > 0) { LoadPage(FindFile(szUrl), true); RaiseAction(szAction); return; }
             if (szAction.Length > 0) { RaiseAction(szAction); return; }
             if (c.Kind == "CheckBox") c.SetProp("Select", c.Checked ? "False" : "True");
             else if (c.Kind == "Radio")
@@ -735,15 +757,14 @@ namespace Calleno.OpenCNC.Forms
             if (c != null) c.SetProp("Value", "");
         }
 
-        /// <summary>"Name.Method [argument]": OnClick presses, NextPage/PrevPage page a Coord component.</summary>
+        /// <summary>"Name.Method [argument]": OnClick presses, NextPage/PrevPage page a Coord component; others do nothing.</summary>
         public void ExecuteAction(string szAction)
         {
-            string szArg = "";
             int n = szAction.IndexOf(' ');
-            if (n > 0) { szArg = szAction.Substring(n + 1); szAction = szAction.Substring(0, n); }
+            if (n > 0) szAction = szAction.Substring(0, n);
             n = szAction.LastIndexOf('.');
             PageComponent c = n > 0 ? Find(szAction.Substring(0, n)) : null;
-            if (c == null) { if (n < 0) RaiseAction(szAction); return; }
+            if (c == null) return;
             switch (szAction.Substring(n + 1).ToUpperInvariant())
             {
                 case "ONCLICK": Press(c); break;
@@ -793,7 +814,6 @@ namespace Calleno.OpenCNC.Forms
         }
 
         internal static void SetInputLine(PageComponent c) { s_InputLine = c; }
-        internal static bool IsInputLine(PageComponent c) { return s_InputLine == c; }
 
         protected override void Dispose(bool disposing)
         {

@@ -71,9 +71,8 @@ namespace Calleno.OpenCNC.Forms
             Ctl.TabStop = false;
             Ctl.Click += (s, e) => Owner.ClickOn(this, false);
             Ctl.DoubleClick += (s, e) => Owner.ClickOn(this, true);
-            string[] keys = new List<string>(Props.Keys).ToArray();
-            foreach (string k in keys)
-                if (!k.Equals("Name", StringComparison.OrdinalIgnoreCase)) SetProp(k, Props[k]);
+            foreach (string k in new List<string>(Props.Keys))
+                if (Array.IndexOf(new[] { "NAME", "LEFT", "TOP", "WIDTH", "HEIGHT" }, k.ToUpperInvariant()) < 0) SetProp(k, Props[k]);
             m_bLook = true;
             Show();
         }
@@ -111,8 +110,8 @@ namespace Calleno.OpenCNC.Forms
         }
 
         internal Rectangle Bounds { get { return m_Bounds; } }
-        Color Fore { get { return m_Fore.IsEmpty ? Ctl.ForeColor : m_Fore; } }
-        Color Back { get { return m_Back.IsEmpty ? Ctl.BackColor : m_Back; } }
+        Color Fore { get { return !m_Fore.IsEmpty ? m_Fore : m_bMarked ? Owner.ForeColor : Ctl.ForeColor; } }
+        Color Back { get { return !m_Back.IsEmpty ? m_Back : m_bMarked ? Owner.BackColor : Ctl.BackColor; } }
 
         internal void SetProp(string szProp, string v)
         {
@@ -208,6 +207,12 @@ namespace Calleno.OpenCNC.Forms
                 try { pb.Image = m_szShownPicture.Length > 0 ? Image.FromFile(Owner.FindFile(m_szShownPicture)) : null; } catch { pb.Image = null; }
                 if (old != null) old.Dispose();
             }
+        }
+
+        internal void Restyle()
+        {
+            m_bLook = true;
+            Show();
         }
 
         internal void Mark(bool bOn)
