@@ -1,6 +1,8 @@
 // Stand-in for OpenNETCF.Win32.RegistryKey (a Windows CE registry key). It hands on to the framework's own
 // Microsoft.Win32 registry, which Mono keeps in files. The root keys are made by src's own OpenNETCF.Win32.Registry.
-// As on CE, access rights are not enforced: every key is opened for writing.
+// As on CE, access rights are not enforced: every key is opened for writing. The keys a CE image holds from
+// its first boot, and that the code opens without checking, are made on first use; so is the image's font folder
+// on the system disk (\DiskC, /DiskC under MONO_IOMAP=all).
 using System;
 using W = Microsoft.Win32;
 
@@ -10,6 +12,15 @@ namespace OpenNETCF.Win32
 	{
 		private W.RegistryKey m_key;
 		private readonly bool m_isRoot;
+
+		static RegistryKey()
+		{
+			W.Registry.LocalMachine.CreateSubKey("Hardware").Close();
+			W.Registry.LocalMachine.CreateSubKey("Ident").Close();
+			W.Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\FontLink\SystemLink").Close();
+			W.Registry.CurrentUser.CreateSubKey(@"ControlPanel\SIP").Close();
+			System.IO.Directory.CreateDirectory("/DiskC/Fonts");
+		}
 
 		public RegistryKey(uint handle, string name, bool writable, bool isRoot)
 			: this(W.RegistryKey.OpenBaseKey((W.RegistryHive)unchecked((int)handle), W.RegistryView.Default), name, isRoot)

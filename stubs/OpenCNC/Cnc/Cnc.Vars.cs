@@ -134,11 +134,11 @@ namespace Calleno.OpenCNC
 
             public double this[SerialServoEnum.AxisType type, int nID, int nItem] { get { return Attr(type, nID, nItem == 0 ? "NameKey" : "V" + nItem); } }
             public double this[SerialServoEnum.AxisType type, int nID, EAxisVarNo item] { get { return this[type, nID, (int)item]; } }
-            public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "Hidden") != 0; }
+            public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Hidden") != 0; }
             public int AxisNameKey(SerialServoEnum.AxisType type, int nID) { return Attr(type, nID, "NameKey"); }
-            public int SearchOriginStatus(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "Home"); }
-            public int PitchCompSpace(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "PitchSpace"); }
-            public int PitchCompHomeIndex(int nID) { return Attr(SerialServoEnum.AxisType.AType_All, nID, "PitchHome"); }
+            public int SearchOriginStatus(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Home"); }
+            public int PitchCompSpace(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchSpace"); }
+            public int PitchCompHomeIndex(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchHome"); }
         }
     }
 }

@@ -204,12 +204,12 @@ namespace Calleno.OpenCNC
         #endregion
 
         #region Servo devices
-        /// <summary>The configured axes (&lt;Axis Types=".." ID=".."/&gt;) of a type; AType_All and AXIS_NULL mean every axis.</summary>
+        /// <summary>The configured axes (&lt;Axis Types=".." ID=".."/&gt;) of a type (names parsed, so aliases match); AXIS_NULL means every axis.</summary>
         static IEnumerable<XElement> Axes(SerialServoEnum.AxisType type)
         {
-            string t = type.ToString();
-            return CncStore.Items("Axis").Where(e => type == SerialServoEnum.AxisType.AType_All || type == SerialServoEnum.AxisType.AXIS_NULL
-                || ((string)e.Attribute("Types") ?? "").Split(' ').Contains(t));
+            SerialServoEnum.AxisType t;
+            return CncStore.Items("Axis").Where(e => type == SerialServoEnum.AxisType.AXIS_NULL
+                || ((string)e.Attribute("Types") ?? "").Split(' ').Any(n => Enum.TryParse(n, out t) && t == type));
         }
         public static int GetSvoDevNum(SerialServoEnum.AxisType type) { return Axes(type).Count(); }
         public static int[] GetSvoDevIDArray(SerialServoEnum.AxisType type, int nCount) { return Axes(type).Take(nCount).Select(e => CncStore.Int(e, "ID")).ToArray(); }

@@ -196,9 +196,9 @@ namespace Calleno.KrnlAPI
         private readonly E.AxisType m_Type;
         public NotchFilter(E.AxisType type) { m_Type = type; }
 
-        private Drive D(int nID) { return ServoDrives.All.FirstOrDefault(d => d.ID == nID && string.Equals(d.NotchFor, m_Type.ToString(), StringComparison.OrdinalIgnoreCase)); }
+        private Drive D(int nID) { return ServoDrives.All.FirstOrDefault(d => d.ID == nID && d.NotchFor == m_Type); }
 
-        public List<int> SupportAxisIdList { get { return ServoDrives.All.Where(d => string.Equals(d.NotchFor, m_Type.ToString(), StringComparison.OrdinalIgnoreCase)).Select(d => d.ID).ToList(); } }
+        public List<int> SupportAxisIdList { get { return ServoDrives.All.Where(d => d.NotchFor == m_Type).Select(d => d.ID).ToList(); } }
 
         public TNotchFilterData GetData(int nID, int nFilter) { var d = D(nID); return d == null || nFilter < 1 || nFilter > 3 ? new TNotchFilterData() : d.Filters[nFilter]; }
 

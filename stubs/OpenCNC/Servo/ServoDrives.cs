@@ -29,7 +29,7 @@ namespace Calleno.OpenCNC
         internal static long L(XElement e, string a, long d = 0) { var x = e.Attribute(a); return x == null ? d : x.Value.StartsWith("0x") ? Convert.ToInt64(x.Value.Substring(2), 16) : long.Parse(x.Value); }
         internal static int I(XElement e, string a, int d = 0) { return (int)L(e, a, d); }
         internal static bool B(XElement e, string a) { return I(e, a) != 0; }
-        internal static T E<T>(XElement e, string a, T d) { var x = e.Attribute(a); return x == null ? d : (T)Enum.Parse(typeof(T), x.Value, true); }
+        internal static T E<T>(XElement e, string a, T d) { var x = e.Attribute(a); return x == null ? d : (T)Enum.Parse(typeof(T), x.Value); }
         /// <summary>Sets the fields of a struct from the element's attributes.</summary>
         internal static object Fill(object o, XElement e)
         {
@@ -66,7 +66,7 @@ namespace Calleno.OpenCNC
     internal class Drive
     {
         public DriveFamily Family; public AxisType Type; public int ID;
-        public bool Abs, Tuning, Limit, Reset, NeedSave; public string NotchFor; public int HexFormat;
+        public bool Abs, Tuning, Limit, Reset, NeedSave; public AxisType? NotchFor; public int HexFormat;
         public List<ParamDef> Params, StateVars;
         public Dictionary<int, object> Values = new Dictionary<int, object>();
         public Dictionary<int, int> Status = new Dictionary<int, int>(), StateValues = new Dictionary<int, int>(), Adv = new Dictionary<int, int>();
@@ -81,7 +81,7 @@ namespace Calleno.OpenCNC
             Type = ServoSettings.E(e, "type", AxisType.ST_SPINDLE); Family = ServoDrives.FamilyOf(Type);
             ID = ServoSettings.I(e, "id");
             Abs = ServoSettings.B(e, "abs"); Tuning = ServoSettings.B(e, "tuning"); Limit = ServoSettings.B(e, "limit");
-            Reset = ServoSettings.B(e, "reset"); NeedSave = ServoSettings.B(e, "save"); NotchFor = (string)e.Attribute("notch");
+            Reset = ServoSettings.B(e, "reset"); NeedSave = ServoSettings.B(e, "save"); if (e.Attribute("notch") != null) NotchFor = ServoSettings.E(e, "notch", AxisType.AXIS_NULL);
             HexFormat = ServoSettings.I(e, "hex");
             Params = e.Elements("P").Select(p => new ParamDef(p)).ToList();
             StateVars = e.Elements("S").Select(p => new ParamDef(p)).ToList();
@@ -130,20 +130,17 @@ namespace Calleno.OpenCNC
         {
             switch (t)
             {
-                case AxisType.SPLCA: case AxisType.SPLCA_Axis: case AxisType.SPLC_AXIS: case AxisType.AType_SPLC: case AxisType.AXIS_TYPE_SPLC: case AxisType.SerialPLC: case AxisType.SPLA:
-                    return DriveFamily.SPLCA;
-                case AxisType.ROT: case AxisType.ROT_Axis: case AxisType.AType_ROT: case AxisType.AXIS_TYPE_ROT: case AxisType.EAT_Rot: case AxisType.ROT_TURRET: case AxisType.RotTurrent: case AxisType.RotaryTable:
-                    return DriveFamily.ROT;
-                case AxisType.NORMAL_AXIS: case AxisType.NormalAxis: case AxisType.NorAxis: case AxisType.AType_Normal: case AxisType.AXIS_NORMAL:
-                    return DriveFamily.Normal;
+                case AxisType.SPLC_AXIS: return DriveFamily.SPLCA;
+                case AxisType.ROT_TURRET: return DriveFamily.ROT;
+                case AxisType.AXIS: return DriveFamily.Normal;
                 default:
                     return DriveFamily.Serial;
             }
         }
 
-        private static bool IsAll(AxisType t) { return t == AxisType.AXIS_NULL || t == AxisType.AType_All; }
+        private static bool IsAll(AxisType t) { return t == AxisType.AXIS_NULL; }
 
-        /// <summary>Drives of an axis type (AXIS_NULL / AType_All: every drive).</summary>
+        /// <summary>Drives of an axis type (AXIS_NULL: every drive).</summary>
         internal static List<Drive> Of(AxisType t) { return All.Where(d => IsAll(t) || d.Family == FamilyOf(t)).ToList(); }
         internal static Drive Find(DriveFamily f, int nID) { return All.FirstOrDefault(d => d.Family == f && d.ID == nID); }
         internal static Drive Find(AxisType t, int nID) { return Of(t).FirstOrDefault(d => d.ID == nID); }
