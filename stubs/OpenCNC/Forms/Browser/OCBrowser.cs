@@ -775,7 +775,8 @@ namespace Calleno.OpenCNC.Forms
         #endregion
 
         #region refresh
-        /// <summary>Starts refreshing the page's bound components (Storage, InputStorage, Coord).</summary>
+        /// <summary>In PC-client mode, starts refreshing the page's bound components (Storage, InputStorage, Coord)
+        /// from the polled values; at the controller itself they refresh whenever RefreshEnabled.</summary>
         public void RegisterPageUpdateInfo()
         {
             m_bRegistered = true;
@@ -791,7 +792,7 @@ namespace Calleno.OpenCNC.Forms
         {
             m_nTick++;
             foreach (PageComponent c in m_Order) if (c.Kind == "Marquee" && m_nTick % 8 == 0) c.Rotate();
-            if (m_bRegistered && m_bRefreshEnabled && Visible) RefreshValues();
+            if ((m_bRegistered || !OcApiTCP.IsTCPMode()) && m_bRefreshEnabled && Visible) RefreshValues();
         }
 
         void RefreshValues()

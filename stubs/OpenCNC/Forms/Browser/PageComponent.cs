@@ -91,7 +91,7 @@ namespace Calleno.OpenCNC.Forms
             switch (szProp.ToUpperInvariant())
             {
                 case "CAPTION": case "TEXT":
-                    return Kind == "ListInput" ? ListCaption() : Text;
+                    return Kind == "ListInput" ? ListCaption() : Kind == "Coord" ? m_szDisplay : Text;
                 case "VALUE":
                     if (Kind == "CheckBox" || Kind == "Radio") return Checked ? "True" : "False";
                     return Kind == "Meter" ? P("MeterValue") : Text;
