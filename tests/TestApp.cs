@@ -44,6 +44,13 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(nWaitMs);
         }
 
+        /// <summary>Back to the first screen and the main soft keys, as the hot keys do first.</summary>
+        public static void Home()
+        {
+            Ui(() => { Sys.ScreenManager.RestoreActiveScreenStack(); Sys.ActionCenter.ChangeFenu("main"); });
+            MMI_Thread.Sleep(300);
+        }
+
         public static ScreenBase Active { get { return Ui(() => Sys.ScreenManager.ActiveScreen); } }
 
         /// <summary>A component property ("Name.Prop") of the active screen's pages.</summary>
