@@ -481,7 +481,10 @@ namespace Calleno.MMICommon
             {
                 // The swap uses String.Replace, so every occurrence of szSrcDir in the path is
                 // replaced, not only the leading one.
-                szDstList.Add(szSrcList[i].Replace(szSrcDir, szDstDir));
+                // Under Mono the folder comes back with "/" separators, so both sides are put in the
+                // platform's form before the swap (no change on Windows).
+                char c = System.IO.Path.DirectorySeparatorChar;
+                szDstList.Add(szSrcList[i].Replace('\\', c).Replace(szSrcDir.Replace('\\', c), szDstDir));
             }
             return szDstList;
         }

@@ -214,7 +214,7 @@ namespace Calleno.MMICommon
                     // until DoResumeAbsHomeSet redraws the page.
                     for (int i = 0; i < MAX_Row; i++)
                     {
-                            m_ocbAbsoluteSetting.ComponentProperty[String.Format("Lab_Status_{0}.Enabled", (i + 1))] = "Flase";
+                            m_ocbAbsoluteSetting.ComponentProperty[String.Format("Lab_Status_{0}.Enabled", (i + 1))] = "False";
                     }
                     break;
 
@@ -367,8 +367,8 @@ namespace Calleno.MMICommon
                 }
                 else
                 {
-                    m_ocbAbsoluteSetting.ComponentProperty[String.Format("Btn_Axis_{0}.Visible", (nBtnNum + 1))] = "Flase";
-                    m_ocbAbsoluteSetting.ComponentProperty[String.Format("Lab_Status_{0}.Visible", (nBtnNum + 1))] = "Flase";
+                    m_ocbAbsoluteSetting.ComponentProperty[String.Format("Btn_Axis_{0}.Visible", (nBtnNum + 1))] = "False";
+                    m_ocbAbsoluteSetting.ComponentProperty[String.Format("Lab_Status_{0}.Visible", (nBtnNum + 1))] = "False";
                 }
 
             }

@@ -112,7 +112,7 @@ namespace Calleno.MMICommon
             // taken right after the add, images and items stay one-to-one.
             if (fInfo.Exists)
             {
-                m_AppImageList.Images.Add(new Bitmap(szImageFilePath));
+                m_AppImageList.Images.Add(new Bitmap(fInfo.FullName));
                 pNewItem.ImageIndex = m_AppImageList.Images.Count - 1;
                 m_AppListView.Items.Add(pNewItem);
             }

@@ -24,7 +24,8 @@ namespace Calleno.MMICommon
         {
             // The Bitmap keeps the file open for as long as the image is alive. The previous image
             // is replaced but not disposed here.
-            Bitmap BootPic = new Bitmap(szPathName);
+            // GDI+ opens the file itself, so Mono's path mapping is applied first (GetFullPath).
+            Bitmap BootPic = new Bitmap(System.IO.Path.GetFullPath(szPathName));
             m_PreviewPic.Image = BootPic;
             // The picture is stretched to fill the fixed 482x316 box, whatever its own aspect
             // ratio.

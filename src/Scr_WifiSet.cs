@@ -30,7 +30,8 @@ namespace Calleno.MMICommon
         private OCBrowser m_ocbSSIDList;
 
         private const string IP_DEFAULT = "0.0.0.0";
-        private const string IP_WIFIMODULE = "192.168.2.3";
+        // The module's address is a setting (MMIConfig Common/WifiModuleIP); 192.168.2.3 when unset.
+        private static readonly string IP_WIFIMODULE = new MMIConfigSpace.AttrInfo("Common/WifiModuleIP").bDefined ? new MMIConfigSpace.AttrInfo("Common/WifiModuleIP").szValue : "192.168.2.3";
 
         private int m_nMaxAdapterIndex;
         private int m_nCurrentPageIndex;

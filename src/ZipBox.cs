@@ -241,9 +241,9 @@ namespace Calleno.MMICommon
                     {
                         bool isContain = false;
 
-                        // Only names with a backslash count as being inside a folder. Entries at
-                        // the top level, or using "/" as separator, are ignored.
-                        pathPos = theEntry.Name.IndexOf("\\");
+                        // Only names with a separator count as being inside a folder; entries at
+                        // the top level are ignored. SharpZipLib 1.x stores "\" as "/".
+                        pathPos = theEntry.Name.IndexOfAny(new char[] { '\\', '/' });
                         if (pathPos >= 0)
                         {
                             if (zipFolderList.Count > 0)

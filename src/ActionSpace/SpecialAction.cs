@@ -120,6 +120,7 @@ namespace Calleno.MMICommon.ActionSpace
             m_NormalAction.Add("CUSTOMSIP", new DoActionHandler(CUSTOMSIP));
             m_NormalAction.Add("FENUBTNATTR", new DoActionHandler(FENUBTNATTR));
             m_NormalAction.Add("BACKGNDATTR", new DoActionHandler(BACKGNDATTR));             
+            m_NormalAction.Add("DLL", new DoActionHandler(DLL));
         }
 
         #endregion
@@ -367,6 +368,15 @@ namespace Calleno.MMICommon.ActionSpace
             String szPara       = e.Action.Substring(nEqlLoca);
 
             Sys.BackgndBrowser.ComponentProperty[szCtrlName] = szPara;
+        }
+
+        /// <summary>
+        /// "DLL_&lt;ID&gt;" runs the DllAction of that ID (DllAction.config, Project.beproj) on the
+        /// active screen, e.g. DLL_InitializedActs sent at start.
+        /// </summary>
+        private void DLL(Object sender, ActionEventArgs e)
+        {
+            DllAction.DoAction(e.Action.Substring("DLL_".Length), Sys.ScreenManager.ActiveScreen);
         }
 
         private void KEYCODE_PAGEUP(Object sender, ActionEventArgs e)

@@ -37,6 +37,7 @@ namespace Calleno.MMICommon.GlobalObject
         {//initial global param.
             m_frmScreenSaver = new Form();
             m_frmScreenSaver.FormBorderStyle = FormBorderStyle.None;
+            m_frmScreenSaver.StartPosition = FormStartPosition.Manual;
             m_frmScreenSaver.Location = new Point(Screen.PrimaryScreen.Bounds.X, Screen.PrimaryScreen.Bounds.Y);
             m_frmScreenSaver.Size = new Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
             m_frmScreenSaver.BackColor = Color.Black;

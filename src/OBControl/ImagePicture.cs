@@ -87,7 +87,7 @@ namespace Calleno.MMICommon.OBControl
             FileInfo fInfo = new FileInfo(szImageFileName);
             if (fInfo.Exists)
             {
-                imageList.Images.Add(new Bitmap(szImageFileName));
+                imageList.Images.Add(new Bitmap(fInfo.FullName));
             }
             else
             {

@@ -248,7 +248,7 @@ namespace Calleno.MMICommon.OBControl
             System.IO.FileInfo OFile = new System.IO.FileInfo(szImageFileName);
             if (OFile.Exists)
             {
-                m_ImageList.Images.Add(new Bitmap(szImageFileName));
+                m_ImageList.Images.Add(new Bitmap(OFile.FullName));
             }
             else
             {

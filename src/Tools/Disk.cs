@@ -896,6 +896,8 @@ namespace Calleno.MMICommon.Tools
             catch
             {
             }
+            // Under Mono the full path comes back with "/" separators; the device is still its first segment.
+            szFullPath = szFullPath.Replace(System.IO.Path.DirectorySeparatorChar, '\\');
 
             // Windows CE paths start at "\", and the first segment is the device, for example
             // "\Hard Disk\x" gives "\Hard Disk".

@@ -20,6 +20,22 @@ namespace OpenNETCF.Win32
 			W.Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\FontLink\SystemLink").Close();
 			W.Registry.CurrentUser.CreateSubKey(@"ControlPanel\SIP").Close();
 			System.IO.Directory.CreateDirectory("/DiskC/Fonts");
+			// Each adapter's TCPIP key (as GetAdaptersInfo names it), filled from this machine's own settings.
+			foreach (var nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+			{
+				string path = @"Comm\" + nic.Name + @"\Parms\TCPIP";
+				if (nic.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback || W.Registry.LocalMachine.OpenSubKey(path) != null) continue;
+				var ip = nic.GetIPProperties();
+				var v4 = System.Linq.Enumerable.FirstOrDefault(ip.UnicastAddresses, a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+				var gw = System.Linq.Enumerable.FirstOrDefault(ip.GatewayAddresses, a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+				using (W.RegistryKey k = W.Registry.LocalMachine.CreateSubKey(path))
+				{
+					k.SetValue("EnableDHCP", 0);
+					k.SetValue("IPAddress", new[] { v4 != null ? v4.Address.ToString() : "0.0.0.0" });
+					k.SetValue("SubnetMask", new[] { v4 != null && v4.IPv4Mask != null ? v4.IPv4Mask.ToString() : "0.0.0.0" });
+					if (gw != null) k.SetValue("DefaultGateway", new[] { gw.Address.ToString() });
+				}
+			}
 		}
 
 		public RegistryKey(uint handle, string name, bool writable, bool isRoot)

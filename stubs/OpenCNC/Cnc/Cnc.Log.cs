@@ -1,6 +1,7 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): alarms (pending list and history), the operator
 // log (posted records kept in memory, flushed to <User folder>/OPLog.0 as little-endian ushort pairs ID, Data) and
-// the event-trigger listeners. Pending alarms at start come from <Alarm Class=".." ID=".." Object=".." Hint=".."/>.
+// the event-trigger listeners. Pending alarms at start come from <Alarm Class=".." ID=".." Object=".." Hint=".."/>;
+// setting A bit n raises PLC alarm n (as the ladder's alarm bits do), clearing it moves the alarm to the history.
 // No machine events happen here, so listeners receive no records.
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,18 @@ namespace Calleno.OpenCNC
             public static TAlarmInfo[] GetPending() { lock (m_Pending) return m_Pending.ToArray(); }
             /// <summary>Oldest first.</summary>
             public static TAlarmInfo[] GetHistory() { lock (m_Pending) return m_History.ToArray(); }
+            /// <summary>A bit n set raises PLC alarm n; cleared, the alarm goes to the history.</summary>
+            internal static void ABitChanged(int nNo, byte nValue)
+            {
+                lock (m_Pending)
+                {
+                    int i = m_Pending.FindIndex(a => a.ClassID == EAlarmClassID.PLC && a.AlarmID == nNo);
+                    if (nValue != 0 && i < 0) m_Pending.Add(new TAlarmInfo { ClassID = EAlarmClassID.PLC, AlarmID = nNo, Time = DateTime.Now, HintText = "" });
+                    else if (nValue == 0 && i >= 0) { m_History.Add(m_Pending[i]); m_Pending.RemoveAt(i); }
+                    else return;
+                }
+                Raise(OnAlarmChanged);
+            }
             internal static void Clear()
             {
                 lock (m_Pending)

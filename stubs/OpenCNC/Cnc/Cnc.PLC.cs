@@ -14,7 +14,7 @@ namespace Calleno.OpenCNC
             public static readonly CncBitBank OBit = new CncBitBank("O", CncStore.Int("PLC", "O"));
             public static readonly CncBitBank CBit = new CncBitBank("C", CncStore.Int("PLC", "C"));
             public static readonly CncBitBank SBit = new CncBitBank("S", CncStore.Int("PLC", "S"));
-            public static readonly CncBitBank ABit = new CncBitBank("A", CncStore.Int("PLC", "A"));
+            public static readonly CncBitBank ABit = new CncBitBank("A", CncStore.Int("PLC", "A")) { Changed = Alarm.ABitChanged };
             public static readonly CncTable<TPlcTimer> Timer = new CncTable<TPlcTimer>(CncStore.Int("PLC", "T"), () => new TPlcTimer(), t => t);
             public static readonly CncTable<TPlcCounter> Counter = new CncTable<TPlcCounter>(CncStore.Int("PLC", "Cnt"), () => new TPlcCounter(), c => c);
             public static bool bForceIOEnable;

@@ -107,12 +107,14 @@ namespace Calleno.OpenCNC
             foreach (int n in CncPrecision.ParamNo) Param[n] = defaults[n];
         }
 
-        /// <summary>DNC feed: with no interpreter here the controller takes blocks at once, so its buffer stays empty.</summary>
+        /// <summary>The controller's DNC block buffer: blocks put are kept until a reset (no interpreter takes them); the free size shrinks as they come.</summary>
         public static class DNC
         {
-            public static void Reset() { }
-            public static int GetBufferSize() { return 0; }
-            public static void PutBlocks(string szBlocks) { ExecuteBlocks(szBlocks); }
+            const int BufferCapacity = 65536;
+            static readonly System.Text.StringBuilder m_Blocks = new System.Text.StringBuilder();
+            public static void Reset() { lock (m_Blocks) m_Blocks.Length = 0; }
+            public static int GetBufferSize() { lock (m_Blocks) return Math.Max(0, BufferCapacity - m_Blocks.Length); }
+            public static void PutBlocks(string szBlocks) { lock (m_Blocks) m_Blocks.Append(szBlocks); ExecuteBlocks(szBlocks); }
         }
 
         /// <summary>Drive stations of the settings file; no firmware can be written to them here.</summary>

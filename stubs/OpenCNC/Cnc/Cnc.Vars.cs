@@ -31,11 +31,13 @@ namespace Calleno.OpenCNC
         {
             internal CncParam() : base("Param", 0) { Changed += n => Raise(OnParamChanged); }
 
-            /// <summary>The parameters of the settings file that give bounds or a title, by number.</summary>
+            /// <summary>The parameters of the settings file that give bounds or a title, and each &lt;ParamRange From To Min Max/&gt;, by number.</summary>
             public TParamSpec[] GetSchema()
             {
                 return CncStore.Items("Param").Where(e => e.Attribute("Min") != null || e.Attribute("Title") != null)
                     .Select(e => new TParamSpec { No = CncStore.Int(e, "No"), LBound = CncStore.Int(e, "Min"), UBound = CncStore.Int(e, "Max"), Title = (string)e.Attribute("Title") ?? "" })
+                    .Concat(CncStore.Items("ParamRange").SelectMany(e => Enumerable.Range(CncStore.Int(e, "From"), CncStore.Int(e, "To") - CncStore.Int(e, "From") + 1)
+                        .Select(n => new TParamSpec { No = n, LBound = CncStore.Int(e, "Min"), UBound = CncStore.Int(e, "Max"), Title = "" })))
                     .OrderBy(s => s.No).ToArray();
             }
 
@@ -78,7 +80,8 @@ namespace Calleno.OpenCNC
 
         public class CncRegistry : CncIntBank
         {
-            internal CncRegistry() : base("Registry", 0) { }
+            internal const int EditProgramNo = 4071;
+            internal CncRegistry() : base("Registry", 0) { PutString(EditProgramNo, CncStore.Str("Program", "Edit")); }
             public int RegistryVersion { get { return CncStore.Int("Registry", "Version"); } }
             public string PollingString(int nNo) { return GetString(nNo); }
         }

@@ -111,7 +111,12 @@ namespace Calleno.OpenCNC
         #endregion
 
         #region Programs
-        public static string EditProgramName = CncStore.Str("Program", "Edit");
+        /// <summary>The program being edited, kept as the string of registry variable 4071 (an editor page's OCText reads it through FileSource "L4071").</summary>
+        public static string EditProgramName
+        {
+            get { return RegistryVar.GetString(CncRegistry.EditProgramNo); }
+            set { RegistryVar.PutString(CncRegistry.EditProgramNo, value); }
+        }
         public static string NcSubDirEditName = CncStore.Str("Program", "EditSubDir");
         public static string NcSubDirProgName = CncStore.Str("Program", "MainSubDir");
         public static bool bWorkRecordAccess;

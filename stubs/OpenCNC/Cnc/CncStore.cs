@@ -106,8 +106,15 @@ namespace Calleno.OpenCNC
         public byte this[int nNo]
         {
             get { lock (m_Bits) { byte b; return m_Bits.TryGetValue(nNo, out b) ? b : (byte)0; } }
-            set { lock (m_Bits) if (!m_Hold.Contains(nNo)) m_Bits[nNo] = value; }
+            set
+            {
+                byte o;
+                lock (m_Bits) { if (m_Hold.Contains(nNo)) return; m_Bits.TryGetValue(nNo, out o); m_Bits[nNo] = value; }
+                if (o != value && Changed != null) Changed(nNo, value);
+            }
         }
+        /// <summary>Told of a bit that changed (the A bits raise PLC alarms).</summary>
+        internal Action<int, byte> Changed;
         public byte Polling(int nNo) { return this[nNo]; }
         public int Length { get { return m_nLength; } }
         public byte[] Dump(int nStart, int nCount)

@@ -35,11 +35,12 @@ namespace Calleno.OpenCNC
         MaxNumClass
     }
 
-    /// <summary>One parameter's number, bounds and title (Cnc.Param.GetSchema).</summary>
-    public struct TParamSpec
+    /// <summary>One parameter's number, bounds and title (Cnc.Param.GetSchema); ordered by number (the program binary-searches the schema).</summary>
+    public struct TParamSpec : IComparable<TParamSpec>
     {
         public int No, LBound, UBound;
         public string Title;
+        public int CompareTo(TParamSpec other) { return No.CompareTo(other.No); }
     }
 
     /// <summary>Parameter numbers; the per-axis ones start a run of 18 (SCR_TEETH_RATIO: 36, spindle ones: 8).</summary>

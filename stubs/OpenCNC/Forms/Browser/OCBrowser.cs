@@ -132,8 +132,28 @@ namespace Calleno.OpenCNC.Forms
             internal ValueZone(OCBrowser b) { m_b = b; }
             public object this[string szName]
             {
-                get { PageComponent c = m_b.Find(szName); return c == null ? "" : c.GetProp("Value"); }
-                set { PageComponent c = m_b.Find(szName); if (c != null) m_b.SetProp(c, "Value", Convert.ToString(value, CultureInfo.InvariantCulture)); }
+                // A list or a Long/Double input answers its value typed (int, double; Vacant when empty), as callers unbox it.
+                get
+                {
+                    PageComponent c = m_b.Find(szName);
+                    if (c == null) return "";
+                    string v = c.GetProp("Value"), f = c.GetProp("InputFormat");
+                    bool bDouble = f.StartsWith("Double", StringComparison.OrdinalIgnoreCase);
+                    if (c.Kind != "ListInput" && !bDouble && !f.StartsWith("Long", StringComparison.OrdinalIgnoreCase)) return v;
+                    int n; double d;
+                    if (v.Length == 0) return new Vacant();
+                    if (!bDouble && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out n)) return n;
+                    return double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (object)d : v;
+                }
+                set
+                {
+                    PageComponent c = m_b.Find(szName);
+                    if (c == null) return;
+                    string v = Convert.ToString(value, CultureInfo.InvariantCulture);
+                    m_b.SetProp(c, "Value", v);
+                    // A value set by the screen goes to the input's storage as an edit does.
+                    if (c.GetProp("InputStorage").Length > 0) WriteStorage(c.GetProp("InputStorage"), v);
+                }
             }
         }
 
@@ -248,7 +268,12 @@ namespace Calleno.OpenCNC.Forms
         {
             string szProp;
             PageComponent c = Split(szNameProp, out szProp);
-            if (c != null) SetProp(c, szProp, szValue ?? "");
+            if (c == null) return;
+            // A new Value set by the screen goes to the input's storage as an edit does (Scr_ToolNo writes R so).
+            bool bStore = szProp.Equals("Value", StringComparison.OrdinalIgnoreCase) && c.Kind == "Input" &&
+                c.GetProp("InputStorage").Length > 0 && c.GetProp("Value") != (szValue ?? "");
+            SetProp(c, szProp, szValue ?? "");
+            if (bStore) WriteStorage(c.GetProp("InputStorage"), szValue);
         }
 
         PageComponent Split(string szNameProp, out string szProp)
@@ -562,7 +587,8 @@ namespace Calleno.OpenCNC.Forms
                 m_Focus.Mark(true);
                 if (AutoScroll && m_Focus.Ctl != null) ScrollControlIntoView(m_Focus.Ctl);
             }
-            if (old == m_Focus) return;
+            // Nothing focusable left (all inputs disabled): the focus stays unreported.
+            if (old == m_Focus || m_Focus == null) return;
             if (OnFocusChanged != null) OnFocusChanged(this, new BrowserEventArgs(FocusName, m_szPageName));
             if (OnHintChanged != null) OnHintChanged(this, new HintChangedEventArgs(HintLine));
         }

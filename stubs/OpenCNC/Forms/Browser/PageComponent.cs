@@ -102,8 +102,8 @@ namespace Calleno.OpenCNC.Forms
                 case "TOP": return Bounds.Top.ToString();
                 case "WIDTH": return Bounds.Width.ToString();
                 case "HEIGHT": return Bounds.Height.ToString();
-                case "FORECOLOR": return ColorText(Ctl == null ? m_Fore : Fore);
-                case "BACKCOLOR": return ColorText(Ctl == null ? m_Back : Back);
+                case "FORECOLOR": return Ctl == null && m_Fore.IsEmpty ? PageColor("ForeColor") : ColorText(Ctl == null ? m_Fore : Fore);
+                case "BACKCOLOR": return Ctl == null && m_Back.IsEmpty ? PageColor("BackColor") : ColorText(Ctl == null ? m_Back : Back);
                 case "NAME": return Name;
             }
             return P(szProp);
@@ -236,6 +236,8 @@ namespace Calleno.OpenCNC.Forms
         }
 
         static string ColorText(Color c) { return c.R + "," + c.G + "," + c.B; }
+        /// <summary>A custom component's colour as the page gives it ("" when none).</summary>
+        string PageColor(string szProp) { return P(szProp).Length == 0 ? "" : ColorText(ParseColor(P(szProp))); }
 
         /// <summary>Displayed value: an InputFormat "Double:nF" gives n decimals.</summary>
         internal string Format(string v)

@@ -89,6 +89,7 @@ namespace Calleno.OpenCNC.Forms
                 for (int r = 0; r < m_rows.Count; r++)
                     lines.Add(m_comment[r] != null ? "//" + m_comment[r] : string.Join("\t", m_rows[r].Select(c => c == null ? "" : (c.Def != null ? c.Def.Group + " " + c.Def.Key + " " + string.Join(",", c.Args) : c.HLine ? "-" : "") + (c.VLine ? "|" : "")).ToArray()).TrimEnd('\t'));
                 lines.AddRange(m_long.Select(kv => "#" + kv.Key + "\t" + kv.Value));
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(OCBrowser.OsPath(szPath))));
                 File.WriteAllLines(szPath, lines.ToArray());
                 return true;
             }

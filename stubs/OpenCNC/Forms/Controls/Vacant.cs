@@ -3,5 +3,6 @@ namespace Calleno.OpenCNC
 {
     public sealed class Vacant
     {
+        public override string ToString() { return ""; }
     }
 }

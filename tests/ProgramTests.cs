@@ -1,0 +1,367 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Calleno.OpenCNC.Threading;
+using NUnit.Framework;
+using Calleno.MMICommon;
+using Calleno.MMICommon.OBControl;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+
+namespace MMICommon.Tests
+{
+    /// <summary>Program screens: editor, file manager, main program, MDI, simulation, DNC.</summary>
+    [TestFixture]
+    public class ProgramTests
+    {
+        static string NcPath(string szName) { return Path.Combine(Paths.CncDir.NC.Replace('\\', '/'), szName); }
+
+        static string NcFile(string szName, string szText)
+        {
+            File.WriteAllText(NcPath(szName), szText);
+            return NcPath(szName);
+        }
+
+        /// <summary>
+        /// Runs a step on the UI thread that opens modal dialogs and answers them in turn (a string:
+        /// the text of an input box, "Yes"/"No", else OK; an Action: run on the dialog, which closes
+        /// itself). Returns the texts the dialogs showed.
+        /// </summary>
+        static string Answering(Action step, params object[] answers)
+        {
+            Form main = Application.OpenForms[0];
+            IAsyncResult r = main.BeginInvoke(step);
+            string szShown = "";
+            foreach (object answer in answers)
+            {
+                Form dlg = null;
+                for (int i = 0; i < 100 && dlg == null; i++)
+                {
+                    MMI_Thread.Sleep(100);
+                    dlg = TestApp.Ui(() => { foreach (Form f in Application.OpenForms) if (f.Modal && f.Visible) return f; return (Form)null; });
+                }
+                Assert.That(dlg, Is.Not.Null, "no dialog for " + answer);
+                TestApp.Ui(() =>
+                {
+                    szShown += Texts(dlg) + "\n";
+                    if (answer is Action<Form>) { ((Action<Form>)answer)(dlg); return; }
+                    string szAnswer = (string)answer;
+                    PropertyInfo p = dlg.GetType().GetProperty("InputValue");
+                    if (p != null && p.CanWrite) p.SetValue(dlg, szAnswer, null);
+                    dlg.DialogResult = szAnswer == "Yes" ? DialogResult.Yes : szAnswer == "No" ? DialogResult.No : DialogResult.OK;
+                });
+                MMI_Thread.Sleep(200);
+            }
+            main.EndInvoke(r);
+            MMI_Thread.Sleep(500);
+            return szShown;
+        }
+
+        static string ActAnswering(string szAction, params object[] answers)
+        {
+            return Answering(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs(szAction)), answers);
+        }
+
+        static string Texts(System.Windows.Forms.Control c)
+        {
+            string s = c.Text;
+            foreach (System.Windows.Forms.Control child in c.Controls) s += " " + Texts(child);
+            return s;
+        }
+
+        /// <summary>Makes szName (with szText) the edit program and opens the editor on it, as the PROGRAM key does.</summary>
+        static string OpenEditor(string szName, string szText)
+        {
+            string szPath = NcFile(szName, szText);
+            TestApp.Ui(() => Cnc.EditProgramName = szName);
+            TestApp.Act("ShowMenuProgram");
+            for (int i = 0; i < 50 && !TestApp.Ui(() => EditorText().FileName.EndsWith(szName) && EditorText().Text.Length > 0); i++) MMI_Thread.Sleep(100);
+            MMI_Thread.Sleep(300);
+            return szPath;
+        }
+
+        static OCText EditorText() { return TestApp.Ui(() => (OCText)ExtCompManager.FindCompInfo("ScrProgramEditor_Txt1").obj); }
+
+        static OCBrowser CycleInputPage()
+        {
+            Scr_CycleInput ci = (Scr_CycleInput)typeof(Scr_TxtEditor).GetField("m_scrCycleInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
+            return (OCBrowser)typeof(Scr_CycleInput).GetField("m_ocbCycleInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ci);
+        }
+
+        static OBFileList FileList()
+        {
+            ScreenBase scr = Sys.ScreenManager.ActiveScreen;
+            return (OBFileList)scr.GetType().GetField("m_OBFileList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scr);
+        }
+
+        static void FocusFile(string szName)
+        {
+            TestApp.Ui(() => { OBFileList l = FileList(); l.RefreshFileList(); l.SetFocus(szName); });
+            MMI_Thread.Sleep(1000);
+        }
+
+        /// <summary>Picks the focused item of the active screen's file list as Enter does.</summary>
+        static void ActivateFile()
+        {
+            TestApp.Ui(() => typeof(OBFileList).GetMethod("m_FileListView_ItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(FileList(), new object[] { null, EventArgs.Empty }));
+            MMI_Thread.Sleep(500);
+        }
+
+        [Test]
+        public void EditorOpensEditsAndSavesTheEditProgram()
+        {
+            TestApp.Start(); TestApp.Home();
+            string szPath = OpenEditor("T_EDIT1", "O0001\r\nG00 X10.\r\nM30\r\n");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_TxtEditor>());
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
+            StringAssert.Contains("T_EDIT1", TestApp.Prop("lbl_EditProgName1.Caption"));
+            StringAssert.Contains("G00 X10.", TestApp.Ui(() => EditorText().Text));
+
+            TestApp.Ui(() => { OCText t = EditorText(); t.SetRowColumn(3, 0); t.SelectionText = "G01 Y5.\r\n"; t.Modified = true; });
+            TestApp.Act("DoSaveFile");
+            StringAssert.Contains("G01 Y5.", File.ReadAllText(szPath));
+            TestApp.Home();
+        }
+
+        [Test]
+        public void EditorCopiesAMarkedBlock()
+        {
+            TestApp.Start(); TestApp.Home();
+            string szPath = OpenEditor("T_BLOCK", "N1 G00 X0.\r\nN2 G01 X5.\r\nM30\r\n");
+            TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
+            TestApp.Act("DoBlockStart");
+            TestApp.Ui(() => EditorText().SetRowColumn(3, 0));
+            TestApp.Act("DoBlockEnd");
+            TestApp.Act("DoBlockCopy");
+            TestApp.Ui(() => EditorText().SetRowColumn(3, 0));
+            TestApp.Act("DoBlockPaste");
+            TestApp.Act("ExitBlockEdit");
+            Assert.That(TestApp.Ui(() => EditorText().LineText), Is.EqualTo(new[] { "N1 G00 X0.", "N2 G01 X5.", "N1 G00 X0.", "N2 G01 X5.", "M30" }));
+            TestApp.Act("DoSaveFile");
+            StringAssert.StartsWith("N1 G00 X0.\r\nN2 G01 X5.\r\nN1", File.ReadAllText(szPath));
+            TestApp.Home();
+        }
+
+        [Test]
+        public void FileManagerMakesCopiesRenamesAndDeletesFiles()
+        {
+            TestApp.Start(); TestApp.Home();
+            foreach (string s in new[] { "T_NEW", "T_COPY", "T_REN" }) File.Delete(NcPath(s));
+            TestApp.Act("ShowProgramFileMang");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_FileMgr>());
+
+            StringAssert.Contains("valid file name", ActAnswering("DoNewFile", "", "OK"));
+            ActAnswering("DoNewFile", "T_NEW");
+            Assert.That(File.Exists(NcPath("T_NEW")), Is.True, "new");
+            Assert.That(TestApp.Ui(() => Cnc.EditProgramName), Is.EqualTo("T_NEW"));
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_TxtEditor>());
+
+            TestApp.Act("ShowProgramFileMang");
+            FocusFile("T_NEW");
+            ActAnswering("DoCopyFile", "T_COPY");
+            Assert.That(File.Exists(NcPath("T_COPY")), Is.True, "copy");
+
+            FocusFile("T_COPY");
+            ActAnswering("DoRenameFile", "T_REN");
+            Assert.That(File.Exists(NcPath("T_REN")) && !File.Exists(NcPath("T_COPY")), Is.True, "rename");
+
+            FocusFile("T_REN");
+            ActAnswering("DoDelFile", "Yes");
+            Assert.That(File.Exists(NcPath("T_REN")), Is.False);
+            TestApp.Home();
+        }
+    
+        [Test]
+        public void SelectMainProgramMakesThePickedFileTheMainProgram()
+        {
+            TestApp.Start(); TestApp.Home();
+            NcFile("T_MAIN", "O0002\r\nM30\r\n");
+            TestApp.Act("DoSelectMainProg");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_FileSel>());
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("SelectMainProg"));
+            FocusFile("T_MAIN");
+            ActivateFile();
+            Assert.That(TestApp.Ui(() => Cnc.State.MainProgram(1)), Is.EqualTo("T_MAIN"));
+            TestApp.Home();
+        }
+    
+        [Test]
+        public void MDIKeepsTheTypedBlockInMDIBlock()
+        {
+            TestApp.Start(); TestApp.Home();
+            TestApp.Ui(() => { Cnc.State[5] = (int)Cnc.ECncMode.MDI; Cnc.PLC.RRegister[13] = 3; });   // the mode switch at MDI, as the PLC reports it
+            TestApp.Act("DoMDI", 800);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_MDI>());
+            Assert.That(File.Exists(NcPath("MDIBlock")), Is.True);
+            TestApp.Ui(() =>
+            {
+                ScreenBase scr = Sys.ScreenManager.ActiveScreen;
+                System.Collections.IList l = (System.Collections.IList)scr.GetType().GetField("LtMDI_InfoNo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scr);
+                OCText t = (OCText)l[1].GetType().GetField("m_octMDI").GetValue(l[1]);
+                t.Text = "G91 G01 X1. F100";
+                t.Modified = true;
+            });
+            TestApp.Act("DoMDIOk");
+            Assert.That(TestApp.Active, Is.Not.TypeOf<Scr_MDI>());
+            StringAssert.Contains("G91 G01 X1. F100", File.ReadAllText(NcPath("MDIBlock")));
+            TestApp.Ui(() => { Cnc.State[5] = (int)Cnc.ECncMode.AUTO; Cnc.PLC.RRegister[13] = 0; });
+            TestApp.Home();
+        }
+    
+        [Test]
+        public void SimulationDrawsTheEditProgram()
+        {
+            TestApp.Start(); TestApp.Home();
+            NcFile("T_SIMU", "G00 X10. Y20.\r\nG01 Z-1. F100\r\nM30\r\n");
+            TestApp.Ui(() => Cnc.EditProgramName = "T_SIMU");
+            TestApp.Act("ShowMenuSimulation", 1000);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_Simu>());
+            OCSimuView v = TestApp.Ui(() => (OCSimuView)typeof(Scr_Simu).GetField("m_ocsSimu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen));
+            StringAssert.EndsWith("T_SIMU", TestApp.Ui(() => v.MainProgram));
+            Assert.That(TestApp.Prop("Coord_Simulation_CBDefAxis1.Visible"), Is.EqualTo("True").IgnoreCase);
+            TestApp.Home();
+        }
+
+        [Test]
+        public void SimulationSettingsKeepTheRangeAndRefuseBadColours()
+        {
+            TestApp.Start(); TestApp.Home();
+            TestApp.Act("DoSimuSetting");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SimuParam>());
+            TestApp.Ui(() =>
+            {
+                OCBrowser b = (OCBrowser)typeof(Scr_SimuParam).GetField("m_ocbSimuParam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
+                b.ComponentProperty["Inp_Start.Value"] = "N20";
+                b.ComponentProperty["Inp_End.Value"] = "N123456789";
+            });
+            string szShown = Answering(() =>
+            {
+                OCBrowser b = (OCBrowser)typeof(Scr_SimuParam).GetField("m_ocbSimuParam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
+                b.SetFocusTo("Inp_PathR");
+                Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = "300";
+                b.ProcessKeyInFinish();
+            }, "OK");
+            StringAssert.Contains("allowed range", szShown);
+            int nPath = TestApp.Ui(() => Cnc.RegistryVar[4001]);
+            TestApp.Act("DoOK");
+            Assert.That(TestApp.Ui(() => Cnc.RegistryVar[4001]), Is.EqualTo(nPath), "the refused colour is not saved");
+            Assert.That(TestApp.Ui(() => Cnc.RegistryVar.GetString(4004)), Is.EqualTo("N20"));
+            Assert.That(TestApp.Ui(() => Cnc.RegistryVar.GetString(4006)), Is.EqualTo(" "), "an end of 8 or more characters is not kept");
+            TestApp.Home();
+        }
+    
+        static void CycleStart(bool bStart)
+        {
+            TestApp.Ui(() =>
+            {
+                Cnc.State[5] = (int)(bStart ? Cnc.ECncMode.Dnc : Cnc.ECncMode.AUTO);
+                Cnc.State[6] = (int)(bStart ? Cnc.ECncStatus.Busy : Cnc.ECncStatus.READY);
+            });
+        }
+
+        [Test]
+        public void DNCFeedsThePickedOutsideFileOnCycleStart()
+        {
+            TestApp.Start(); TestApp.Home();
+            string szDir = Path.Combine(Path.GetTempPath(), "s2dnc");
+            Directory.CreateDirectory(szDir);
+            string szText = "G00 X1.\r\nG01 Y2. F100\r\nM30\r\n";
+            File.WriteAllText(Path.Combine(szDir, "PART.NC"), szText);
+
+            ActAnswering("ShowDNCProgFileMang", new Action<Form>(dlg =>
+            {
+                Calleno.MMICommon.Dialog.Frm_FileDialog f = (Calleno.MMICommon.Dialog.Frm_FileDialog)dlg;
+                ((TextBox)typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetField("TxtLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).Text = szDir;
+                f.TxtLocation_KeyDown(null, new KeyEventArgs(Keys.Return));
+                f.FileName = "PART.NC";
+                typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetMethod("ProcessInput", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
+            }));
+            StringAssert.EndsWith("PART.NC", DNCVar.DNC_FileName);
+            Assert.That(TestApp.Ui(() => Cnc.State.MainProgram(1)), Is.EqualTo("FILEDNC"));
+
+            int nFree = TestApp.Ui(() => Cnc.DNC.GetBufferSize());
+            CycleStart(true);
+            MMI_Thread.Sleep(1000);
+            Assert.That(TestApp.Ui(() => Cnc.DNC.GetBufferSize()), Is.EqualTo(nFree - szText.Length), "the whole file went to the controller's DNC buffer");
+            CycleStart(false);
+
+            DNCVar.DNC_FileName = Path.Combine(szDir, "MISSING.NC");
+            string szShown = Answering(() => CycleStart(true), "OK");
+            StringAssert.Contains("cannot be read", szShown);
+            CycleStart(false);
+            TestApp.Act("ResetDNCData");
+            TestApp.Ui(() => Cnc.AssignMainProgram(1, "", 0, 1));
+            TestApp.Home();
+        }
+    
+        [Test]
+        public void EditorReplacesAllMatchesAndRefusesEditsWhileThePLCLocksIt()
+        {
+            TestApp.Start(); TestApp.Home();
+            string szPath = OpenEditor("T_REPL", "G01 X1.\r\nG01 X2.\r\nM30\r\n");
+            TestApp.Act("ShowMenuReplace");
+            TestApp.Ui(() =>
+            {
+                Scr_MMIReplace box = (Scr_MMIReplace)typeof(Scr_TxtEditor).GetField("m_ReplaceBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
+                box.FindInput = "G01";
+                box.ReplaceInput = "G02";
+            });
+            StringAssert.Contains("Replace ok", ActAnswering("DoReplaceAll", "OK"));
+            TestApp.Act("DoCancelReplace");
+            Assert.That(TestApp.Ui(() => EditorText().Text), Does.Not.Contain("G01").And.Contains("G02 X2."));
+            TestApp.Act("DoSaveFile");
+            StringAssert.Contains("G02 X1.", File.ReadAllText(szPath));
+
+            int nLines = TestApp.Ui(() => EditorText().LineCount);
+            TestApp.Ui(() => Cnc.PLC.CBit[89] = 255);
+            StringAssert.Contains("locked by the PLC", ActAnswering("DoInsertLine", "OK"));
+            Assert.That(TestApp.Ui(() => EditorText().LineCount), Is.EqualTo(nLines));
+            TestApp.Ui(() => Cnc.PLC.CBit[89] = 0);
+            TestApp.Act("DoInsertLine");
+            Assert.That(TestApp.Ui(() => EditorText().LineCount), Is.EqualTo(nLines + 1));
+            TestApp.Act("DoSaveFile");
+            TestApp.Home();
+        }
+
+        [Test]
+        public void CycleInputInsertsTheCycleBlock()
+        {
+            TestApp.Start(); TestApp.Home();
+            OpenEditor("T_CYC", "G00 X0. Y0.\r\nM30\r\n");
+            TestApp.Act("DoInsertCycle");
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("FenuSpace"));
+            TestApp.Ui(() => ((Scr_TxtEditor)Sys.ScreenManager.ActiveScreen).Scr_Menu_DoCycleSelected(null, "SHOW::G81"));
+            MMI_Thread.Sleep(500);
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("CycleInputOk"));
+            TestApp.Ui(() =>
+            {
+                OCBrowser b = CycleInputPage();
+                b.ComponentProperty["Inp_Abs_X.Value"] = "10.";
+                b.ComponentProperty["Inp_Abs_Z.Value"] = "-3.";
+                b.ComponentProperty["Inp_R.Value"] = "2.";
+                b.ComponentProperty["Inp_F.Value"] = "100";
+            });
+            TestApp.Act("ScrCanCycleDoInputOk");
+            Assert.That(TestApp.Ui(() => EditorText().LineText[1]), Does.StartWith("G81").And.EndsWith(" X10. Z-3. R2. F100;"));
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
+            TestApp.Act("DoSaveFile");
+            TestApp.Home();
+        }
+
+        [Test]
+        public void TeachWritesTheMachinePositionIntoTheProgram()
+        {
+            TestApp.Start(); TestApp.Home();
+            TestApp.Ui(() => { Cnc.State[181] = 12500; Cnc.State[182] = -3000; });
+            OpenEditor("T_TEACH", "M30\r\n");
+            TestApp.Act("ShowMenuTeach");
+            TestApp.Act("DoLineCutTeach");
+            StringAssert.Contains("G01 X12.500 Y-3.000", TestApp.Ui(() => EditorText().Text));
+            TestApp.Act("DoSaveFile");
+            TestApp.Act("ExitProgramTeach");
+            TestApp.Ui(() => { Cnc.State[181] = 0; Cnc.State[182] = 0; });
+            TestApp.Home();
+        }
+    }
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.MMICommon.Dialog;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using Calleno.OpenCNC.Threading;
+using NUnit.Framework;
+using Control = System.Windows.Forms.Control;
+
+namespace MMICommon.Tests
+{
+    /// <summary>Run screens (monitor, its data pages, breakpoint search, work records) and tool screens.</summary>
+    [TestFixture]
+    public class RunToolTests
+    {
+        [SetUp]
+        public void SetUp() { TestApp.Start(); TestApp.Home(); }
+
+        [TearDown]
+        public void TearDown() { TestApp.Home(); }
+
+        #region helpers
+        static IEnumerable<OCBrowser> Browsers(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                if (child is OCBrowser) yield return (OCBrowser)child;
+                foreach (OCBrowser b in Browsers(child)) yield return b;
+            }
+        }
+
+        /// <summary>Types the text on the input line and presses Enter on a component of the active screen;
+        /// answers OK to the message boxes that shows and returns their texts.</summary>
+        static List<string> Enter(string szComponent, string szText)
+        {
+            return Answering(DialogResult.OK, () =>
+            {
+                TestApp.Ui(() =>
+                {
+                    Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = szText;
+                    foreach (OCBrowser b in Browsers(Sys.ScreenManager.ActiveScreen))
+                        if (b.ComponentProperty[szComponent + ".Name"] != "" && b.Visible)
+                        {
+                            b.SetFocusTo(szComponent);
+                            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { new KeyEventArgs(Keys.Enter) });
+                            break;
+                        }
+                });
+                MMI_Thread.Sleep(300);
+            });
+        }
+
+        static readonly string s_szSaveDir = Path.Combine(Path.GetTempPath(), "s3_workrec");
+
+        /// <summary>Runs the step and answers every message box it shows (a save dialog with s_szSaveDir\WorkRec.txt); returns their texts.</summary>
+        static List<string> Answering(DialogResult answer, Action step)
+        {
+            List<string> prompts = new List<string>();
+            bool bDone = false;
+            MMI_Thread t = new MMI_Thread(() =>
+            {
+                while (!bDone)
+                {
+                    MMI_Thread.Sleep(100);
+                    List<Form> forms = new List<Form>();
+                    try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
+                    foreach (Form f in forms)
+                        if ((f is Frm_MMIMessageBox || f is Frm_SaveFileDialog) && f.Visible)
+                            f.BeginInvoke((Action)(() =>
+                            {
+                                if (!f.Visible) return;
+                                foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
+                                if (f is Frm_SaveFileDialog) { FileDialogBox.SelectedDirPath = s_szSaveDir; FileDialogBox.SelectedFileName = "WorkRec.txt"; }
+                                f.DialogResult = f is Frm_SaveFileDialog ? DialogResult.OK : answer;
+                            }));
+                }
+            });
+            t.IsBackground = true;
+            t.Start();
+            try { step(); }
+            finally { bDone = true; t.Join(); }
+            return prompts;
+        }
+
+        static string Records() { return File.ReadAllText(Path.Combine(Paths.Dir.User.Replace('\\', '/'), "Records.str")); }
+
+        static int Cycles() { return Records().Split(new[] { "<Cycle " }, StringSplitOptions.None).Length - 1; }
+        #endregion
+
+        [Test]
+        public void RunKeyShowsMonitorWithPositionsAndModalCodes()
+        {
+            TestApp.Act("ShowMenuRun", 800);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_Monitor>());
+            Assert.That(TestApp.Prop("Coord_Absolute.Name"), Is.EqualTo("Coord_Absolute"));
+            Assert.That(TestApp.Prop("Lab_G00_OverrideValue.Caption"), Is.Not.Empty);
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Run_"));
+        }
+
+        [Test]
+        public void DataPageWritesPartCountsAndRefusesNegativeOnes()
+        {
+            TestApp.Act("ShowMenuRun");
+            TestApp.Act("DoParameterSet");
+            Enter("Inp_RequiredPartCount", "25");
+            Assert.That(TestApp.Ui(() => Cnc.GetRequiredPartCountNumber()), Is.EqualTo(25));
+            Enter("Inp_RequiredPartCount", "-3");
+            Assert.That(TestApp.Ui(() => Cnc.GetRequiredPartCountNumber()), Is.EqualTo(25));
+            TestApp.Act("DoParameterSet");
+            Assert.That(TestApp.Prop("Dis_S1Loading.Name"), Is.EqualTo("Dis_S1Loading"));
+        }
+
+        [Test]
+        public void BreakpointSearchSetsTheRestartLineAndReportsAMissingNCode()
+        {
+            File.WriteAllText(Path.Combine(Paths.CncDir.NC.Replace('\\', '/'), "T_BP"), "O0100\r\nN10 G00 X1.\r\nN20 G01 X2. F100\r\nN30 X3.\r\nM30\r\n");
+            TestApp.Ui(() => { Cnc.AssignMainProgram(1, Paths.CncDir.NC + "\\T_BP", 0, 0); Cnc.Param[3851] = 0; });
+            TestApp.Act("ShowMenuRun", 800);
+
+            Enter("Inp_NLabelValue", "N20");
+            Assert.That(TestApp.Ui(() => Cnc.State.CurrentExecuteBlockLineno(1)), Is.EqualTo(3));
+
+            List<string> msg = Enter("Inp_NLabelValue", "N99");
+            Assert.That(msg, Has.Some.Contains(TestApp.Ui(() => ResMap.Lookup("MMI::BreakPoint::SearchNoFind"))));
+
+            // With parameter 3851 = 888800 the line search runs in the background (O888800 handler).
+            TestApp.Ui(() => Cnc.Param[3851] = 888800);
+            Enter("Inp_NLabelValue", "L4");
+            MMI_Thread.Sleep(1500);
+            Assert.That(TestApp.Ui(() => Cnc.State.CurrentExecuteBlockLineno(1)), Is.EqualTo(4));
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Run_"));
+            TestApp.Ui(() => Cnc.Param[3851] = 0);
+        }
+
+        [Test]
+        public void WorkRecordAddsARecordOnlyWhenEnabledAndClears()
+        {
+            TestApp.Act("ShowMenuRun");
+            TestApp.Act("DoShowWorkRecord");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_WorkRecord>());
+            TestApp.Ui(() => Cnc.PLC.RRegister[1000] = 0);
+            TestApp.Act("DoAddWorkRecord");
+            int n = Cycles();
+            TestApp.Ui(() => Cnc.PLC.RRegister[1000] = 1);
+            TestApp.Act("DoAddWorkRecord");
+            Assert.That(Cycles(), Is.EqualTo(n + 1));
+            StringAssert.Contains("Col_StartDate", Records());
+            // The controller's part-count bit S34 adds one on its rising edge and says so.
+            List<string> msg = Answering(DialogResult.OK, () => { TestApp.Ui(() => Cnc.PLC.SBit[34] = 0xff); MMI_Thread.Sleep(1500); });
+            TestApp.Ui(() => Cnc.PLC.SBit[34] = 0);
+            Assert.That(msg, Has.Some.Contains(TestApp.Ui(() => ResMap.Lookup("MMI::Run::PartCountReach"))));
+            Assert.That(Cycles(), Is.EqualTo(n + 2));
+
+            // Export: the save dialog is answered with a folder and name as the user picks them.
+            Directory.CreateDirectory(s_szSaveDir);
+            File.Delete(Path.Combine(s_szSaveDir, "WorkRec.txt"));
+            Answering(DialogResult.OK, () => TestApp.Act("DoSaveWorkRecord"));
+            string[] lines = File.ReadAllLines(Path.Combine(s_szSaveDir, "WorkRec.txt"));
+            Assert.That(lines[0], Does.StartWith(TestApp.Ui(() => ResMap.Lookup("MMI::WorkRecord::No")) + "\t"));
+            Assert.That(lines.Length, Is.EqualTo(n + 3));
+
+            Answering(DialogResult.Yes, () => TestApp.Act("DoClearWorkRecord"));
+            Assert.That(Cycles(), Is.EqualTo(1));
+            TestApp.Ui(() => Cnc.PLC.RRegister[1000] = 0);
+            TestApp.Act("DoExitWorkRecord");
+        }
+
+        [Test]
+        public void MillToolOffsetsWriteTheToolTableAndRefuseWearOverTheLimit()
+        {
+            Assert.That(TestApp.Ui(() => MMIScreenDefaultSetting.GetEnableScreen()), Has.Member("Scr_ToolMill").And.No.Member("Scr_ToolLathe"));
+            TestApp.Ui(() => Cnc.Param[(int)EParameter.WEAR_COMPENSATION_MAX] = 500);
+            TestApp.Act("ShowMenuRun");
+            TestApp.Act("ShowMenuToolSet");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_ToolMill>());
+            Enter("TableMill.Inp_LengthGeometry[2]", "12.5");
+            Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[2].LengthGeometry), Is.EqualTo(12.5));
+            Enter("TableMill.Inp_LengthWear[2]", "0.02");
+            Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[2].LengthWear), Is.EqualTo(0.02));
+            List<string> msg = Enter("TableMill.Inp_LengthWear[2]", "3.5");
+            Assert.That(msg, Is.Not.Empty);
+            Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[2].LengthWear), Is.EqualTo(0.02));
+        }
+
+        [Test]
+        public void ToolNumbersAreKeptInRRegisters()
+        {
+            TestApp.Act("DoShowToolNo");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_ToolNo>());
+            Enter("ToolNoTable.Inp_Col2[1]", "7");
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.RRegister[113]), Is.EqualTo(7));
+        }
+
+        [Test]
+        public void ToolLifeManagementWritesRRegistersAndRefusesAGroupOutOfRange()
+        {
+            TestApp.Ui(() => Cnc.Param[(int)EParameter.TOOL_MGR] = 1);
+            MMI_Thread.Sleep(500);
+            TestApp.Act("ShowMenuTooManager");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_ToolManagement>());
+            Enter("inp_Gp[0]", "5");
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.RRegister[2111]), Is.EqualTo(5));
+            List<string> msg = Enter("inp_Gp[0]", "200");
+            Assert.That(msg, Is.Not.Empty);
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.RRegister[2111]), Is.EqualTo(5));
+            Enter("inp_maxLife[0]", "0:30:1");
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.RRegister[2114]), Is.EqualTo(1800 + 3600));
+            MMI_Thread.Sleep(700);
+            Assert.That(TestApp.Ui(() => (int)Cnc.RegistryVar[2111]), Is.EqualTo(5));
+            TestApp.Ui(() => Cnc.Param[(int)EParameter.TOOL_MGR] = 0);
+        }
+    }
+}

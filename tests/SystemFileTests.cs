@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.MMICommon.Dialog;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Threading;
+using ICSharpCode.SharpZipLib.Zip;
+using NUnit.Framework;
+
+namespace MMICommon.Tests
+{
+    /// <summary>System screens: remote I/O, device manager, backup and restore, export of system files.</summary>
+    [TestFixture]
+    public class SystemFileTests
+    {
+        string m_szDir;
+
+        [SetUp]
+        public void SetUp()
+        {
+            TestApp.Start();
+            TestApp.Home();
+            m_szDir = Path.Combine(Path.GetTempPath(), "s7_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(m_szDir);
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            TestApp.Home();
+            Directory.Delete(m_szDir, true);
+        }
+
+        /// <summary>
+        /// Runs the step answering every modal window: a file dialog gets m_szDir (and szFile) as
+        /// its choice, a message box the given answer. Returns the message box texts.
+        /// </summary>
+        List<string> Answering(Action step, string szFile = "", DialogResult answer = DialogResult.Yes)
+        {
+            List<string> prompts = new List<string>();
+            bool bDone = false;
+            MMI_Thread t = new MMI_Thread(() =>
+            {
+                while (!bDone)
+                {
+                    MMI_Thread.Sleep(100);
+                    List<Form> forms = new List<Form>();
+                    try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
+                    foreach (Form f in forms.Where(f => f.Visible && f.Modal))
+                        f.BeginInvoke((Action)(() =>
+                        {
+                            if (!f.Visible) return;
+                            if (f is Frm_MMIMessageBox)
+                            {
+                                foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
+                                f.DialogResult = answer;
+                            }
+                            else
+                            {
+                                prompts.Add("[" + f.GetType().Name + "]");
+                                FileDialogBox.SelectedDirPath = m_szDir;
+                                FileDialogBox.SelectedFileName = szFile;
+                                f.DialogResult = DialogResult.OK;
+                            }
+                        }));
+                }
+            });
+            t.IsBackground = true;
+            t.Start();
+            try { step(); }
+            finally { bDone = true; t.Join(); }
+            return prompts;
+        }
+
+        [Test]
+        public void SriDiagnosticShowsTheStationsAndRefusesAPortTheInterfaceLacks()
+        {
+            TestApp.Act("DoShowSriDiagnostic");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SRIDiagnostic>());
+            Assert.AreEqual("1", TestApp.Prop("StatusGrid.Lab_DeviceNo[1].Caption"));
+            Assert.AreEqual("COM 1", TestApp.Prop("Lbl_ComPortTitle.Caption"));
+
+            List<string> p = Answering(() => TestApp.Act("DoShowSriCom3State"));
+            Assert.That(p, Has.Some.Contains("not supported"));
+            Assert.AreEqual("COM 1", TestApp.Prop("Lbl_ComPortTitle.Caption"));
+        }
+
+        [Test]
+        public void SriComParamShowsThePortSettingsAndSavesThem()
+        {
+            TestApp.Act("DoShowSRIParam");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SRIComParam>());
+            Assert.AreEqual("10", TestApp.Prop("ParamGrid.Inp_ScanTime[1].Value"));
+            Assert.AreEqual("1", TestApp.Prop("ParamGrid.LsInp_EnableDisable[1].Value"));
+            Assert.AreEqual("0", TestApp.Prop("ParamGrid.LsInp_EnableDisable[2].Value"));
+            Assert.That(Answering(() => TestApp.Act("DoSaveComPortParam")), Has.Some.Contains("saved"));
+        }
+
+        [Test]
+        public void SriDeviceParamShowsTheModulesOfAStation()
+        {
+            TestApp.Act("DoShowCOM1DeviceInfo");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SRIDeviceParam>());
+            Assert.AreEqual("SRIDI016", TestApp.Prop("InstallGrid.Lbl_ModuleType[1].Caption"));
+            Assert.AreEqual("SRIDO016", TestApp.Prop("ParamGrid.Lbl_ModuleType[2].Caption"));
+            Assert.AreEqual("200", TestApp.Prop("ParamGrid.Inp_WriteStartAddress[2].Value"));
+        }
+
+        [Test]
+        public void DeviceManagerListsTheDriveStations()
+        {
+            TestApp.Act("ShowDeviceManager");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_DeviceManager>());
+            StringAssert.EndsWith("1", TestApp.Prop("btn_Device1.Caption"));
+            StringAssert.EndsWith("2", TestApp.Prop("btn_Device2.Caption"));
+            Assert.AreEqual("False", TestApp.Prop("btn_Device3.Visible"));
+        }
+
+        [Test]
+        public void ExportCopiesTheTickedSystemFilesToTheChosenFolder()
+        {
+            File.WriteAllText(Paths.CncDir.Param + "\\param.dat", "P");
+            TestApp.Act("DoSysFileExportSelect");
+            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_ExportItem"));
+            TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().set_ComponentProperty("ExportGroup.Cbx_Parameter.Select", "True"));
+            Answering(() => TestApp.Act("DoSelectESysFileLoc"));
+            Assert.That(Answering(() => TestApp.Act("DoExportSysFile")), Has.Some.Contains("exported"));
+            Assert.AreEqual("P", File.ReadAllText(Path.Combine(m_szDir, "param.dat")));
+        }
+
+        [Test]
+        public void BackupRefusesAnEmptySelection()
+        {
+            TestApp.Act("DoShowBackupTips");
+            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_Backup"));
+            TestApp.Act("DoShowSelectItem");
+            bool[] b = Scr_SelectItem.GetSelectItemList();
+            bool[] old = (bool[])b.Clone();
+            Array.Clear(b, 0, b.Length);
+            List<string> p = Answering(() => TestApp.Act("DoSelectBackupLoc"));
+            Array.Copy(old, b, b.Length);
+            Assert.That(p, Has.Some.Contains("No item is selected"));
+        }
+
+        [Test]
+        public void BackupZipsTheChosenItemsAndRestorePutsThemBack()
+        {
+            string szParam = Paths.CncDir.Param + "\\param.dat";
+            string szSaved = string.Join(",", Enumerable.Range(0, 400));
+            File.WriteAllText(szParam, szSaved);
+            TestApp.Act("DoShowBackupTips");
+            TestApp.Act("DoShowSelectItem");
+            bool[] b = Scr_SelectItem.GetSelectItemList();
+            for (int i = 0; i < b.Length; i++) b[i] = i == (int)Scr_SelectItem.SelectItem.PARAMETER;
+            Answering(() => TestApp.Act("DoSelectBackupLoc"));
+            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T7");
+            TestApp.Act("DoEditFileCommit");
+            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).Last().Text = "s7 backup");
+            TestApp.Act("DoQueryTips");
+            Assert.That(Answering(() => TestApp.Act("DoBackupFile", 1500)), Has.Some.Contains("Backup finished"));
+            string szZip = Directory.GetFiles(m_szDir, "T7_MB_*.zip").Single();
+            using (ZipFile z = new ZipFile(szZip))
+            {
+                Assert.IsNotNull(z.GetEntry("Parameter/param.dat"));
+                StringAssert.StartsWith("s7 backup", z.ZipFileComment);
+            }
+
+            File.WriteAllText(szParam, "changed");
+            TestApp.Home();
+            TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
+            Answering(() => Key(Keys.F2), Path.GetFileName(szZip));
+            // The screen goes on with the keystroke KEYCODE_F1, which the desktop hands to the
+            // focused window; with no window focused under the test it is pressed here.
+            if (!(TestApp.Active is Scr_Restore)) Key(Keys.F1);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
+            Key(Keys.F2);
+            Key(Keys.F1);
+            Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
+            Key(Keys.F3);
+            List<string> p = Answering(() => Key(Keys.F1));
+            Assert.That(p, Has.Some.Contains("finished"));
+            // The restore is an install package for the next start, which the device's installer
+            // unpacks; it holds the backed-up file.
+            string szPkg = Directory.GetFiles(@"\DiskC").Single(f => Path.GetFileName(f).StartsWith("package_"));
+            try
+            {
+                using (ZipFile z = new ZipFile(szPkg))
+                {
+                    ZipEntry e = z.Cast<ZipEntry>().Single(x => x.Name.EndsWith("param.dat", StringComparison.OrdinalIgnoreCase));
+                    using (StreamReader r = new StreamReader(z.GetInputStream(e)))
+                        Assert.AreEqual(szSaved, r.ReadToEnd());
+                }
+            }
+            finally { File.Delete(szPkg); }
+        }
+
+        [Test]
+        public void InstallSoftwareRefusesAFileThatIsNotAPackage()
+        {
+            File.WriteAllText(Path.Combine(m_szDir, "package_1234abcd.zip"), "not a zip");
+            FileDialogBox.SelectPkg = null;
+            List<string> p = Answering(() => TestApp.Act("DoInstallSoftware"), "package_1234abcd.zip");
+            Assert.That(p, Has.Some.Contains("not a software package"));
+        }
+
+        [Test]
+        public void InstallImageRefusesAFileThatIsNotAnImage()
+        {
+            File.WriteAllText(Path.Combine(m_szDir, "NK.bin"), "not an image");
+            List<string> p = Answering(() => TestApp.Act("DoInstallImage"), "NK.bin", DialogResult.OK);
+            Assert.That(p, Has.Some.Contains("not a supported image"));
+            Assert.IsFalse(File.Exists(@"\DiskC\Reboot.img"));
+        }
+
+        [Test]
+        public void MacroImportShowsTheDeviceAndFileLists()
+        {
+            TestApp.Act("ShowImportMacro");
+            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_MacroMgr"));
+            StringAssert.Contains("macro", TestApp.Prop("Lab_Title.Caption"));
+        }
+
+        [Test]
+        public void SystemFileImportAsksForFilesFirst()
+        {
+            TestApp.Act("DoShowSysFileTips");
+            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SysFileMgr"));
+            TestApp.Act("DoSysFileImport");
+            Assert.That(Answering(() => TestApp.Act("DoQueryImportTips")), Has.Some.Contains("No file is selected"));
+        }
+
+        [Test]
+        public void BootPictureWritesTheChosenBitmap()
+        {
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(8, 8)) bmp.Save(Path.Combine(m_szDir, "Boot.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
+            Answering(() => TestApp.Act("DoSelectBootPicture"), "Boot.bmp");
+            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SelBootPic"));
+            StringAssert.Contains("boot picture", TestApp.Prop("Lab_QueryMsg.Caption"));
+            List<string> p = Answering(() => TestApp.Act("DoUpdateBootPicture"));
+            if (Platform.isX86)
+            {
+                CollectionAssert.AreEqual(File.ReadAllBytes(Path.Combine(m_szDir, "Boot.bmp")), File.ReadAllBytes(@"\DiskC\Bootcepc.bmp"));
+                File.Delete(@"\DiskC\Bootcepc.bmp");
+            }
+            else
+                Assert.That(p, Is.Not.Empty);
+        }
+
+        static void Key(Keys k)
+        {
+            TestApp.Ui(() => Sys.Fenubar.KeyDown(null, new KeyEventArgs(k)));
+            MMI_Thread.Sleep(800);
+        }
+
+        static IEnumerable<TextBox> TextBoxes()
+        {
+            return Sys.ScreenManager.ActiveScreen.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<TextBox>());
+        }
+    }
+}
