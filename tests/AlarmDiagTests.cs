@@ -13,17 +13,12 @@ namespace MMICommon.Tests
 {
     /// <summary>Alarm, diagnosis, ladder, operator log and information screens (issue 12).</summary>
     [TestFixture]
-    public class AlarmDiagTests
+    public class AlarmDiagTests : AppFixture
     {
         static readonly string s_Dir = Path.Combine(Path.GetTempPath(), "alarmdiag_tests");
 
         [SetUp]
-        public void Begin()
-        {
-            TestApp.Start();
-            TestApp.Home();
-            Directory.CreateDirectory(s_Dir);
-        }
+        public void Begin() { Directory.CreateDirectory(s_Dir); }
 
         [TearDown]
         public void End()
@@ -31,85 +26,32 @@ namespace MMICommon.Tests
             TestApp.Ui(() => { Cnc.PLC.ABit[7] = 0; });
             MMI_Thread.Sleep(300);
             if (TestApp.Active is Scr_PopupAlarm) TestApp.Act("ExitMessageBox");
-            TestApp.Home();
         }
 
-        /// <summary>
-        /// Runs an action on the UI thread and answers the modal dialogs it opens in turn (a string:
-        /// typed into the dialog's InputValue, "Cancel"/"No"/"Yes" pick that answer, else OK; an
-        /// Action: done on the dialog, which it closes). Returns the texts the dialogs showed.
-        /// </summary>
-        static string ActAnswering(string szAction, params object[] answers)
-        {
-            Form main = TestApp.Ui(() => Application.OpenForms[0]);
-            IAsyncResult r = main.BeginInvoke(new Action(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs(szAction))));
-            string szShown = "";
-            foreach (object answer in answers)
-            {
-                Form dlg = null;
-                for (int i = 0; i < 100 && dlg == null; i++)
-                {
-                    MMI_Thread.Sleep(100);
-                    dlg = TestApp.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible));
-                }
-                Assert.That(dlg, Is.Not.Null, "no dialog for " + answer);
-                TestApp.Ui(() =>
-                {
-                    szShown += Texts(dlg) + "\n";
-                    if (answer is Action<Form>) { ((Action<Form>)answer)(dlg); return; }
-                    string s = (string)answer;
-                    var p = dlg.GetType().GetProperty("InputValue");
-                    if (p != null && p.CanWrite) p.SetValue(dlg, s, null);
-                    dlg.DialogResult = s == "Cancel" ? DialogResult.Cancel : s == "No" ? DialogResult.No : s == "Yes" ? DialogResult.Yes : DialogResult.OK;
-                });
-                MMI_Thread.Sleep(300);
-            }
-            main.EndInvoke(r);
-            MMI_Thread.Sleep(500);
-            return szShown;
-        }
-
-        static string Texts(Control c)
-        {
-            string s = c.Text + " ";
-            if (c is ListBox) s += string.Join(" ", ((ListBox)c).Items.Cast<object>()) + " ";
-            if (c is ListView) s += string.Join(" ", ((ListView)c).Items.Cast<ListViewItem>().SelectMany(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>()).Select(i => i.Text)) + " ";
-            return s + string.Join(" ", c.Controls.Cast<Control>().Select(Texts));
-        }
-
-        static string ListText() { return TestApp.Ui(() => Texts(Sys.ScreenManager.ActiveScreen)); }
+        static string ListText() { return TestApp.Ui(() => TestApp.Texts(Sys.ScreenManager.ActiveScreen)); }
 
         /// <summary>Types szText on the input line for input szComp and ends the typing, as the operator does.</summary>
         static string Edit(string szComp, string szText, params object[] answers)
         {
             TestApp.Ui(() =>
             {
-                OCBrowser b = Browsers(Sys.ScreenManager.ActiveScreen).First(x => x.get_ComponentProperty(szComp + ".Name") != "");
+                OCBrowser b = TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First(x => x.get_ComponentProperty(szComp + ".Name") != "");
                 b.SetFocusTo(szComp);
                 Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = szText;
             });
             Form main = TestApp.Ui(() => Application.OpenForms[0]);
             string szShown = "";
             IAsyncResult r = main.BeginInvoke(new Action(() =>
-                Browsers(Sys.ScreenManager.ActiveScreen).First(x => x.get_ComponentProperty(szComp + ".Name") != "").ProcessKeyInFinish()));
+                TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First(x => x.get_ComponentProperty(szComp + ".Name") != "").ProcessKeyInFinish()));
             for (int i = 0; i < 20 && !r.IsCompleted; i++)
             {
                 MMI_Thread.Sleep(100);
                 Form box = TestApp.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible));
-                if (box != null) TestApp.Ui(() => { szShown += Texts(box); box.DialogResult = DialogResult.OK; });
+                if (box != null) TestApp.Ui(() => { szShown += TestApp.Texts(box); box.DialogResult = DialogResult.OK; });
             }
             main.EndInvoke(r);
             MMI_Thread.Sleep(300);
             return szShown;
-        }
-
-        static System.Collections.Generic.IEnumerable<OCBrowser> Browsers(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                if (child is OCBrowser) yield return (OCBrowser)child;
-                foreach (OCBrowser b in Browsers(child)) yield return b;
-            }
         }
 
         static Action<Form> SaveTo(string szDir, string szName)
@@ -131,7 +73,7 @@ namespace MMICommon.Tests
             StringAssert.Contains("MLC", ListText());
             string szFile = Path.Combine(s_Dir, "Actalm.txt");
             File.Delete(szFile);
-            StringAssert.Contains("Actalm.txt", ActAnswering("DoSaveAlarm", SaveTo(s_Dir, "Actalm.txt"), "OK"));
+            StringAssert.Contains("Actalm.txt", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoSaveAlarm")), SaveTo(s_Dir, "Actalm.txt"), "OK"));
             StringAssert.Contains(" 7 ", File.ReadAllText(szFile));
 
             TestApp.Ui(() => { Cnc.PLC.ABit[7] = 0; });
@@ -166,14 +108,14 @@ namespace MMICommon.Tests
             TestApp.Act("DoShowLadder");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_Ladder>());
             TestApp.Act("DoSwitchLadderEditMode");
-            ActAnswering("FireInsrtNormOpenContact", (Action<Form>)(f =>
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FireInsrtNormOpenContact")), (Action<Form>)(f =>
             {
                 f.Controls.OfType<TextBox>().First().Text = "I5";
                 f.DialogResult = DialogResult.OK;
             }));
             TestApp.Act("FireInsrtEmptyLine");
             string szLad = Path.Combine(Paths.Dir.Ladder.Replace('\\', '/'), "cnc.lad");
-            ActAnswering("FireStoreLadderFile", "OK", "Cancel");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FireStoreLadderFile")), "OK", "Cancel");
             StringAssert.Contains("00 01 I5", File.ReadAllText(szLad));
             TestApp.Act("DoExitLadderEditMode");
         }
@@ -186,11 +128,11 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.TypeOf<Scr_OpLogData>());
             Assert.That(TestApp.Prop("LogDataTable.Dis_Col1[1].Caption"), Is.Not.Empty);
 
-            StringAssert.Contains("Invalid", ActAnswering("FindOPLogIBit", "X5", "OK"));
+            StringAssert.Contains("Invalid", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogIBit")), "X5", "OK"));
 
             TestApp.Ui(() => Cnc.OPLogFlush());
             File.Delete(Path.Combine(s_Dir, "OPLog.0"));
-            StringAssert.Contains("exported", ActAnswering("ExportLogData", SaveTo(s_Dir, ""), "OK"));
+            StringAssert.Contains("exported", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ExportLogData")), SaveTo(s_Dir, ""), "OK"));
             Assert.That(new FileInfo(Path.Combine(s_Dir, "OPLog.0")).Length, Is.GreaterThan(0));
         }
 
@@ -202,7 +144,7 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Prop("Val_MachineType.Caption"), Is.EqualTo(TestApp.Ui(() => Cnc.OptionProtect.Machine)));
             string szStatus = TestApp.Prop("Val_OptionStatus.Caption");
 
-            StringAssert.Contains("Wrong", ActAnswering("DoSetOption", "1234-5678-9012", "OK"));
+            StringAssert.Contains("Wrong", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoSetOption")), "1234-5678-9012", "OK"));
             Assert.That(TestApp.Prop("Val_OptionStatus.Caption"), Is.EqualTo(szStatus));
         }
 
@@ -240,7 +182,7 @@ namespace MMICommon.Tests
         public void TheServerLogWithoutItsFileSaysSoAndStays()
         {
             ScreenBase before = TestApp.Active;
-            StringAssert.Contains("not found", ActAnswering("DoDipoleLog", "OK"));
+            StringAssert.Contains("not found", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDipoleLog")), "OK"));
             Assert.That(TestApp.Active, Is.SameAs(before));
         }
     }

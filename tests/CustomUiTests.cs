@@ -11,14 +11,8 @@ using Control = System.Windows.Forms.Control;
 namespace MMICommon.Tests
 {
     [TestFixture]
-    public class CustomUiTests
+    public class CustomUiTests : AppFixture
     {
-        [SetUp]
-        public void Begin() { TestApp.Start(); TestApp.Home(); }
-
-        [TearDown]
-        public void End() { TestApp.Home(); }
-
         static void Key(Keys k) { TestApp.Ui(() => Sys.ScreenManager.On_KeyDown(null, new KeyEventArgs(k))); MMI_Thread.Sleep(400); }
 
         [Test]

@@ -15,42 +15,8 @@ namespace MMICommon.Tests
 {
     /// <summary>Network, PC-client, kernel server, remote monitoring and online service (QR) screens.</summary>
     [TestFixture]
-    public class NetworkOnlineTests
+    public class NetworkOnlineTests : AppFixture
     {
-        [SetUp]
-        public void SetUp() { TestApp.Start(); TestApp.Home(); }
-
-        [TearDown]
-        public void TearDown() { TestApp.Home(); }
-
-        /// <summary>Runs the step answering every message box with the answer; returns their texts.</summary>
-        static List<string> Answering(Action step, DialogResult answer = DialogResult.OK)
-        {
-            List<string> prompts = new List<string>();
-            bool bDone = false;
-            MMI_Thread t = new MMI_Thread(() =>
-            {
-                while (!bDone)
-                {
-                    MMI_Thread.Sleep(100);
-                    List<Form> forms = new List<Form>();
-                    try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
-                    foreach (Form f in forms.Where(f => f.Visible && f.Modal))
-                        f.BeginInvoke((Action)(() =>
-                        {
-                            if (!f.Visible) return;
-                            foreach (System.Windows.Forms.Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
-                            f.DialogResult = answer;
-                        }));
-                }
-            });
-            t.IsBackground = true;
-            t.Start();
-            try { step(); }
-            finally { bDone = true; t.Join(); }
-            return prompts;
-        }
-
         static string Dipole(string szNode)
         {
             XmlDocument doc = new XmlDocument();
@@ -61,22 +27,13 @@ namespace MMICommon.Tests
 
         static OCBrowser Page(string szComp)
         {
-            return Browsers(Sys.ScreenManager.ActiveScreen).First(b => b.get_ComponentProperty(szComp + ".Name") != "");
-        }
-
-        static IEnumerable<OCBrowser> Browsers(System.Windows.Forms.Control c)
-        {
-            foreach (System.Windows.Forms.Control child in c.Controls)
-            {
-                if (child is OCBrowser) yield return (OCBrowser)child;
-                foreach (OCBrowser b in Browsers(child)) yield return b;
-            }
+            return TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First(b => b.get_ComponentProperty(szComp + ".Name") != "");
         }
 
         /// <summary>Types szText on the input line for input szComp and ends the typing; returns the messages.</summary>
         static List<string> Edit(string szComp, string szText)
         {
-            return Answering(() => TestApp.Ui(() =>
+            return TestApp.Answering(() => TestApp.Ui(() =>
             {
                 OCBrowser b = Page(szComp);
                 b.SetFocusTo(szComp);
@@ -108,7 +65,7 @@ namespace MMICommon.Tests
         {
             TestApp.Act("DoConnectKernelServer");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_ServerConf>());
-            Assert.That(Answering(() => TestApp.Act("DoStartKernelServer")), Has.Some.Contains("does not exist"));
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoStartKernelServer")), Has.Some.Contains("does not exist"));
             TestApp.Act("DoSetKernelServ");
             Assert.AreEqual(TestApp.Prop("Inp_IsAutoStart.Value"), Dipole("KernelServer"));
         }
@@ -132,7 +89,7 @@ namespace MMICommon.Tests
             List<NetworkSetting.CallenoIP_ADAPTER_INFO> org = NetworkSetting.GetAdapterInfo();
             try
             {
-                Assert.That(Answering(() => TestApp.Act("DoWifiPreSet")), Has.Some.Contains("Preset"));
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoWifiPreSet")), Has.Some.Contains("Preset"));
                 Assert.AreEqual("192.168.2.2", NetworkSetting.GetAdapterInfo()[0].IPAddress);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(Paths.Res.Maker.Root + "\\Common\\ConfigInfo_Wifi.xml");
@@ -158,17 +115,17 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.TypeOf<Scr_ClientConf>());
             Assert.IsNotNull(TestApp.Prop("Inp_ServerIP.Value"));
 
-            List<string> p = Answering(() => TestApp.Act("DoKernelConnect"));
+            List<string> p = TestApp.Answering(() => TestApp.Act("DoKernelConnect"));
             Assert.That(p, Has.Some.Contains("local kernel"));
             Assert.AreEqual("0", Dipole("TransferMode"));
 
             Assert.AreEqual("", Dipole("ServerIP"));
-            p = Answering(() => TestApp.Act("DoRemoteConnect"));
+            p = TestApp.Answering(() => TestApp.Act("DoRemoteConnect"));
             Assert.That(p, Has.Some.Contains("not set"));
             Assert.AreEqual("0", Dipole("TransferMode"));
 
             Edit("Inp_ServerIP", "127.0.0.1");
-            Assert.That(Answering(() => TestApp.Act("DoRemoteConnect")), Has.Some.Contains("remote kernel"));
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoRemoteConnect")), Has.Some.Contains("remote kernel"));
             Assert.AreEqual("1", Dipole("TransferMode"));
             Assert.AreEqual("127.0.0.1", Dipole("ServerIP"));
             TestApp.Act("DoUndo");

@@ -14,22 +14,13 @@ namespace MMICommon.Tests
 {
     /// <summary>Parameter and setting screens, log-in, rights and use time.</summary>
     [TestFixture]
-    public class ParamUserTests
+    public class ParamUserTests : AppFixture
     {
         [SetUp]
-        public void Begin()
-        {
-            TestApp.Start();
-            TestApp.Home();
-            TestApp.Ui(() => AuthoManager.LogOut());
-        }
+        public void Begin() { TestApp.Ui(() => AuthoManager.LogOut()); }
 
         [TearDown]
-        public void End()
-        {
-            TestApp.Ui(() => AuthoManager.LogOut());
-            TestApp.Home();
-        }
+        public void End() { TestApp.Ui(() => AuthoManager.LogOut()); }
 
         /// <summary>Runs a on the UI thread; returns the text of the message box it opens (closed with OK), or null.</summary>
         static string Fire(Action a)
@@ -62,16 +53,7 @@ namespace MMICommon.Tests
 
         static OCBrowser Page(string szComp)
         {
-            return Browsers(Sys.ScreenManager.ActiveScreen).First(b => b.get_ComponentProperty(szComp + ".Name") != "");
-        }
-
-        static System.Collections.Generic.IEnumerable<OCBrowser> Browsers(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                if (child is OCBrowser) yield return (OCBrowser)child;
-                foreach (OCBrowser b in Browsers(child)) yield return b;
-            }
+            return TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First(b => b.get_ComponentProperty(szComp + ".Name") != "");
         }
 
         /// <summary>Types szText on the input line for input szComp and ends the typing, as the operator does.</summary>
@@ -131,21 +113,7 @@ namespace MMICommon.Tests
             Directory.CreateDirectory(szDir);
             File.WriteAllText(Path.Combine(szDir, "X.RTL"), "FILE TYPE RTL\nTARGET-COUNT 2\nTARGETS\n0 10\nAXIS X\nRUN-COUNT 2\nRUN TARGET DATA\n"
                 + "1 1 -3\n1 2 -5\n2 1 -4\n2 2 -6\nEND\n");
-            Form main = TestApp.Ui(() => Application.OpenForms[0]);
-            IAsyncResult r = main.BeginInvoke(new Action(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoLoadPitchTableFile"))));
-            for (int i = 0; i < 100 && !r.IsCompleted; i++)
-            {
-                TestApp.Ui(() =>
-                {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Calleno.MMICommon.Dialog.Frm_FileDialog && f.Visible);
-                    if (box == null) return;
-                    FileDialogBox.SelectedDirPath = szDir;
-                    FileDialogBox.SelectedFileName = "X.RTL";
-                    box.DialogResult = DialogResult.OK;
-                });
-                MMI_Thread.Sleep(50);
-            }
-            main.EndInvoke(r);
+            TestApp.Answering(() => TestApp.Act("DoLoadPitchTableFile"), DialogResult.OK, szDir, "X.RTL");
             try
             {
                 Assert.That(TestApp.Ui(() => new[] { Cnc.Param[8050], Cnc.Param[8051], Cnc.Param[8150], Cnc.Param[1321] }), Is.EqualTo(new[] { 3, 5, 4, 10000 }));

@@ -16,39 +16,17 @@ namespace MMICommon.Tests
     /// the controller stand-in; message boxes are answered from a second thread as an operator would.
     /// </summary>
     [TestFixture]
-    public class PositionTests
+    public class PositionTests : AppFixture
     {
-        [SetUp]
-        public void Begin()
-        {
-            TestApp.Start();
-            TestApp.Home();
-        }
-
-        [TearDown]
-        public void End()
-        {
-            TestApp.Home();
-        }
-
         #region helpers
-        static IEnumerable<OCBrowser> Browsers(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                if (child is OCBrowser) yield return (OCBrowser)child;
-                foreach (OCBrowser b in Browsers(child)) yield return b;
-            }
-        }
-
         /// <summary>Types the text on the shared input line and presses Enter on a page component.</summary>
         static void Enter(string szComponent, string szText)
         {
             TestApp.Ui(() =>
             {
-                foreach (OCBrowser b in Browsers(Application.OpenForms[0]))
+                foreach (OCBrowser b in TestApp.Browsers(Application.OpenForms[0]))
                     if (b.ComponentProperty["Inl_Inputbox.Name"] != "") b.ComponentProperty["Inl_Inputbox.Value"] = szText;
-                foreach (OCBrowser b in Browsers(Sys.ScreenManager.ActiveScreen))
+                foreach (OCBrowser b in TestApp.Browsers(Sys.ScreenManager.ActiveScreen))
                     if (b.ComponentProperty[szComponent + ".Name"] != "")
                     {
                         b.SetFocusTo(szComponent);
@@ -58,43 +36,9 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(300);
         }
 
-        /// <summary>Runs the step and answers the message boxes it shows; returns their prompts.</summary>
-        static List<string> Answering(DialogResult answer, Action step)
-        {
-            List<string> prompts = new List<string>();
-            bool bDone = false;
-            MMI_Thread t = new MMI_Thread(() =>
-            {
-                while (!bDone)
-                {
-                    MMI_Thread.Sleep(100);
-                    foreach (Form f in Forms())
-                        if (f is Frm_MMIMessageBox && f.Visible)
-                            f.BeginInvoke((Action)(() =>
-                            {
-                                if (!f.Visible) return;
-                                foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
-                                f.DialogResult = answer;
-                            }));
-                }
-            });
-            t.IsBackground = true;
-            t.Start();
-            try { step(); }
-            finally { bDone = true; t.Join(); }
-            return prompts;
-        }
-
         static List<string> ActAnswering(string szAction, DialogResult answer)
         {
-            return Answering(answer, () => TestApp.Act(szAction));
-        }
-
-        static List<Form> Forms()
-        {
-            List<Form> l = new List<Form>();
-            try { foreach (Form f in Application.OpenForms) l.Add(f); } catch (InvalidOperationException) { }
-            return l;
+            return TestApp.Answering(() => TestApp.Act(szAction), answer, bAnyModal: false);
         }
 
         static void CncValue(string szName, int n)
@@ -160,7 +104,7 @@ namespace MMICommon.Tests
         {
             TestApp.Act("ShowMenuWorkPieceCord");
             TestApp.Ui(() => { TWorkpieceFrame wf = Cnc.WorkpieceFrame[2]; wf.Origin[1] = 3; Cnc.WorkpieceFrame[2] = wf; });
-            List<string> prompts = Answering(DialogResult.OK, () => Enter("TableTop.Inp_Axis_2[2]", "1e12"));
+            List<string> prompts = TestApp.Answering(() => Enter("TableTop.Inp_Axis_2[2]", "1e12"), DialogResult.OK, bAnyModal: false);
             Assert.That(prompts, Has.Some.EqualTo(ResMap.Lookup("OCBrowser::ErrInvalidRange")));
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[2].Origin[1]), Is.EqualTo(3.0));
 

@@ -23,53 +23,6 @@ namespace MMICommon.Tests
             return NcPath(szName);
         }
 
-        /// <summary>
-        /// Runs a step on the UI thread that opens modal dialogs and answers them in turn (a string:
-        /// the text of an input box, "Yes"/"No", else OK; an Action: run on the dialog, which closes
-        /// itself). Returns the texts the dialogs showed.
-        /// </summary>
-        static string Answering(Action step, params object[] answers)
-        {
-            Form main = Application.OpenForms[0];
-            IAsyncResult r = main.BeginInvoke(step);
-            string szShown = "";
-            foreach (object answer in answers)
-            {
-                Form dlg = null;
-                for (int i = 0; i < 100 && dlg == null; i++)
-                {
-                    MMI_Thread.Sleep(100);
-                    dlg = TestApp.Ui(() => { foreach (Form f in Application.OpenForms) if (f.Modal && f.Visible) return f; return (Form)null; });
-                }
-                Assert.That(dlg, Is.Not.Null, "no dialog for " + answer);
-                TestApp.Ui(() =>
-                {
-                    szShown += Texts(dlg) + "\n";
-                    if (answer is Action<Form>) { ((Action<Form>)answer)(dlg); return; }
-                    string szAnswer = (string)answer;
-                    PropertyInfo p = dlg.GetType().GetProperty("InputValue");
-                    if (p != null && p.CanWrite) p.SetValue(dlg, szAnswer, null);
-                    dlg.DialogResult = szAnswer == "Yes" ? DialogResult.Yes : szAnswer == "No" ? DialogResult.No : DialogResult.OK;
-                });
-                MMI_Thread.Sleep(200);
-            }
-            main.EndInvoke(r);
-            MMI_Thread.Sleep(500);
-            return szShown;
-        }
-
-        static string ActAnswering(string szAction, params object[] answers)
-        {
-            return Answering(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs(szAction)), answers);
-        }
-
-        static string Texts(System.Windows.Forms.Control c)
-        {
-            string s = c.Text;
-            foreach (System.Windows.Forms.Control child in c.Controls) s += " " + Texts(child);
-            return s;
-        }
-
         /// <summary>Makes szName (with szText) the edit program and opens the editor on it, as the PROGRAM key does.</summary>
         static string OpenEditor(string szName, string szText)
         {
@@ -151,23 +104,23 @@ namespace MMICommon.Tests
             TestApp.Act("ShowProgramFileMang");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_FileMgr>());
 
-            StringAssert.Contains("valid file name", ActAnswering("DoNewFile", "", "OK"));
-            ActAnswering("DoNewFile", "T_NEW");
+            StringAssert.Contains("valid file name", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoNewFile")), "", "OK"));
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoNewFile")), "T_NEW");
             Assert.That(File.Exists(NcPath("T_NEW")), Is.True, "new");
             Assert.That(TestApp.Ui(() => Cnc.EditProgramName), Is.EqualTo("T_NEW"));
             Assert.That(TestApp.Active, Is.TypeOf<Scr_TxtEditor>());
 
             TestApp.Act("ShowProgramFileMang");
             FocusFile("T_NEW");
-            ActAnswering("DoCopyFile", "T_COPY");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoCopyFile")), "T_COPY");
             Assert.That(File.Exists(NcPath("T_COPY")), Is.True, "copy");
 
             FocusFile("T_COPY");
-            ActAnswering("DoRenameFile", "T_REN");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoRenameFile")), "T_REN");
             Assert.That(File.Exists(NcPath("T_REN")) && !File.Exists(NcPath("T_COPY")), Is.True, "rename");
 
             FocusFile("T_REN");
-            ActAnswering("DoDelFile", "Yes");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
             Assert.That(File.Exists(NcPath("T_REN")), Is.False);
             TestApp.Home();
         }
@@ -235,7 +188,7 @@ namespace MMICommon.Tests
                 b.ComponentProperty["Inp_Start.Value"] = "N20";
                 b.ComponentProperty["Inp_End.Value"] = "N123456789";
             });
-            string szShown = Answering(() =>
+            string szShown = TestApp.AnsweringInTurn(() =>
             {
                 OCBrowser b = (OCBrowser)typeof(Scr_SimuParam).GetField("m_ocbSimuParam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
                 b.SetFocusTo("Inp_PathR");
@@ -269,7 +222,7 @@ namespace MMICommon.Tests
             string szText = "G00 X1.\r\nG01 Y2. F100\r\nM30\r\n";
             File.WriteAllText(Path.Combine(szDir, "PART.NC"), szText);
 
-            ActAnswering("ShowDNCProgFileMang", new Action<Form>(dlg =>
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ShowDNCProgFileMang")), new Action<Form>(dlg =>
             {
                 Calleno.MMICommon.Dialog.Frm_FileDialog f = (Calleno.MMICommon.Dialog.Frm_FileDialog)dlg;
                 ((TextBox)typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetField("TxtLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).Text = szDir;
@@ -287,7 +240,7 @@ namespace MMICommon.Tests
             CycleStart(false);
 
             DNCVar.DNC_FileName = Path.Combine(szDir, "MISSING.NC");
-            string szShown = Answering(() => CycleStart(true), "OK");
+            string szShown = TestApp.AnsweringInTurn(() => CycleStart(true), "OK");
             StringAssert.Contains("cannot be read", szShown);
             CycleStart(false);
             TestApp.Act("ResetDNCData");
@@ -307,7 +260,7 @@ namespace MMICommon.Tests
                 box.FindInput = "G01";
                 box.ReplaceInput = "G02";
             });
-            StringAssert.Contains("Replace ok", ActAnswering("DoReplaceAll", "OK"));
+            StringAssert.Contains("Replace ok", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoReplaceAll")), "OK"));
             TestApp.Act("DoCancelReplace");
             Assert.That(TestApp.Ui(() => EditorText().Text), Does.Not.Contain("G01").And.Contains("G02 X2."));
             TestApp.Act("DoSaveFile");
@@ -315,7 +268,7 @@ namespace MMICommon.Tests
 
             int nLines = TestApp.Ui(() => EditorText().LineCount);
             TestApp.Ui(() => Cnc.PLC.CBit[89] = 255);
-            StringAssert.Contains("locked by the PLC", ActAnswering("DoInsertLine", "OK"));
+            StringAssert.Contains("locked by the PLC", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoInsertLine")), "OK"));
             Assert.That(TestApp.Ui(() => EditorText().LineCount), Is.EqualTo(nLines));
             TestApp.Ui(() => Cnc.PLC.CBit[89] = 0);
             TestApp.Act("DoInsertLine");

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Calleno.MMICommon;
-using Calleno.MMICommon.Dialog;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.Threading;
@@ -15,34 +14,19 @@ namespace MMICommon.Tests
 {
     /// <summary>Run screens (monitor, its data pages, breakpoint search, work records) and tool screens.</summary>
     [TestFixture]
-    public class RunToolTests
+    public class RunToolTests : AppFixture
     {
-        [SetUp]
-        public void SetUp() { TestApp.Start(); TestApp.Home(); }
-
-        [TearDown]
-        public void TearDown() { TestApp.Home(); }
-
         #region helpers
-        static IEnumerable<OCBrowser> Browsers(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                if (child is OCBrowser) yield return (OCBrowser)child;
-                foreach (OCBrowser b in Browsers(child)) yield return b;
-            }
-        }
-
         /// <summary>Types the text on the input line and presses Enter on a component of the active screen;
         /// answers OK to the message boxes that shows and returns their texts.</summary>
         static List<string> Enter(string szComponent, string szText)
         {
-            return Answering(DialogResult.OK, () =>
+            return TestApp.Answering(() =>
             {
                 TestApp.Ui(() =>
                 {
                     Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = szText;
-                    foreach (OCBrowser b in Browsers(Sys.ScreenManager.ActiveScreen))
+                    foreach (OCBrowser b in TestApp.Browsers(Sys.ScreenManager.ActiveScreen))
                         if (b.ComponentProperty[szComponent + ".Name"] != "" && b.Visible)
                         {
                             b.SetFocusTo(szComponent);
@@ -51,40 +35,10 @@ namespace MMICommon.Tests
                         }
                 });
                 MMI_Thread.Sleep(300);
-            });
+            }, DialogResult.OK, s_szSaveDir, "WorkRec.txt", false);
         }
 
         static readonly string s_szSaveDir = Path.Combine(Path.GetTempPath(), "s3_workrec");
-
-        /// <summary>Runs the step and answers every message box it shows (a save dialog with s_szSaveDir\WorkRec.txt); returns their texts.</summary>
-        static List<string> Answering(DialogResult answer, Action step)
-        {
-            List<string> prompts = new List<string>();
-            bool bDone = false;
-            MMI_Thread t = new MMI_Thread(() =>
-            {
-                while (!bDone)
-                {
-                    MMI_Thread.Sleep(100);
-                    List<Form> forms = new List<Form>();
-                    try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
-                    foreach (Form f in forms)
-                        if ((f is Frm_MMIMessageBox || f is Frm_SaveFileDialog) && f.Visible)
-                            f.BeginInvoke((Action)(() =>
-                            {
-                                if (!f.Visible) return;
-                                foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
-                                if (f is Frm_SaveFileDialog) { FileDialogBox.SelectedDirPath = s_szSaveDir; FileDialogBox.SelectedFileName = "WorkRec.txt"; }
-                                f.DialogResult = f is Frm_SaveFileDialog ? DialogResult.OK : answer;
-                            }));
-                }
-            });
-            t.IsBackground = true;
-            t.Start();
-            try { step(); }
-            finally { bDone = true; t.Join(); }
-            return prompts;
-        }
 
         static string Records() { return File.ReadAllText(Path.Combine(Paths.Dir.User.Replace('\\', '/'), "Records.str")); }
 
@@ -150,7 +104,7 @@ namespace MMICommon.Tests
             Assert.That(Cycles(), Is.EqualTo(n + 1));
             StringAssert.Contains("Col_StartDate", Records());
             // The controller's part-count bit S34 adds one on its rising edge and says so.
-            List<string> msg = Answering(DialogResult.OK, () => { TestApp.Ui(() => Cnc.PLC.SBit[34] = 0xff); MMI_Thread.Sleep(1500); });
+            List<string> msg = TestApp.Answering(() => { TestApp.Ui(() => Cnc.PLC.SBit[34] = 0xff); MMI_Thread.Sleep(1500); }, DialogResult.OK, s_szSaveDir, "WorkRec.txt", false);
             TestApp.Ui(() => Cnc.PLC.SBit[34] = 0);
             Assert.That(msg, Has.Some.Contains(TestApp.Ui(() => ResMap.Lookup("MMI::Run::PartCountReach"))));
             Assert.That(Cycles(), Is.EqualTo(n + 2));
@@ -158,12 +112,12 @@ namespace MMICommon.Tests
             // Export: the save dialog is answered with a folder and name as the user picks them.
             Directory.CreateDirectory(s_szSaveDir);
             File.Delete(Path.Combine(s_szSaveDir, "WorkRec.txt"));
-            Answering(DialogResult.OK, () => TestApp.Act("DoSaveWorkRecord"));
+            TestApp.Answering(() => TestApp.Act("DoSaveWorkRecord"), DialogResult.OK, s_szSaveDir, "WorkRec.txt", false);
             string[] lines = File.ReadAllLines(Path.Combine(s_szSaveDir, "WorkRec.txt"));
             Assert.That(lines[0], Does.StartWith(TestApp.Ui(() => ResMap.Lookup("MMI::WorkRecord::No")) + "\t"));
             Assert.That(lines.Length, Is.EqualTo(n + 3));
 
-            Answering(DialogResult.Yes, () => TestApp.Act("DoClearWorkRecord"));
+            TestApp.Answering(() => TestApp.Act("DoClearWorkRecord"), DialogResult.Yes, s_szSaveDir, "WorkRec.txt", false);
             Assert.That(Cycles(), Is.EqualTo(1));
             TestApp.Ui(() => Cnc.PLC.RRegister[1000] = 0);
             TestApp.Act("DoExitWorkRecord");

@@ -12,31 +12,8 @@ namespace MMICommon.Tests
     [TestFixture]
     public class ServoTuneTests
     {
-        /// <summary>Fires an action and answers the message box it opens (OK); gives the box's texts, "" when none came.</summary>
-        static string ActAnswer(string szAction, int nWaitMs = 500) { return Answer(() => TestApp.Act(szAction, nWaitMs)); }
-
-        static string Answer(Action act)
-        {
-            string szText = "";
-            bool bDone = false;
-            var watcher = new MMI_Thread(() =>
-            {
-                while (!bDone)
-                {
-                    MMI_Thread.Sleep(100);
-                    Form box = TestApp.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Frm_MMIMessageBox && f.Visible));
-                    if (box != null) TestApp.Ui(() => { szText += Texts(box); box.DialogResult = DialogResult.OK; box.Close(); });
-                }
-            });
-            watcher.IsBackground = true;
-            watcher.Start();
-            act();
-            bDone = true;
-            watcher.Join();
-            return szText;
-        }
-
-        static string Texts(Control c) { return c.Text + " " + string.Join(" ", c.Controls.Cast<Control>().Select(Texts)); }
+        /// <summary>Fires an action and answers the message boxes it opens (OK); gives their prompts, "" when none came.</summary>
+        static string ActAnswer(string szAction, int nWaitMs = 500) { return string.Join(" ", TestApp.Answering(() => TestApp.Act(szAction, nWaitMs), DialogResult.OK, bAnyModal: false)); }
 
         static void WaitFor(Func<bool> cond, int nMs = 10000)
         {

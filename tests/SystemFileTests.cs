@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Calleno.MMICommon;
-using Calleno.MMICommon.Dialog;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
 using ICSharpCode.SharpZipLib.Zip;
@@ -34,47 +33,6 @@ namespace MMICommon.Tests
             Directory.Delete(m_szDir, true);
         }
 
-        /// <summary>
-        /// Runs the step answering every modal window: a file dialog gets m_szDir (and szFile) as
-        /// its choice, a message box the given answer. Returns the message box texts.
-        /// </summary>
-        List<string> Answering(Action step, string szFile = "", DialogResult answer = DialogResult.Yes)
-        {
-            List<string> prompts = new List<string>();
-            bool bDone = false;
-            MMI_Thread t = new MMI_Thread(() =>
-            {
-                while (!bDone)
-                {
-                    MMI_Thread.Sleep(100);
-                    List<Form> forms = new List<Form>();
-                    try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
-                    foreach (Form f in forms.Where(f => f.Visible && f.Modal))
-                        f.BeginInvoke((Action)(() =>
-                        {
-                            if (!f.Visible) return;
-                            if (f is Frm_MMIMessageBox)
-                            {
-                                foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
-                                f.DialogResult = answer;
-                            }
-                            else
-                            {
-                                prompts.Add("[" + f.GetType().Name + "]");
-                                FileDialogBox.SelectedDirPath = m_szDir;
-                                FileDialogBox.SelectedFileName = szFile;
-                                f.DialogResult = DialogResult.OK;
-                            }
-                        }));
-                }
-            });
-            t.IsBackground = true;
-            t.Start();
-            try { step(); }
-            finally { bDone = true; t.Join(); }
-            return prompts;
-        }
-
         [Test]
         public void SriDiagnosticShowsTheStationsAndRefusesAPortTheInterfaceLacks()
         {
@@ -83,7 +41,7 @@ namespace MMICommon.Tests
             Assert.AreEqual("1", TestApp.Prop("StatusGrid.Lab_DeviceNo[1].Caption"));
             Assert.AreEqual("COM 1", TestApp.Prop("Lbl_ComPortTitle.Caption"));
 
-            List<string> p = Answering(() => TestApp.Act("DoShowSriCom3State"));
+            List<string> p = TestApp.Answering(() => TestApp.Act("DoShowSriCom3State"), DialogResult.Yes, m_szDir);
             Assert.That(p, Has.Some.Contains("not supported"));
             Assert.AreEqual("COM 1", TestApp.Prop("Lbl_ComPortTitle.Caption"));
         }
@@ -96,7 +54,7 @@ namespace MMICommon.Tests
             Assert.AreEqual("10", TestApp.Prop("ParamGrid.Inp_ScanTime[1].Value"));
             Assert.AreEqual("1", TestApp.Prop("ParamGrid.LsInp_EnableDisable[1].Value"));
             Assert.AreEqual("0", TestApp.Prop("ParamGrid.LsInp_EnableDisable[2].Value"));
-            Assert.That(Answering(() => TestApp.Act("DoSaveComPortParam")), Has.Some.Contains("saved"));
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoSaveComPortParam"), DialogResult.Yes, m_szDir), Has.Some.Contains("saved"));
         }
 
         [Test]
@@ -126,8 +84,8 @@ namespace MMICommon.Tests
             TestApp.Act("DoSysFileExportSelect");
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_ExportItem"));
             TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().set_ComponentProperty("ExportGroup.Cbx_Parameter.Select", "True"));
-            Answering(() => TestApp.Act("DoSelectESysFileLoc"));
-            Assert.That(Answering(() => TestApp.Act("DoExportSysFile")), Has.Some.Contains("exported"));
+            TestApp.Answering(() => TestApp.Act("DoSelectESysFileLoc"), DialogResult.Yes, m_szDir);
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoExportSysFile"), DialogResult.Yes, m_szDir), Has.Some.Contains("exported"));
             Assert.AreEqual("P", File.ReadAllText(Path.Combine(m_szDir, "param.dat")));
         }
 
@@ -140,7 +98,7 @@ namespace MMICommon.Tests
             bool[] b = Scr_SelectItem.GetSelectItemList();
             bool[] old = (bool[])b.Clone();
             Array.Clear(b, 0, b.Length);
-            List<string> p = Answering(() => TestApp.Act("DoSelectBackupLoc"));
+            List<string> p = TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
             Array.Copy(old, b, b.Length);
             Assert.That(p, Has.Some.Contains("No item is selected"));
         }
@@ -155,12 +113,12 @@ namespace MMICommon.Tests
             TestApp.Act("DoShowSelectItem");
             bool[] b = Scr_SelectItem.GetSelectItemList();
             for (int i = 0; i < b.Length; i++) b[i] = i == (int)Scr_SelectItem.SelectItem.PARAMETER;
-            Answering(() => TestApp.Act("DoSelectBackupLoc"));
+            TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
             TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T7");
             TestApp.Act("DoEditFileCommit");
             TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).Last().Text = "s7 backup");
             TestApp.Act("DoQueryTips");
-            Assert.That(Answering(() => TestApp.Act("DoBackupFile", 1500)), Has.Some.Contains("Backup finished"));
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Has.Some.Contains("Backup finished"));
             string szZip = Directory.GetFiles(m_szDir, "T7_MB_*.zip").Single();
             using (ZipFile z = new ZipFile(szZip))
             {
@@ -171,7 +129,7 @@ namespace MMICommon.Tests
             File.WriteAllText(szParam, "changed");
             TestApp.Home();
             TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
-            Answering(() => Key(Keys.F2), Path.GetFileName(szZip));
+            TestApp.Answering(() => Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
             // The screen goes on with the keystroke KEYCODE_F1, which the desktop hands to the
             // focused window; with no window focused under the test it is pressed here.
             if (!(TestApp.Active is Scr_Restore)) Key(Keys.F1);
@@ -180,7 +138,7 @@ namespace MMICommon.Tests
             Key(Keys.F1);
             Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
             Key(Keys.F3);
-            List<string> p = Answering(() => Key(Keys.F1));
+            List<string> p = TestApp.Answering(() => Key(Keys.F1), DialogResult.Yes, m_szDir);
             Assert.That(p, Has.Some.Contains("finished"));
             // The restore is an install package for the next start, which the device's installer
             // unpacks; it holds the backed-up file.
@@ -202,7 +160,7 @@ namespace MMICommon.Tests
         {
             File.WriteAllText(Path.Combine(m_szDir, "package_1234abcd.zip"), "not a zip");
             FileDialogBox.SelectPkg = null;
-            List<string> p = Answering(() => TestApp.Act("DoInstallSoftware"), "package_1234abcd.zip");
+            List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, "package_1234abcd.zip");
             Assert.That(p, Has.Some.Contains("not a software package"));
         }
 
@@ -210,7 +168,7 @@ namespace MMICommon.Tests
         public void InstallImageRefusesAFileThatIsNotAnImage()
         {
             File.WriteAllText(Path.Combine(m_szDir, "NK.bin"), "not an image");
-            List<string> p = Answering(() => TestApp.Act("DoInstallImage"), "NK.bin", DialogResult.OK);
+            List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallImage"), DialogResult.OK, m_szDir, "NK.bin");
             Assert.That(p, Has.Some.Contains("not a supported image"));
             Assert.IsFalse(File.Exists(@"\DiskC\Reboot.img"));
         }
@@ -229,17 +187,17 @@ namespace MMICommon.Tests
             TestApp.Act("DoShowSysFileTips");
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SysFileMgr"));
             TestApp.Act("DoSysFileImport");
-            Assert.That(Answering(() => TestApp.Act("DoQueryImportTips")), Has.Some.Contains("No file is selected"));
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoQueryImportTips"), DialogResult.Yes, m_szDir), Has.Some.Contains("No file is selected"));
         }
 
         [Test]
         public void BootPictureWritesTheChosenBitmap()
         {
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(8, 8)) bmp.Save(Path.Combine(m_szDir, "Boot.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
-            Answering(() => TestApp.Act("DoSelectBootPicture"), "Boot.bmp");
+            TestApp.Answering(() => TestApp.Act("DoSelectBootPicture"), DialogResult.Yes, m_szDir, "Boot.bmp");
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SelBootPic"));
             StringAssert.Contains("boot picture", TestApp.Prop("Lab_QueryMsg.Caption"));
-            List<string> p = Answering(() => TestApp.Act("DoUpdateBootPicture"));
+            List<string> p = TestApp.Answering(() => TestApp.Act("DoUpdateBootPicture"), DialogResult.Yes, m_szDir);
             if (Platform.isX86)
             {
                 CollectionAssert.AreEqual(File.ReadAllBytes(Path.Combine(m_szDir, "Boot.bmp")), File.ReadAllBytes(@"\DiskC\Bootcepc.bmp"));

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Calleno.OpenCNC.Threading;
 using System.Windows.Forms;
 using Calleno.MMICommon;
+using Calleno.MMICommon.Dialog;
 using Calleno.OpenCNC.Forms;
 using Control = System.Windows.Forms.Control;
 
@@ -51,6 +53,94 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(300);
         }
 
+        /// <summary>
+        /// Runs the step while a watcher answers the windows it shows; returns the message box texts.
+        /// A message box gets the answer (its labels are returned). With szDir given, a file dialog
+        /// gets szDir (and szFile) as its choice and OK ("[its type name]" is returned). bAnyModal:
+        /// every visible modal window is answered (one that is no file dialog as a message box);
+        /// else only visible message boxes and (with szDir) file dialogs, modal or not.
+        /// </summary>
+        public static List<string> Answering(Action step, DialogResult answer = DialogResult.OK, string szDir = null, string szFile = "", bool bAnyModal = true)
+        {
+            List<string> prompts = new List<string>();
+            bool bDone = false;
+            MMI_Thread t = new MMI_Thread(() =>
+            {
+                while (!bDone)
+                {
+                    MMI_Thread.Sleep(100);
+                    List<Form> forms = new List<Form>();
+                    try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
+                    foreach (Form f in forms.Where(f => f.Visible && (bAnyModal ? f.Modal : f is Frm_MMIMessageBox || (szDir != null && f is Frm_FileDialog))))
+                        f.BeginInvoke((Action)(() =>
+                        {
+                            if (!f.Visible) return;
+                            if (szDir != null && !(f is Frm_MMIMessageBox))
+                            {
+                                prompts.Add("[" + f.GetType().Name + "]");
+                                FileDialogBox.SelectedDirPath = szDir;
+                                FileDialogBox.SelectedFileName = szFile;
+                                f.DialogResult = DialogResult.OK;
+                            }
+                            else
+                            {
+                                foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
+                                f.DialogResult = answer;
+                            }
+                        }));
+                }
+            });
+            t.IsBackground = true;
+            t.Start();
+            try { step(); }
+            finally { bDone = true; t.Join(); }
+            return prompts;
+        }
+
+        /// <summary>
+        /// Runs the step on the UI thread and answers the modal dialogs it opens in turn (a string:
+        /// typed into the dialog's InputValue, "Cancel"/"No"/"Yes" pick that answer, else OK; an
+        /// Action: done on the dialog, which it closes). Returns the texts the dialogs showed.
+        /// </summary>
+        public static string AnsweringInTurn(Action step, params object[] answers)
+        {
+            Form main = Ui(() => Application.OpenForms[0]);
+            IAsyncResult r = main.BeginInvoke(step);
+            string szShown = "";
+            foreach (object answer in answers)
+            {
+                Form dlg = null;
+                for (int i = 0; i < 100 && dlg == null; i++)
+                {
+                    MMI_Thread.Sleep(100);
+                    dlg = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible));
+                }
+                NUnit.Framework.Assert.That(dlg, NUnit.Framework.Is.Not.Null, "no dialog for " + answer);
+                Ui(() =>
+                {
+                    szShown += Texts(dlg) + "\n";
+                    if (answer is Action<Form>) { ((Action<Form>)answer)(dlg); return; }
+                    string s = (string)answer;
+                    var p = dlg.GetType().GetProperty("InputValue");
+                    if (p != null && p.CanWrite) p.SetValue(dlg, s, null);
+                    dlg.DialogResult = s == "Cancel" ? DialogResult.Cancel : s == "No" ? DialogResult.No : s == "Yes" ? DialogResult.Yes : DialogResult.OK;
+                });
+                MMI_Thread.Sleep(300);
+            }
+            main.EndInvoke(r);
+            MMI_Thread.Sleep(500);
+            return szShown;
+        }
+
+        /// <summary>The texts a control and its children show (with the items of lists).</summary>
+        public static string Texts(Control c)
+        {
+            string s = c.Text + " ";
+            if (c is ListBox) s += string.Join(" ", ((ListBox)c).Items.Cast<object>()) + " ";
+            if (c is ListView) s += string.Join(" ", ((ListView)c).Items.Cast<ListViewItem>().SelectMany(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>()).Select(i => i.Text)) + " ";
+            return s + string.Join(" ", c.Controls.Cast<Control>().Select(Texts));
+        }
+
         public static ScreenBase Active { get { return Ui(() => Sys.ScreenManager.ActiveScreen); } }
 
         /// <summary>A component property ("Name.Prop") of the active screen's pages.</summary>
@@ -66,7 +156,8 @@ namespace MMICommon.Tests
             });
         }
 
-        static IEnumerable<OCBrowser> Browsers(Control c)
+        /// <summary>The pages (browsers) inside c, at any depth.</summary>
+        public static IEnumerable<OCBrowser> Browsers(Control c)
         {
             foreach (Control child in c.Controls)
             {
@@ -74,5 +165,15 @@ namespace MMICommon.Tests
                 foreach (OCBrowser b in Browsers(child)) yield return b;
             }
         }
+    }
+
+    /// <summary>A fixture of tests through the running program: each test starts and ends on the first screen.</summary>
+    public abstract class AppFixture
+    {
+        [NUnit.Framework.SetUp]
+        public void StartAtHome() { TestApp.Start(); TestApp.Home(); }
+
+        [NUnit.Framework.TearDown]
+        public void BackHome() { TestApp.Home(); }
     }
 }
