@@ -89,6 +89,7 @@ namespace MMICommon.Tests
             TestApp.Act("ShowMenuWorkPieceCord");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_WorkPiece>());
             Assert.That(TestApp.Prop("TableTop.lbl_Axis_1[1].Caption"), Is.EqualTo("X"));
+            Assert.That(TestApp.Prop("lbl_Title_1.Caption"), Is.EqualTo("G54P1(G54)"));
 
             Enter("TableTop.Inp_Axis_1[1]", "12.5");
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(12.5));
