@@ -1078,6 +1078,8 @@ namespace Calleno.MMICommon
         internal static DialogResult ShowDialogAndChangeFenu(Form mmiForm, Frm_MMIMessageBox.InputButton inputbutton)
         {
             String szOriFenu = "";
+            // Before the main window exists (the install recovery at start) there are no soft keys.
+            if (Sys.Fenubar.Button == null) return mmiForm.ShowDialog();
             // The current soft-key set is saved so it can be restored after the modal dialog
             // closes, whatever the result.
             szOriFenu = Sys.Fenubar.ActiveFenu;

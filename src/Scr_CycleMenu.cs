@@ -28,6 +28,8 @@ namespace Calleno.MMICommon
             m_szHelpFile = ScreenName;
             CloseButtonVisible = false;
             SetPopupbase(true);
+            // The cycle list is read now: the editor looks a cycle up (DoEditCycle) before the menu is ever shown.
+            LoadScreen();
         }
 
         /// <summary>

@@ -163,8 +163,8 @@ namespace Calleno.MMICommon
             {
                 if (m_ErrorBox.DialogResult == DialogResult.Cancel)
                 {
-                    szAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                    szFullPath = szAppPath + "\\" + AppDomain.CurrentDomain.FriendlyName;
+                    szAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    szFullPath = Path.Combine(szAppPath, AppDomain.CurrentDomain.FriendlyName);
                     ProcessStartInfo PSI = new ProcessStartInfo(szFullPath, "0 1");
                     Process.Start(PSI);
                     Process.GetCurrentProcess().Kill();
@@ -208,8 +208,8 @@ namespace Calleno.MMICommon
                 if (x == DialogResult.OK)
                 {
                     string szRetryVal = m_nAutoRetryCount.ToString();
-                    string szAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                    string szFullPath = szAppPath + "\\" + AppDomain.CurrentDomain.FriendlyName;
+                    string szAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    string szFullPath = Path.Combine(szAppPath, AppDomain.CurrentDomain.FriendlyName);
                     ProcessStartInfo PSI = new ProcessStartInfo(szFullPath, szRetryVal);
                     Process.Start(PSI);
                 }
@@ -273,8 +273,8 @@ namespace Calleno.MMICommon
 
                     MMI_Thread.Sleep(3 * m_nRetryWaitInRestart);
 
-                    string szAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                    string szFullPath = szAppPath + "\\" + AppDomain.CurrentDomain.FriendlyName;
+                    string szAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    string szFullPath = Path.Combine(szAppPath, AppDomain.CurrentDomain.FriendlyName);
                     ProcessStartInfo PSI = new ProcessStartInfo(szFullPath, "");
                     Process.Start(PSI);
                     Process.GetCurrentProcess().Kill();

@@ -102,22 +102,59 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => Convert.ToDouble(Cnc.GlobalVar[2])), Is.EqualTo(12.5));
         }
 
+        static void Fire(string szAction) { Sys.ActionCenter.ProcessOld(null, new ActionEventArgs(szAction)); }
+        static OCLadder Ladder() { return TestApp.Ui(() => TestApp.Active.Controls.OfType<OCLadder>().First()); }
+
         [Test]
-        public void TheLadderEditorSavesTheEditedLadderFile()
+        public void TheLadderShowsTheControllersLadderAndSavesAnEdit()
         {
             TestApp.Act("DoShowLadder");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_Ladder>());
-            TestApp.Act("DoSwitchLadderEditMode");
-            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FireInsrtNormOpenContact")), (Action<Form>)(f =>
+            OCLadder lad = Ladder();
+            string szLad = Path.Combine(Paths.CncDir.Ladder.Replace('\\', '/'), "cnc.lad"), szOrg = File.ReadAllText(szLad);
+            string[] rows = File.ReadAllLines(szLad).Where(l => !l.StartsWith("#")).ToArray();
+            Assert.That(TestApp.Ui(() => lad.GetTotalRows()), Is.EqualTo(rows.Length));
+            Assert.That(TestApp.Ui(() => lad.IsCommentLine(0)), Is.True);
+            Assert.That(TestApp.Ui(() => lad.GetArgsValsList(0, 1)[0]), Is.EqualTo(rows[1].Split('\t')[0].Split(' ')[2]));
+            try
             {
-                f.Controls.OfType<TextBox>().First().Text = "I5";
-                f.DialogResult = DialogResult.OK;
-            }));
-            TestApp.Act("FireInsrtEmptyLine");
-            string szLad = Path.Combine(Paths.Dir.Ladder.Replace('\\', '/'), "cnc.lad");
-            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FireStoreLadderFile")), "OK", "Cancel");
-            StringAssert.Contains("00 01 I5", File.ReadAllText(szLad));
-            TestApp.Act("DoExitLadderEditMode");
+                TestApp.Act("DoSwitchLadderEditMode");
+                TestApp.AnsweringInTurn(() => Fire("FireJumpToRow"), "2");
+                TestApp.AnsweringInTurn(() => Fire("FireInsrtNormOpenContact"), (Action<Form>)(f =>
+                {
+                    f.Controls.OfType<TextBox>().First().Text = "I5";
+                    f.DialogResult = DialogResult.OK;
+                }));
+                TestApp.AnsweringInTurn(() => Fire("FireStoreLadderFile"), "OK", "Cancel");
+                string[] saved = File.ReadAllLines(szLad);
+                Assert.That(saved[0], Is.EqualTo(rows[0]));
+                StringAssert.StartsWith("00 01 I5\t", saved[1]);
+                TestApp.Act("DoExitLadderEditMode");
+            }
+            finally { File.WriteAllText(szLad, szOrg); }
+        }
+
+        [Test]
+        public void TheLadderDebugModeHoldsAnInputOnTheController()
+        {
+            TestApp.Act("DoShowLadder");
+            TestApp.Act("DoSwitchLadderDebugMode");
+            OCLadder lad = Ladder();
+            TestApp.Ui(() => lad.ScrollTo(0, 1));   // the operator moves the cursor to the first contact
+            string szName = TestApp.Ui(() => lad.GetArgsValsList(0, 1)[0]);
+            int n = int.Parse(szName.Substring(1));
+            try
+            {
+                TestApp.Act("DoHoldForceOn");
+                Assert.That(TestApp.Ui(() => Cnc.PLC.IBit[n]), Is.EqualTo(255));
+                Assert.That(TestApp.Ui(() => Cnc.PLC.IBit.GetHoldArray(10)), Does.Contain(n));
+                StringAssert.Contains(szName, ListText());
+                TestApp.Act("DoReleaseHoldState");
+                Assert.That(TestApp.Ui(() => Cnc.PLC.IBit.GetHoldArray(10)), Does.Not.Contain(n));
+                TestApp.AnsweringInTurn(() => Fire("DoExitLadderDebugMode"), "Yes");
+                Assert.That(Cnc.PLC.bForceIOEnable, Is.False);
+            }
+            finally { TestApp.Ui(() => { Cnc.PLC.IBit.ReleaseHold(n); Cnc.PLC.IBit[n] = 0; }); }
         }
 
         [Test]
@@ -167,15 +204,61 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[1].Caption"), Is.EqualTo("0"));
         }
 
+        static TMapTable[] IOTable(int nType)
+        {
+            int i = 0, o = 0; bool bGood = false;
+            TMapTable[] a = null, b = null;
+            TestApp.Ui(() => { Cnc.IOMap_GetTableLength(nType, ref i, ref o, ref bGood); Cnc.IOMap_LoadTable(nType, i, o, ref a, ref b); });
+            return a;
+        }
+
         [Test]
-        public void IOMappingShowsTheDigitalTableAndSwitchesToAnalog()
+        public void IOMappingShowsTheControllersTablesSavesAStartPointAndRestoresTheDefault()
         {
             TestApp.Act("DoShowIOMappingTable");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_IOMappingTable>());
             Assert.That(TestApp.Prop("Lab_StorageI.Caption"), Is.EqualTo("I"));
+            Assert.That(TestApp.Prop("IOTableGrid.Lab_Name_I[2].Caption"), Is.EqualTo(IOTable(1)[1].Table_RO.szName));
+            int nDefault = IOTable(1)[1].Table_RW.nStartBit;
+
+            Edit("IOTableGrid.Inp_StartPoint_I[2]", "32");
+            Assert.That(IOTable(1)[1].Table_RW.nStartBit, Is.EqualTo(32));
+            StringAssert.Contains("out of range", Edit("IOTableGrid.Inp_StartPoint_I[2]", "512"));
+            Assert.That(IOTable(1)[1].Table_RW.nStartBit, Is.EqualTo(32));
+            StringAssert.Contains("restored", TestApp.AnsweringInTurn(() => Fire("DoDefaultIOSetting"), "Yes", "OK"));
+            Assert.That(IOTable(1)[1].Table_RW.nStartBit, Is.EqualTo(nDefault));
+            Assert.That(TestApp.Prop("IOTableGrid.Inp_StartPoint_I[2].Value"), Is.EqualTo(nDefault.ToString()));
+
             TestApp.Act("SwitchIOTableMode");
             Assert.That(TestApp.Prop("Lab_StorageI.Caption"), Is.EqualTo("R"));
+            Assert.That(TestApp.Prop("IOTableGrid.Lab_Name_I[1].Caption"), Is.EqualTo(IOTable(2)[0].Table_RO.szName));
             TestApp.Act("SwitchIOTableMode");
+        }
+
+        [Test]
+        public void TheServerLogShowsItsFileAndFollowsIt()
+        {
+            string szLog = @"\DiskC\ServLOG.txt";
+            Directory.CreateDirectory(@"\DiskC");
+            File.WriteAllText(szLog, "Server started\r\nClient 127.0.0.1 connected\r\n");
+            File.SetLastWriteTime(szLog, DateTime.Now.AddMinutes(-1));
+            TestApp.Ui(() => { Cnc.PLC.SBit[(int)Cnc.PLC.SBitType.USER_M888] = SBitState.ON; });   // the PLC's flag that shows the log
+            try
+            {
+                TestApp.Act("DoDipoleLog");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_DipoleLog>());
+                OCText txt = TestApp.Ui(() => TestApp.Active.Controls.OfType<OCText>().First());
+                StringAssert.Contains("127.0.0.1 connected", TestApp.Ui(() => txt.Text));
+                File.AppendAllText(szLog, "File cnc.lad sent\r\n");
+                for (int i = 0; i < 30 && !TestApp.Ui(() => txt.Text).Contains("cnc.lad sent"); i++) MMI_Thread.Sleep(100);
+                StringAssert.Contains("cnc.lad sent", TestApp.Ui(() => txt.Text));
+            }
+            finally
+            {
+                TestApp.Ui(() => { Cnc.PLC.SBit[(int)Cnc.PLC.SBitType.USER_M888] = SBitState.OFF; });
+                TestApp.Home();   // the screen reads the file while shown
+                File.Delete(szLog);
+            }
         }
 
         [Test]

@@ -50,9 +50,7 @@ namespace MMICommon.Tests
         [Test]
         public void BackupZipsTheChosenItemsAndRestorePutsThemBack()
         {
-            string szParam = Paths.CncDir.Param + "\\param.dat";
-            string szSaved = string.Join(",", Enumerable.Range(0, 400));
-            File.WriteAllText(szParam, szSaved);
+            int nSaved = Cnc.Param[401];
             TestApp.Act("DoShowBackupTips");
             TestApp.Act("DoShowSelectItem");
             bool[] b = Scr_SelectItem.GetSelectItemList();
@@ -70,33 +68,78 @@ namespace MMICommon.Tests
                 StringAssert.StartsWith("s7 backup", z.ZipFileComment);
             }
 
-            File.WriteAllText(szParam, "changed");
-            TestApp.Home();
-            TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
-            TestApp.Answering(() => Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
-            // The screen goes on with the keystroke KEYCODE_F1, which the desktop hands to the
-            // focused window; with no window focused under the test it is pressed here.
-            if (!(TestApp.Active is Scr_Restore)) Key(Keys.F1);
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
-            Key(Keys.F2);
-            Key(Keys.F1);
-            Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
-            Key(Keys.F3);
-            List<string> p = TestApp.Answering(() => Key(Keys.F1), DialogResult.Yes, m_szDir);
-            Assert.That(p, Has.Some.Contains("finished"));
-            // The restore is an install package for the next start, which the device's installer
-            // unpacks; it holds the backed-up file.
-            string szPkg = Directory.GetFiles(@"\DiskC").Single(f => Path.GetFileName(f).StartsWith("package_"));
             try
             {
-                using (ZipFile z = new ZipFile(szPkg))
-                {
-                    ZipEntry e = z.Cast<ZipEntry>().Single(x => x.Name.EndsWith("param.dat", StringComparison.OrdinalIgnoreCase));
-                    using (StreamReader r = new StreamReader(z.GetInputStream(e)))
-                        Assert.AreEqual(szSaved, r.ReadToEnd());
-                }
+                TestApp.Ui(() => Cnc.Param[401] = nSaved + 7);
+                TestApp.Home();
+                TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
+                TestApp.Answering(() => Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
+                // The screen goes on with the keystroke KEYCODE_F1, which the desktop hands to the
+                // focused window; with no window focused under the test it is pressed here.
+                if (!(TestApp.Active is Scr_Restore)) Key(Keys.F1);
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
+                Key(Keys.F2);
+                Key(Keys.F1);
+                Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
+                Key(Keys.F3);
+                List<string> p = TestApp.Answering(() => Key(Keys.F1), DialogResult.Yes, m_szDir);
+                Assert.That(p, Has.Some.Contains("finished"));
+                Assert.AreEqual(nSaved + 7, Cnc.Param[401]);
+                // The restore is a package the device's installer puts in place at the next start.
+                Assert.That(MI.OpenInstaller.Installer.Run(), Is.GreaterThanOrEqualTo(1));
+                Assert.AreEqual(nSaved, Cnc.Param[401]);
             }
-            finally { File.Delete(szPkg); }
+            finally
+            {
+                TestApp.Ui(() => Cnc.Param[401] = nSaved);
+                foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip")) File.Delete(f);
+            }
+        }
+
+        [Test]
+        public void ParameterAndPositionChangesAreAutoBackedUpAtTheNextStart()
+        {
+            int nParam = Cnc.Param[401], nAbs = Cnc.State[101];
+            Type ab = typeof(Scr_Restore).Assembly.GetType("Calleno.MMICommon.BackupRestore.AB");
+            try
+            {
+                WaitAutoBackupEnd();
+                // A fresh start has no abort pending (a restore leaves one for the rest of the run).
+                ab.Assembly.GetType("Calleno.MMICommon.BackupRestore.AB_Status").GetProperty("isAbort").SetValue(null, false);
+                foreach (string f in new[] { @"\DiskC\AB\isNeedAutoBackup.txt", @"\DiskA\AB\isNeedAutoBackup.txt" }) File.Delete(f);
+                TestApp.Ui(() => { Cnc.Param[401] = nParam + 5; Cnc.State[101] = nAbs + 1000; });
+                MMI_Thread.Sleep(500);
+                Assert.IsTrue(File.Exists(@"\DiskC\AB\isNeedAutoBackup.txt") && File.Exists(@"\DiskA\AB\isNeedAutoBackup.txt"));
+                // The next start's auto backup (AB.Action.Start in the last start phase), run here once more.
+                ab.GetMethod("Start").Invoke(Activator.CreateInstance(ab, true), null);
+                WaitAutoBackupEnd();
+                Assert.IsFalse(File.Exists(@"\DiskA\AB\isNeedAutoBackup.txt"));
+                using (ZipFile z = new ZipFile(Directory.GetFiles(@"\DiskA\AB", "*_AB_*.zip").Single(f => !f.Contains("_OCRes_"))))
+                using (StreamReader r = new StreamReader(z.GetInputStream(z.Cast<ZipEntry>().Single(e => e.Name.EndsWith("/param.dat")))))
+                    Assert.That(r.ReadToEnd(), Does.Contain("401=" + (nParam + 5)));
+                Assert.That(Directory.GetFiles(@"\DiskC\AB", "*_AB_*.zip"), Is.Not.Empty);
+            }
+            finally { TestApp.Ui(() => { Cnc.Param[401] = nParam; Cnc.State[101] = nAbs; }); }
+        }
+
+        [Test]
+        public void BackupOfAllItemsHoldsEachItemTheControllerHas()
+        {
+            TestApp.Act("DoShowBackupTips");
+            TestApp.Act("DoShowSelectItem");
+            bool[] b = Scr_SelectItem.GetSelectItemList();
+            for (int i = 0; i < b.Length; i++) b[i] = i != (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP;
+            TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
+            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T8");
+            TestApp.Act("DoEditFileCommit");
+            TestApp.Act("DoQueryTips");
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
+            using (ZipFile z = new ZipFile(Directory.GetFiles(m_szDir, "T8_MB_*.zip").Single()))
+            {
+                List<string> dirs = z.Cast<ZipEntry>().Select(e => e.Name.Split('/')[0]).Distinct().ToList();
+                Assert.That(dirs, Is.SupersetOf(new[] { "Parameter", "AlarmMacro", "OCRes", "HistoryAlarm", "OPLog", "DriverParameter", "SystemInfoTxt", "AuthoData" }));
+                Assert.IsNotNull(z.GetEntry("Parameter/Param.txt"));
+            }
         }
 
         [Test]
@@ -114,6 +157,13 @@ namespace MMICommon.Tests
             }
             else
                 Assert.That(p, Is.Not.Empty);
+        }
+
+        /// <summary>Waits for the running auto backup (AB_Status.CurrentState) to end.</summary>
+        static void WaitAutoBackupEnd()
+        {
+            Type st = typeof(Scr_Restore).Assembly.GetType("Calleno.MMICommon.BackupRestore.AB_Status");
+            for (int i = 0; i < 300 && st.GetProperty("CurrentState").GetValue(null).ToString() != "E_AB_END"; i++) MMI_Thread.Sleep(100);
         }
 
         static void Key(Keys k)

@@ -1,11 +1,14 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Threading;
 using NUnit.Framework;
 using Calleno.MMICommon;
+using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC;
 using OCBrowser = Calleno.OpenCNC.Forms.OCBrowser;
+using OCCycleEdit = Calleno.OpenCNC.Forms.OCCycleEdit;
 using Control = System.Windows.Forms.Control;
 
 namespace MMICommon.Tests
@@ -67,9 +70,14 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_CustomXML));
 
             TestApp.Home();
-            TestApp.Ui(() => Cnc.PLC.CBit[96] = 1);
-            MMI_Thread.Sleep(400);
-            TestApp.Ui(() => Cnc.PLC.CBit[96] = 0);
+            // The file screen may tell of the main program's file; that box is answered.
+            TestApp.Answering(() =>
+            {
+                TestApp.Ui(() => Cnc.PLC.CBit[96] = 1);
+                MMI_Thread.Sleep(400);
+                TestApp.Ui(() => Cnc.PLC.CBit[96] = 0);
+                MMI_Thread.Sleep(400);
+            });
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_FileMgr"));
         }
 
@@ -192,6 +200,181 @@ namespace MMICommon.Tests
                 Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_Hint.Caption"]), Is.EqualTo("Example DllAction on Scr_PosCoord"));
             }
             finally { Directory.Delete(szDir, true); }
+        }
+
+        [Test]
+        public void ActionRouterDllSeesTheActionsFirstWhenPresent()
+        {
+            string szDir = Paths.Res.Maker.Root.Replace('\\', '/') + "/Common/DllAction/";
+            FieldInfo fRouter = typeof(Sys).GetField("m_pActionRouter", BindingFlags.NonPublic | BindingFlags.Static);
+            object router = fRouter.GetValue(null);
+            Directory.CreateDirectory(szDir + "Dll");
+            try
+            {
+                File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "ExamplePlugin.dll"), szDir + "Dll/ActionRouter.dll", true);
+                // Sys.Init makes the router at start; one made now finds the DLL.
+                TestApp.Ui(() => fRouter.SetValue(null, new Calleno.MMICommon.ActionSpace.ActionRouter()));
+                TestApp.Act("EXAMPLEROUTE");
+                Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_Hint.Caption"]), Is.EqualTo("Example router on Scr_PosCoord"));
+                TestApp.Act("DoCustomF3");
+                Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_CustomXML));
+            }
+            finally
+            {
+                TestApp.Ui(() => fRouter.SetValue(null, router));
+                Directory.Delete(szDir, true);
+            }
+        }
+
+        static string CycFile(string szName) { return Path.GetFullPath(CustomApi.m_XMLDB_DataBaseDir.Replace('\\', '/') + "/" + szName + ".cyc"); }
+
+        [Test]
+        public void CustomF3KeepsItsCycleDataInCycFiles()
+        {
+            string szSaved = CycFile("CUSTOMF3"), szNew = CycFile("CustomF3New"), szOpen = TestApp.Ui(() => Cnc.RegistryVar.GetString(3980));
+            File.Delete(szSaved); File.Delete(szNew);
+            try
+            {
+                TestApp.Act("DoCustomF3");
+                TestApp.Act("CUSTOMDEFAULT_CustomXMLDBData");
+                Assert.That(TestApp.Prop("Inp_Feed.Value"), Is.EqualTo("100"));
+                TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).ComponentProperty["Inp_Feed.Value"] = "250");
+                // Saving asks first; No leaves no file.
+                TestApp.Answering(() => TestApp.Act("SAVECYCFILE_NAME=CustomF3"), DialogResult.No);
+                Assert.That(File.Exists(szSaved), Is.False);
+                TestApp.Answering(() => TestApp.Act("SAVECYCFILE_NAME=CustomF3"), DialogResult.Yes);
+                Assert.That(File.ReadAllText(szSaved), Does.Contain("<Cycle Name=\"CustomXMLDBData\"><Field Name=\"Feed\" Value=\"250\"/></Cycle>"));
+                TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).ComponentProperty["Inp_Feed.Value"] = "1");
+                TestApp.Act("LOADCYCFILE_NAME=CustomF3");
+                Assert.That(TestApp.Prop("Inp_Feed.Value"), Is.EqualTo("250"));
+
+                // A new file gets the schema's defaults and becomes the open file that SAVEFILE writes.
+                TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new Calleno.OpenCNC.Forms.ActionEventArgs("CUSTOMFILE_NEWFILE")), "CustomF3New");
+                Assert.That(File.ReadAllText(szNew), Does.Contain("Value=\"100\""));
+                Assert.That(TestApp.Ui(() => Cnc.RegistryVar.GetString(3980)), Is.EqualTo("CustomF3New"));
+                TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).ComponentProperty["Inp_Feed.Value"] = "7");
+                TestApp.Act("CUSTOMFILE_SAVEFILE");
+                Assert.That(File.ReadAllText(szNew), Does.Contain("Value=\"7\""));
+
+                // The page's file list opens the file picked there (Enter) and comes back to the page.
+                TestApp.Act("CUSTOMXML_CUSTOMFILESYSTEM_A=CUSTOMFILE_OPENFILE,CUSTOMXML_CUSTOMF3.XML");
+                ListView lv = TestApp.Ui(() => ScreenManager.Screen_CustomXML.Controls.OfType<OBFileList>().First().Controls.OfType<ListView>().First());
+                System.Func<ListViewItem> item = () => TestApp.Ui(() => lv.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "CUSTOMF3"));
+                for (int n = 0; n < 30 && item() == null; n++) MMI_Thread.Sleep(100);
+                TestApp.Ui(() =>
+                {
+                    foreach (ListViewItem i in lv.Items) i.Selected = i.Text == "CUSTOMF3";
+                    typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { System.EventArgs.Empty });
+                });
+                MMI_Thread.Sleep(500);
+                Assert.That(TestApp.Prop("Inp_Feed.Value"), Is.EqualTo("250"));
+                Assert.That(TestApp.Ui(() => Cnc.RegistryVar.GetString(3980)), Is.EqualTo("CUSTOMF3"));
+            }
+            finally
+            {
+                File.Delete(szSaved); File.Delete(szNew);
+                TestApp.Ui(() => Cnc.RegistryVar.PutString(3980, szOpen));
+            }
+        }
+
+        [Test]
+        public void CustomFileExportCopiesTheCycFileToTheDisk()
+        {
+            string szSrc = CycFile("CUSTOMF3EXPORT"), szDst = "/DiskA/CUSTOMF3EXPORT.cyc";
+            int nDisk = Machine.Param.ExtDisk_ID;
+            Directory.CreateDirectory("/DiskA");
+            File.Delete(szDst);
+            try
+            {
+                Machine.Param.ExtDisk_ID = 2;
+                TestApp.Act("DoCustomF3");
+                TestApp.Answering(() => TestApp.Act("SAVECYCFILE_NAME=CustomF3Export"), DialogResult.Yes);
+                TestApp.Act("CUSTOMFILE_EXPORTFILE", 1000);
+                Scr_FileI_O io = TestApp.Ui(() => (Scr_FileI_O)typeof(Scr_CustomXml).GetField("m_scrFileI_O", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ScreenManager.Screen_CustomXML));
+                Assert.That(TestApp.Ui(() => io.Visible), Is.True);
+                TestApp.Ui(() =>
+                {
+                    ListView lv = ((OBFileList)typeof(Scr_FileI_O).GetField("m_FileSrc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(io)).Controls.OfType<ListView>().First();
+                    lv.FocusedItem = lv.Items.Cast<ListViewItem>().First(i => i.Text.StartsWith("CUSTOMF3EXPORT"));
+                });
+                TestApp.Act("DOI_E_SELECTFILE", 200);
+                TestApp.Answering(() => TestApp.Act("DOI_E_COPYFILE", 1500));
+                Assert.That(File.ReadAllText(szDst), Is.EqualTo(File.ReadAllText(szSrc)));
+                TestApp.Act("DOI_E_EXIT");
+                Assert.That(TestApp.Ui(() => io.Visible), Is.False);
+            }
+            finally
+            {
+                Machine.Param.ExtDisk_ID = nDisk;
+                File.Delete(szSrc); File.Delete(szDst);
+            }
+        }
+
+        [Test]
+        public void CustomTableWritesItsLinesToATableFileAndReadsThemBack()
+        {
+            string szFile = CycFile("CustomF3Table"), szOpen = TestApp.Ui(() => Cnc.RegistryVar.GetString(3980));
+            File.Delete(szFile);
+            try
+            {
+                TestApp.Act("DoCustomF3");
+                TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new Calleno.OpenCNC.Forms.ActionEventArgs("CUSTOMTABLE_NEWFILE=CustomTable")), "CustomF3Table");
+                OCCycleEdit table = TestApp.Ui(() => (OCCycleEdit)CustomApi.OCC_Custom);
+                Assert.That(TestApp.Ui(() => table.Length), Is.EqualTo(1));
+                Assert.That(File.ReadAllText(szFile), Does.Contain("<CustomTableName>CustomTable</CustomTableName>"));
+                // The current line's Feed is edited from the input line, as typed.
+                System.Action<string> type = s => TestApp.Ui(() => { Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = s; table.SetFocusTo("Feed"); table.ProcessKeyInFinish(); });
+                Assert.That(TestApp.Answering(() => type("20000")), Has.Some.Contains("range"));
+                type("30");
+                TestApp.Act("CUSTOMTABLE_SAVEFILE");
+                Assert.That(File.ReadAllText(szFile), Does.Contain("<Field Name=\"Feed\" Value=\"30\""));
+                TestApp.Act("CUSTOMTABLE_DELETELINE");
+                TestApp.Act("CUSTOMTABLE_RELOADFILE");
+                Assert.That(TestApp.Ui(() => table.ComponentProperty["L0_Feed.Caption"]), Is.EqualTo("30"));
+            }
+            finally
+            {
+                File.Delete(szFile);
+                TestApp.Ui(() => Cnc.RegistryVar.PutString(3980, szOpen));
+            }
+        }
+
+        [Test]
+        public void ProjectFilePreloadsItsPageIntoACustomScreen()
+        {
+            Assert.That(TestApp.Ui(() => { using (Scr_CustomXml s = new Scr_CustomXml(true)) return Browser(s).PageName; }), Is.EqualTo("CustomPopup"));
+        }
+
+        [Test]
+        public void SipActionsSetTheInputMethodAndShowTheKeyboard()
+        {
+            System.Func<string> im = () => TestApp.Ui(() => new Microsoft.WindowsCE.Forms.InputPanel().CurrentInputMethod.Name);
+            System.Func<bool> shown = () => (bool)typeof(CallenoSIP).GetField("m_bShown", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            string szIM = im();
+            bool bTouch = Machine.Param.isTouchEnable;
+            try
+            {
+                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_STYLE_Microsoft", 100);
+                Assert.That(im(), Is.EqualTo("Microsoft"));
+                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_LG_ON", 100);
+                Assert.That(new object[] { im(), shown() }, Is.EqualTo(new object[] { "LargeKB", true }));
+                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_OFF", 100);
+                Assert.That(shown(), Is.False);
+                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_ON", 100);
+                Assert.That(new object[] { im(), shown() }, Is.EqualTo(new object[] { "Calleno", true }));
+                TestApp.Act("CustomSIPOnOff", 100);
+                Assert.That(shown(), Is.False);
+                // With a touch panel an input box shows the keyboard while it is open.
+                Machine.Param.isTouchEnable = true;
+                bool bShownInBox = false;
+                TestApp.AnsweringInTurn(() => InputBox.Show("SIP", "SIP", ""), (System.Action<Form>)(f => { bShownInBox = shown(); f.DialogResult = DialogResult.Cancel; }));
+                Assert.That(new[] { bShownInBox, shown() }, Is.EqualTo(new[] { true, false }));
+            }
+            finally
+            {
+                Machine.Param.isTouchEnable = bTouch;
+                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_STYLE_" + szIM, 100);
+            }
         }
 
         static OCBrowser Browser(Control c)

@@ -160,6 +160,123 @@ namespace MMICommon.Tests
             TestApp.Act("DoResetOnlineServiceQR"); TestApp.Act("DoOnlineServiceDone");
         }
 
+        /// <summary>Runs one of the program's transfer forms (modal until the transfer stops) on the UI thread; the finish status.</summary>
+        static Frm_TCPFileTransfer.TFinish Transfer(Func<Frm_TCPFileTransfer> create, string szLocal, string szRemote)
+        {
+            Frm_TCPFileTransfer.TFinish finish = Frm_TCPFileTransfer.TFinish.Failed;
+            TestApp.Ui(() =>
+            {
+                Frm_TCPFileTransfer frm = create();
+                frm.Stopped += e => finish = e.FinishStatus;
+                frm.Start(new List<TFileTransferParameter> { new TFileTransferParameter { szLocalFileName = szLocal, szRemoteFileName = szRemote } });
+                frm.Dispose();
+            });
+            return finish;
+        }
+
+        [Test]
+        public void TcpFileTransferWithThePcClientLinkPutsTheFilesAtTheOtherEnd()
+        {
+            string szLocal = Path.Combine(Path.GetTempPath(), "net_tcp_" + Guid.NewGuid().ToString("N"));
+            string szRemote = Paths.CncDir.NC + "\\T_TCPSEND", szRemoteOs = szRemote.Replace('\\', Path.DirectorySeparatorChar);
+            File.WriteAllText(szLocal, "O1\r\nG00 X1.\r\nM30\r\n");
+            try
+            {
+                // The link comes up as the start brings it up in PC-client mode: InitDipole, the controller on 127.0.0.1.
+                TestApp.Ui(() => TCPErrorEvents.InitDipole());
+                Assert.IsTrue(OcApiTCP.IsTCPMode());
+
+                Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Successed, Transfer(() => new Frm_TCPFileSend(), szLocal, szRemote));
+                Assert.AreEqual(File.ReadAllText(szLocal), File.ReadAllText(szRemoteOs));
+                List<string> names = TestApp.Ui(() =>
+                {
+                    Calleno.MMICommon.OBControl.OBDipoleFileList l = new Calleno.MMICommon.OBControl.OBDipoleFileList();
+                    l.DirPath = Paths.CncDir.NC;
+                    List<string> r = Enumerable.Range(0, (int)l.Count).Select(i => l.GetFileName(i)).ToList();
+                    l.Dispose();
+                    return r;
+                });
+                Assert.That(names, Has.Some.StartsWith("T_TCPSEND"));
+
+                Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Successed, Transfer(() => new Frm_TCPFileDownload(), szLocal + ".back", szRemote));
+                Assert.AreEqual(File.ReadAllText(szLocal), File.ReadAllText(szLocal + ".back"));
+                Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Failed, Transfer(() => new Frm_TCPFileDownload(), szLocal + ".none", szRemote + "_NONE"));
+                Assert.IsFalse(File.Exists(szLocal + ".none"));
+            }
+            finally
+            {
+                // The program keeps the link until it ends; the test takes it down to leave the shared program as it was.
+                typeof(OcApiTCP).GetField("m_szHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+                foreach (string f in new[] { szLocal, szLocal + ".back", szRemoteOs }) File.Delete(f);
+            }
+        }
+
+        /// <summary>
+        /// A start in PC-client mode (MMI.exe in a copy of the program whose DipoleSettings say TransferMode 1): InitDipole links
+        /// to the controller stand-in on 127.0.0.1 and the work record screen downloads the controller's Records.str to the PC's
+        /// own folders; found empty, it gets its end row and is sent back to the controller, which takes it in.
+        /// </summary>
+        [Test]
+        public void PcClientStartDownloadsAndSendsBackTheWorkRecord()
+        {
+            string szPC = null, szCnc = null, szSeen = null;
+            TestApp.RunCopy("2 1", szDir =>
+            {
+                string szSettings = Path.Combine(szDir, "res", "StdMMIRes", "Common", "DipoleSettings.xml");
+                XmlDocument doc = new XmlDocument();
+                doc.Load(szSettings);
+                doc.SelectSingleNode("/DipoleInfo/TransferMode").InnerText = "1";
+                doc.Save(szSettings);
+                szCnc = Path.Combine(szDir, "work", "OpenCNC", "User", "Records.str");
+                szPC = Path.Combine(szDir, "work", "PCClient", "User", "Records.str");
+                Directory.CreateDirectory(Path.GetDirectoryName(szCnc));
+                File.WriteAllText(szCnc, "");
+            }, szDir =>
+            {
+                if (new FileInfo(szCnc).Length == 0) return false;
+                MMI_Thread.Sleep(2000);
+                szSeen = File.Exists(szPC) ? File.ReadAllText(szPC) : null;
+                Assert.IsNotNull(szSeen, "no download to the PC");
+                StringAssert.Contains("CycleEdit", szSeen);
+                Assert.AreEqual(szSeen, File.ReadAllText(szCnc));
+                return true;
+            });
+            Assert.IsNotNull(szSeen, "nothing was sent back to the controller");
+        }
+
+        /// <summary>The dialog of a PC-client start that finds no controller: OK with the same address is a retry and writes
+        /// nothing; with a changed address it is no retry and saves the address with TransferMode 1 for the relaunch.</summary>
+        [Test]
+        public void ClientErrorDialogSavesAChangedServerAddressForTheRelaunch()
+        {
+            string szMode = Dipole("TransferMode"), szIP = Dipole("ServerIP");
+            List<bool> retries = new List<bool>();
+            Action<string> ok = szAddress => TestApp.Ui(() =>
+            {
+                Calleno.MMICommon.Dipole.Frm_ClientErrorConf f = new Calleno.MMICommon.Dipole.Frm_ClientErrorConf();
+                f.GetRetryResultProc = b => retries.Add(b);
+                f.Show();
+                if (szAddress != null) f.Controls.OfType<TextBox>().First().Text = szAddress;
+                f.AcceptButton.PerformClick();
+                Assert.AreEqual(DialogResult.OK, f.DialogResult);
+                f.Dispose();
+            });
+            try
+            {
+                ok(null);
+                Assert.AreEqual(szMode, Dipole("TransferMode"));
+                ok("127.0.0.2");
+                Assert.AreEqual(new[] { true, false }, retries);
+                Assert.AreEqual("127.0.0.2", Dipole("ServerIP"));
+                Assert.AreEqual("1", Dipole("TransferMode"));
+            }
+            finally
+            {
+                Scr_ClientConf.ConfigFile.SetConfigNodeValue("ServerIP", szIP);
+                Scr_ClientConf.ConfigFile.SetConfigNodeValue("TransferMode", szMode);
+            }
+        }
+
         [Test]
         public void TcpFileSendFailsWithoutThePcClientLink()
         {

@@ -100,6 +100,16 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void SearchJumpsToTheParameterAndReportsANumberThatDoesNotExist()
+        {
+            Do("ShowMenuParameter");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoGotoParameter")), "1342");
+            string szFocus = TestApp.Ui(() => Page("ParamGrid.Lab_ParamNo[1]").FocusName);
+            Assert.That(TestApp.Prop(szFocus.Replace("Inp_Param", "Lab_ParamNo") + ".Caption"), Is.EqualTo("1342"));
+            StringAssert.Contains("does not exist", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoGotoParameter")), "12345", "OK"));
+        }
+
+        [Test]
         public void PitchTableShowsTheAxisAroundItsHomeAndLoadsAnRtlFile()
         {
             Do("ShowMenuParameter");
@@ -232,12 +242,78 @@ namespace MMICommon.Tests
             Do("ExitUseTimeSet");
         }
         [Test]
-        public void SystemSetShowsTheDateAndRefusesAMonthOutOfRange()
+        public void SystemSetSetsTheClockTheProgramReadsAndRefusesAMonthOutOfRange()
         {
             Do("DoSystemSet");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SystemSet>());
             Assert.That(TestApp.Prop("Inp_DateSetYear.Value"), Is.EqualTo(DateTime.Now.Year.ToString()));
             Assert.That(Edit("Inp_DateSetMonth", "13"), Does.Contain("out of range"));
+
+            int nHour = (DateTime.Now.Hour + 5) % 24, nDay = DateTime.Now.Day % 28 + 1;
+            try
+            {
+                Assert.That(Edit("Inp_TimeSetHour", nHour.ToString()), Is.Null);
+                Assert.That(Edit("Inp_DateSetDay", nDay.ToString()), Is.Null);
+                Calleno.MMICommon.WinApiStruct.SystemTime t = new Calleno.MMICommon.WinApiStruct.SystemTime();
+                TestApp.Ui(() => WinApi.GetLocalTime(ref t));
+                Assert.That(new[] { (int)t.wHour, t.wDay }, Is.EqualTo(new[] { nHour, nDay }));
+                Assert.That(Edit("Inp_OpMode", "1"), Is.Null);
+                Assert.That(TestApp.Ui(() => Machine.UnitMode.SystemUnitMode), Is.EqualTo(Machine.UnitMode.Mode.Inch));
+            }
+            finally
+            {
+                TestApp.Ui(() => Machine.UnitMode.SystemUnitMode = Machine.UnitMode.Mode.Metric);
+                TestApp.Ui(() =>
+                {
+                    DateTime n = DateTime.Now;
+                    Calleno.MMICommon.WinApiStruct.SystemTime t = new Calleno.MMICommon.WinApiStruct.SystemTime { wYear = (short)n.Year, wMonth = (short)n.Month,
+                        wDay = (short)n.Day, wHour = (short)n.Hour, wMinute = (short)n.Minute, wSecond = (short)n.Second, wMilliseconds = (short)n.Millisecond };
+                    WinApi.SetLocalTime(ref t);
+                });
+            }
+        }
+
+        [Test]
+        public void ErrorCompensationTableWritesAnAxisParameterWithinItsBounds()
+        {
+            Do("ShowMenuParameter");
+            Do("DoShowErrorCompensation");
+            Assert.That(TestApp.Prop("ParamGrid.Lab_ParamNo[2].Caption"), Is.EqualTo("1321"));
+            Assert.That(TestApp.Prop("Lab_AxisHead_2.Caption"), Is.EqualTo("Y"));
+            Assert.That(TestApp.Prop("ParamGrid.Inp_AxisParam_2[1].InputRange"), Is.EqualTo("0~9999"));
+            try
+            {
+                Assert.That(Edit("ParamGrid.Inp_AxisParam_2[1]", "12"), Is.Null);
+                Assert.That(TestApp.Ui(() => Cnc.Param[322]), Is.EqualTo(12));
+                Assert.That(Edit("ParamGrid.Inp_AxisParam_2[1]", "10000"), Does.Contain("out of range"));
+                Assert.That(TestApp.Ui(() => Cnc.Param[322]), Is.EqualTo(12));
+            }
+            finally
+            {
+                TestApp.Ui(() => Cnc.Param[322] = 0);
+            }
+        }
+
+        [Test]
+        public void VelocityGlitchTableWritesTheControllersGeneralParameterWithinItsBounds()
+        {
+            Do("ShowMenuParameter");
+            Do("DoShowVelGlitchCompTable");
+            Assert.That(TestApp.Prop("ParamGrid.Lab_ParamTitle[2].Caption"), Is.EqualTo("Compensation time (ms)"));
+            Assert.That(TestApp.Prop("Lab_AxisHead_3.Caption"), Is.EqualTo("Z"));
+            Assert.That(TestApp.Prop("ParamGrid.Inp_AxisParam_3[2].InputRange"), Is.EqualTo("0~1000"));
+            Func<int> value = () => TestApp.Ui(() => Cnc.GeneralParam.GetValue((int)BridgeAPIStruct.EChParamGroupID.EPT_AXIS_VEL_GLITCH_GROUP, 2, 1).nIntVal);
+            try
+            {
+                Assert.That(Edit("ParamGrid.Inp_AxisParam_3[2]", "40"), Is.Null);
+                Assert.That(value(), Is.EqualTo(40));
+                Assert.That(Edit("ParamGrid.Inp_AxisParam_3[2]", "1001"), Does.Contain("out of range"));
+                Assert.That(value(), Is.EqualTo(40));
+            }
+            finally
+            {
+                TestApp.Ui(() => Cnc.GeneralParam.PutValue((int)BridgeAPIStruct.EChParamGroupID.EPT_AXIS_VEL_GLITCH_GROUP, 2, 1, new BridgeAPIStruct.TOcVariant()));
+            }
         }
 
         [Test]
@@ -330,6 +406,8 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => Cnc.Param[4101]), Is.EqualTo(250));
             Do("DoShowParallelMachOffsetParam");
             Assert.That(TestApp.Prop("ParamGrid.Lab_ParamNo[1].Caption"), Is.EqualTo("4181"));
+            Do("DoShowParallelMachCoordParam");
+            Assert.That(TestApp.Prop("ParamGrid.Lab_ParamNo[1].Caption"), Is.EqualTo("4191"));
             Do("DoExitParallelMachParam");
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Threading;
@@ -74,6 +75,7 @@ namespace MMICommon.Tests
             TestApp.Ui(() => { OCText t = EditorText(); t.SetRowColumn(3, 0); t.SelectionText = "G01 Y5.\r\n"; t.Modified = true; });
             TestApp.Act("DoSaveFile");
             StringAssert.Contains("G01 Y5.", File.ReadAllText(szPath));
+            StringAssert.StartsWith("O0001\r\n", File.ReadAllText(szPath, System.Text.Encoding.ASCII), "no byte-order mark before the first block");
             TestApp.Home();
         }
 
@@ -125,6 +127,34 @@ namespace MMICommon.Tests
             TestApp.Home();
         }
     
+        [Test]
+        public void DiskOutCopiesTheCheckedProgramToTheUSBDisk()
+        {
+            TestApp.Start(); TestApp.Home();
+            NcFile("T_OUT", "O0003\r\nM30\r\n");
+            bool bPlugged = !Directory.Exists("/USBDisk");
+            Directory.CreateDirectory("/USBDisk");   // the USB disk is plugged in (\USBDisk, external disk parameter 3915 = 1)
+            try
+            {
+                TestApp.Act("ShowProgramFileMang");
+                TestApp.Act("DoOutputToDisk");
+                Scr_FileI_O io = TestApp.Ui(() => (Scr_FileI_O)typeof(Scr_FileMgr).GetField("m_scrFileI_O", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen));
+                Assert.That(TestApp.Ui(() => io.Visible), Is.True);
+                TestApp.Ui(() => { OBFileList l = (OBFileList)typeof(Scr_FileI_O).GetField("m_FileSrc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(io); l.RefreshFileList(); l.SetFocus("T_OUT"); });
+                MMI_Thread.Sleep(1000);
+                TestApp.Act("DoI_E_SelectFile");
+                TestApp.Act("DoI_E_CopyFile", 1500);
+                Assert.That(File.ReadAllText("/USBDisk/T_OUT"), Is.EqualTo("O0003\r\nM30\r\n"));
+                TestApp.Act("DoI_E_Exit");
+            }
+            finally
+            {
+                File.Delete("/USBDisk/T_OUT");
+                if (bPlugged) Directory.Delete("/USBDisk");
+                TestApp.Home();
+            }
+        }
+
         [Test]
         public void SelectMainProgramMakesThePickedFileTheMainProgram()
         {
@@ -298,6 +328,23 @@ namespace MMICommon.Tests
             TestApp.Act("ScrCanCycleDoInputOk");
             Assert.That(TestApp.Ui(() => EditorText().LineText[1]), Does.StartWith("G81").And.EndsWith(" X10. Z-3. R2. F100;"));
             Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
+            TestApp.Act("DoSaveFile");
+            TestApp.Home();
+        }
+
+        [Test]
+        public void EditCycleShowsTheLinesValuesAndReplacesTheLine()
+        {
+            TestApp.Start(); TestApp.Home();
+            OpenEditor("T_CYCED", "G81 X10. Z-3. R2. F100;\r\nM30\r\n");
+            TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
+            TestApp.Act("DoEditCycle");
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("CycleEditInputOk"));
+            Assert.That(TestApp.Ui(() => new[] { "Abs_X", "Abs_Y", "Abs_Z", "R", "F" }.Select(s => CycleInputPage().ComponentProperty["Inp_" + s + ".Value"]).ToArray()),
+                Is.EqualTo(new[] { "10.", "", "-3.", "2.", "100" }));
+            TestApp.Ui(() => CycleInputPage().ComponentProperty["Inp_Abs_Z.Value"] = "-5.");
+            TestApp.Act("ScrCanCycleDoInputOk");
+            Assert.That(TestApp.Ui(() => EditorText().LineText), Has.Length.EqualTo(2).And.Some.Match(@"^G81 +X10\. Z-5\. R2\. F100;$"));
             TestApp.Act("DoSaveFile");
             TestApp.Home();
         }

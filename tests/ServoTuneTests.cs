@@ -35,6 +35,13 @@ namespace MMICommon.Tests
             return null;
         }
 
+        /// <summary>Types a text on the main window's input line.</summary>
+        static void InputLine(string szText)
+        {
+            foreach (var b in TestApp.Browsers(Application.OpenForms[0]))
+                if (b.ComponentProperty["Inl_Inputbox.Name"] != "") b.ComponentProperty["Inl_Inputbox.Value"] = szText;
+        }
+
         static object DriveParam(int nID, int nNo)
         {
             object v = null;
@@ -50,6 +57,11 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialParamMenu>());
             Assert.AreEqual("CALLENO", TestApp.Prop("SerialServoType.RB_ServoType0.Caption"));
             Assert.AreEqual("False", TestApp.Prop("SerialServoType.RB_ServoType1.Visible"));
+            // The first focus on the vendor lists what its drives run: axes, the PLC axis and the turret.
+            Assert.AreEqual(ResMap.Lookup("MMI::SerialParamSelect::SPLCAInfoMsg"), TestApp.Prop("Lab_AxisInfoMsg_2.Caption"));
+            StringAssert.Contains("P1", TestApp.Prop("Lab_AxisInfoContent_2.Caption"));
+            StringAssert.Contains("T1", TestApp.Prop("Lab_AxisInfoContent_3.Caption"));
+            StringAssert.Contains("Y", TestApp.Prop("Lab_AxisInfoContent_1.Caption"));
             TestApp.Home();
         }
 
@@ -122,27 +134,199 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void AutoTuningStopsAtTheLimitsWhenTheDriveDoesNotAnswer()
+        public void AutoTuningChecksTheTravelThenTheDriveSetsItsGains()
         {
             TestApp.Start(); TestApp.Home();
-            TestApp.Act("DoShowAdjustTuning");
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
-            TestApp.Act("DoShowAutoTuning");
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_AutoTune>());
-            Assert.AreEqual("0", TestApp.Prop("Param1.Value"));
-            // Step 2 takes the limits from the drive, which no hardware answers here.
-            StringAssert.Contains("Failure: Set 1st Limit", ActAnswer("DoNextStep"));
-            Assert.AreEqual(ResMap.Lookup("Browser::AutoTuning::Chart::Step2"), TestApp.Prop("TStep.Caption"));
-            StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), ActAnswer("DoExitAutoTuning"));
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
-            TestApp.Home();
+            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
+            var gains = new[] { DriveParam(1, 100), DriveParam(1, 101), DriveParam(1, 102) };
+            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; Cnc.NcSetMachinePosition(0, 10000); });
+            try
+            {
+                TestApp.Act("DoShowAdjustTuning");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
+                TestApp.Act("DoShowAutoTuning");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_AutoTune>());
+                Assert.AreEqual("0", TestApp.Prop("Param1.Value"));
+                // Step 2 records both limits where the axis stands: no travel yet, which the drive refuses.
+                Assert.AreEqual("", ActAnswer("DoNextStep"));
+                Assert.AreEqual("10.000", TestApp.Prop("Param3.Caption"));
+                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::LimitLength") + "20.000", ActAnswer("DoNextStep"));
+                TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 40000));
+                WaitFor(() => Page().ComponentProperty["DCoord.Caption"] == "40.000");
+                TestApp.Act("DoSetLimit2");
+                Assert.AreEqual("40.000", TestApp.Prop("Param3.Caption"));
+                Assert.AreEqual("", ActAnswer("DoNextStep"));
+                Assert.AreEqual(ResMap.Lookup("Browser::AutoTuning::Chart::Step3"), TestApp.Prop("TStep.Caption"));
+                // Rigid machine: the drive tunes for 120 Hz and the result page shows the gains it set.
+                TestApp.Ui(() => Page().ComponentProperty["Param4.Value"] = "2");
+                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::CheckMachine"), ActAnswer("DoNextStep", 300));
+                WaitFor(() => Page().ComponentProperty["P100.Value"] == "120(Hz)");
+                Assert.AreEqual("120(Hz)", TestApp.Prop("P100.Value"));
+                Assert.AreEqual("188(1/s)", TestApp.Prop("P102.Value"));
+                Assert.AreEqual("10.000", TestApp.Prop("Result3.Caption"));
+                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), ActAnswer("DoExitAutoTuning"));
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
+            }
+            finally
+            {
+                TestApp.Ui(() => { Cnc.State[6] = nStatus; Cnc.State[5] = nMode; Cnc.NcSetMachinePosition(0, 0); });
+                for (int i = 0; i < 3; i++) Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 100 + i, gains[i]);
+                TestApp.Home();
+            }
         }
 
         [Test]
-        public void AxisNotchFilterSavesTheFilterToTheDriveAndSpindleNeedsASpindleDrive()
+        public void BallBarTestRunsItsCodeAndShowsTheCircleTheDrivesFollowed()
         {
             TestApp.Start(); TestApp.Home();
-            StringAssert.Contains(ResMap.Lookup("MMI::Resonance::NoAxisSurpport"), ActAnswer("DoShowSpdNotchFilter"));
+            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
+            object kp = DriveParam(1, 102);
+            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
+            try
+            {
+                TestApp.Act("DoShowAdjustTuning");
+                TestApp.Act("DoShowAdjust");
+                TestApp.Act("DoShowBallBarAdjust");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_AdjustApplication>());
+                Assert.AreEqual("17", TestApp.Prop("Inp_AdjustVar1.Value"));
+                Assert.AreEqual("Y", TestApp.Prop("Lab_SysParamAxis2.Caption"));
+                Assert.AreEqual(TestApp.Ui(() => Cnc.Param[321]).ToString(), TestApp.Prop("Inp_SysParamAxis1_2.Value"));
+                StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::NcCodeEmpty"), ActAnswer("DoExecuteAdjustment"));
+                TestApp.Act("DoGenerateAdjustCode");
+                var code = TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items.Cast<string>().ToArray());
+                Assert.AreEqual("G71 G90 G54 G17", code[0]);
+                Assert.Contains("G03 I-100.000 F1000.000", code);
+
+                // Equal gains: a round circle of the commanded radius.
+                Func<string[]> run = () =>
+                {
+                    string szMsg = ActAnswer("DoExecuteAdjustment", 1500);
+                    WaitFor(() => Page().ComponentProperty["Lab_DbgResult3.Caption"] != "");
+                    StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), szMsg);
+                    return new[] { TestApp.Prop("Lab_DbgResult2.Caption"), TestApp.Prop("Lab_DbgResult3.Caption") };
+                };
+                string[] r = run();
+                Assert.Less(double.Parse(r[0]), 5);
+                Assert.AreEqual(100.0, double.Parse(r[1]), 0.01);
+                // A low X position gain lags X behind Y: the circle turns into an oval.
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, 10);
+                r = run();
+                Assert.Greater(double.Parse(r[0]), 100);
+                Assert.AreEqual("", ActAnswer("DoExitAdjust"));
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
+            }
+            finally
+            {
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, kp);
+                TestApp.Ui(() => { Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
+                TestApp.Home();
+            }
+        }
+
+        [Test]
+        public void TappingTestShowsTheSyncErrorOfTheSpindleAndTheTappingAxis()
+        {
+            TestApp.Start(); TestApp.Home();
+            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]), nGain = TestApp.Ui(() => Cnc.Param[1641]);
+            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
+            try
+            {
+                TestApp.Act("DoShowAdjustTuning");
+                TestApp.Act("DoShowAdjust");
+                TestApp.Act("DoShowTappingAdjust");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_AdjustApplication>());
+                Assert.AreEqual(nGain.ToString(), TestApp.Prop("Inp_Section2_2.Value"));
+                TestApp.Act("DoGenerateAdjustCode");
+                var code = TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items.Cast<string>().ToArray());
+                Assert.Contains("G84 X0. Y0. Z-20. R5. F1.5 S1000 P0", code);
+                // The largest sync error (um) the graph shows after a run.
+                Func<int> run = () =>
+                {
+                    StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), ActAnswer("DoExecuteAdjustment", 1500));
+                    WaitFor(() => Page().ComponentProperty["Lab_Debug_1.Visible"] == "True");
+                    return TestApp.Ui(() =>
+                    {
+                        var g = Page().Controls.OfType<Calleno.OpenCNC.Forms.OCGraph>().First();
+                        var curves = (System.Collections.Generic.List<Calleno.OpenCNC.OCCurve>)typeof(Calleno.OpenCNC.Forms.OCGraph).GetField("m_curves", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(g);
+                        return curves.SelectMany(c => c.DataPoints).Max(pt => Math.Abs(pt.Y));
+                    });
+                };
+                // The spindle (30/s) lags far behind Z (drive gain 400/s).
+                Assert.Greater(run(), 500);
+                TestApp.Ui(() => Page().ComponentProperty["Lab_Debug_1.Visible"] = "False");
+                TestApp.Ui(() => Cnc.Param[1641] = 400);
+                Assert.Less(run(), 10);
+            }
+            finally
+            {
+                TestApp.Ui(() => { Cnc.Param[1641] = nGain; Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
+                TestApp.Home();
+            }
+        }
+
+        [Test]
+        public void SpindleTestsTimeTheSpeedRampsAndTheOrientation()
+        {
+            TestApp.Start(); TestApp.Home();
+            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]), nAcc = TestApp.Ui(() => Cnc.Param[1631]);
+            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
+            try
+            {
+                TestApp.Act("DoShowAdjustTuning");
+                TestApp.Act("DoShowAdjust");
+                Func<string, double> run = (szResult) =>
+                {
+                    TestApp.Ui(() => Page().ComponentProperty[szResult + ".Visible"] = "False");
+                    ActAnswer("DoExecuteAdjustment", 1500);
+                    WaitFor(() => Page().ComponentProperty[szResult + ".Visible"] == "True");
+                    return double.Parse(TestApp.Prop(szResult + ".Caption"), System.Globalization.CultureInfo.InvariantCulture);
+                };
+                // Acc./dec.: 1000 rpm at 1000 rpm per 200 ms (parameter 1631) up and down again, no overshoot.
+                TestApp.Act("DoShowAccDecAdjust");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_AdjustApplication>());
+                TestApp.Act("DoGenerateAdjustCode");
+                Assert.AreEqual("M03 S1000", TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items[0]));
+                Assert.AreEqual(0.2, run("Lab_Debug_2"), 0.02);
+                Assert.AreEqual(0.2, double.Parse(TestApp.Prop("Lab_Debug_1.Caption"), System.Globalization.CultureInfo.InvariantCulture), 0.02);
+                Assert.AreEqual("0", TestApp.Prop("Lab_Debug_3.Caption"));
+                TestApp.Home();
+                // Positioning: up, 1 s at speed, stop and turn at 60 rpm to the zero angle, 1 s dwell; slower ramps take longer.
+                TestApp.Act("DoShowAdjustTuning");
+                TestApp.Act("DoShowAdjust");
+                TestApp.Act("DoShowPositionAdjust");
+                TestApp.Act("DoGenerateAdjustCode");
+                Assert.AreEqual("M3 S1000", TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items[0]));
+                double t1 = run("Lab_Debug_1");
+                Assert.That(t1, Is.InRange(2.3, 3.5));
+                TestApp.Ui(() => Cnc.Param[1631] = 800);
+                Assert.That(run("Lab_Debug_1"), Is.GreaterThan(t1 + 0.2));
+            }
+            finally
+            {
+                TestApp.Ui(() => { Cnc.Param[1631] = nAcc; Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
+                TestApp.Home();
+            }
+        }
+
+        [Test]
+        public void NotchFiltersSaveTheFilterToTheAxisAndSpindleDrives()
+        {
+            TestApp.Start(); TestApp.Home();
+            Assert.AreEqual("", ActAnswer("DoShowSpdNotchFilter"));
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_NotchFilter_Spd>());
+            Assert.AreEqual("1", TestApp.Prop("ListInp_Axis.Value"));
+            TestApp.Ui(() => { Page().ComponentProperty["ListInp_Enable1.Value"] = "1"; Page().ComponentProperty["Inp_Frequency1.Value"] = "420"; Page().ComponentProperty["Inp_Q1.Value"] = "5"; Page().ComponentProperty["Inp_Depth1.Value"] = "6"; });
+            TestApp.Act("SaveSpdNotchFilterData");
+            TNotchFilterData fs = new Calleno.KrnlAPI.NotchFilter(SerialServoEnum.AxisType.SPD).GetData(1, 1);
+            Assert.IsTrue(fs.bEnable);
+            Assert.AreEqual(420, fs.nFrequency);
+            TestApp.Act("ShowNextSpdNotchSetting");
+            Assert.AreEqual("S1", TestApp.Prop("Label_Spindle_Name.Caption"));
+            TestApp.Act("GenerateSpdNotchFilterCode");
+            Assert.AreEqual("M3 S1000", TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items[0]));
+            TestApp.Act("ShowPreSpdNotchSetting");
+            Assert.AreEqual("420", TestApp.Prop("Inp_Frequency1.Value"));
+            TestApp.Home();
             StringAssert.Contains(ResMap.Lookup("MMI::Resonance::AxisCoupleAlert"), ActAnswer("DoShowAxisNotchFilter"));
             Assert.That(TestApp.Active, Is.TypeOf<Scr_NotchFilter_Axis>());
             TestApp.Ui(() => { Page().ComponentProperty["ListInp_Enable2.Value"] = "1"; Page().ComponentProperty["Inp_Frequency2.Value"] = "850"; Page().ComponentProperty["Inp_Q2.Value"] = "7"; Page().ComponentProperty["Inp_Depth2.Value"] = "3"; });
@@ -157,6 +341,37 @@ namespace MMICommon.Tests
             Assert.AreEqual("False", TestApp.Prop("Input_Param_Pn100.Enabled"));
             TestApp.Act("ShowPreAxisNotchSetting");
             Assert.AreEqual("850", TestApp.Prop("Inp_Frequency2.Value"));
+            TestApp.Home();
+        }
+
+        [Test]
+        public void PlcAxisAndTurretParametersAndMonitorsShowTheKernelTables()
+        {
+            TestApp.Start(); TestApp.Home();
+            TestApp.Act("DoShowSerialPLCAxis");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SPLCACncParam>());
+            Assert.AreEqual("No.1 axis", TestApp.Prop("Lab_AxisHead_1.Caption"));
+            Assert.AreEqual("10000", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
+            Assert.AreEqual("False", TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].Enabled"));
+            // An entry on the input line goes to the kernel's table of that axis.
+            TestApp.Ui(() => { Page().SetFocusTo("ParamGrid.Inp_AxisParam_1[3]"); InputLine("2500"); Page().ProcessKeyInFinish(); });
+            Assert.AreEqual(2500, Calleno.KrnlAPI.SerialPLCAxis.API.Param[1, 3]);
+            Calleno.KrnlAPI.SerialPLCAxis.API.Param[1, 3] = 3000;
+
+            TestApp.Act("DoShowSPLCADiagnostic");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SPLCADiag>());
+            Assert.AreEqual("FF", TestApp.Prop("MonitorGrid.Lab_SPLCAMonitor_1[5].Caption"));
+            Assert.AreEqual("", TestApp.Prop("MonitorGrid.Lab_SPLCAMonitor_2[5].Caption"));
+
+            TestApp.Act("DoShowRotPosParam");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_RotCncParam>());
+            Assert.AreEqual("45000", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
+            TestApp.Act("DoShowRotParam");
+            Assert.AreEqual("Turret 1", TestApp.Prop("Lab_AxisHead_1.Caption"));
+            Assert.AreEqual("8", TestApp.Prop("ParamGrid.Inp_AxisParam_1[1].Value"));
+            TestApp.Act("DoShowRotDiagnostic");
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_RotDiag>());
+            Assert.AreEqual("1", TestApp.Prop("MonitorGrid.Lab_RotMonitor_1[10].Caption"));
             TestApp.Home();
         }
 

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Calleno.MMICommon;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Threading;
@@ -54,7 +56,30 @@ namespace MMICommon.Tests
             Assert.AreEqual("10", TestApp.Prop("ParamGrid.Inp_ScanTime[1].Value"));
             Assert.AreEqual("1", TestApp.Prop("ParamGrid.LsInp_EnableDisable[1].Value"));
             Assert.AreEqual("0", TestApp.Prop("ParamGrid.LsInp_EnableDisable[2].Value"));
-            Assert.That(TestApp.Answering(() => TestApp.Act("DoSaveComPortParam"), DialogResult.Yes, m_szDir), Has.Some.Contains("saved"));
+            Func<string, List<string>> edit = szText => TestApp.Answering(() => TestApp.Ui(() =>
+            {
+                var b = TestApp.Browsers(TestApp.Active).First();
+                b.SetFocusTo("ParamGrid.Inp_ScanTime[1]");
+                Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = szText;
+                b.ProcessKeyInFinish();
+            }));
+            var cfg = new Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TComPortConfig();
+            try
+            {
+                edit("20000");
+                Assert.AreEqual("10", TestApp.Prop("ParamGrid.Inp_ScanTime[1].Value"));
+                Assert.That(edit("25"), Is.Empty);
+                CallenoRemoteInterfaceAPI.ReadComPortConfig(1, ref cfg);
+                Assert.AreEqual(10, cfg.nScanTime);
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoSaveComPortParam"), DialogResult.Yes, m_szDir), Has.Some.Contains("saved"));
+                CallenoRemoteInterfaceAPI.ReadComPortConfig(1, ref cfg);
+                Assert.AreEqual(25, cfg.nScanTime);
+            }
+            finally
+            {
+                edit("10");
+                TestApp.Answering(() => TestApp.Act("DoSaveComPortParam"));
+            }
         }
 
         [Test]
@@ -68,13 +93,70 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void DeviceManagerListsTheDriveStations()
+        public void SriFirmwareUpdateWritesTheFileIntoTheTickedModuleAndAsksForTheRestart()
         {
+            string szFw = @"\DiskC\OpenCnc\Firmware\SRIDI016.bin";
+            Directory.CreateDirectory(Path.GetDirectoryName(szFw));
+            Func<string, List<string>> update = szVer =>
+            {
+                File.WriteAllText(szFw, "SRI FIRMWARE    SRIDI016" + szVer.PadRight(8, ' ') + new string('-', 64));
+                TestApp.Act("DoUpdateFirmware");
+                TestApp.Act("DoSelectModule");
+                return TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware", 1500), DialogResult.OK);
+            };
+            TestApp.Act("DoShowCOM1DeviceInfo");
+            try
+            {
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware")), Has.Some.Contains("No module is ticked"));
+                Assert.That(update("1.1.0"), Has.Some.Contains("The firmware is updated"));
+                var set = new Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TStationInfo();
+                var inst = new Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TStationInfo();
+                CallenoRemoteInterfaceAPI.ReadStationInfo(1, 1, ref set, ref inst);
+                Assert.AreEqual("1.1.0", inst.moduleInfoArray[0].szFirmwareVer);
+                Assert.AreEqual("1.0.0", inst.moduleInfoArray[1].szFirmwareVer);
+            }
+            finally
+            {
+                update("1.0.0");
+                File.Delete(szFw);
+                TestApp.Act("DoExitFirmwareUpdate");
+            }
+        }
+
+        [Test]
+        public void DeviceManagerWritesADriverPackageIntoTheMatchingModule()
+        {
+            string szZip = Path.Combine(m_szDir, "CallenoDriver_Single_Drive.zip");
+            using (ZipOutputStream z = new ZipOutputStream(File.Create(szZip)))
+                foreach (var f in new Dictionary<string, string> {
+                    { "OpenInstallerConfigurationFile.xml", "<OpenInstaller><Install name=\"CallenoDriver_Single_Drive\"/><Module version=\"1.0.5\"><Unit filename=\"dsp.bin\" version=\"1.0.5\" key=\"DSP\"/><Unit filename=\"fpga.bin\" version=\"1.0.3\" key=\"FPGA\"/></Module></OpenInstaller>" },
+                    { "dsp.bin", "D" }, { "fpga.bin", "F" } })
+                {
+                    z.PutNextEntry(new ZipEntry(f.Key));
+                    byte[] b = System.Text.Encoding.UTF8.GetBytes(f.Value);
+                    z.Write(b, 0, b.Length);
+                }
+            int nStatus = TestApp.Ui(() => Cnc.State[6]);
             TestApp.Act("ShowDeviceManager");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_DeviceManager>());
-            StringAssert.EndsWith("1", TestApp.Prop("btn_Device1.Caption"));
             StringAssert.EndsWith("2", TestApp.Prop("btn_Device2.Caption"));
             Assert.AreEqual("False", TestApp.Prop("btn_Device3.Visible"));
+            TestApp.Ui(() => { var b = TestApp.Browsers(TestApp.Active).First(); b.SetFocusTo("btn_Device2"); b.SetFocusTo("btn_Device1"); });
+            Assert.AreEqual("1.0.1", TestApp.Prop("lbl_0X0000_FirmVer.Caption"));
+            try
+            {
+                List<string> p = TestApp.Answering(() => TestApp.Act("SelectDeviceInstallPackage"), DialogResult.OK, m_szDir, "CallenoDriver_Single_Drive.zip");
+                Assert.That(p, Has.Some.Contains("Set the controller to not-ready"));
+                TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.NOT_READY);
+                p = TestApp.Answering(() => TestApp.Act("SelectDeviceInstallPackage"), DialogResult.OK, m_szDir, "CallenoDriver_Single_Drive.zip");
+                Assert.That(p, Has.Some.Contains("Module type 1 v.1.0.5"));
+                Assert.That(p, Has.Some.Contains("The driver firmware is written."));
+                Assert.AreEqual(0x1005, Cnc.DriverDevice.GetModuleInfo(1, 0).nVer);
+            }
+            finally
+            {
+                TestApp.Ui(() => Cnc.State[6] = nStatus);
+            }
         }
 
         [Test]
@@ -99,6 +181,60 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void InstallSoftwareChecksAPackageHandsItToTheInstallerAndAsksForTheRestart()
+        {
+            string szPkg = Package(m_szDir, "<Install name=\"CALLENO CNC Software\" cpu=\"X86\" version=\"Mill 2.0\" platform=\"WINDOWSCE_" + Environment.OSVersion.Version.Major + "\" model=\"21.\"/>");
+            string szName = Path.GetFileName(szPkg);
+            bool bReg = Environment.OSVersion.Version.Major >= 6;
+            Func<Microsoft.Win32.RegistryKey> init = () => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true);
+            string szLaunch = bReg ? (string)init().GetValue("Launch50") : null;
+            string szAutoRun = Path.Combine(Path.GetDirectoryName(typeof(MI.OpenInstaller.AutoRunSetting).Assembly.Location), "AutoRun.xml");
+            try
+            {
+                FileDialogBox.SelectPkg = null;
+                List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, szName);
+                Assert.That(p, Has.Some.Contains("Version: Mill 2.0"));
+                Assert.That(p, Has.Some.Contains("Restart"));
+                Assert.AreEqual(File.ReadAllBytes(szPkg), File.ReadAllBytes(@"\DiskC\" + szName));
+                Assert.IsTrue(File.Exists(@"\DiskC\SoftwareBackup\temp\" + szName));
+                string szRun = bReg ? (string)init().GetValue("Launch50") : string.Join(" ", XDocument.Load(szAutoRun).Root.Elements().Select(e => (string)e.Attribute("FileName") + " " + (string)e.Attribute("CommandLine")));
+                StringAssert.Contains(@"OpenInstaller.exe ""\DiskC\" + szName + @"""", szRun);
+                Assert.IsFalse(TestApp.Ui(() => Fenu().Button["InstallSoftware"].Enabled));
+            }
+            finally
+            {
+                if (bReg) using (var k = init()) k.SetValue("Launch50", szLaunch); else File.Delete(szAutoRun);
+                File.Delete(@"\DiskC\" + szName);
+                File.Delete(@"\DiskC\SoftwareBackup\temp\" + szName);
+                TestApp.Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
+            }
+        }
+
+        static Calleno.OpenCNC.Forms.OCFenuBar Fenu()
+        {
+            Func<Control, IEnumerable<Control>> all = null;
+            all = c => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(all));
+            return all(Application.OpenForms[0]).OfType<Calleno.OpenCNC.Forms.OCFenuBar>().First();
+        }
+
+        /// <summary>A package zip with the given installer configuration, named package_CRC.zip as the CRC check asks.</summary>
+        static string Package(string szDir, string szConfig, string szPrefix = "package_")
+        {
+            string szTmp = Path.Combine(szDir, "pkg.tmp");
+            using (ZipOutputStream z = new ZipOutputStream(File.Create(szTmp)))
+            {
+                z.PutNextEntry(new ZipEntry("OpenInstallerConfigurationFile.xml"));
+                byte[] b = System.Text.Encoding.UTF8.GetBytes(szConfig);
+                z.Write(b, 0, b.Length);
+            }
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+            crc.Update(File.ReadAllBytes(szTmp));
+            string szPkg = Path.Combine(szDir, szPrefix + crc.Value.ToString("x8") + ".zip");
+            File.Move(szTmp, szPkg);
+            return szPkg;
+        }
+
+        [Test]
         public void InstallImageRefusesAFileThatIsNotAnImage()
         {
             File.WriteAllText(Path.Combine(m_szDir, "NK.bin"), "not an image");
@@ -108,11 +244,89 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void MacroImportShowsTheDeviceAndFileLists()
+        public void SystemFileImportBuildsAnInstallPackageOfTheChosenFiles()
         {
-            TestApp.Act("ShowImportMacro");
-            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_MacroMgr"));
-            StringAssert.Contains("macro", TestApp.Prop("Lab_Title.Caption"));
+            File.WriteAllText(Path.Combine(m_szDir, "Param.dat"), "NEWPARAM");
+            File.WriteAllText(Path.Combine(m_szDir, "readme.txt"), "not offered");
+            Func<Microsoft.Win32.RegistryKey> init = () => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true);
+            string szLaunch = (string)init().GetValue("Launch50");
+            TestApp.Act("DoShowSysFileTips");
+            TestApp.Act("DoSysFileImport");
+            TestApp.Ui(() => { object ie = Field(TestApp.Active, "m_scrFileI_E"); ((Calleno.MMICommon.OBControl.OBFileList)Field(ie, "m_FileSrc")).DirPath = m_szDir; });
+            MMI_Thread.Sleep(1000);
+            TestApp.Act("DoI_E_SelectAll");
+            TestApp.Act("DoQueryImportTips");
+            Assert.AreEqual("param.dat", TestApp.Prop("Lab_SecondRow.Caption"));
+            string szPkg = null;
+            try
+            {
+                string[] pkgs = null;
+                StringAssert.Contains("imported; restart", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new Calleno.OpenCNC.Forms.ActionEventArgs("DoImportSysFile")),
+                    (Action<Form>)(f => { pkgs = Directory.GetFiles(@"\DiskC", "package_*.zip"); File.Copy(pkgs[0], Path.Combine(m_szDir, "pkg.zip")); f.DialogResult = DialogResult.OK; })));
+                Assert.That(pkgs, Has.Length.EqualTo(1));
+                szPkg = pkgs[0];
+                StringAssert.Contains(@"\DiskC\" + Path.GetFileName(szPkg), (string)init().GetValue("Launch50"));
+                using (ZipFile z = new ZipFile(Path.Combine(m_szDir, "pkg.zip")))
+                {
+                    ZipEntry e = z.Cast<ZipEntry>().Single(x => x.Name.EndsWith("param.dat"));
+                    Assert.AreEqual("NEWPARAM", new StreamReader(z.GetInputStream(e)).ReadToEnd());
+                    Assert.IsNotNull(z.GetEntry("OpenInstallerConfigurationFile.xml"));
+                    Assert.AreEqual(2, z.Count);
+                }
+            }
+            finally
+            {
+                using (var k = init()) k.SetValue("Launch50", szLaunch);
+                if (szPkg != null) File.Delete(szPkg);
+                TestApp.Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
+            }
+        }
+
+        /// <summary>A part of a screen, e.g. the file list whose folder the device list sets.</summary>
+        static object Field(object o, string szName) { return o.GetType().GetField(szName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+
+        [Test]
+        public void MacroFilesAreCopiedInAndOut()
+        {
+            string szMacro = Paths.CncDir.Macro + "\\S7MACRO.nc", szOut = Path.Combine(m_szDir, "out");
+            Directory.CreateDirectory(szOut);
+            File.WriteAllText(Path.Combine(m_szDir, "S7MACRO.nc"), "G65 P9001");
+            Func<string, Calleno.MMICommon.OBControl.OBFileList> list = szField => (Calleno.MMICommon.OBControl.OBFileList)Field(TestApp.Active, szField);
+            try
+            {
+                TestApp.Act("ShowImportMacro");
+                Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_MacroMgr"));
+                StringAssert.Contains("macro", TestApp.Prop("Lab_Title.Caption"));
+                TestApp.Ui(() => list("m_FileSrc").DirPath = m_szDir);
+                MMI_Thread.Sleep(500);
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoImportMacro")), Has.Some.Contains("No file is selected"));
+                TestApp.Act("DoImportExportSelectAll");
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoImportMacro")), Has.Some.Contains("Macro files imported."));
+                Assert.AreEqual("G65 P9001", File.ReadAllText(szMacro));
+
+                TestApp.Act("ShowExportMacro");
+                TestApp.Ui(() => list("m_FileDes").DirPath = szOut);
+                MMI_Thread.Sleep(500);
+                TestApp.Act("DoImportExportSelectAll");
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoExportMacro")), Has.Some.Contains("Macro files exported."));
+                Assert.AreEqual("G65 P9001", File.ReadAllText(Path.Combine(szOut, "S7MACRO.nc")));
+            }
+            finally
+            {
+                File.Delete(szMacro);
+            }
+        }
+
+        [Test]
+        public void StartUpRemovesLeftoversAndAsksForTheRestartAfterAnUpgrade()
+        {
+            string[] leftovers = { @"\DiskC\SB\SB.zip", @"\DiskA\SB\SB.zip", @"\DiskA\x_SB_CRC.zip" };
+            foreach (string f in leftovers) { Directory.CreateDirectory(Path.GetDirectoryName(f)); File.WriteAllText(f, "old"); }
+            File.WriteAllText(@"\DiskC\Reboot.img", "");
+            TestApp.Ui(() => Calleno.MMICommon.Install_Backup.SB.CheckAndRemoveRedundantFile());
+            Assert.That(leftovers.Where(File.Exists), Is.Empty);
+            Assert.That(TestApp.Answering(() => TestApp.Ui(() => Calleno.MMICommon.Install_Backup.Upgrade.CheckFlagAndReboot())), Has.Some.Contains("restart"));
+            Assert.IsFalse(File.Exists(@"\DiskC\Reboot.img"));
         }
 
         [Test]

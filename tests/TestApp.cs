@@ -35,6 +35,46 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(1000);
         }
 
+        /// <summary>
+        /// Runs MMI.exe (args) in a copy of the test output prepared by prepare(folder), until done(folder)
+        /// or 60 s; asserts it still runs, then ends it and removes the copy.
+        /// </summary>
+        public static void RunCopy(string szArgs, Action<string> prepare, Func<string, bool> done)
+        {
+            string szOut = System.IO.Path.GetDirectoryName(typeof(Paths).Assembly.Location);
+            string szDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mmi_" + Guid.NewGuid().ToString("N"));
+            foreach (string f in System.IO.Directory.GetFiles(szOut, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string szRel = f.Substring(szOut.Length + 1);
+                if (szRel.StartsWith("work")) continue;
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.Combine(szDir, szRel)));
+                System.IO.File.Copy(f, System.IO.Path.Combine(szDir, szRel));
+            }
+            prepare(szDir);
+            System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono", "--debug MMI.exe " + szArgs)
+            { WorkingDirectory = szDir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            System.Text.StringBuilder log = new System.Text.StringBuilder();
+            using (System.Diagnostics.Process p = new System.Diagnostics.Process { StartInfo = psi })
+            {
+                p.OutputDataReceived += (o, e) => { lock (log) log.AppendLine(e.Data); };
+                p.ErrorDataReceived += (o, e) => { lock (log) log.AppendLine(e.Data); };
+                p.Start(); p.BeginOutputReadLine(); p.BeginErrorReadLine();
+                try
+                {
+                    for (int i = 0; i < 600 && !p.HasExited && !done(szDir); i++) MMI_Thread.Sleep(100);
+                    MMI_Thread.Sleep(2000);
+                    NUnit.Framework.Assert.IsFalse(p.HasExited, "the program ended: " + log);
+                }
+                finally
+                {
+                    if (!p.HasExited) p.Kill();
+                    p.WaitForExit(10000);
+                    System.IO.Directory.Delete(szDir, true);
+                }
+            }
+        }
+
         public static T Ui<T>(Func<T> f) { return (T)s_Form.Invoke(f); }
 
         public static void Ui(Action a) { s_Form.Invoke(a); }

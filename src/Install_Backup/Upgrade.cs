@@ -410,7 +410,7 @@ namespace Calleno.MMICommon.Install_Backup
         public static void ShowRestartDialog()
         {
             System.Windows.Forms.Form frmReboot = new frmReboot();
-            frmReboot.Visible = true;
+            // ShowDialog shows it; desktop Windows Forms refuses a modal dialog that is already visible.
             frmReboot.TopMost = true;
             frmReboot.ShowDialog();
         }

@@ -16,6 +16,17 @@ namespace Microsoft.WindowsCE.Forms
 
 	public class InputPanel : IDisposable
 	{
+		// The input methods the controller's CE image registers: the standard keyboard, the maker's SIP and its large keyboard.
+		static InputPanel()
+		{
+			foreach (string name in new[] { "Microsoft", "Calleno", "LargeKB" })
+				using (RegistryKey k = Registry.ClassesRoot.CreateSubKey(@"CLSID\{" + new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(name))) + "}"))
+				{
+					k.SetValue("", name);
+					k.CreateSubKey("IsSIPInputMethod").Close();
+				}
+		}
+
 		public IList<InputMethod> InputMethods
 		{
 			get
@@ -26,7 +37,7 @@ namespace Microsoft.WindowsCE.Forms
 					if (clsids == null) return list;
 					foreach (string clsid in clsids.GetSubKeyNames())
 						using (RegistryKey k = clsids.OpenSubKey(clsid))
-							if (k != null && Array.IndexOf(k.GetSubKeyNames(), "IsSIPInputMethod") >= 0)
+							if (k != null && k.OpenSubKey("IsSIPInputMethod") != null)
 								list.Add(new InputMethod(clsid, Convert.ToString(k.GetValue(""))));
 				}
 				return list;

@@ -1,8 +1,8 @@
 // Stand-in for OpenNETCF.Win32.RegistryKey (a Windows CE registry key). It hands on to the framework's own
 // Microsoft.Win32 registry, which Mono keeps in files. The root keys are made by src's own OpenNETCF.Win32.Registry.
 // As on CE, access rights are not enforced: every key is opened for writing. The keys a CE image holds from
-// its first boot, and that the code opens without checking, are made on first use; so is the image's font folder
-// on the system disk (\DiskC, /DiskC under MONO_IOMAP=all).
+// its first boot, and that the code opens without checking, are made on first use; so are the image's font folder
+// on the system disk (\DiskC, /DiskC under MONO_IOMAP=all) and its second disk (\DiskA, /DiskA).
 using System;
 using W = Microsoft.Win32;
 
@@ -19,7 +19,12 @@ namespace OpenNETCF.Win32
 			W.Registry.LocalMachine.CreateSubKey("Ident").Close();
 			W.Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\FontLink\SystemLink").Close();
 			W.Registry.CurrentUser.CreateSubKey(@"ControlPanel\SIP").Close();
+			// The boot launch list (Init\LaunchNN): the image starts the running program.
+			if (W.Registry.LocalMachine.OpenSubKey("Init") == null)
+				using (W.RegistryKey k = W.Registry.LocalMachine.CreateSubKey("Init"))
+					k.SetValue("Launch50", (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(RegistryKey).Assembly).Location);
 			System.IO.Directory.CreateDirectory("/DiskC/Fonts");
+			System.IO.Directory.CreateDirectory("/DiskA");
 			// Each adapter's TCPIP key (as GetAdaptersInfo names it), filled from this machine's own settings.
 			foreach (var nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
 			{

@@ -546,28 +546,36 @@ static uint64_t ft_get(const FILETIME *f) { return (uint64_t)f->dwHighDateTime <
 static void ft_set(FILETIME *f, uint64_t v) { f->dwLowDateTime = (uint32_t)v; f->dwHighDateTime = (uint32_t)(v >> 32); }
 static uint64_t ft_from_timespec(struct timespec t) { return (uint64_t)(t.tv_sec + SECS_1601_1970) * 10000000 + t.tv_nsec / 100; }
 
-API BOOL GetLocalTime(SYSTEMTIME *s)
+/* The clock of this machine is not the program's to set: SetLocalTime keeps the set time as an offset (in
+ * 100 ns) from this machine's local time, which GetLocalTime adds; the offset lives as long as the process. */
+static volatile int64_t clock_offset;
+
+static int64_t local_now(void)
 {
 	struct timespec ts;
 	struct tm tm;
 	clock_gettime(CLOCK_REALTIME, &ts);
 	localtime_r(&ts.tv_sec, &tm);
-	if (!s) return fail(E_INVALID_PARAMETER);
-	s->wYear = (uint16_t)(tm.tm_year + 1900);
-	s->wMonth = (uint16_t)(tm.tm_mon + 1);
-	s->wDayOfWeek = (uint16_t)tm.tm_wday;
-	s->wDay = (uint16_t)tm.tm_mday;
-	s->wHour = (uint16_t)tm.tm_hour;
-	s->wMinute = (uint16_t)tm.tm_min;
-	s->wSecond = (uint16_t)tm.tm_sec;
-	s->wMilliseconds = (uint16_t)(ts.tv_nsec / 1000000);
-	return ok();
+	return (int64_t)ft_from_timespec(ts) + (int64_t)tm.tm_gmtoff * 10000000;
 }
 
-/* The clock of this machine is not the program's to set: a valid time is refused as without the privilege. */
+API BOOL FileTimeToSystemTime(const FILETIME *in, SYSTEMTIME *s);
+API BOOL SystemTimeToFileTime(const SYSTEMTIME *s, int64_t *ft);
+
+API BOOL GetLocalTime(SYSTEMTIME *s)
+{
+	FILETIME ft;
+	if (!s) return fail(E_INVALID_PARAMETER);
+	ft_set(&ft, (uint64_t)(local_now() + clock_offset));
+	return FileTimeToSystemTime(&ft, s);
+}
+
 API BOOL SetLocalTime(const SYSTEMTIME *s)
 {
-	return fail(st_valid(s) ? E_PRIVILEGE_NOT_HELD : E_INVALID_PARAMETER);
+	int64_t ft;
+	if (!SystemTimeToFileTime(s, &ft)) return 0;
+	clock_offset = ft - local_now();
+	return ok();
 }
 
 API BOOL SystemTimeToFileTime(const SYSTEMTIME *s, int64_t *ft)

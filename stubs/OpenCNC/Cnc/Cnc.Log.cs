@@ -69,7 +69,7 @@ namespace Calleno.OpenCNC
         {
             try
             {
-                using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(LookupDirs("RegDir"), "OPLog.0"))))
+                using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(LookupCncDirs("RegDir"), "OPLog.0"))))
                     lock (m_OPLog) foreach (TOPLog l in m_OPLog) { w.Write(l.ID); w.Write(l.Data); }
                 return true;
             }
@@ -107,14 +107,15 @@ namespace Calleno.OpenCNC
         static readonly Dictionary<int, List<CEvt>> m_Listeners = new Dictionary<int, List<CEvt>>();
         static int m_nNextListener = 1;
         public static int Listener_Init(int nBufferSize) { lock (m_Listeners) { m_Listeners[m_nNextListener] = new List<CEvt>(); return m_nNextListener++; } }
-        public static void Listener_Deinit(int nID) { lock (m_Listeners) m_Listeners.Remove(nID); }
+        public static void Listener_Deinit(int nID) { lock (m_Listeners) m_Listeners.Remove(nID); EventRecorder.Remove(nID); }
         public static bool Listener_isAlive(int nID) { lock (m_Listeners) return m_Listeners.ContainsKey(nID); }
         public static void Listener_Register(int nID, CEvt evt, uint nCatchID, ushort nCatchArg)
         {
-            lock (m_Listeners) { List<CEvt> l; if (m_Listeners.TryGetValue(nID, out l)) l.Add(evt); }
+            lock (m_Listeners) { List<CEvt> l; if (m_Listeners.TryGetValue(nID, out l)) l.Add(evt); else return; }
+            EventRecorder.Register(nID, evt, nCatchID, nCatchArg);
         }
-        /// <summary>Hands over the records caught since the last call: none here. Returns their count.</summary>
-        public static int Listener_DumpRecords(int nID, ref List<EventTriggerStruct.DataRecord> records) { return 0; }
+        /// <summary>Hands over the records caught since the last call (stubs/OpenCNC/Servo/Recorder.cs). Returns their count.</summary>
+        public static int Listener_DumpRecords(int nID, ref List<EventTriggerStruct.DataRecord> records) { return EventRecorder.Dump(nID, ref records); }
         #endregion
     }
 }

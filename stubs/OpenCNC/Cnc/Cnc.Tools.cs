@@ -1,6 +1,6 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): tool tables, work coordinates, precision records,
 // DNC, drive stations and general parameters, kept in memory. Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>,
-// <WorkPieces Count=".."/>, <Precision Records=".."/>; drive stations from <Station ID=".." Type=".." Version=".."/>.
+// <WorkPieces Count=".."/>, <Precision Records=".."/>; drive stations from <Station ID=".." Type=".." Version=".."> <Module ..><Unit Key=".."/></Module> </Station>.
 using System;
 using System.Linq;
 using System.Xml.Linq;
@@ -117,11 +117,17 @@ namespace Calleno.OpenCNC
             public static void PutBlocks(string szBlocks) { lock (m_Blocks) m_Blocks.Append(szBlocks); ExecuteBlocks(szBlocks); }
         }
 
-        /// <summary>Drive stations of the settings file; no firmware can be written to them here.</summary>
+        /// <summary>
+        /// Drive stations of the settings file with their modules and units (&lt;Module Type Slot Ver SN&gt;&lt;Unit Key/&gt;).
+        /// Burning in boot mode takes the given unit files as the device would: it records each file on its unit
+        /// (File, Ver) and the module's new version, then reports progress in two steps.
+        /// </summary>
         public static class DriverDevice
         {
+            static readonly System.Collections.Generic.Dictionary<int, int> m_Progress = new System.Collections.Generic.Dictionary<int, int>();
             static XElement[] Stations { get { return CncStore.Items("Station").ToArray(); } }
             static XElement Station(int nID) { return Stations.FirstOrDefault(e => CncStore.Int(e, "ID") == nID); }
+            static XElement Module(int nStationID, int nModuleNo) { XElement e = Station(nStationID); return e?.Elements("Module").ElementAtOrDefault(nModuleNo); }
             public static int SynDevNum { get { return Stations.Length; } }
             public static bool isReady { get { return CncStore.Int("Stations", "Ready") != 0; } }
             public static int GetID(int nIndex) { return nIndex >= 0 && nIndex < Stations.Length ? CncStore.Int(Stations[nIndex], "ID") : -1; }
@@ -129,17 +135,69 @@ namespace Calleno.OpenCNC
             public static TDevInfo GetInfo(int nStationID)
             {
                 XElement e = Station(nStationID);
-                return e == null ? new TDevInfo() : new TDevInfo { nVersion = CncStore.Int(e, "Version"), nModNum = CncStore.Int(e, "Modules") };
+                return e == null ? new TDevInfo() : new TDevInfo { nVersion = CncStore.Int(e, "Version"), nModNum = e.Elements("Module").Count() };
             }
-            public static TDevModule GetModuleInfo(int nStationID, int nModuleNo) { return new TDevModule { szSN = "" }; }
-            public static TModuleUnit GetUnitInfo(int nStationID, int nModuleNo, int nUnitNo) { return new TModuleUnit { lpszKey = "" }; }
-            public static bool ModuleBurnin(int nStationID, System.Collections.Generic.List<TUnitBurnin> units) { return false; }
-            public static bool OpenBootMode(int nStationID, ref bool bFailed) { bFailed = true; return true; }
-            public static bool CloseBootMode(int nStationID, ref bool bFailed) { bFailed = true; return true; }
-            public static int GetBurninProgress(int nStationID, ref bool bFailed, ref bool bDone) { bFailed = true; bDone = true; return 0; }
+            /// <summary>An empty slot answers its own number as slot type.</summary>
+            public static TDevModule GetModuleInfo(int nStationID, int nModuleNo)
+            {
+                XElement m = Module(nStationID, nModuleNo);
+                return m == null ? new TDevModule { nSlotType = (ushort)nModuleNo, szSN = "" } : new TDevModule
+                { nType = (ushort)CncStore.Int(m, "Type"), nSlotType = (ushort)CncStore.Int(m, "Slot"), nUnitNum = m.Elements("Unit").Count(), nVer = CncStore.Int(m, "Ver"), szSN = (string)m.Attribute("SN") ?? "" };
+            }
+            public static TModuleUnit GetUnitInfo(int nStationID, int nModuleNo, int nUnitNo)
+            {
+                XElement u = Module(nStationID, nModuleNo)?.Elements("Unit").ElementAtOrDefault(nUnitNo);
+                return new TModuleUnit { lpszKey = (string)u?.Attribute("Key") ?? "" };
+            }
+            /// <summary>Only in boot mode, and only when every unit exists and its file is there.</summary>
+            public static bool ModuleBurnin(int nStationID, System.Collections.Generic.List<TUnitBurnin> units)
+            {
+                lock (m_Progress)
+                {
+                    XElement st = Station(nStationID);
+                    if (st == null || (string)st.Attribute("Boot") != "1") return false;
+                    foreach (TUnitBurnin b in units)
+                        if (Module(nStationID, b.nModuleNo)?.Elements("Unit").ElementAtOrDefault(b.nUnitNo) == null || !System.IO.File.Exists(CncStore.OsPath(b.lpszFullFilename ?? ""))) return false;
+                    foreach (TUnitBurnin b in units)
+                    {
+                        XElement m = Module(nStationID, b.nModuleNo);
+                        m.SetAttributeValue("Ver", b.nModuleVer);
+                        m.Elements("Unit").ElementAt(b.nUnitNo).SetAttributeValue("File", System.IO.Path.GetFileName(CncStore.OsPath(b.lpszFullFilename)));
+                        m.Elements("Unit").ElementAt(b.nUnitNo).SetAttributeValue("Ver", b.nUnitVer);
+                    }
+                    m_Progress[nStationID] = 0;
+                    return true;
+                }
+            }
+            public static bool OpenBootMode(int nStationID, ref bool bFailed)
+            {
+                XElement st = Station(nStationID);
+                bFailed = st == null;
+                st?.SetAttributeValue("Boot", 1);
+                return true;
+            }
+            public static bool CloseBootMode(int nStationID, ref bool bFailed)
+            {
+                XElement st = Station(nStationID);
+                bFailed = st == null;
+                st?.SetAttributeValue("Boot", null);
+                return true;
+            }
+            public static int GetBurninProgress(int nStationID, ref bool bFailed, ref bool bDone)
+            {
+                lock (m_Progress)
+                {
+                    int n;
+                    bFailed = !m_Progress.TryGetValue(nStationID, out n);
+                    n = Math.Min(100, n + 50);
+                    if (!bFailed) m_Progress[nStationID] = n;
+                    bDone = bFailed || n == 100;
+                    return n;
+                }
+            }
         }
 
-        /// <summary>General parameter groups: sizes from &lt;GeneralParam Type=".." Params=".." Ctrl=".." Descrip=".."/&gt;, values kept per (group, axis, number).</summary>
+        /// <summary>General parameter groups: sizes from &lt;GeneralParam Type=".." Params=".." Ctrl=".." Descrip=".." Min=".." Max=".."/&gt;, values kept per (group, axis, number).</summary>
         public static class GeneralParam
         {
             static readonly System.Collections.Generic.Dictionary<Tuple<int, int, int>, BridgeAPIStruct.TOcVariant> m_Values = new System.Collections.Generic.Dictionary<Tuple<int, int, int>, BridgeAPIStruct.TOcVariant>();
@@ -155,9 +213,11 @@ namespace Calleno.OpenCNC
             public static void GetCtrlTitles(int nType, ref TocKey[] keys) { keys = Keys(nType, "GeneralParam::Ctrl::", keys.Length); }
             public static bool GetParamInfos(int nType, int nStart, int nCount, int nKeys, ref TParamInfo[] infos)
             {
+                XElement e = Group(nType);
+                Func<string, BridgeAPIStruct.TOcVariant> v = a => new BridgeAPIStruct.TOcVariant { nValType = EOcVariantType.OCVT_Int, nIntVal = e == null ? 0 : CncStore.Int(e, a) };
                 for (int i = 0; i < nCount && i < infos.Length; i++)
-                    infos[i] = new TParamInfo { pParamNameKeys = Keys(nType, "GeneralParam::Name::" + (nStart + i) + "::", Math.Max(nKeys, 1)) };
-                return Group(nType) != null;
+                    infos[i] = new TParamInfo { pParamNameKeys = Keys(nType, "GeneralParam::Name::" + (nStart + i) + "::", Math.Max(nKeys, 1)), ParamValueSpec = new TParamValueSpec { Min = v("Min"), Max = v("Max") } };
+                return e != null;
             }
             /// <summary>The resource text of the key, else szDefault.</summary>
             public static string GetStringByKey(TocKey key, string szDefault)

@@ -29,7 +29,28 @@ namespace Calleno.OpenCNC
 
         public class CncParam : CncIntBank
         {
-            internal CncParam() : base("Param", 0) { Changed += n => Raise(OnParamChanged); }
+            internal CncParam() : base("Param", 0) { Changed += n => { Save(); Raise(OnParamChanged); }; Save(); }
+
+            /// <summary>The kernel's parameter file (System\Data\param.dat, a "No=Value" line each): written at each change,
+            /// read again only when the controller restarts after an install (Reload); a start takes CncSettings.xml.</summary>
+            static string DatFile { get { return System.IO.Path.Combine(LookupCncDirs("System"), "Data", "param.dat"); } }
+            bool m_bLoading;
+            void Save()
+            {
+                if (m_bLoading) return;
+                try { lock (this) { System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(DatFile)); System.IO.File.WriteAllLines(DatFile, Numbers().Select(n => n + "=" + this[n])); } }
+                catch (System.IO.IOException) { }
+            }
+            internal void Reload()
+            {
+                if (!System.IO.File.Exists(DatFile)) return;
+                Dictionary<int, int> v = System.IO.File.ReadAllLines(DatFile).Select(l => l.Split('=')).Where(a => a.Length == 2)
+                    .ToDictionary(a => CncStore.ParseInt(a[0]), a => CncStore.ParseInt(a[1]));
+                m_bLoading = true;
+                try { foreach (int n in Numbers().Union(v.Keys).ToArray()) { int x; this[n] = v.TryGetValue(n, out x) ? x : 0; } }
+                finally { m_bLoading = false; }
+                Save();
+            }
 
             /// <summary>The parameters of the settings file that give bounds or a title, and each &lt;ParamRange From To Min Max/&gt;, by number.</summary>
             public TParamSpec[] GetSchema()
@@ -128,14 +149,24 @@ namespace Calleno.OpenCNC
 
         /// <summary>
         /// Axis variables from &lt;Axis Types=".." ID=".." NameKey=".." Hidden="0|1" Home=".." PitchSpace=".." PitchHome=".." V{n}=".."/&gt;:
-        /// item 0 is the name key (resource AxisName::ID=..), item n reads attribute V{n}.
+        /// item 0 is the name key (resource AxisName::ID=..), item n reads attribute V{n}; a CNC axis ID n without V2/V10 has
+        /// item 2 = its machine position (controller axis n-1) and item 10 = its decimal places (SerialServoEnum.EAxisVar).
         /// </summary>
         public class CncAxisVar
         {
             static XElement Axis(SerialServoEnum.AxisType type, int nID) { return Axes(type).FirstOrDefault(e => CncStore.Int(e, "ID") == nID); }
             static int Attr(SerialServoEnum.AxisType type, int nID, string szName) { XElement e = Axis(type, nID); return e == null ? 0 : CncStore.Int(e, szName); }
 
-            public double this[SerialServoEnum.AxisType type, int nID, int nItem] { get { return Attr(type, nID, nItem == 0 ? "NameKey" : "V" + nItem); } }
+            public double this[SerialServoEnum.AxisType type, int nID, int nItem]
+            {
+                get
+                {
+                    XElement e = Axis(type, nID);
+                    if (e != null && (nItem == 2 || nItem == 10) && e.Attribute("V" + nItem) == null && type != SerialServoEnum.AxisType.SPLCA && type != SerialServoEnum.AxisType.ROT)
+                        return nItem == 10 ? State[(int)NCStructure.ePositionDP + nID - 1] : State[(int)NCStructure.eFeedbackMACH + nID - 1] / Math.Pow(10, State[(int)NCStructure.ePositionDP + nID - 1]);
+                    return Attr(type, nID, nItem == 0 ? "NameKey" : "V" + nItem);
+                }
+            }
             public double this[SerialServoEnum.AxisType type, int nID, EAxisVarNo item] { get { return this[type, nID, (int)item]; } }
             public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Hidden") != 0; }
             public int AxisNameKey(SerialServoEnum.AxisType type, int nID) { return Attr(type, nID, "NameKey"); }

@@ -22,15 +22,21 @@ namespace Calleno.OpenCNC
             return szFolder != null ? Path.GetFullPath(Path.Combine(CncStore.OutDir, CncStore.OsPath(szFolder))) : (string)e.Attribute("Value");
         }
 
-        /// <summary>A folder of the controller's work tree (&lt;Dirs Work=".."/&gt; below the output folder), created when first asked.</summary>
+        /// <summary>A folder of this side's work tree (&lt;Dirs Work=".."/&gt; below the output folder), created when first asked.
+        /// With the PC-client link up this side is the PC: its tree is &lt;TcpServer ClientWork=".."/&gt;, the controller's stays Work.</summary>
         public static string LookupDirs(string szKey)
         {
+            return WorkDir(szKey, OcApiTCP.IsTCPMode() ? CncStore.Str("TcpServer", "ClientWork", "work/PCClient") : CncStore.Str("Dirs", "Work", "work"));
+        }
+        /// <summary>A folder of the controller's work tree.</summary>
+        public static string LookupCncDirs(string szKey) { return WorkDir(szKey, CncStore.Str("Dirs", "Work", "work")); }
+        static string WorkDir(string szKey, string szWork)
+        {
             string szSub = CncStore.Str("Dirs", szKey, szKey);
-            string szDir = Path.GetFullPath(Path.Combine(CncStore.OutDir, CncStore.OsPath(CncStore.Str("Dirs", "Work", "work")), CncStore.OsPath(szSub)));
+            string szDir = Path.GetFullPath(Path.Combine(CncStore.OutDir, CncStore.OsPath(szWork), CncStore.OsPath(szSub)));
             Directory.CreateDirectory(szDir);
             return szDir;
         }
-        public static string LookupCncDirs(string szKey) { return LookupDirs(szKey); }
 
         /// <summary>The entries of a controller folder: folders first, then files; null if the folder does not exist.</summary>
         public static TMyFileInfo[] GetCncDirFilesInfo(string szPath)
@@ -63,6 +69,7 @@ namespace Calleno.OpenCNC
             OnCncStatusChanged, OnAbsCoordChanged, SvoPowerOff, OnReloadPLC;
         public static event CheckedRegisterEventHandler OnCheckedRegisterValueChanged;
         public static event SriEventHandler OnSriEventHappen;
+        internal static void RaiseSri(int nSubEventID) { OnSriEventHappen?.Invoke(nSubEventID); }
         static void Raise(EventHandler h) { h?.Invoke(null, EventArgs.Empty); }
         #endregion
 
@@ -149,8 +156,15 @@ namespace Calleno.OpenCNC
         public static void PutBreakLineNo(int nGroup, int nCode, int nLine) { Program(nGroup).nLine = nLine; }
 
         static string m_szLastBlocks = "";
-        /// <summary>Accepts NC blocks for immediate execution; this stand-in has no interpreter, so they are only kept.</summary>
-        public static void ExecuteBlocks(string szBlocks) { m_szLastBlocks = szBlocks; }
+        /// <summary>Accepts NC blocks for immediate execution: they are kept; a unit code (G20/G70 inch, G21/G71 metric) sets state 13;
+        /// only motion a listener records is followed (stubs/OpenCNC/Servo/Recorder.cs).</summary>
+        public static void ExecuteBlocks(string szBlocks)
+        {
+            m_szLastBlocks = szBlocks;
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(szBlocks ?? "", @"G0*(2[01]|7[01])(?!\d)", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.RightToLeft);
+            if (m.Success) State[13] = m.Groups[1].Value.EndsWith("0") ? 1 : 0;
+            EventRecorder.Run(szBlocks);
+        }
 
         public static class Robot
         {
@@ -209,23 +223,25 @@ namespace Calleno.OpenCNC
         #endregion
 
         #region Servo devices
-        /// <summary>The configured axes (&lt;Axis Types=".." ID=".."/&gt;) of a type (names parsed, so aliases match); AXIS_NULL means every axis.</summary>
+        /// <summary>The configured axes (&lt;Axis Types=".." ID=".."/&gt;) of a type (names parsed, so aliases match); AXIS_NULL means every CNC axis (not serial PLC axes or turrets).</summary>
         static IEnumerable<XElement> Axes(SerialServoEnum.AxisType type)
         {
             SerialServoEnum.AxisType t;
             return CncStore.Items("Axis").Where(e => type == SerialServoEnum.AxisType.AXIS_NULL
-                || ((string)e.Attribute("Types") ?? "").Split(' ').Any(n => Enum.TryParse(n, out t) && t == type));
+                ? !((string)e.Attribute("Types") ?? "").Split(' ').All(n => Enum.TryParse(n, out t) && (t == SerialServoEnum.AxisType.SPLCA || t == SerialServoEnum.AxisType.ROT))
+                : ((string)e.Attribute("Types") ?? "").Split(' ').Any(n => Enum.TryParse(n, out t) && t == type));
         }
         public static int GetSvoDevNum(SerialServoEnum.AxisType type) { return Axes(type).Count(); }
         public static int[] GetSvoDevIDArray(SerialServoEnum.AxisType type, int nCount) { return Axes(type).Take(nCount).Select(e => CncStore.Int(e, "ID")).ToArray(); }
         #endregion
 
         #region I/O mapping
-        /// <summary>No I/O mapping table is set up here: lengths are 0; a stored table is what SaveTable last wrote.</summary>
+        /// <summary>The tables are the &lt;IOMapEntry&gt; of CncSettings.xml until SaveTable stores others; RestoreDefaultTable goes back to them.</summary>
         static readonly Dictionary<int, TMapTable[][]> m_IOMaps = new Dictionary<int, TMapTable[][]>();
         public static bool IOMap_isSRIEnabled { get { return CncStore.Int("IOMap", "SRI") != 0; } }
-        public static bool IOMap_isRestorable { get { return false; } }
-        public static int IOMap_Hint { get { return CncStore.Int("IOMap", "Hint"); } }
+        public static bool IOMap_isRestorable { get { return CncStore.Items("IOMapEntry").Any(); } }
+        /// <summary>&lt;IOMap Hint=".."/&gt;: the id of a "not supported" hint; -1 (none) when not set.</summary>
+        public static int IOMap_Hint { get { return CncStore.Int("IOMap", "Hint", -1); } }
         public static bool IOMap_GetTableLength(int nType, ref int nLengthI, ref int nLengthO, ref bool bFileGood)
         {
             TMapTable[][] t = IOMap(nType);
@@ -243,10 +259,18 @@ namespace Calleno.OpenCNC
             lock (m_IOMaps) m_IOMaps[nType] = new[] { tableI.Take(nLengthI).ToArray(), tableO.Take(nLengthO).ToArray() };
             bSave = true; nMsgID = 0; szErrIO = "";
         }
-        public static bool IOMap_RestoreDefaultTable(int nType, ref int nMsgID) { nMsgID = 0; return false; }
+        public static bool IOMap_RestoreDefaultTable(int nType, ref int nMsgID) { nMsgID = 0; lock (m_IOMaps) m_IOMaps.Remove(nType); return IOMap_isRestorable; }
         static TMapTable[][] IOMap(int nType)
         {
-            lock (m_IOMaps) { TMapTable[][] t; return m_IOMaps.TryGetValue(nType, out t) ? t : new[] { new TMapTable[0], new TMapTable[0] }; }
+            lock (m_IOMaps) { TMapTable[][] t; return m_IOMaps.TryGetValue(nType, out t) ? t : new[] { IOMapEntries(nType, "I"), IOMapEntries(nType, "O") }; }
+        }
+        static TMapTable[] IOMapEntries(int nType, string szTable)
+        {
+            return CncStore.Items("IOMapEntry").Where(e => CncStore.Int(e, "Type") == nType && (string)e.Attribute("Table") == szTable).Select(e => new TMapTable
+            {
+                Table_RO = new TMapTableRO { szName = (string)e.Attribute("Name") ?? "", szPort = (string)e.Attribute("Port") ?? "", nLength = CncStore.Int(e, "Length"), nEnable = CncStore.Int(e, "Enable") },
+                Table_RW = new TMapTableRW { nStartBit = CncStore.Int(e, "Start") }
+            }).ToArray();
         }
         #endregion
     }

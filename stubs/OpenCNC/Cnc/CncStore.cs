@@ -75,6 +75,7 @@ namespace Calleno.OpenCNC
             }
         }
         public int Polling(int nNo) { return this[nNo]; }
+        internal int[] Numbers() { lock (m_Values) return m_Values.Keys.OrderBy(n => n).ToArray(); }
         public int Length { get { return m_nLength; } }
         public int[] Dump(int nStart, int nCount)
         {

@@ -14,8 +14,9 @@ namespace Calleno.OpenCNC.Core
     public static class CoreAPI
     {
         static bool m_bMMICore;
-        /// <summary>Marks this process as the operator interface of the controller.</summary>
-        public static void SetMMICore() { m_bMMICore = true; }
+        /// <summary>Marks this process as the operator interface of the controller. The system start before it runs
+        /// the installs queued for it (MI.OpenInstaller.Installer).</summary>
+        public static void SetMMICore() { MI.OpenInstaller.Installer.Run(); m_bMMICore = true; }
     }
 
     public static class CncSetting

@@ -1,5 +1,5 @@
 // Stand-in for the maker's small UI services: MultiInputBox (a modal box with one titled input line per argument) and
-// CallenoSIP (the controller's soft input panel; here its state only: shown or hidden, position, current input method,
+// CallenoSIP (the controller's soft input panel; here its state only: shown or hidden, position, current input method (in the CE registry),
 // since this machine has a physical keyboard).
 using System;
 using System.Collections.Generic;
@@ -55,12 +55,19 @@ namespace Calleno.OpenCNC
     {
         static bool m_bShown;
         static Point m_Pos;
-        static string m_szIM = "";
 
         public static void ShowIM(bool bShow) { m_bShown = bShow; }
         /// <summary>Shows a hidden panel and hides a shown one.</summary>
         public static void SwitchIM(bool bSwitch) { m_bShown = !m_bShown; }
         public static void SetIMPos(int nLeft, int nTop) { m_Pos = new Point(nLeft, nTop); }
-        public static void SetCurrentIMToCalleno() { m_szIM = "Calleno"; }
+        /// <summary>Makes the registered input method named "Calleno" the current one (HKCU\ControlPanel\Sip "DefaultIM", as CE keeps it).</summary>
+        public static void SetCurrentIMToCalleno()
+        {
+            using (Microsoft.Win32.RegistryKey clsids = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("CLSID"))
+                foreach (string clsid in clsids == null ? new string[0] : clsids.GetSubKeyNames())
+                    using (Microsoft.Win32.RegistryKey k = clsids.OpenSubKey(clsid))
+                        if (k.OpenSubKey("IsSIPInputMethod") != null && Convert.ToString(k.GetValue("")) == "Calleno")
+                            using (Microsoft.Win32.RegistryKey sip = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"ControlPanel\Sip")) sip.SetValue("DefaultIM", clsid);
+        }
     }
 }

@@ -1,9 +1,11 @@
 // Stand-in for the maker's TCP link of PC-client mode (Calleno.OpenCNC.OcApiTCP, DirDownload).
 // The link comes up only in InitOcFormLibrary (src calls it when its DipoleSettings.xml asks for a TCP mode) and only when
 // CncSettings.xml holds <TcpServer Host="..."/> naming this machine (loopback or one of its own addresses). The controller is
-// then this machine, so a remote path is the same path here: transfers and file commands are real local file operations.
-// Without the link IsTCPMode stays false, file commands answer false and transfers refuse to start. Remote install commands
-// (Install) are controller processes this stand-in does not carry out: they answer "not supported".
+// then this machine: a remote path is a path of the controller here (its \DiskC, its folders from Cnc.LookupCncDirs, while
+// Cnc.LookupDirs answers the PC's own tree ClientWork), so transfers and file commands are real local file operations.
+// Without the link IsTCPMode stays false, file commands answer false and transfers refuse to start. Install UpdateDataModel
+// takes the files staged in \DiskC\ServerTmp\Tmp\<folder> into the controller's <folder>; the other remote install
+// commands are controller processes this stand-in does not carry out: they answer "not supported".
 using System;
 using System.IO;
 using System.Net;
@@ -78,7 +80,17 @@ namespace Calleno.OpenCNC
 
         public static TModifyError Install(TModifyMethods method)
         {
-            return IsTCPMode() ? TModifyError.TCP_MODIFY_CMD_DONT_SUPPORT : TModifyError.ERR_FAIL;
+            if (!IsTCPMode()) return TModifyError.ERR_FAIL;
+            if (method != TModifyMethods.UpdateDataModel) return TModifyError.TCP_MODIFY_CMD_DONT_SUPPORT;
+            string tmp = P("\\DiskC\\ServerTmp\\Tmp");
+            return !Directory.Exists(tmp) || Do(() =>
+            {
+                foreach (string d in Directory.GetDirectories(tmp))
+                {
+                    string dst = Cnc.LookupCncDirs(Path.GetFileName(d));
+                    foreach (string f in Directory.GetFiles(d)) { File.Copy(f, Path.Combine(dst, Path.GetFileName(f)), true); File.Delete(f); }
+                }
+            }) ? TModifyError.OK : TModifyError.ERR_FAIL;
         }
 
         static string P(string s) { return ResMap.OsPath(s); }

@@ -1,7 +1,8 @@
 // Stand-in for the maker's resource string map (Calleno.OpenCNC.ResMap): looks strings up in the string tables of the resource tree.
 // String table: any *.xml file under <root>\<LANG>\String\ or <root>\Common\String\, in the form src's ResString merges:
 //   <ResMap> <Message Key="MMI::Setup::CopyFail">Copy failed</Message> ... </ResMap>
-// Roots come from AddRes; a root added later wins (Init adds Paths.Res.ListRes from last to first, so the maker root wins).
+// Roots come from AddRes; a root added later wins (Init adds Paths.Res.ListRes from last to first, so the maker root wins);
+// a Locale set before the first AddRes reads the standard root of CncSettings.xml (MMIDir Shared + StdMMIResource).
 // Within a root the language folder wins over Common. Locale picks the language folder: 0 ENG, 1 CHT, 119 CHS (other codes: ENG).
 // Lookup of a key with no entry answers the key itself; RemoteLookup answers null.
 using System;
@@ -69,15 +70,18 @@ namespace Calleno.OpenCNC
         {
             get
             {
-                if (m_bDirty) lock (m_Lock) if (m_bDirty) { Reload(); m_bDirty = false; }
+                if (!m_bDirty) return m_Table;
+                // Before the program adds its roots (the messages of a PC-client start that fails), the standard root serves.
+                string szStd = m_Roots.Count > 0 || Cnc.LookupMMIDirs("Shared") == null ? null : Cnc.LookupMMIDirs("Shared") + "\\" + Cnc.LookupMMIDirs("StdMMIResource");
+                lock (m_Lock) if (m_bDirty) { Reload(szStd); m_bDirty = false; }
                 return m_Table;
             }
         }
 
-        static void Reload()
+        static void Reload(string szStd)
         {
             Dictionary<string, string> t = new Dictionary<string, string>();
-            foreach (string root in m_Roots)
+            foreach (string root in m_Roots.Count > 0 || szStd == null ? m_Roots.ToArray() : new[] { szStd })
             {
                 LoadDir(t, root + "\\Common\\String");
                 LoadDir(t, root + "\\" + LangDir(m_nLocale) + "\\String");

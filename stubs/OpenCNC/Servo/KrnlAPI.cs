@@ -1,7 +1,7 @@
 // Stand-in for the maker's kernel API Calleno.KrnlAPI: serial servo drives, serial PLC axes (SPLCA), rotary (ROT)
 // axes and notch filters. The drives live in memory (ServoDrives, from CncSettings.xml <Servo>); parameters answer with
-// what was last written. No drive hardware is attached, so commands that need it (auto tuning, motor jog,
-// encoder clear, identification) answer as a drive that does not respond.
+// what was last written. Auto tuning runs on the in-memory drive (ServoDrives); other commands that need drive
+// hardware (motor jog, encoder clear) answer as a drive that does not respond.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,14 +48,13 @@ namespace Calleno.KrnlAPI.SerialServo
         public static bool isSupportTuning(int nID, ref bool isSupportLimit) { return ServoDrives.TuningSupport(D(nID), ref isSupportLimit); }
         public static bool TuningGetDefault(int nID, ref int nTuningMode, ref int nMachineType) { return ServoDrives.TuningGetDefault(D(nID), ref nTuningMode, ref nMachineType); }
         public static bool TuningSetData(int nID, int nTuningMode, int nMachineType) { return ServoDrives.TuningSetData(D(nID), nTuningMode, nMachineType); }
-        public static bool SetTuning1stLimit(int nID) { return false; }
-        public static bool SetTuning2ndLimit(int nID) { return false; }
-        /// <summary>The travel limits are never recorded (SetTuning*Limit fails), so the first limit is reported missing.</summary>
-        public static E.ELimitCheck TuningLimitCheck(int nID, ref double MinRange, ref double MaxRange) { return E.ELimitCheck.MIN_LIMIT; }
-        public static bool TuningStartCheck(int nID) { return false; }
-        public static bool TuningStart(int nID) { return false; }
-        public static bool TuningStop(int nID) { return false; }
-        public static bool TuningSetWatchMode(int nID, int isWatchMode) { return false; }
+        public static bool SetTuning1stLimit(int nID) { return ServoDrives.TuningSetLimit(D(nID), 0); }
+        public static bool SetTuning2ndLimit(int nID) { return ServoDrives.TuningSetLimit(D(nID), 1); }
+        public static E.ELimitCheck TuningLimitCheck(int nID, ref double MinRange, ref double MaxRange) { return ServoDrives.TuningLimitCheck(D(nID), ref MinRange, ref MaxRange); }
+        public static bool TuningStartCheck(int nID) { return ServoDrives.TuningStartCheck(D(nID)); }
+        public static bool TuningStart(int nID) { return ServoDrives.TuningStart(D(nID)); }
+        public static bool TuningStop(int nID) { return ServoDrives.TuningStop(D(nID)); }
+        public static bool TuningSetWatchMode(int nID, int isWatchMode) { var d = D(nID); return d != null && d.Tuning; }
         public static E.ETuningStatus TuningGetStatus(int nID, ref int nResult) { return ServoDrives.TuningStatus(D(nID), ref nResult); }
 
         public static int SerialStateVarServiceReg(E.AxisType type, int nID, out int nHandle) { return ServoDrives.Register(type, nID, out nHandle); }
@@ -141,13 +140,13 @@ namespace Calleno.KrnlAPI.SerialPLCAxis
         public static bool TuningIsSupport(int nID, ref bool isSupportLimit) { return ServoDrives.TuningSupport(D(nID), ref isSupportLimit); }
         public static bool TuningGetDefault(int nID, ref int nTuningMode, ref int nMachineType) { return ServoDrives.TuningGetDefault(D(nID), ref nTuningMode, ref nMachineType); }
         public static bool TuningSetData(int nID, int nTuningMode, int nMachineType) { return ServoDrives.TuningSetData(D(nID), nTuningMode, nMachineType); }
-        public static bool TuningSet1stLimit(int nID) { return false; }
-        public static bool TuningSet2ndLimit(int nID) { return false; }
-        public static E.ELimitCheck TuningLimitCheck(int nID, ref double MinRange, ref double MaxRange) { return E.ELimitCheck.MIN_LIMIT; }
-        public static bool TuningStartCheck(int nID) { return false; }
-        public static bool TuningStart(int nID) { return false; }
-        public static bool TuningStop(int nID) { return false; }
-        public static bool TuningSetWatchMode(int nID, int isWatchMode) { return false; }
+        public static bool TuningSet1stLimit(int nID) { return ServoDrives.TuningSetLimit(D(nID), 0); }
+        public static bool TuningSet2ndLimit(int nID) { return ServoDrives.TuningSetLimit(D(nID), 1); }
+        public static E.ELimitCheck TuningLimitCheck(int nID, ref double MinRange, ref double MaxRange) { return ServoDrives.TuningLimitCheck(D(nID), ref MinRange, ref MaxRange); }
+        public static bool TuningStartCheck(int nID) { return ServoDrives.TuningStartCheck(D(nID)); }
+        public static bool TuningStart(int nID) { return ServoDrives.TuningStart(D(nID)); }
+        public static bool TuningStop(int nID) { return ServoDrives.TuningStop(D(nID)); }
+        public static bool TuningSetWatchMode(int nID, int isWatchMode) { var d = D(nID); return d != null && d.Tuning; }
         public static E.ETuningStatus TuningGetStatus(int nID, ref int nResult) { return ServoDrives.TuningStatus(D(nID), ref nResult); }
     }
 }
@@ -181,9 +180,9 @@ namespace Calleno.KrnlAPI.Rot
         public static bool TuningIsSupport(int nID, ref bool isSupportLimit) { return ServoDrives.TuningSupport(D(nID), ref isSupportLimit); }
         public static bool TuningGetDefault(int nID, ref int nTuningMode, ref int nMachineType) { return ServoDrives.TuningGetDefault(D(nID), ref nTuningMode, ref nMachineType); }
         public static bool TuningSetData(int nID, int nTuningMode, int nMachineType) { return ServoDrives.TuningSetData(D(nID), nTuningMode, nMachineType); }
-        public static bool TuningStart(int nID) { return false; }
-        public static bool TuningStop(int nID) { return false; }
-        public static bool TuningSetWatchMode(int nID, int isWatchMode) { return false; }
+        public static bool TuningStart(int nID) { return ServoDrives.TuningStart(D(nID)); }
+        public static bool TuningStop(int nID) { return ServoDrives.TuningStop(D(nID)); }
+        public static bool TuningSetWatchMode(int nID, int isWatchMode) { var d = D(nID); return d != null && d.Tuning; }
         public static E.ETuningStatus TuningGetStatus(int nID, ref int nResult) { return ServoDrives.TuningStatus(D(nID), ref nResult); }
     }
 }
@@ -196,9 +195,9 @@ namespace Calleno.KrnlAPI
         private readonly E.AxisType m_Type;
         public NotchFilter(E.AxisType type) { m_Type = type; }
 
-        private Drive D(int nID) { return ServoDrives.All.FirstOrDefault(d => d.ID == nID && d.NotchFor == m_Type); }
+        private Drive D(int nID) { return ServoDrives.All.FirstOrDefault(d => d.NotchID == nID && d.NotchFor == m_Type); }
 
-        public List<int> SupportAxisIdList { get { return ServoDrives.All.Where(d => d.NotchFor == m_Type).Select(d => d.ID).ToList(); } }
+        public List<int> SupportAxisIdList { get { return ServoDrives.All.Where(d => d.NotchFor == m_Type).Select(d => d.NotchID).ToList(); } }
 
         public TNotchFilterData GetData(int nID, int nFilter) { var d = D(nID); return d == null || nFilter < 1 || nFilter > 3 ? new TNotchFilterData() : d.Filters[nFilter]; }
 

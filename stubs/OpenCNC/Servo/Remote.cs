@@ -2,7 +2,7 @@
 // enums. The COM ports, stations and modules come from CncSettings.xml <SRI> and are kept in memory:
 // <SRI> <Port no="1" enabled="1" protocol="0" baudrate="0" control="0" scan="10" timeout="100"/>
 //   <Station port="1" no="1" id="1"> <Module slot="1" module="1" hw="1" mode="0" serial="1001" type="DI16DO16" fw="1.0.0" rsize="2" wsize="2"/> </Station> </SRI>
-// Found modules are the installed state; the saved setting starts equal to it. Firmware updates need the hardware and fail.
+// Found modules are the installed state; the saved setting starts equal to it. A firmware update changes the installed version.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -172,8 +172,51 @@ namespace Calleno.OpenCNC
         /// <summary>Scanning finds the modules already known; nothing changes.</summary>
         public static void QueryModuleInfo() { Init(); }
 
-        public static bool UpdateFirmware(int nComNo, int nStnNo, bool[] bModuleSelected, string szFileName) { return false; }
-        public static bool GetUpdateProgress(ref int nPercent, ref int nState) { return false; }
+        private static int m_nPercent = -1, m_nUpdModule;
+
+        /// <summary>
+        /// Takes the firmware file as the station would: the ticked found modules get the version written in the
+        /// file's header after the module type (characters 24 to 31). Progress follows on the caller's thread as
+        /// events: PRECENT_CHANGE at 50 and 100 %, UPDATE_END, Station_InfoUpdated, MACHINE_RESTART.
+        /// </summary>
+        public static bool UpdateFirmware(int nComNo, int nStnNo, bool[] bModuleSelected, string szFileName)
+        {
+            char[] head = new char[32];
+            lock (m_Lock)
+            {
+                if (!Valid(nComNo, nStnNo) || m_nPercent >= 0 || !System.IO.File.Exists(szFileName ?? "")) return false;
+                var inst = m_Install[nComNo - 1, nStnNo - 1];
+                var mods = Enumerable.Range(0, Math.Min(inst.nModuleCount, bModuleSelected.Length)).Where(i => bModuleSelected[i]).ToList();
+                if (mods.Count == 0) return false;
+                using (var r = new System.IO.StreamReader(szFileName)) r.Read(head, 0, head.Length);
+                string szVer = new string(head, 24, 8).Trim('\0', ' ');
+                m_nPercent = 0;
+                m_nUpdModule = mods[0] + 1;
+                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    lock (m_Lock) m_nPercent += 50;
+                    if (m_nPercent <= 100) { Cnc.RaiseSri((int)ESubEventID.PRECENT_CHANGE); return; }
+                    timer.Dispose();
+                    lock (m_Lock)
+                    {
+                        foreach (int i in mods) m_Install[nComNo - 1, nStnNo - 1].moduleInfoArray[i].szFirmwareVer = szVer;
+                        m_nPercent = -1;
+                    }
+                    Cnc.RaiseSri((int)ESubEventID.UPDATE_END);
+                    Cnc.RaiseSri((int)ESubEventID.Station_InfoUpdated);
+                    Cnc.RaiseSri((int)ESubEventID.MACHINE_RESTART);
+                };
+                timer.Start();
+                return true;
+            }
+        }
+
+        /// <summary>Percent done and the module (1-based) being written, while an update runs.</summary>
+        public static bool GetUpdateProgress(ref int nPercent, ref int nState)
+        {
+            lock (m_Lock) { if (m_nPercent < 0) return false; nPercent = m_nPercent; nState = m_nUpdModule; return true; }
+        }
     }
 }
 

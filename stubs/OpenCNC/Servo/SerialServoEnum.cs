@@ -4,17 +4,18 @@ namespace Calleno.OpenCNC
 {
     public static class SerialServoEnum
     {
-        /// <summary>Axis kinds; the callers' many names for one kind share its value (AXIS_NULL: no kind, every axis).</summary>
+        /// <summary>Axis kinds; the callers' many names for one kind share its value (AXIS_NULL: no kind, every axis). The CNC's own servo
+        /// devices are kind 0, as the callers' default(AxisType) takes them (ball bar).</summary>
         public enum AxisType
         {
-            AXIS_NULL = 0,
+            AXIS_NULL = 3,
             // Plain (feed, linear) axis; NormalAxisServoAPI's "normal axis".
             AXIS = 1, EAT_Axis = AXIS, NORMAL_AXIS = AXIS, NormalAxis = AXIS, NorAxis = AXIS, AType_Normal = AXIS, AXIS_NORMAL = AXIS,
             XYZ_AXIS = AXIS, X_Axis = AXIS, axis = AXIS, Linear = AXIS, SVO = AXIS,
             // Spindle.
             SPINDLE = 2, Spindle = SPINDLE, SPD = SPINDLE, MainSpd = SPINDLE,
             // The CNC's own servo devices, axes and spindles together (AxisServoInfo's list, "ASName").
-            AXIS_SPINDLE = 3, ST_SPINDLE = AXIS_SPINDLE, EAT_Virtual_SV = AXIS_SPINDLE, Axis = AXIS_SPINDLE, AXIS_TYPE_MOTION = AXIS_SPINDLE,
+            AXIS_SPINDLE = 0, ST_SPINDLE = AXIS_SPINDLE, EAT_Virtual_SV = AXIS_SPINDLE, Axis = AXIS_SPINDLE, AXIS_TYPE_MOTION = AXIS_SPINDLE,
             AXIS_TYPE_SERIAL = AXIS_SPINDLE, CNC = AXIS_SPINDLE, Feed = AXIS_SPINDLE, RUNNING_AXIS = AXIS_SPINDLE, Tool = AXIS_SPINDLE,
             Calleno = AXIS_SPINDLE, Ecat_NAx = AXIS_SPINDLE, AType_All = AXIS_SPINDLE,
             // Serial PLC axis.
@@ -56,7 +57,8 @@ namespace Calleno.OpenCNC
             ETUNING_RESULT_STOP, Error, nAbnormalFactor, nInertiaEstimateError, nServoError, nStopByUserCancel, nTunningFail,
             nWrongOperation
         }
-        public enum ETuningSelect { ETUNINGSELECT_MACHINETYPE, ETUNINGSELECT_TUNINGMODE, MODE, Machine, Position, Spindle, TYPE, Velocity }
+        /// <summary>Tuning items; the flows name the machine type TYPE and the mode MODE (their ToString(), as the flows compare them; this order gives those names).</summary>
+        public enum ETuningSelect { ETUNINGSELECT_MACHINETYPE = 0, TYPE = ETUNINGSELECT_MACHINETYPE, Machine = ETUNINGSELECT_MACHINETYPE, MODE = 1, ETUNINGSELECT_TUNINGMODE = MODE, Position, Spindle, Velocity }
         public enum ETuningStatus
         {
             Idle = 0, ETUNINGSTATUS_NORMAL = 1, ETUNING_STATUS_BUSY = ETUNINGSTATUS_NORMAL, Working = ETUNINGSTATUS_NORMAL,

@@ -1,6 +1,6 @@
 // Stand-in for the controller's servo-drive side: the drives named under <Servo> in CncSettings.xml, kept in memory.
 // The drive list, names and vendors are the controller's <Axis Types=".." ID=".."/> entries (Cnc.GetSvoDevIDArray, Cnc.AxisVar); <Servo> holds what
-// the drives themselves keep, by axis type and ID: <Servo ready="1"> <Drive type="ST_SPINDLE" id="1" abs="1" tuning="1" limit="1" reset="1" save="1" notch="Axis" hex="0">
+// the drives themselves keep, by axis type and ID: <Servo ready="1"> <Drive type="ST_SPINDLE" id="1" abs="1" tuning="1" limit="1" tunemin="20" tunemax="1000" backlash="0" reset="1" save="1" notch="Axis" notchid="1" hex="0">
 //   <P no="1" size="2" count="1" common="0" hex="0" signed="0" write="1" min="0" max="100" def="0" bits="0-3,4-7"/> (drive parameters)
 //   <S no="16" common="1" signed="0" value="0"/> (state variables)  <Monitor bReady="1" CurPos="0"/> (ROT/SPLCA monitor record)
 // </Drive> <SPLCAParam no="1" min="0" max="10" def="0"/> <RotParam .../> <RotPosParam .../> <Convert from="1" to="2" old="10" new="12"/> </Servo>
@@ -74,15 +74,22 @@ namespace Calleno.OpenCNC
         public SerialServoEnum.EParamSaveStatus SaveStatus = SerialServoEnum.EParamSaveStatus.Done;
         public SerialServoEnum.EParamResetStatus ResetStatus = SerialServoEnum.EParamResetStatus.EPrm_DONE;
         public int TuningMode, MachineType;
+        /// <summary>Auto tuning: travel limits recorded (position at SetTuning*Limit, NaN unset), the travel the drive needs (tunemin/tunemax, mm), the run.</summary>
+        public double[] Limits = { double.NaN, double.NaN };
+        public long TuneMin, TuneMax; public bool TuneRunning; public int TuneEnd, TuneResult;
+        /// <summary>Mechanical backlash of the axis the drive moves (um; EventRecorder).</summary>
+        public long Backlash;
+        /// <summary>The number the notch-filter API knows the drive by (notchid, else its ID; spindle drives: the spindle number).</summary>
+        public int NotchID;
         public TNotchFilterData[] Filters = new TNotchFilterData[4];
 
         public Drive(XElement e)
         {
             Type = ServoSettings.E(e, "type", AxisType.ST_SPINDLE); Family = ServoDrives.FamilyOf(Type);
-            ID = ServoSettings.I(e, "id");
+            ID = ServoSettings.I(e, "id"); NotchID = ServoSettings.I(e, "notchid", ID);
             Abs = ServoSettings.B(e, "abs"); Tuning = ServoSettings.B(e, "tuning"); Limit = ServoSettings.B(e, "limit");
             Reset = ServoSettings.B(e, "reset"); NeedSave = ServoSettings.B(e, "save"); if (e.Attribute("notch") != null) NotchFor = ServoSettings.E(e, "notch", AxisType.AXIS_NULL);
-            HexFormat = ServoSettings.I(e, "hex");
+            HexFormat = ServoSettings.I(e, "hex"); TuneMin = ServoSettings.L(e, "tunemin"); TuneMax = ServoSettings.L(e, "tunemax"); Backlash = ServoSettings.L(e, "backlash");
             Params = e.Elements("P").Select(p => new ParamDef(p)).ToList();
             StateVars = e.Elements("S").Select(p => new ParamDef(p)).ToList();
             foreach (var p in Params) Values[p.No] = (int)p.Def;
@@ -219,10 +226,75 @@ namespace Calleno.OpenCNC
             return true;
         }
 
-        /// <summary>No drive hardware answers here, so a tuning run never starts and no result exists.</summary>
+        /// <summary>Where the drive's motor stands (mm): a CNC axis ID n is the controller's axis n-1 (machine position), a PLC axis or turret its monitor record.</summary>
+        internal static double Position(Drive d)
+        {
+            if (d.Family == DriveFamily.SPLCA) return ((TSPLCAMonitor)d.Monitor).CurPosition / 1000.0;
+            if (d.Family == DriveFamily.ROT) return ((TRotMonitor)d.Monitor).CurPos / 1000.0;
+            return Cnc.State[(int)NCStructure.eFeedbackMACH + d.ID - 1] / Math.Pow(10, Cnc.State[(int)NCStructure.ePositionDP + d.ID - 1]);
+        }
+
+        /// <summary>Records the motor's present position as travel limit n (0, 1).</summary>
+        internal static bool TuningSetLimit(Drive d, int n)
+        {
+            if (d == null || !d.Tuning || !d.Limit) return false;
+            d.Limits[n] = Position(d);
+            return true;
+        }
+
+        /// <summary>The travel between the limits against what the drive needs to identify the load (MinRange/MaxRange report that need).</summary>
+        internal static SerialServoEnum.ELimitCheck TuningLimitCheck(Drive d, ref double MinRange, ref double MaxRange)
+        {
+            if (d == null) return SerialServoEnum.ELimitCheck.MIN_LIMIT;
+            MinRange = d.TuneMin; MaxRange = d.TuneMax;
+            double travel = Math.Abs(d.Limits[1] - d.Limits[0]);
+            if (double.IsNaN(travel) || travel < d.TuneMin) return SerialServoEnum.ELimitCheck.MIN_LIMIT;
+            return d.TuneMax > 0 && travel > d.TuneMax ? SerialServoEnum.ELimitCheck.MAX_LIMIT : SerialServoEnum.ELimitCheck.Normal;
+        }
+
+        /// <summary>A drive that tunes within limits starts only with a long enough travel and its motor between the limits.</summary>
+        internal static bool TuningStartCheck(Drive d)
+        {
+            if (d == null || !d.Tuning) return false;
+            if (!d.Limit) return true;
+            double a = 0, b = 0, p = Position(d);
+            return TuningLimitCheck(d, ref a, ref b) == SerialServoEnum.ELimitCheck.Normal && p >= Math.Min(d.Limits[0], d.Limits[1]) - 1e-9 && p <= Math.Max(d.Limits[0], d.Limits[1]) + 1e-9;
+        }
+
+        /// <summary>Starts a run that moves through the travel: 0.5 s plus 20 ms per mm (at most 3 s).</summary>
+        internal static bool TuningStart(Drive d)
+        {
+            if (d == null || d.TuneRunning || !TuningStartCheck(d)) return false;
+            double travel = d.Limit ? Math.Abs(d.Limits[1] - d.Limits[0]) : 0;
+            d.TuneRunning = true; d.TuneResult = (int)SerialServoEnum.ETuningResult.ETUNINGRESULT_NORESULT;
+            d.TuneEnd = Environment.TickCount + (int)Math.Min(3000, 500 + 20 * travel);
+            return true;
+        }
+
+        internal static bool TuningStop(Drive d)
+        {
+            if (d == null) return false;
+            if (d.TuneRunning) { d.TuneRunning = false; d.TuneResult = (int)SerialServoEnum.ETuningResult.BreakByUser; }
+            return true;
+        }
+
+        /// <summary>
+        /// Busy while the run lasts; then the drive sets its gains for the machine type's bandwidth (belt 30 Hz, ball screw 60 Hz,
+        /// rigid 120 Hz) by the cascade rules of GainCalculation: P100 speed gain (Hz), P101 integral time (0.01 ms), P102 position gain (1/s).
+        /// </summary>
         internal static SerialServoEnum.ETuningStatus TuningStatus(Drive d, ref int nResult)
         {
             nResult = (int)SerialServoEnum.ETuningResult.ETUNINGRESULT_NORESULT;
+            if (d == null) return SerialServoEnum.ETuningStatus.Idle;
+            if (d.TuneRunning && Environment.TickCount - d.TuneEnd < 0) return SerialServoEnum.ETuningStatus.ETUNINGSTATUS_NORMAL;
+            if (d.TuneRunning)
+            {
+                int pos = 0, spd = 0, spdInt = 0, spdFilter = 0, trqFilter = 0;
+                Calleno.KrnlAPI.SerialServo.API.GainCalculation(30 << Math.Max(0, Math.Min(2, d.MachineType)), ref pos, ref spd, ref spdInt, ref spdFilter, ref trqFilter);
+                d.Put(100, spd); d.Put(101, spdInt); d.Put(102, pos);
+                d.TuneRunning = false; d.TuneResult = (int)SerialServoEnum.ETuningResult.Success;
+            }
+            nResult = d.TuneResult;
             return SerialServoEnum.ETuningStatus.Idle;
         }
 

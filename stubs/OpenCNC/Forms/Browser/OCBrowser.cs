@@ -41,7 +41,9 @@
 //             Axes = lines per page; "Name.NextPage" / "Name.PrevPage" actions page it.
 //   FileList, OCText, OCSimu  handed to the screen through OnCustomComponentAttached as the
 //             settings block it reads; their other children are the block's fields (DirectoryPath..)
-// Storage strings: R12, R12.3 (register bit), L12 (registry var), @12 (global var), P12 (param).
+// Storage strings: R12, R12.3 (register bit), L12 (registry var), @12 (global var), P12 (param),
+// Cycle.Field (a field of the cycle data, XMLDB).
+// Values of inputs without storage stay with their page file: loading the file again shows them.
 // Other elements are ignored. Later components are drawn over earlier ones. Sizes are scaled from
 // the design size (XmlDefaultSize, else the root's Width/Height) to the browser's size when
 // ScreenStretchType is 1 (per axis) or 2 (the smaller factor).
@@ -193,8 +195,10 @@ namespace Calleno.OpenCNC.Forms
         readonly PropertyZone m_PropZone;
         readonly ValueZone m_ValueZone;
         readonly ComponentZone m_CompZone;
-        PageComponent m_Focus;
-        string m_szPageName = "", m_szPageFile = "";
+        PageComponent m_Focus, m_Editing;
+        string m_szPageName = "", m_szPageFile = "", m_szShownFile = "";
+        /// <summary>Input values of each page file shown before (full path -> name -> value).</summary>
+        readonly Dictionary<string, Dictionary<string, string>> m_Kept = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
         Size m_DesignSize = Size.Empty, m_XmlDefaultSize = Size.Empty;
         SizeF m_Scale = new SizeF(1, 1);
         bool m_bRegistered, m_bRefreshEnabled = true, m_bBuilding;
@@ -269,6 +273,9 @@ namespace Calleno.OpenCNC.Forms
             string szProp;
             PageComponent c = Split(szNameProp, out szProp);
             if (c == null) return;
+            // A screen that takes the input line in OnRequestEdit and sets it as the edited input's Value gets it
+            // checked as an edit is (Scr_Param reads the Value back): a refused text leaves the old Value.
+            if (c == m_Editing && c.Kind == "Input" && szProp.Equals("Value", StringComparison.OrdinalIgnoreCase) && Refused(c, szValue ?? "")) return;
             // A new Value set by the screen goes to the input's storage as an edit does (Scr_ToolNo writes R so).
             bool bStore = szProp.Equals("Value", StringComparison.OrdinalIgnoreCase) && c.Kind == "Input" &&
                 c.GetProp("InputStorage").Length > 0 && c.GetProp("Value") != (szValue ?? "");
@@ -384,6 +391,9 @@ namespace Calleno.OpenCNC.Forms
                 if (OnCustomComponentDetached != null) OnCustomComponentDetached(s);
             m_Attached.Clear();
             if (s_InputLine != null && s_InputLine.Owner == this) s_InputLine = null;
+            // A page keeps the values of its inputs (without storage) when another page is loaded and shows them
+            // again when it is loaded again: Scr_CycleInput fills and reads its pages one after another.
+            if (m_szShownFile.Length > 0) m_Kept[m_szShownFile] = KeptValues(null);
             SuspendLayout();
             m_bBuilding = true;
             foreach (PageComponent c in m_Order) if (c.Ctl != null) { Controls.Remove(c.Ctl); c.Ctl.Dispose(); }
@@ -404,6 +414,9 @@ namespace Calleno.OpenCNC.Forms
                 if (ScreenStretchType == 2) m_Scale = new SizeF(Math.Min(m_Scale.Width, m_Scale.Height), Math.Min(m_Scale.Width, m_Scale.Height));
             }
             if (root != null) AddChildren(root, "", Point.Empty, -1);
+            m_szShownFile = root != null && m_szPageFile.Length > 0 ? Path.GetFullPath(m_szPageFile) : "";
+            Dictionary<string, string> kept;
+            if (m_szShownFile.Length > 0 && m_Kept.TryGetValue(m_szShownFile, out kept)) KeptValues(kept);
             // Components are stacked in page order: later ones are drawn on top.
             for (int i = m_Order.Count - 1; i >= 0; i--)
                 if (m_Order[i].Ctl != null) Controls.Add(m_Order[i].Ctl);
@@ -415,6 +428,20 @@ namespace Calleno.OpenCNC.Forms
                 if (c.Custom) AttachCustom(c);
             if (OnPageLoad != null) OnPageLoad(this, new PageLoadEventArgs(m_szPageName));
             SetFocusFirst();
+        }
+
+        /// <summary>The values of the page's inputs without storage; given kept values, sets them back.</summary>
+        Dictionary<string, string> KeptValues(Dictionary<string, string> kept)
+        {
+            Dictionary<string, string> d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            string v;
+            foreach (PageComponent c in m_Order)
+            {
+                if ((c.Kind != "Input" && c.Kind != "ListInput") || c.GetProp("InputStorage").Length > 0) continue;
+                if (kept == null) d[c.Name] = c.GetProp("Value");
+                else if (kept.TryGetValue(c.Name, out v)) c.SetProp("Value", v);
+            }
+            return d;
         }
 
         void AddChildren(XmlElement parent, string szPrefix, Point offset, int nRow)
@@ -696,7 +723,8 @@ namespace Calleno.OpenCNC.Forms
             if (!c.Focusable || Str(c.GetProp("Inputable")) == "FALSE") return;
             string szText = InputText();
             RequestEditEventArgs re = new RequestEditEventArgs(c.Name);
-            if (OnRequestEdit != null) OnRequestEdit(this, re);
+            m_Editing = c;
+            try { if (OnRequestEdit != null) OnRequestEdit(this, re); } finally { m_Editing = null; }
             if (re.bHandled) return;
             if (InputText() == szText) Commit(c, szText);
             Close(c);
@@ -707,19 +735,23 @@ namespace Calleno.OpenCNC.Forms
             return s_InputLine == null ? "" : s_InputLine.Text.Trim();
         }
 
+        /// <summary>A text that does not suit the input's InputFormat/InputRange is reported (OnErrorMessage).</summary>
+        bool Refused(PageComponent c, string szText)
+        {
+            string szErr = c.Kind == "Input" ? Check(c, szText) : null;
+            if (szErr == null) return false;
+            ErrorMessageEventArgs ee = new ErrorMessageEventArgs(ResText("STR::" + szErr));
+            if (OnErrorMessage != null) OnErrorMessage(this, ee);
+            if (!ee.bHandled) MessageBox.Show(ee.ErrorMessageID);
+            return true;
+        }
+
         void Commit(PageComponent c, string szText)
         {
             if (s_InputLine != null) s_InputLine.SetProp("Value", "");
             string szNew = c.Kind == "ListInput" ? c.NextListValue(szText) : szText;
             if (szNew.Length == 0 && c.Kind == "Input" && Str(c.GetProp("EmptyVal")) != "ACCEPT") return;
-            string szErr = c.Kind == "Input" ? Check(c, szNew) : null;
-            if (szErr != null)
-            {
-                ErrorMessageEventArgs ee = new ErrorMessageEventArgs(ResText("STR::" + szErr));
-                if (OnErrorMessage != null) OnErrorMessage(this, ee);
-                if (!ee.bHandled) MessageBox.Show(ee.ErrorMessageID);
-                return;
-            }
+            if (Refused(c, szNew)) return;
             c.SetProp("Value", szNew);
             string szStorage = c.GetProp("InputStorage");
             if (szStorage.Length > 0) WriteStorage(szStorage, szNew);

@@ -1,6 +1,7 @@
 // Stand-in for the maker's OCBrowser data links (Calleno.OpenCNC.Forms): "STR::" texts through
 // ResMap, and the storages and axis positions that bound components show, read from and written to
-// the controller stand-in (Cnc).
+// the controller stand-in (Cnc). A storage "<Cycle>.<Field>" (not one of those) is a field of the cycle
+// data store (XMLDB), e.g. "CustomXMLDBData.Feed" on the custom pages.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,7 +28,7 @@ namespace Calleno.OpenCNC.Forms
         static partial void ReadStorage(string szStorage, ref string szValue)
         {
             char c; int n, b;
-            if (!ParseStorage(szStorage, out c, out n, out b)) return;
+            if (!ParseStorage(szStorage, out c, out n, out b)) { ReadCycleField(szStorage, ref szValue); return; }
             try
             {
                 switch (c)
@@ -44,7 +45,7 @@ namespace Calleno.OpenCNC.Forms
         static partial void WriteStorage(string szStorage, string szValue)
         {
             char c; int n, b;
-            if (!ParseStorage(szStorage, out c, out n, out b)) return;
+            if (!ParseStorage(szStorage, out c, out n, out b)) { WriteCycleField(szStorage, szValue); return; }
             double d;
             bool bNum = double.TryParse(szValue, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
             int v = bNum ? (int)Math.Round(d) : 0;
@@ -62,6 +63,29 @@ namespace Calleno.OpenCNC.Forms
                 }
             }
             catch (Exception) { }
+        }
+
+        static bool CycleField(string s, out string szCycle, out string szField)
+        {
+            int i = (s ?? "").LastIndexOf('.');
+            szCycle = i > 0 ? s.Substring(0, i).Trim() : ""; szField = i > 0 ? s.Substring(i + 1).Trim() : "";
+            return szCycle.Length > 0 && szField.Length > 0;
+        }
+
+        static void ReadCycleField(string szStorage, ref string szValue)
+        {
+            string cy, fi;
+            if (!CycleField(szStorage, out cy, out fi)) return;
+            foreach (System.Xml.Linq.XElement f in System.Xml.Linq.XElement.Parse(XMLDB.getCycleData(cy)).Elements("Field"))
+                if ((string)f.Attribute("Name") == fi) szValue = (string)f.Attribute("Value");
+        }
+
+        static void WriteCycleField(string szStorage, string szValue)
+        {
+            string cy, fi;
+            if (CycleField(szStorage, out cy, out fi))
+                XMLDB.putCycleData(new System.Xml.Linq.XElement("Cycle", new System.Xml.Linq.XAttribute("Name", cy),
+                    new System.Xml.Linq.XElement("Field", new System.Xml.Linq.XAttribute("Name", fi), new System.Xml.Linq.XAttribute("Value", szValue ?? ""))).ToString());
         }
 
         /// <summary>Visible axes: name and position of the kind (0 machine, 1 relative, 2 absolute, 3 distance to go).</summary>

@@ -1,5 +1,7 @@
-// Stand-in for the maker's OCLadder control (Calleno.OpenCNC.Forms): PLC ladder view and editor.
-// Cell kinds come from PutLadderXml:
+// Stand-in for the maker's OCLadder control (Calleno.OpenCNC.Forms): PLC ladder view and editor; while RefreshEnabled it
+// repaints every 200 ms and lights the cells whose bit (first argument, I/O/C/S/A) is on in Cnc.PLC.
+// Cell kinds come from PutLadderXml, which then loads the controller's ladder (Cnc.PLC.LadderFile; in PC-client mode
+// the screen loads the downloaded copy itself):
 //   <Ladder><Cell Group="00" Key="01" Type="Contact" Hint="Open" Symbol="| |"><Arg Type="Bit" Title="Address"/></Cell>...</Ladder>
 // PutTemplateCell's template number is the Key's hex value (1 = "01", 14 = "0E").
 // Ladder file (Reload/StoreLadderFile): one text line per row; a row starting "//" is a comment row;
@@ -37,7 +39,22 @@ namespace Calleno.OpenCNC.Forms
         Cell m_temp;
         bool m_refresh = true;
 
-        public OCLadder() { DoubleBuffered = true; SelectColor = Color.Blue; BackColor = Color.Black; ForeColor = Color.White; }
+        readonly Timer m_tmr = new Timer { Interval = 200 };
+        public OCLadder()
+        {
+            DoubleBuffered = true; SelectColor = Color.Blue; BackColor = Color.Black; ForeColor = Color.White;
+            m_tmr.Tick += (s, e) => { if (m_refresh && Visible) Invalidate(); };   // monitors the PLC bits while refresh is on
+            m_tmr.Start();
+        }
+        protected override void Dispose(bool disposing) { if (disposing) m_tmr.Dispose(); base.Dispose(disposing); }
+        // The state of a bit device named like "I5" (I/O/C/S/A bits); false for other names.
+        static bool BitOn(string szName)
+        {
+            int k = szName.Length > 1 ? "IOCSA".IndexOf(char.ToUpperInvariant(szName[0])) : -1, n;
+            if (k < 0 || !int.TryParse(szName.Substring(1), out n)) return false;
+            CncBitBank b = new[] { Cnc.PLC.IBit, Cnc.PLC.OBit, Cnc.PLC.CBit, Cnc.PLC.SBit, Cnc.PLC.ABit }[k];
+            return n >= 0 && n < b.Length && b[n] != 0;
+        }
 
         public Color SelectColor { get { return m_sel; } set { m_sel = value; Invalidate(); } }
         Color m_sel;
@@ -46,15 +63,15 @@ namespace Calleno.OpenCNC.Forms
         public void PutLadderXml(string szPath)
         {
             m_defs.Clear();
-            if (!File.Exists(szPath)) return;
             var doc = new XmlDocument();
-            doc.Load(szPath);
+            if (File.Exists(szPath)) doc.Load(szPath);
             foreach (XmlElement e in doc.SelectNodes("//Cell"))
             {
                 var d = new Def { Group = e.GetAttribute("Group"), Key = e.GetAttribute("Key").ToUpperInvariant(), Type = e.GetAttribute("Type"), Hint = e.GetAttribute("Hint"), Symbol = e.GetAttribute("Symbol") };
                 foreach (XmlElement a in e.SelectNodes("Arg")) d.Args.Add(new[] { a.GetAttribute("Type"), a.GetAttribute("Title") });
                 m_defs.Add(d);
             }
+            if (!OcApiTCP.IsTCPMode()) Reload(Cnc.PLC.LadderFile);   // then it shows the ladder of the controller it runs on
         }
         public void Reload(string szPath)
         {
@@ -249,7 +266,7 @@ namespace Calleno.OpenCNC.Forms
             if (!m_refresh) { base.OnPaint(e); return; }
             Graphics g = e.Graphics;
             int w = CellW, h = CellH;
-            using (var pen = new Pen(ForeColor)) using (var br = new SolidBrush(ForeColor)) using (var bk = new SolidBrush(BackColor)) using (var sel = new Pen(SelectColor, 2))
+            using (var pen = new Pen(ForeColor)) using (var br = new SolidBrush(ForeColor)) using (var sel = new Pen(SelectColor, 2))
             {
                 g.DrawLine(pen, 8, 0, 8, Height);
                 for (int r = m_top; r < m_rows.Count && (r - m_top) * h < Height; r++)
@@ -266,7 +283,8 @@ namespace Calleno.OpenCNC.Forms
                         if (x.Def == null) continue;
                         string sym = x.Def.Symbol != "" ? x.Def.Symbol : x.Def.Group == "00" ? "| |" : "( )";
                         SizeF s = g.MeasureString(sym, Font);
-                        g.FillRectangle(bk, l + (w - s.Width) / 2, mid - s.Height / 2, s.Width, s.Height);
+                        using (var fill = new SolidBrush(x.Args.Count > 0 && BitOn(x.Args[0].Trim()) ? Color.LimeGreen : BackColor))   // a bit that is on is lit
+                            g.FillRectangle(fill, l + (w - s.Width) / 2, mid - s.Height / 2, s.Width, s.Height);
                         g.DrawString(sym, Font, br, l + (w - s.Width) / 2, mid - s.Height / 2);
                         g.DrawString(string.Join(",", x.Args), Font, br, l + 2, y + 1);
                     }

@@ -109,6 +109,7 @@ namespace Calleno.OpenCNC.Forms
         public void LoadFile(string szFileName) { LoadFile(szFileName, "BOF", "EOF"); }
         public void LoadFile(string szFileName, string szStartMark, string szEndMark)
         {
+            if (!File.Exists(szFileName)) throw new FileNotFoundException("", szFileName);   // also a folder (no program named)
             string[] all = File.ReadAllLines(szFileName, Encoding.Default);
             int s = FindMark(all, szStartMark, 0, 0), e = FindMark(all, szEndMark, s + 1, all.Length);
             if (s < 0) { s = 0; e = 0; }
@@ -134,7 +135,8 @@ namespace Calleno.OpenCNC.Forms
         }
         // Writes this text alone to szFileName (a copy; the file stays unsaved).
         public void SaveFileTo(string szFileName) { Write(szFileName, LineText); }
-        static void Write(string szFileName, string[] lines) { File.WriteAllText(szFileName, lines.Length == 0 ? "" : string.Join("\r\n", lines) + "\r\n", Encoding.Default); }
+        // No byte-order mark (Mono's default encoding would write one before the first block).
+        static void Write(string szFileName, string[] lines) { File.WriteAllBytes(szFileName, Encoding.Default.GetBytes(lines.Length == 0 ? "" : string.Join("\r\n", lines) + "\r\n")); }
 
         static int FindMark(string[] lines, string mark, int from, int atEnd)
         {

@@ -1,0 +1,124 @@
+// Stand-in for the device's installer program (\DiskC\Shared\dotnet\OpenInstaller.exe), which the system runs at the next
+// start when the launch list names it as `OpenInstaller.exe "package.zip" <program>` (HKLM\Init LaunchNN on CE 6 and
+// later, else the autorun list of AutoRunSetting). Run() is that start: it installs each queued package, puts the program
+// back in its launch entry and restarts the controller, which reads its parameter file again. The program's start
+// (CoreAPI.SetMMICore, its first call) runs it, as the system runs the installer before the program.
+// Install() unpacks a package as its OpenInstallerConfigurationFile.xml says: each <Install><Directory source=".."
+// destination=".." recursive=".."/> puts the files below the package folder source into destination. On the device the
+// controller's folders lie on those disks; here they lie in the output folder's work tree, so a file whose name is a path
+// in that tree goes back there. Registry entries (WindowsRegistry) are not applied.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Calleno.OpenCNC;
+
+namespace MI.OpenInstaller
+{
+    public static class Installer
+    {
+        const string EXE = @"\DiskC\Shared\dotnet\OpenInstaller.exe";
+
+        /// <summary>The next start: installs the queued packages; answers how many were installed.</summary>
+        public static int Run()
+        {
+            List<string> queued = new List<string>();
+            string szRest;
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true))
+                if (key != null)
+                    foreach (string szName in key.GetValueNames().Where(s => s.StartsWith("Launch")))
+                    {
+                        string szCmd = key.GetValue(szName).ToString();
+                        if (!szCmd.StartsWith(EXE, StringComparison.OrdinalIgnoreCase)) continue;
+                        queued.Add(Queued(szCmd.Substring(EXE.Length), out szRest));
+                        key.SetValue(szName, szRest);
+                    }
+            AutoRunSetting list = new AutoRunSetting();
+            for (int i = list.Count - 1; i >= 0; i--)
+                if (string.Equals(list.Get(i).FileName, EXE, StringComparison.OrdinalIgnoreCase))
+                {
+                    queued.Add(Queued(list.Get(i).CommandLine, out szRest));
+                    list.Delete(i);
+                    list.Add(new RunSetting { FileName = szRest });
+                }
+            if (queued.Count == 0) return 0;
+            Cnc.CncParam param = Cnc.Param;   // the controller is up before its files change
+            int nDone = queued.Count(Install);
+            if (nDone > 0) param.Reload();
+            return nDone;
+        }
+
+        /// <summary>The quoted package of a command line; szRest gets what follows it (the program).</summary>
+        static string Queued(string szArgs, out string szRest)
+        {
+            string[] a = szArgs.Split(new[] { '"' }, 3);
+            szRest = a.Length == 3 ? a[2].Trim() : "";
+            return a.Length == 3 ? a[1] : "";
+        }
+
+        static string OsPath(string s) { return Path.DirectorySeparatorChar == '\\' ? s : s.Replace('\\', '/'); }
+        static string Name(string s) { return s.Replace('\\', '/').TrimStart('/'); }
+
+        /// <summary>Unpacks the package into the folders its configuration names; false when it can't be read.</summary>
+        public static bool Install(string szPackage)
+        {
+            Dictionary<string, byte[]> files;
+            try { files = Entries(OsPath(szPackage)).ToDictionary(e => Name(e.Key), e => e.Value); }
+            catch (Exception) { return false; }
+            byte[] cfg;
+            if (!files.TryGetValue("OpenInstallerConfigurationFile.xml", out cfg)) return false;
+            XElement[] dirs = XDocument.Parse(Encoding.UTF8.GetString(cfg).TrimStart('\uFEFF')).Descendants("Directory").ToArray();
+            string szWork = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Cnc).Assembly.Location), OsPath(CncStore.Str("Dirs", "Work", "work"))));
+            foreach (KeyValuePair<string, byte[]> f in files)
+            {
+                string szTarget = null;
+                foreach (XElement d in dirs)
+                {
+                    string szSrc = Name((string)d.Attribute("source") ?? "").TrimEnd('/') + "/";
+                    if (szSrc.Length == 1 || !f.Key.StartsWith(szSrc, StringComparison.OrdinalIgnoreCase)) continue;
+                    string szSub = f.Key.Substring(szSrc.Length);
+                    if (szSub.Contains('/') && !string.Equals((string)d.Attribute("recursive"), "True", StringComparison.OrdinalIgnoreCase)) continue;
+                    szTarget = OsPath((string)d.Attribute("destination") + "\\" + szSub);
+                }
+                if (szTarget == null && Path.GetFullPath("/" + f.Key).StartsWith(szWork + Path.DirectorySeparatorChar)) szTarget = "/" + f.Key;
+                if (szTarget == null || f.Key.EndsWith("/")) continue;
+                try { Directory.CreateDirectory(Path.GetDirectoryName(szTarget)); File.WriteAllBytes(szTarget, f.Value); }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { return false; }
+            }
+            return true;
+        }
+
+        /// <summary>The entries of a zip file (stored or deflated) by name.</summary>
+        static IEnumerable<KeyValuePair<string, byte[]>> Entries(string szZip)
+        {
+            byte[] z = File.ReadAllBytes(szZip);
+            int e = z.Length - 22;
+            while (BitConverter.ToUInt32(z, e) != 0x06054b50) e--;
+            int p = (int)BitConverter.ToUInt32(z, e + 16);
+            for (int i = BitConverter.ToUInt16(z, e + 10); i > 0; i--)
+            {
+                int nName = BitConverter.ToUInt16(z, p + 28), nLocal = (int)BitConverter.ToUInt32(z, p + 42);
+                int d = nLocal + 30 + BitConverter.ToUInt16(z, nLocal + 26) + BitConverter.ToUInt16(z, nLocal + 28);
+                long nSize = BitConverter.ToUInt32(z, p + 20);
+                if (nSize == 0xFFFFFFFF)
+                {
+                    // Zip64: the extra field with id 1 holds the sizes that did not fit (uncompressed first).
+                    int x = p + 46 + nName;
+                    while (BitConverter.ToUInt16(z, x) != 1) x += 4 + BitConverter.ToUInt16(z, x + 2);
+                    nSize = BitConverter.ToInt64(z, x + 4 + (BitConverter.ToUInt32(z, p + 24) == 0xFFFFFFFF ? 8 : 0));
+                }
+                using (Stream s = new MemoryStream(z, d, (int)nSize))
+                using (Stream u = BitConverter.ToUInt16(z, p + 10) == 8 ? new DeflateStream(s, CompressionMode.Decompress) : s)
+                using (MemoryStream o = new MemoryStream())
+                {
+                    u.CopyTo(o);
+                    yield return new KeyValuePair<string, byte[]>(Encoding.UTF8.GetString(z, p + 46, nName), o.ToArray());
+                }
+                p += 46 + nName + BitConverter.ToUInt16(z, p + 30) + BitConverter.ToUInt16(z, p + 32);
+            }
+        }
+    }
+}
