@@ -125,20 +125,24 @@ namespace MMICommon.Tests
         [Test]
         public void BackupOfAllItemsHoldsEachItemTheControllerHas()
         {
-            TestApp.Act("DoShowBackupTips");
-            TestApp.Act("DoShowSelectItem");
-            bool[] b = Scr_SelectItem.GetSelectItemList();
-            for (int i = 0; i < b.Length; i++) b[i] = i != (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP;
-            TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
-            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T8");
-            TestApp.Act("DoEditFileCommit");
-            TestApp.Act("DoQueryTips");
-            Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
+            BackupAs("T8", i => i != (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP);
             using (ZipFile z = new ZipFile(Directory.GetFiles(m_szDir, "T8_MB_*.zip").Single()))
             {
                 List<string> dirs = z.Cast<ZipEntry>().Select(e => e.Name.Split('/')[0]).Distinct().ToList();
                 Assert.That(dirs, Is.SupersetOf(new[] { "Parameter", "AlarmMacro", "OCRes", "HistoryAlarm", "OPLog", "DriverParameter", "SystemInfoTxt", "AuthoData" }));
                 Assert.IsNotNull(z.GetEntry("Parameter/Param.txt"));
+            }
+        }
+
+        [Test]
+        public void SystemBackupHoldsTheDriveParametersOfEachDriveKind()
+        {
+            BackupAs("T8", i => i == (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP);
+            using (ZipFile z = new ZipFile(Directory.GetFiles(m_szDir, "T8_MB_*_SB.zip").Single()))
+            {
+                List<string> names = z.Cast<ZipEntry>().Select(e => e.Name).ToList();
+                foreach (string szKind in new[] { "AxSpd", "SPLCA", "Rot" })
+                    Assert.That(names, Has.Some.Match("^DriverParameter/.*_" + szKind + "_SerialParam_.*\\.dat$"));
             }
         }
 
@@ -164,6 +168,20 @@ namespace MMICommon.Tests
         {
             Type st = typeof(Scr_Restore).Assembly.GetType("Calleno.MMICommon.BackupRestore.AB_Status");
             for (int i = 0; i < 300 && st.GetProperty("CurrentState").GetValue(null).ToString() != "E_AB_END"; i++) MMI_Thread.Sleep(100);
+        }
+
+        /// <summary>Backs up the items pick takes, named szName, into m_szDir, and expects it to finish.</summary>
+        void BackupAs(string szName, Func<int, bool> pick)
+        {
+            TestApp.Act("DoShowBackupTips");
+            TestApp.Act("DoShowSelectItem");
+            bool[] b = Scr_SelectItem.GetSelectItemList();
+            for (int i = 0; i < b.Length; i++) b[i] = pick(i);
+            TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
+            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = szName);
+            TestApp.Act("DoEditFileCommit");
+            TestApp.Act("DoQueryTips");
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
         }
 
         static void Key(Keys k)

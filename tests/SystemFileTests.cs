@@ -235,12 +235,36 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void InstallImageRefusesAFileThatIsNotAnImage()
+        public void InstallImageRefusesAFileThatIsNotAnImageAndPutsAnImageInPlaceForTheRestart()
         {
             File.WriteAllText(Path.Combine(m_szDir, "NK.bin"), "not an image");
             List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallImage"), DialogResult.OK, m_szDir, "NK.bin");
             Assert.That(p, Has.Some.Contains("not a supported image"));
             Assert.IsFalse(File.Exists(@"\DiskC\Reboot.img"));
+
+            // The settings' main board is an x86 one, whose image the code copies to \DiskC\NK.bin itself.
+            File.WriteAllText(Path.Combine(m_szDir, "RD_Image.bin"), "image");
+            Func<Microsoft.Win32.RegistryKey> init = () => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true);
+            string szLaunch = (string)init().GetValue("Launch50");
+            string[] pkgs = Directory.GetFiles(@"\DiskC", "package_*.zip");
+            try
+            {
+                TestApp.AnsweringInTurn(() => TestApp.Act("DoInstallImage", 0),
+                    (Action<Form>)(f => { FileDialogBox.SelectedDirPath = m_szDir; FileDialogBox.SelectedFileName = "RD_Image.bin"; f.DialogResult = DialogResult.OK; }), "OK", "Yes");
+                Assert.AreEqual("image", File.ReadAllText(@"\DiskC\NK.bin"));
+                Assert.IsTrue(File.Exists(@"\DiskC\Reboot.img"));
+                Assert.IsTrue(TestApp.Ui(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "frmReboot")));
+            }
+            finally
+            {
+                using (var k = init()) k.SetValue("Launch50", szLaunch);
+                foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip").Except(pkgs).Concat(new[] { @"\DiskC\NK.bin", @"\DiskC\Reboot.img" })) File.Delete(f);
+                TestApp.Ui(() =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "frmReboot").ToList()) f.Close();
+                    foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable();
+                });
+            }
         }
 
         [Test]
@@ -260,9 +284,9 @@ namespace MMICommon.Tests
             string szPkg = null;
             try
             {
-                string[] pkgs = null;
+                string[] pkgs = null, before = Directory.GetFiles(@"\DiskC", "package_*.zip");
                 StringAssert.Contains("imported; restart", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new Calleno.OpenCNC.Forms.ActionEventArgs("DoImportSysFile")),
-                    (Action<Form>)(f => { pkgs = Directory.GetFiles(@"\DiskC", "package_*.zip"); File.Copy(pkgs[0], Path.Combine(m_szDir, "pkg.zip")); f.DialogResult = DialogResult.OK; })));
+                    (Action<Form>)(f => { pkgs = Directory.GetFiles(@"\DiskC", "package_*.zip").Except(before).ToArray(); File.Copy(pkgs[0], Path.Combine(m_szDir, "pkg.zip")); f.DialogResult = DialogResult.OK; })));
                 Assert.That(pkgs, Has.Length.EqualTo(1));
                 szPkg = pkgs[0];
                 StringAssert.Contains(@"\DiskC\" + Path.GetFileName(szPkg), (string)init().GetValue("Launch50"));

@@ -5,26 +5,27 @@ namespace Calleno.OpenCNC
     public static class SerialServoEnum
     {
         /// <summary>Axis kinds; the callers' many names for one kind share its value (AXIS_NULL: no kind, every axis). The CNC's own servo
-        /// devices are kind 0, as the callers' default(AxisType) takes them (ball bar).</summary>
+        /// devices are kind 0, as the callers' default(AxisType) takes them (ball bar); the system backup names
+        /// the kinds it saves by number: 0 the CNC's drives, 6 the normal (loader) axes, 2 the PLC axes, 3 the turret.</summary>
         public enum AxisType
         {
-            AXIS_NULL = 3,
+            AXIS_NULL = 4,
             // Plain (feed, linear) axis; NormalAxisServoAPI's "normal axis".
-            AXIS = 1, EAT_Axis = AXIS, NORMAL_AXIS = AXIS, NormalAxis = AXIS, NorAxis = AXIS, AType_Normal = AXIS, AXIS_NORMAL = AXIS,
+            AXIS = 6, EAT_Axis = AXIS, NORMAL_AXIS = AXIS, NormalAxis = AXIS, NorAxis = AXIS, AType_Normal = AXIS, AXIS_NORMAL = AXIS,
             XYZ_AXIS = AXIS, X_Axis = AXIS, axis = AXIS, Linear = AXIS, SVO = AXIS,
             // Spindle.
-            SPINDLE = 2, Spindle = SPINDLE, SPD = SPINDLE, MainSpd = SPINDLE,
+            SPINDLE = 1, Spindle = SPINDLE, SPD = SPINDLE, MainSpd = SPINDLE,
             // The CNC's own servo devices, axes and spindles together (AxisServoInfo's list, "ASName").
             AXIS_SPINDLE = 0, ST_SPINDLE = AXIS_SPINDLE, EAT_Virtual_SV = AXIS_SPINDLE, Axis = AXIS_SPINDLE, AXIS_TYPE_MOTION = AXIS_SPINDLE,
             AXIS_TYPE_SERIAL = AXIS_SPINDLE, CNC = AXIS_SPINDLE, Feed = AXIS_SPINDLE, RUNNING_AXIS = AXIS_SPINDLE, Tool = AXIS_SPINDLE,
             Calleno = AXIS_SPINDLE, Ecat_NAx = AXIS_SPINDLE, AType_All = AXIS_SPINDLE,
             // Serial PLC axis.
-            SPLC_AXIS = 4, EAT_Spindle = SPLC_AXIS, SPLCA = SPLC_AXIS, SPLCA_Axis = SPLC_AXIS, SPLA = SPLC_AXIS, AType_SPLC = SPLC_AXIS,
+            SPLC_AXIS = 2, EAT_Spindle = SPLC_AXIS, SPLCA = SPLC_AXIS, SPLCA_Axis = SPLC_AXIS, SPLA = SPLC_AXIS, AType_SPLC = SPLC_AXIS,
             AXIS_TYPE_SPLC = SPLC_AXIS, SerialPLC = SPLC_AXIS, PLC = SPLC_AXIS, SPindle = SPLC_AXIS,
             // Rotary turret / table.
-            ROT_TURRET = 5, EAT_Rot = ROT_TURRET, ROT = ROT_TURRET, ROT_Axis = ROT_TURRET, AType_ROT = ROT_TURRET, AXIS_TYPE_ROT = ROT_TURRET,
+            ROT_TURRET = 3, EAT_Rot = ROT_TURRET, ROT = ROT_TURRET, ROT_Axis = ROT_TURRET, AType_ROT = ROT_TURRET, AXIS_TYPE_ROT = ROT_TURRET,
             RotTurrent = ROT_TURRET, RotaryTable = ROT_TURRET,
-            EAT_Axis_1 = 6
+            EAT_Axis_1 = 5
         }
         public enum EAxisVar { MachCoord = 2, UnitIndex = 10 }
         public enum EClearMultiTurnAbsEncResult { Success, Fail, NotSvOff, Unsupport }
