@@ -9,6 +9,8 @@ using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC;
 using OCBrowser = Calleno.OpenCNC.Forms.OCBrowser;
 using OCCycleEdit = Calleno.OpenCNC.Forms.OCCycleEdit;
+using OCText = Calleno.OpenCNC.Forms.OCText;
+using OCSimuView = Calleno.OpenCNC.Forms.OCSimuView;
 using Control = System.Windows.Forms.Control;
 
 namespace MMICommon.Tests
@@ -40,6 +42,38 @@ namespace MMICommon.Tests
             TestApp.Act("POPUPXML_CustomPopup.xml_W=400_H=200_X=200_Y=120", 800);
             Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_PopupCustomXML));
             Assert.That(TestApp.Prop("Lab_R100Value.Caption"), Is.EqualTo("321"));
+        }
+
+        [Test]
+        public void ExtensionTextAndSimulationViewsShowSaveAndStepTheMainProgram()
+        {
+            string szFile = Path.Combine(Paths.CncDir.NC.Replace('\\', '/'), "T_CUSTOMEXT"), szProg = TestApp.Ui(() => Cnc.State.MainProgram(1));
+            int nLine = TestApp.Ui(() => Cnc.State.CurrentExecuteBlockLineno(1));
+            File.WriteAllText(szFile, "G00 X10.\r\nG01 X20. Y5. F100\r\nM30\r\n");
+            try
+            {
+                TestApp.Ui(() => Cnc.AssignMainProgram(1, "T_CUSTOMEXT", 0, 1));
+                TestApp.Act("DoCustomF3");
+                TestApp.Act("POPUPXML_CustomExt.xml_W=600_H=380_X=100_Y=50", 800);
+                Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_PopupCustomXML));
+                OCText txt = TestApp.Ui(() => (OCText)ExtCompManager.FindCompInfo("Txt_Prog").obj);
+                OCSimuView sim = TestApp.Ui(() => (OCSimuView)ExtCompManager.FindCompInfo("Sim_Prog").obj);
+                // The screen's timer loads both views from their FileSource (L4070, the main program).
+                for (int n = 0; n < 30 && TestApp.Ui(() => txt.Text) == ""; n++) MMI_Thread.Sleep(100);
+                Assert.That(TestApp.Ui(() => txt.Text), Is.EqualTo("G00 X10.\r\nG01 X20. Y5. F100\r\nM30"));
+                Assert.That(TestApp.Ui(() => sim.Position.Take(2).ToArray()), Is.EqualTo(new[] { 20000, 5000 }));
+                TestApp.Act("COMP_OCSABORT_Sim_Prog", 100);
+                TestApp.Act("COMP_OCSSTEP_Sim_Prog", 100);
+                Assert.That(TestApp.Ui(() => sim.Position.Take(2).ToArray()), Is.EqualTo(new[] { 10000, 0 }));
+                TestApp.Ui(() => txt.Text = txt.Text.Replace("X20.", "X30."));
+                TestApp.Act("COMP_OCTSAVE_Txt_Prog");
+                Assert.That(File.ReadAllText(szFile), Does.Contain("G01 X30. Y5. F100"));
+            }
+            finally
+            {
+                TestApp.Ui(() => Cnc.AssignMainProgram(1, szProg, 0, nLine));
+                File.Delete(szFile);
+            }
         }
 
         [Test]

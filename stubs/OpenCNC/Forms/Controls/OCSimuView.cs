@@ -108,8 +108,10 @@ namespace Calleno.OpenCNC.Forms
         int m_start;
         bool Load()
         {
-            if (!File.Exists(MainProgram)) return false;
-            m_prog = File.ReadAllLines(MainProgram);
+            // A bare name is a program of the main-program folder, as the controller finds it.
+            string f = MainProgram.IndexOfAny(new[] { '\\', '/' }) >= 0 ? MainProgram : Path.Combine(Cnc.LookupCncDirs("NcFiles"), Cnc.NcSubDirProgName == "Calleno.OpenCNC.Vacant" ? "" : Cnc.NcSubDirProgName ?? "", MainProgram);
+            if (!File.Exists(f)) return false;
+            m_prog = File.ReadAllLines(f);
             m_start = StartLineNumber;
             if (GroupID > 1 && m_start == 0)
                 for (int i = 0; i < m_prog.Length; i++)
