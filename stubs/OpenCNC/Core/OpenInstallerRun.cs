@@ -91,34 +91,17 @@ namespace MI.OpenInstaller
             return true;
         }
 
-        /// <summary>The entries of a zip file (stored or deflated) by name.</summary>
+        /// <summary>The entries of a zip file by name.</summary>
         static IEnumerable<KeyValuePair<string, byte[]>> Entries(string szZip)
         {
-            byte[] z = File.ReadAllBytes(szZip);
-            int e = z.Length - 22;
-            while (BitConverter.ToUInt32(z, e) != 0x06054b50) e--;
-            int p = (int)BitConverter.ToUInt32(z, e + 16);
-            for (int i = BitConverter.ToUInt16(z, e + 10); i > 0; i--)
-            {
-                int nName = BitConverter.ToUInt16(z, p + 28), nLocal = (int)BitConverter.ToUInt32(z, p + 42);
-                int d = nLocal + 30 + BitConverter.ToUInt16(z, nLocal + 26) + BitConverter.ToUInt16(z, nLocal + 28);
-                long nSize = BitConverter.ToUInt32(z, p + 20);
-                if (nSize == 0xFFFFFFFF)
-                {
-                    // Zip64: the extra field with id 1 holds the sizes that did not fit (uncompressed first).
-                    int x = p + 46 + nName;
-                    while (BitConverter.ToUInt16(z, x) != 1) x += 4 + BitConverter.ToUInt16(z, x + 2);
-                    nSize = BitConverter.ToInt64(z, x + 4 + (BitConverter.ToUInt32(z, p + 24) == 0xFFFFFFFF ? 8 : 0));
-                }
-                using (Stream s = new MemoryStream(z, d, (int)nSize))
-                using (Stream u = BitConverter.ToUInt16(z, p + 10) == 8 ? new DeflateStream(s, CompressionMode.Decompress) : s)
-                using (MemoryStream o = new MemoryStream())
-                {
-                    u.CopyTo(o);
-                    yield return new KeyValuePair<string, byte[]>(Encoding.UTF8.GetString(z, p + 46, nName), o.ToArray());
-                }
-                p += 46 + nName + BitConverter.ToUInt16(z, p + 30) + BitConverter.ToUInt16(z, p + 32);
-            }
+            using (ZipArchive z = new ZipArchive(File.OpenRead(szZip)))
+                foreach (ZipArchiveEntry e in z.Entries)
+                    using (Stream s = e.Open())
+                    using (MemoryStream o = new MemoryStream())
+                    {
+                        s.CopyTo(o);
+                        yield return new KeyValuePair<string, byte[]>(e.FullName, o.ToArray());
+                    }
         }
     }
 }

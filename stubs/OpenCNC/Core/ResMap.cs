@@ -72,7 +72,8 @@ namespace Calleno.OpenCNC
             {
                 if (!m_bDirty) return m_Table;
                 // Before the program adds its roots (the messages of a PC-client start that fails), the standard root serves.
-                string szStd = m_Roots.Count > 0 || Cnc.LookupMMIDirs("Shared") == null ? null : Cnc.LookupMMIDirs("Shared") + "\\" + Cnc.LookupMMIDirs("StdMMIResource");
+                string szShared = m_Roots.Count > 0 ? null : Cnc.LookupMMIDirs("Shared");
+                string szStd = szShared == null ? null : szShared + "\\" + Cnc.LookupMMIDirs("StdMMIResource");
                 lock (m_Lock) if (m_bDirty) { Reload(szStd); m_bDirty = false; }
                 return m_Table;
             }
