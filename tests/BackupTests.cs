@@ -13,26 +13,8 @@ namespace MMICommon.Tests
 {
     /// <summary>Backup, restore and the boot picture.</summary>
     [TestFixture]
-    public class BackupTests
+    public class BackupTests : TempDirFixture
     {
-        string m_szDir;
-
-        [SetUp]
-        public void SetUp()
-        {
-            TestApp.Start();
-            TestApp.Home();
-            m_szDir = Path.Combine(Path.GetTempPath(), "s7_" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(m_szDir);
-        }
-
-        [TearDown]
-        public void TearDown()
-        {
-            TestApp.Home();
-            Directory.Delete(m_szDir, true);
-        }
-
         [Test]
         public void BackupRefusesAnEmptySelection()
         {

@@ -42,6 +42,20 @@ namespace MMICommon.Tests
                 if (b.ComponentProperty["Inl_Inputbox.Name"] != "") b.ComponentProperty["Inl_Inputbox.Value"] = szText;
         }
 
+        /// <summary>Runs test with the controller READY in EDIT_AUTO; then puts its state back, runs restore and goes home.</summary>
+        static void ReadyInAuto(Action test, Action restore)
+        {
+            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
+            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
+            try { test(); }
+            finally
+            {
+                TestApp.Ui(() => { Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
+                restore();
+                TestApp.Home();
+            }
+        }
+
         static object DriveParam(int nID, int nNo)
         {
             object v = null;
@@ -137,10 +151,9 @@ namespace MMICommon.Tests
         public void AutoTuningChecksTheTravelThenTheDriveSetsItsGains()
         {
             TestApp.Start(); TestApp.Home();
-            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
             var gains = new[] { DriveParam(1, 100), DriveParam(1, 101), DriveParam(1, 102) };
-            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; Cnc.NcSetMachinePosition(0, 10000); });
-            try
+            TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 10000));
+            ReadyInAuto(() =>
             {
                 TestApp.Act("DoShowAdjustTuning");
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
@@ -166,23 +179,19 @@ namespace MMICommon.Tests
                 Assert.AreEqual("10.000", TestApp.Prop("Result3.Caption"));
                 StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), ActAnswer("DoExitAutoTuning"));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
-            }
-            finally
+            }, () =>
             {
-                TestApp.Ui(() => { Cnc.State[6] = nStatus; Cnc.State[5] = nMode; Cnc.NcSetMachinePosition(0, 0); });
+                TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 0));
                 for (int i = 0; i < 3; i++) Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 100 + i, gains[i]);
-                TestApp.Home();
-            }
+            });
         }
 
         [Test]
         public void BallBarTestRunsItsCodeAndShowsTheCircleTheDrivesFollowed()
         {
             TestApp.Start(); TestApp.Home();
-            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
             object kp = DriveParam(1, 102);
-            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
-            try
+            ReadyInAuto(() =>
             {
                 TestApp.Act("DoShowAdjustTuning");
                 TestApp.Act("DoShowAdjust");
@@ -214,22 +223,15 @@ namespace MMICommon.Tests
                 Assert.Greater(double.Parse(r[0]), 100);
                 Assert.AreEqual("", ActAnswer("DoExitAdjust"));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
-            }
-            finally
-            {
-                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, kp);
-                TestApp.Ui(() => { Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
-                TestApp.Home();
-            }
+            }, () => Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, kp));
         }
 
         [Test]
         public void TappingTestShowsTheSyncErrorOfTheSpindleAndTheTappingAxis()
         {
             TestApp.Start(); TestApp.Home();
-            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]), nGain = TestApp.Ui(() => Cnc.Param[1641]);
-            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
-            try
+            int nGain = TestApp.Ui(() => Cnc.Param[1641]);
+            ReadyInAuto(() =>
             {
                 TestApp.Act("DoShowAdjustTuning");
                 TestApp.Act("DoShowAdjust");
@@ -256,21 +258,15 @@ namespace MMICommon.Tests
                 TestApp.Ui(() => Page().ComponentProperty["Lab_Debug_1.Visible"] = "False");
                 TestApp.Ui(() => Cnc.Param[1641] = 400);
                 Assert.Less(run(), 10);
-            }
-            finally
-            {
-                TestApp.Ui(() => { Cnc.Param[1641] = nGain; Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
-                TestApp.Home();
-            }
+            }, () => TestApp.Ui(() => Cnc.Param[1641] = nGain));
         }
 
         [Test]
         public void SpindleTestsTimeTheSpeedRampsAndTheOrientation()
         {
             TestApp.Start(); TestApp.Home();
-            int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]), nAcc = TestApp.Ui(() => Cnc.Param[1631]);
-            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
-            try
+            int nAcc = TestApp.Ui(() => Cnc.Param[1631]);
+            ReadyInAuto(() =>
             {
                 TestApp.Act("DoShowAdjustTuning");
                 TestApp.Act("DoShowAdjust");
@@ -300,12 +296,7 @@ namespace MMICommon.Tests
                 Assert.That(t1, Is.InRange(2.3, 3.5));
                 TestApp.Ui(() => Cnc.Param[1631] = 800);
                 Assert.That(run("Lab_Debug_1"), Is.GreaterThan(t1 + 0.2));
-            }
-            finally
-            {
-                TestApp.Ui(() => { Cnc.Param[1631] = nAcc; Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
-                TestApp.Home();
-            }
+            }, () => TestApp.Ui(() => Cnc.Param[1631] = nAcc));
         }
 
         [Test]

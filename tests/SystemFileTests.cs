@@ -15,26 +15,8 @@ namespace MMICommon.Tests
 {
     /// <summary>System screens: remote I/O, device manager, export and import of system files, install.</summary>
     [TestFixture]
-    public class SystemFileTests
+    public class SystemFileTests : TempDirFixture
     {
-        string m_szDir;
-
-        [SetUp]
-        public void SetUp()
-        {
-            TestApp.Start();
-            TestApp.Home();
-            m_szDir = Path.Combine(Path.GetTempPath(), "s7_" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(m_szDir);
-        }
-
-        [TearDown]
-        public void TearDown()
-        {
-            TestApp.Home();
-            Directory.Delete(m_szDir, true);
-        }
-
         [Test]
         public void SriDiagnosticShowsTheStationsAndRefusesAPortTheInterfaceLacks()
         {
@@ -186,8 +168,7 @@ namespace MMICommon.Tests
             string szPkg = Package(m_szDir, "<Install name=\"CALLENO CNC Software\" cpu=\"X86\" version=\"Mill 2.0\" platform=\"WINDOWSCE_" + Environment.OSVersion.Version.Major + "\" model=\"21.\"/>");
             string szName = Path.GetFileName(szPkg);
             bool bReg = Environment.OSVersion.Version.Major >= 6;
-            Func<Microsoft.Win32.RegistryKey> init = () => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true);
-            string szLaunch = bReg ? (string)init().GetValue("Launch50") : null;
+            string szLaunch = bReg ? (string)Init().GetValue("Launch50") : null;
             string szAutoRun = Path.Combine(Path.GetDirectoryName(typeof(MI.OpenInstaller.AutoRunSetting).Assembly.Location), "AutoRun.xml");
             try
             {
@@ -197,17 +178,26 @@ namespace MMICommon.Tests
                 Assert.That(p, Has.Some.Contains("Restart"));
                 Assert.AreEqual(File.ReadAllBytes(szPkg), File.ReadAllBytes(@"\DiskC\" + szName));
                 Assert.IsTrue(File.Exists(@"\DiskC\SoftwareBackup\temp\" + szName));
-                string szRun = bReg ? (string)init().GetValue("Launch50") : string.Join(" ", XDocument.Load(szAutoRun).Root.Elements().Select(e => (string)e.Attribute("FileName") + " " + (string)e.Attribute("CommandLine")));
+                string szRun = bReg ? (string)Init().GetValue("Launch50") : string.Join(" ", XDocument.Load(szAutoRun).Root.Elements().Select(e => (string)e.Attribute("FileName") + " " + (string)e.Attribute("CommandLine")));
                 StringAssert.Contains(@"OpenInstaller.exe ""\DiskC\" + szName + @"""", szRun);
                 Assert.IsFalse(TestApp.Ui(() => Fenu().Button["InstallSoftware"].Enabled));
             }
             finally
             {
-                if (bReg) using (var k = init()) k.SetValue("Launch50", szLaunch); else File.Delete(szAutoRun);
+                if (bReg) using (var k = Init()) k.SetValue("Launch50", szLaunch); else File.Delete(szAutoRun);
                 File.Delete(@"\DiskC\" + szName);
                 File.Delete(@"\DiskC\SoftwareBackup\temp\" + szName);
-                TestApp.Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
+                EnableInstallKeys();
             }
+        }
+
+        /// <summary>The CE image's launch list (HKLM\Init), where an install queues its package.</summary>
+        static Microsoft.Win32.RegistryKey Init() { return Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true); }
+
+        /// <summary>The install soft keys an install disables until the restart.</summary>
+        static void EnableInstallKeys()
+        {
+            TestApp.Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
         }
 
         static Calleno.OpenCNC.Forms.OCFenuBar Fenu()
@@ -244,8 +234,7 @@ namespace MMICommon.Tests
 
             // The settings' main board is an x86 one, whose image the code copies to \DiskC\NK.bin itself.
             File.WriteAllText(Path.Combine(m_szDir, "RD_Image.bin"), "image");
-            Func<Microsoft.Win32.RegistryKey> init = () => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true);
-            string szLaunch = (string)init().GetValue("Launch50");
+            string szLaunch = (string)Init().GetValue("Launch50");
             string[] pkgs = Directory.GetFiles(@"\DiskC", "package_*.zip");
             try
             {
@@ -257,13 +246,10 @@ namespace MMICommon.Tests
             }
             finally
             {
-                using (var k = init()) k.SetValue("Launch50", szLaunch);
+                using (var k = Init()) k.SetValue("Launch50", szLaunch);
                 foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip").Except(pkgs).Concat(new[] { @"\DiskC\NK.bin", @"\DiskC\Reboot.img" })) File.Delete(f);
-                TestApp.Ui(() =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "frmReboot").ToList()) f.Close();
-                    foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable();
-                });
+                TestApp.Ui(() => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "frmReboot").ToList()) f.Close(); });
+                EnableInstallKeys();
             }
         }
 
@@ -272,8 +258,7 @@ namespace MMICommon.Tests
         {
             File.WriteAllText(Path.Combine(m_szDir, "Param.dat"), "NEWPARAM");
             File.WriteAllText(Path.Combine(m_szDir, "readme.txt"), "not offered");
-            Func<Microsoft.Win32.RegistryKey> init = () => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true);
-            string szLaunch = (string)init().GetValue("Launch50");
+            string szLaunch = (string)Init().GetValue("Launch50");
             TestApp.Act("DoShowSysFileTips");
             TestApp.Act("DoSysFileImport");
             TestApp.Ui(() => { object ie = Field(TestApp.Active, "m_scrFileI_E"); ((Calleno.MMICommon.OBControl.OBFileList)Field(ie, "m_FileSrc")).DirPath = m_szDir; });
@@ -289,7 +274,7 @@ namespace MMICommon.Tests
                     (Action<Form>)(f => { pkgs = Directory.GetFiles(@"\DiskC", "package_*.zip").Except(before).ToArray(); File.Copy(pkgs[0], Path.Combine(m_szDir, "pkg.zip")); f.DialogResult = DialogResult.OK; })));
                 Assert.That(pkgs, Has.Length.EqualTo(1));
                 szPkg = pkgs[0];
-                StringAssert.Contains(@"\DiskC\" + Path.GetFileName(szPkg), (string)init().GetValue("Launch50"));
+                StringAssert.Contains(@"\DiskC\" + Path.GetFileName(szPkg), (string)Init().GetValue("Launch50"));
                 using (ZipFile z = new ZipFile(Path.Combine(m_szDir, "pkg.zip")))
                 {
                     ZipEntry e = z.Cast<ZipEntry>().Single(x => x.Name.EndsWith("param.dat"));
@@ -300,9 +285,9 @@ namespace MMICommon.Tests
             }
             finally
             {
-                using (var k = init()) k.SetValue("Launch50", szLaunch);
+                using (var k = Init()) k.SetValue("Launch50", szLaunch);
                 if (szPkg != null) File.Delete(szPkg);
-                TestApp.Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
+                EnableInstallKeys();
             }
         }
 

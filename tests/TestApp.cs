@@ -216,4 +216,20 @@ namespace MMICommon.Tests
         [NUnit.Framework.TearDown]
         public void BackHome() { TestApp.Home(); }
     }
+
+    /// <summary>An AppFixture whose tests get a new empty folder, m_szDir, removed after each test.</summary>
+    public abstract class TempDirFixture : AppFixture
+    {
+        protected string m_szDir;
+
+        [NUnit.Framework.SetUp]
+        public void MakeDir()
+        {
+            m_szDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "s7_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            System.IO.Directory.CreateDirectory(m_szDir);
+        }
+
+        [NUnit.Framework.TearDown]
+        public void RemoveDir() { System.IO.Directory.Delete(m_szDir, true); }
+    }
 }
