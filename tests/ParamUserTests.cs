@@ -86,7 +86,7 @@ namespace MMICommon.Tests
         [Test]
         public void ParameterScreenWritesAValueWithinItsBoundsAndRefusesOneOutside()
         {
-            Do("ShowMenuParameter");
+            TestApp.Key(Keys.F5);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_Param>());
             Assert.That(TestApp.Prop("ParamGrid.Lab_ParamNo[3].Caption"), Is.EqualTo("3225"));
             Assert.That(TestApp.Prop("ParamGrid.Inp_Param[3].InputRange"), Is.EqualTo("0~999"));
@@ -97,6 +97,9 @@ namespace MMICommon.Tests
             Assert.That(Edit("ParamGrid.Inp_Param[3]", "1000"), Does.Contain("out of range"));
             Assert.That(TestApp.Ui(() => Cnc.Param[3225]), Is.EqualTo(15));
             TestApp.Ui(() => Cnc.Param[3225] = 0);
+            Assert.That(TestApp.Fenu, Is.EqualTo("Parameter"), "the message box gives its keys back");
+            TestApp.Key(Keys.Escape);
+            Assert.That(TestApp.Fenu, Is.EqualTo("main"));
         }
 
         [Test]

@@ -56,6 +56,22 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void ToolOffsetsOpenFromTheRunKeysAndEscapeLeadsBackToTheMainKeys()
+        {
+            TestApp.Key(Keys.F3);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_Monitor>());
+            TestApp.Key(Keys.F4);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_ToolMill>());
+            TestApp.Key(Keys.Escape);
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_Monitor>(), "Escape closes the tool popup");
+            Assert.That(TestApp.Fenu, Is.EqualTo("MenuRunParaSet"));
+            TestApp.Key(Keys.Escape);
+            Assert.That(TestApp.Fenu, Is.EqualTo("main"));
+            TestApp.Key(Keys.Escape);
+            Assert.That(TestApp.Fenu, Is.EqualTo("main"));
+        }
+
+        [Test]
         public void DataPageWritesPartCountsAndRefusesNegativeOnes()
         {
             TestApp.Act("ShowMenuRun");

@@ -86,6 +86,15 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(nWaitMs);
         }
 
+        /// <summary>Presses and releases a soft key (F1.., Escape) as the keyboard does.</summary>
+        public static void Key(Keys k)
+        {
+            Ui(() => { Sys.Fenubar.KeyDown(null, new KeyEventArgs(k)); Sys.Fenubar.KeyUp(null, new KeyEventArgs(k)); });
+            MMI_Thread.Sleep(800);
+        }
+
+        public static string Fenu { get { return Ui(() => Sys.Fenubar.ActiveFenu); } }
+
         /// <summary>Back to the first screen and the main soft keys, as the hot keys do first.</summary>
         public static void Home()
         {
