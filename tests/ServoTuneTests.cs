@@ -91,6 +91,8 @@ namespace MMICommon.Tests
             TestApp.Act("DoShowAllParam", 1000);
             Assert.AreEqual("P101", TestApp.Prop("ParamGrid.Lab_ParamNo[2].Caption"));
             Assert.AreEqual(DriveParam(1, 101).ToString(), TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
+            // The code draws the values white (read-only yellow): the page gives the cells a dark field.
+            Assert.AreNotEqual(TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].BackColor"), TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].ForeColor"));
 
             // Enter on a cell with an empty input line opens the input panel; OK writes the value to the drive.
             TestApp.Ui(() => { Page().SetFocusTo("ParamGrid.Inp_AxisParam_1[2]"); Page().ProcessKeyInFinish(); });
@@ -143,6 +145,10 @@ namespace MMICommon.Tests
             Assert.AreEqual("Z", TestApp.Prop("Btn_Axis_3.Caption"));
             Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::TippsUnsetContext"), TestApp.Prop("Lab_Status_1.Caption"));
             Assert.AreEqual("False", TestApp.Prop("Btn_Axis_4.Visible"));
+            // A button the focus leaves turns black; its caption stays readable.
+            TestApp.Ui(() => { Page().SetFocusTo("Btn_Axis_1"); Page().SetFocusTo("Btn_Axis_2"); });
+            Assert.AreEqual("0,0,0", TestApp.Prop("Btn_Axis_1.BackColor"));
+            Assert.AreNotEqual("0,0,0", TestApp.Prop("Btn_Axis_1.ForeColor"));
             TestApp.Act("ExitAbsHomeSet");
             TestApp.Home();
         }
