@@ -93,6 +93,7 @@ namespace MMICommon.Tests
 
             Assert.That(Edit("ParamGrid.Inp_Param[3]", "15"), Is.Null);
             Assert.That(TestApp.Ui(() => Cnc.Param[3225]), Is.EqualTo(15));
+            Assert.That(TestApp.Prop("ParamGrid.Lab_ParamTitle[1].BackColor"), Is.Not.EqualTo(TestApp.Prop("ParamGrid.Lab_ParamTitle[3].BackColor")), "only the focused row is lit");
 
             Assert.That(Edit("ParamGrid.Inp_Param[3]", "1000"), Does.Contain("out of range"));
             Assert.That(TestApp.Ui(() => Cnc.Param[3225]), Is.EqualTo(15));
