@@ -690,7 +690,7 @@ namespace Calleno.MMICommon
             {
                 string product_version = ResMap.Lookup("ProductVerValue");
                 // When the resource has no product version, the client version is written instead.
-                if (product_version != null)
+                if (product_version.Length > 0)
                 {
                     CNC_Registry.SetValue("ProductVersion", product_version);
                 }

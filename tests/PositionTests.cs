@@ -89,7 +89,10 @@ namespace MMICommon.Tests
             TestApp.Act("ShowMenuWorkPieceCord");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_WorkPiece>());
             Assert.That(TestApp.Prop("TableTop.lbl_Axis_1[1].Caption"), Is.EqualTo("X"));
-            Assert.That(TestApp.Prop("lbl_Title_1.Caption"), Is.EqualTo("G54P1(G54)"));
+            // The screen builds the titles; on this mill the MPG shift opens the second row.
+            string[] titles = new string[6];
+            for (int i = 0; i < titles.Length; i++) titles[i] = TestApp.Prop("lbl_Title_" + i + ".Caption");
+            Assert.That(titles, Is.EqualTo(new[] { "External shift", "G54P1(G54)", "G54P2(G55)", "MPG shift", "G54P3(G56)", "G54P4(G57)" }));
 
             Enter("TableTop.Inp_Axis_1[1]", "12.5");
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(12.5));

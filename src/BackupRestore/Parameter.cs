@@ -92,7 +92,7 @@ namespace Calleno.MMICommon.BackupRestore
             {
                 string szTitle = OpenCNC.ResMap.Lookup("Param" + ps[i].No.ToString());
                 // Falls back to the schema title when no resource string exists.
-                if (szTitle == null) szTitle = ps[i].Title;
+                if (szTitle.Length == 0) szTitle = ps[i].Title;
 
                 writer.WriteLine(ps[i].No.ToString()
                                  + "\t"

@@ -113,7 +113,7 @@ namespace Calleno.MMICommon.BackupRestore
                     // The localized resource title takes priority, and the schema title is used
                     // only when no resource exists.
                     string szTitle = ResMap.Lookup("Param" + specs[i].No.ToString());
-                    if (szTitle == null)
+                    if (szTitle.Length == 0)
                     {
                         szTitle = specs[i].Title;
                     }

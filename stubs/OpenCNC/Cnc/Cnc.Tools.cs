@@ -223,7 +223,7 @@ namespace Calleno.OpenCNC
             public static string GetStringByKey(TocKey key, string szDefault)
             {
                 string s = key.szKey == null ? null : ResMap.Lookup(key.szKey);
-                return string.IsNullOrEmpty(s) || s == key.szKey ? szDefault : s;
+                return string.IsNullOrEmpty(s) ? szDefault : s;
             }
             public static BridgeAPIStruct.TOcVariant GetValue(int nGroup, int nAxisID, int nNo)
             {

@@ -4,7 +4,7 @@
 // Roots come from AddRes; a root added later wins (Init adds Paths.Res.ListRes from last to first, so the maker root wins);
 // a Locale set before the first AddRes reads the standard root of CncSettings.xml (MMIDir Shared + StdMMIResource).
 // Within a root the language folder wins over Common. Locale picks the language folder: 0 ENG, 1 CHT, 119 CHS (other codes: ENG).
-// Lookup of a key with no entry answers the key itself; RemoteLookup answers null.
+// Lookup of a key with no entry answers "" (callers test Length == 0 for a missing text); RemoteLookup answers null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,7 +50,7 @@ namespace Calleno.OpenCNC
         {
             if (szKey == null) return "";
             string s;
-            return Table.TryGetValue(szKey, out s) ? s : szKey;
+            return Table.TryGetValue(szKey, out s) ? s : "";
         }
 
         /// <summary>Like Lookup, but null when the key has no entry, so callers can probe for texts.</summary>
