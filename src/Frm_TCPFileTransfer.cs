@@ -18,7 +18,10 @@ namespace Calleno.MMICommon
         public enum TFinish
         {
             Successed,
-            Failed
+            Failed,
+            // Not a finish state: no stopped transfer reports it (Scr_Ladder_Event compares
+            // against it as ExecuteStatus.E_NOT_FINISH).
+            E_NOT_FINISH
         }
 
         public struct TStoppedPara

@@ -6,6 +6,7 @@ using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.BackupRestore;
 using static Calleno.MMICommon.Tools.DiskEnum;
+using ExecuteStatus = Calleno.MMICommon.Frm_TCPFileTransfer.TFinish;
 
 namespace Calleno.MMICommon
 {
@@ -29,7 +30,7 @@ namespace Calleno.MMICommon
             {
                 // Any finish state other than "not finished" counts as done here, so the screen
                 // switches and loads the downloaded copy.
-                if (e.FinishStatus == Frm_TCPFileTransfer.TFinish.Successed)
+                if (e.FinishStatus != ExecuteStatus.E_NOT_FINISH)
                 {
                     // Set so that later DoShowLadder calls skip a new download and switch screens
                     // directly.
