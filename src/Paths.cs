@@ -15,28 +15,6 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// 路徑轉換目標
-        /// </summary>
-        public enum PathTarget
-        {
-            CNC_FolderPath
-        }
-
-        /// <summary>
-        /// A path that starts with a CNC directory name (NcFiles, System, RegDir), such as
-        /// "System\Macro", is turned into that directory on the controller; other paths stay.
-        /// </summary>
-        public static string ConvertPath(PathTarget target, string szPath)
-        {
-            if (szPath == null) return szPath;
-            int nIndex = szPath.IndexOf('\\');
-            string szHead = (nIndex < 0) ? szPath : szPath.Substring(0, nIndex);
-            if (szHead != "NcFiles" && szHead != "System" && szHead != "RegDir") return szPath;
-            string szDir = Cnc.LookupCncDirs(szHead);
-            return (szDir == null) ? szPath : szDir + szPath.Substring(szHead.Length);
-        }
-
-        /// <summary>
         /// 資源檔搜尋路徑列表
         /// </summary>
         public class Res
