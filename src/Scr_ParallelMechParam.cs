@@ -112,6 +112,7 @@ namespace Calleno.MMICommon
             m_ocbNormalParam.Size = new Size(Width, Height);
             m_ocbNormalParam.BorderStyle = BorderStyle.None;
             m_ocbNormalParam.RefreshEnabled = false;
+            m_ocbNormalParam.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_ParallelMechParam_OnFocusChanged);
 
             m_ocbOffsetParam = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbOffsetParam);
@@ -120,6 +121,7 @@ namespace Calleno.MMICommon
             m_ocbOffsetParam.Size = new Size(Width, Height);
             m_ocbOffsetParam.BorderStyle = BorderStyle.None;
             m_ocbOffsetParam.RefreshEnabled = false;
+            m_ocbOffsetParam.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_ParallelMechParam_OnFocusChanged);
 
             m_ocbCoordParam = new OCBrowser();
             AddBrowserControlIntoScreen(m_ocbCoordParam);
@@ -128,15 +130,12 @@ namespace Calleno.MMICommon
             m_ocbCoordParam.Size = new Size(Width, Height);
             m_ocbCoordParam.BorderStyle = BorderStyle.None;
             m_ocbCoordParam.RefreshEnabled = false;
+            m_ocbCoordParam.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_ParallelMechParam_OnFocusChanged);
 
             // Pages must be loaded before ParamGrid.Repeat can be read from them below.
             m_ocbNormalParam.LoadPage(szXmlFile_NormalParam, true);
             m_ocbOffsetParam.LoadPage(szXmlFile_OffsetParam, true);
             m_ocbCoordParam.LoadPage(szXmlFile_CoordParam, true);
-            // Attached after the pages are loaded: the first focus of a page comes before m_ocbActive is set.
-            m_ocbNormalParam.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_ParallelMechParam_OnFocusChanged);
-            m_ocbOffsetParam.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_ParallelMechParam_OnFocusChanged);
-            m_ocbCoordParam.OnFocusChanged += new OCBrowser.BrowserEventHandler(OCB_ParallelMechParam_OnFocusChanged);
 
              // Row counts come from the page XML, not from the arrays. For example, a Repeat of 8
              // on the general page uses all eight numbers from 3201 to 4107.

@@ -195,7 +195,7 @@ namespace Calleno.OpenCNC.Forms
         readonly PropertyZone m_PropZone;
         readonly ValueZone m_ValueZone;
         readonly ComponentZone m_CompZone;
-        PageComponent m_Focus, m_Editing;
+        PageComponent m_Focus, m_Editing, m_Reported;
         string m_szPageName = "", m_szPageFile = "", m_szShownFile = "";
         /// <summary>Input values of each page file shown before (full path -> name -> value).</summary>
         readonly Dictionary<string, Dictionary<string, string>> m_Kept = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
@@ -427,7 +427,11 @@ namespace Calleno.OpenCNC.Forms
             foreach (PageComponent c in m_Order)
                 if (c.Custom) AttachCustom(c);
             if (OnPageLoad != null) OnPageLoad(this, new PageLoadEventArgs(m_szPageName));
-            SetFocusFirst();
+            // The first focus is shown but not reported while the page loads: the code hooks
+            // OnFocusChanged before LoadPage; the next SetFocusFirst or move reports it.
+            m_Reported = null;
+            m_Focus = m_Order.Find(c => c.Focusable);
+            FocusMoved(null, false);
         }
 
         /// <summary>The values of the page's inputs without storage; given kept values, sets them back.</summary>
@@ -606,7 +610,7 @@ namespace Calleno.OpenCNC.Forms
             if (c != null) c.Mark(nShow != 0);
         }
 
-        void FocusMoved(PageComponent old)
+        void FocusMoved(PageComponent old, bool bReport = true)
         {
             if (old != null && old != m_Focus) old.Mark(false);
             if (m_Focus != null)
@@ -615,7 +619,8 @@ namespace Calleno.OpenCNC.Forms
                 if (AutoScroll && m_Focus.Ctl != null) ScrollControlIntoView(m_Focus.Ctl);
             }
             // Nothing focusable left (all inputs disabled): the focus stays unreported.
-            if (old == m_Focus || m_Focus == null) return;
+            if (!bReport || m_Reported == m_Focus || m_Focus == null) return;
+            m_Reported = m_Focus;
             if (OnFocusChanged != null) OnFocusChanged(this, new BrowserEventArgs(FocusName, m_szPageName));
             if (OnHintChanged != null) OnHintChanged(this, new HintChangedEventArgs(HintLine));
         }
@@ -623,7 +628,7 @@ namespace Calleno.OpenCNC.Forms
         internal void ClickOn(PageComponent c, bool bDouble)
         {
             Focus();
-            if (c.Focusable && c != m_Focus) { PageComponent old = m_Focus; m_Focus = c; FocusMoved(old); }
+            if (c.Focusable && c != m_Reported) { PageComponent old = m_Focus; m_Focus = c; FocusMoved(old); }
             // Run after the click, as pressing may load another page and drop the clicked control.
             if (c.Kind == "Input" || c.Kind == "ListInput") { if (bDouble) BeginInvoke(new MethodInvoker(() => Edit(c))); }
             else if (!bDouble) BeginInvoke(new MethodInvoker(() => Press(c)));
