@@ -352,9 +352,8 @@ namespace Calleno.MMICommon
 
         private void initialItemsList()
         {
-            // The list always holds exactly 20 items, named from EBackupItem. A value with no enum
-            // member yields its number as its name.
-            for (int nOrder = 0; nOrder < 20; nOrder++)
+            // The list holds one item per EBackupItem value, named from it.
+            for (int nOrder = 0; nOrder < (int)EBackupItem.Count; nOrder++)
             {
                 string szParmName = ((EBackupItem)nOrder).ToString();
                 m_ItemsList.Add(new m_CheckBoxProperty(nOrder, szParmName, false));

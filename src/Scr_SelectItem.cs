@@ -678,6 +678,14 @@ namespace Calleno.MMICommon
                 if (szItem == "OCRes" && Dir.GetSize(Paths.Res.Maker.Root) < 1)
                     bShow = false;
 
+                // Extended parameters and Remote I/O are offered only when the controller has one
+                // of their files.
+                BackupRestore.IBackupItem fileItem = null;
+                if (szItem == "ParameterExt") fileItem = new BackupRestore.ParameterExt();
+                if (szItem == "SRI Parameter") fileItem = new BackupRestore.SRIParameter();
+                if (fileItem != null && !fileItem.GetPathList().Exists(p => MMIFile.CncExist(p.CNCPath)))
+                    bShow = false;
+
                 if (!bShow)
                 {
                     m_checkBoxList[i].Enabled = false;

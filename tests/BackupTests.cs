@@ -33,10 +33,16 @@ namespace MMICommon.Tests
         public void BackupZipsTheChosenItemsAndRestorePutsThemBack()
         {
             int nSaved = Cnc.Param[401];
+            string szSri = Path.Combine(Paths.CncDir.Param.Replace('\\', '/'), "SriParam.dat");
             TestApp.Act("DoShowBackupTips");
             TestApp.Act("DoShowSelectItem");
+            // Remote I/O is offered once the controller has one of its files.
+            Assert.IsFalse(TestApp.Ui(() => SriBox().Enabled));
+            File.WriteAllText(szSri, "sri 7");
+            TestApp.Act("DoShowSelectItem");
+            Assert.IsTrue(TestApp.Ui(() => SriBox().Enabled));
             bool[] b = Scr_SelectItem.GetSelectItemList();
-            for (int i = 0; i < b.Length; i++) b[i] = i == (int)Scr_SelectItem.SelectItem.PARAMETER;
+            for (int i = 0; i < b.Length; i++) b[i] = i == (int)Scr_SelectItem.SelectItem.PARAMETER || i == (int)Scr_SelectItem.SelectItem.SRI_PARAMETER;
             TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
             TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T7");
             TestApp.Act("DoEditFileCommit");
@@ -47,12 +53,14 @@ namespace MMICommon.Tests
             using (ZipFile z = new ZipFile(szZip))
             {
                 Assert.IsNotNull(z.GetEntry("Parameter/param.dat"));
+                Assert.IsNotNull(z.GetEntry("SriParameter/SriParam.dat"));
                 StringAssert.StartsWith("s7 backup", z.ZipFileComment);
             }
 
             try
             {
                 TestApp.Ui(() => Cnc.Param[401] = nSaved + 7);
+                File.WriteAllText(szSri, "changed");
                 TestApp.Home();
                 TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
                 TestApp.Answering(() => Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
@@ -63,6 +71,9 @@ namespace MMICommon.Tests
                 Key(Keys.F2);
                 Key(Keys.F1);
                 Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
+                Key(Keys.F2);
+                Key(Keys.F1);
+                Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.SriParameter.Select"));
                 Key(Keys.F3);
                 List<string> p = TestApp.Answering(() => Key(Keys.F1), DialogResult.Yes, m_szDir);
                 Assert.That(p, Has.Some.Contains("finished"));
@@ -70,10 +81,12 @@ namespace MMICommon.Tests
                 // The restore is a package the device's installer puts in place at the next start.
                 Assert.That(MI.OpenInstaller.Installer.Run(), Is.GreaterThanOrEqualTo(1));
                 Assert.AreEqual(nSaved, Cnc.Param[401]);
+                Assert.AreEqual("sri 7", File.ReadAllText(szSri));
             }
             finally
             {
                 TestApp.Ui(() => Cnc.Param[401] = nSaved);
+                File.Delete(szSri);
                 foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip")) File.Delete(f);
             }
         }
@@ -170,6 +183,11 @@ namespace MMICommon.Tests
         {
             TestApp.Ui(() => Sys.Fenubar.KeyDown(null, new KeyEventArgs(k)));
             MMI_Thread.Sleep(800);
+        }
+
+        static CheckBox SriBox()
+        {
+            return Sys.ScreenManager.ActiveScreen.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<CheckBox>()).ElementAt((int)Scr_SelectItem.SelectItem.SRI_PARAMETER);
         }
 
         static IEnumerable<TextBox> TextBoxes()

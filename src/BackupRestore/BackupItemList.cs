@@ -57,6 +57,7 @@ namespace Calleno.MMICommon.BackupRestore
                 case EBackupItem.SPLCAData: return new SPLCAData();
                 case EBackupItem.ECamData: return new ECamData();
                 case EBackupItem.RotData: return new RotData();
+                case EBackupItem.SriParameter: return new SRIParameter();
                 case EBackupItem.AuthoData:
                     PathList.Add(new PathPair(AuthoManager.AuthoXMLPath, @"AuthoData\Autho.xml"));
                     return new BackupItem("AuthoData", PathList,

@@ -133,13 +133,13 @@ namespace Calleno.MMICommon.BackupRestore
         }
 
         /// <summary>
-        /// Reads exactly 20 items, so both the dictionary and bList must have at least 20 entries
+        /// Reads one item per entry of bList, so the dictionary must have at least as many entries
         /// or this throws.
         /// </summary>
         public List<string> GetRestoreItemDirList(bool[] bList)
         {
             List<string> itmeNameList = new List<string>();
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < bList.Length; i++)
             {
                 string szItemName = m_BackupItemObjList[i].GetItemName();
                 if (bList[i] == true)

@@ -43,7 +43,7 @@ namespace Calleno.MMICommon.BackupRestore
     }
 
     /// <summary>
-    /// 手動備份/還原項目; 名稱即還原頁面上的 "BackupItemGroup.名稱" 元件, 共 20 項
+    /// 手動備份/還原項目; 名稱即還原頁面上的 "BackupItemGroup.名稱" 元件, 共 21 項
     /// </summary>
     public enum EBackupItem
     {
@@ -67,6 +67,7 @@ namespace Calleno.MMICommon.BackupRestore
         AuthoData,
         LogRestore,
         HiddenDevice,
+        SriParameter,
         Count
     }
 
