@@ -12,7 +12,8 @@ namespace Calleno.MMICommon
     /// <summary>
     /// Boot picture screen of the enabled list: DoSelectBootPicture picks a bitmap, which
     /// Scr_PreviewPic shows with its query; DoUpdateBootPicture writes it as the boot picture
-    /// through BootPicCopy, as a restore of the BootPicture item does.
+    /// through the BootPicture item's copier (BootPicDipoleCopy over the PC-client link, else
+    /// BootPicCopy), as a restore of that item does.
     /// </summary>
     internal class Scr_SelBootPic : ScreenBase
     {
@@ -74,7 +75,7 @@ namespace Calleno.MMICommon
             string szDir = Paths.Dir.UserTmp;
             Disk.Dir.CheckAndCreate(szDir + "\\BootPicture");
             Disk.File.CopyFile(m_szPicture, szDir + @"\BootPicture\Bootcepc.bmp", false, true);
-            new BootPicCopy(new List<PathPair>()).CopyZipDataTo(szDir, "");
+            BackupItem.BootPicCopyFunc(new List<PathPair>()).CopyZipDataTo(szDir, "");
             Disk.Dir.CheckAndRemove(szDir);
             RaiseBackPreScreen();
         }

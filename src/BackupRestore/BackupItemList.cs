@@ -46,8 +46,7 @@ namespace Calleno.MMICommon.BackupRestore
                 case EBackupItem.OCRes: return new OCRes();
                 case EBackupItem.BootPicture:
                     PathList.Add(new PathPair(@"\DiskC\Bootcepc.bmp", @"BootPicture\Bootcepc.bmp"));
-                    return new BackupItem("BootPicture", PathList,
-                        OcApiTCP.IsTCPMode() ? (IBackupCopy)new BootPicDipoleCopy(PathList) : new BootPicCopy(PathList));
+                    return new BackupItem("BootPicture", PathList, BackupItem.BootPicCopyFunc(PathList));
                 case EBackupItem.SysData: return new SysData();
                 case EBackupItem.MakerInfo: return new MakerInfo();
                 case EBackupItem.HistoryAlarm: return new HistoryAlarm();
@@ -92,6 +91,15 @@ namespace Calleno.MMICommon.BackupRestore
         {
             if (OcApiTCP.IsTCPMode()) return new CommonDipoleCopy(PathList);
             return new CommonCopy(PathList);
+        }
+
+        /// <summary>
+        /// 開機畫面: 遠端模式經 TCP 送到控制器, 否則在本機更新
+        /// </summary>
+        public static IBackupCopy BootPicCopyFunc(List<PathPair> PathList)
+        {
+            if (OcApiTCP.IsTCPMode()) return new BootPicDipoleCopy(PathList);
+            return new BootPicCopy(PathList);
         }
 
         public bool CopyCNCDataTo(string szDesDir) { return m_CopyFunc.CopyCNCDataTo(szDesDir); }
