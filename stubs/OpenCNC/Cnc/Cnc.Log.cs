@@ -2,7 +2,7 @@
 // log (posted records kept in memory, flushed to <User folder>/OPLog.0 as little-endian ushort pairs ID, Data) and
 // the event-trigger listeners. Pending alarms at start come from <Alarm Class=".." ID=".." Object=".." Hint=".."/>;
 // setting A bit n raises PLC alarm n (as the ladder's alarm bits do), clearing it moves the alarm to the history.
-// No machine events happen here, so listeners receive no records.
+// A listener's records come from the motion recorder (stubs/OpenCNC/Servo/Recorder.cs) while NC blocks run.
 using System;
 using System.Collections.Generic;
 using System.IO;
