@@ -37,6 +37,7 @@ namespace MMICommon.Tests
             TestApp.Act("DoShowBackupTips");
             TestApp.Act("DoShowSelectItem");
             // Remote I/O is offered once the controller has one of its files.
+            File.Delete(szSri);
             Assert.IsFalse(TestApp.Ui(() => SriBox().Enabled));
             File.WriteAllText(szSri, "sri 7");
             TestApp.Act("DoShowSelectItem");
