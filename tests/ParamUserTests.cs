@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Authority;
@@ -228,18 +230,49 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void AWrongUseTimePasswordIsRefused()
+        public void UseTimeCountsDownAndAtZeroLocksThePasswordEntryWhichRefusesAWrongKey()
         {
-            Do("DoSetUseTime");
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_PassAP>());
-            TestApp.Ui(() =>
+            // The start showed the trial's days left; under a day the countdown is in hours, and it runs down.
+            StringAssert.Contains(ResMap.Lookup("MMI::Password::Daywarning") + TestApp.TrialHours / 24 + ResMap.Lookup("MMI::Password::Day"), TestApp.UseTimeHint);
+            string szMain = TestApp.Ui(() => Cnc.State.MainProgram(1));
+            try
             {
-                TextBox[] boxes = TestApp.Active.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<TextBox>()).ToArray();
-                foreach (TextBox t in boxes) t.Text = "123";
-            });
-            Assert.That(FireAct("DoUseTimeInput"), Does.Contain("Wrong password"));
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_PassAP>());
-            Do("ExitUseTimeSet");
+                TestApp.SetUseTime(5 * 3600 + 1);
+                MMI_Thread.Sleep(2000);
+                MMIState state = (MMIState)typeof(FrmBackgnd).GetField("m_mmiState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TestApp.Ui(() => Application.OpenForms[0]));
+                StringAssert.Contains(ResMap.Lookup("MMI::Password::24hrwarning") + 5 + ResMap.Lookup("MMI::Password::Hour"), TestApp.Ui(() => state.UseTimeCountDownString()));
+
+                // At zero the idle check unassigns the main program and holds the operator on the password entry without its close button.
+                List<string> shown = TestApp.Answering(() =>
+                {
+                    TestApp.SetUseTime(0);
+                    for (int i = 0; i < 50 && !(TestApp.Active is Scr_PassAP); i++) MMI_Thread.Sleep(100);
+                }, bAnyModal: false);
+                Assert.That(shown, Has.Some.Contains(ResMap.Lookup("MMI::Password::TimeOut")));
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_PassAP>());
+                Assert.That(TestApp.Ui(() => TestApp.Active.Controls.OfType<Button>().Single(b => b.Text == "X").Visible), Is.False);
+                Assert.That(TestApp.Ui(() => Cnc.State.MainProgram(1)), Is.Empty);
+                TestApp.Ui(() =>
+                {
+                    TextBox[] boxes = TestApp.Active.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<TextBox>()).ToArray();
+                    foreach (TextBox t in boxes) t.Text = "123";
+                });
+                Assert.That(FireAct("DoUseTimeInput"), Does.Contain(ResMap.Lookup("MMI::Password::InputError")));
+                Do("ExitUseTimeSet");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_PassAP>());
+            }
+            finally
+            {
+                TestApp.SetUseTime(TestApp.TrialHours * 3600L);
+                TestApp.Ui(() => Cnc.AssignMainProgram(1, szMain, 0, 1));
+                // Out as after an accepted key, which lifts the lock.
+                ScreenBase scr = TestApp.Active;
+                if (scr is Scr_PassAP)
+                {
+                    TestApp.Ui(() => typeof(Scr_PassAP).GetMethod("PasswordRightProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scr, null));
+                    Do("DoInputOk");
+                }
+            }
         }
         [Test]
         public void SystemSetSetsTheClockTheProgramReadsAndRefusesAMonthOutOfRange()

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Calleno.OpenCNC.Threading;
 using System.Windows.Forms;
+using Calleno.OpenCNC;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Dialog;
 using Calleno.OpenCNC.Forms;
@@ -22,6 +24,8 @@ namespace MMICommon.Tests
         public static void Start()
         {
             if (s_Form != null) return;
+            // Each run starts from the same trial, whatever an earlier run left in the controller's data.
+            SetUseTime(TrialHours * 3600L);
             MMI_Thread ui = new MMI_Thread(() => Calleno.MMICommon.Startup.Startup.Run(new[] { "0", "1" }));
             ui.IsBackground = true;
             ui.Start();
@@ -32,7 +36,31 @@ namespace MMICommon.Tests
                     s_Form = Application.OpenForms[0];
             }
             if (s_Form == null) throw new TimeoutException("the main window did not come up");
+            // The controller runs a trial: the first one-second tick shows its countdown, answered as the
+            // operator does. The full hint also comes at the next three cycle starts (MMIState.m_nCountDownTimes
+            // < 4); the tests' operator has read it by then.
+            Form box = null;
+            for (int i = 0; i < 100 && box == null; i++)
+            {
+                MMI_Thread.Sleep(100);
+                box = Ui(() => Application.OpenForms.OfType<Frm_MMIMessageBox>().FirstOrDefault(f => f.Visible));
+            }
+            if (box == null) throw new TimeoutException("no use-time countdown at start");
+            UseTimeHint = Ui(() => { string s = Texts(box); box.DialogResult = DialogResult.OK; return s; });
+            object state = s_Form.GetType().GetField("m_mmiState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s_Form);
+            Ui(() => state.GetType().GetField("m_nCountDownTimes", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(state, 4));
             MMI_Thread.Sleep(1000);
+        }
+
+        /// <summary>Hours of the trial each test run starts with (set on the stand-in before the start).</summary>
+        public const int TrialHours = 720;
+        /// <summary>The texts of the use-time countdown the start showed.</summary>
+        public static string UseTimeHint;
+
+        /// <summary>Sets the seconds of use time left in the controller stand-in (a test's own call).</summary>
+        public static void SetUseTime(long nSeconds)
+        {
+            typeof(Cnc.UseTime).GetMethod("SetRemain", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { nSeconds });
         }
 
         /// <summary>

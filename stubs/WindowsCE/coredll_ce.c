@@ -924,8 +924,8 @@ API void NKDbgPrintfW(const char *msg)
 /* This program may not reset or suspend the machine: returns the error code, as CE does. */
 API int32_t SetSystemPowerState(const char *state, int32_t flags, int32_t options) { return E_ACCESS_DENIED; }
 
-/* Touch calibration: no touch panel here, nothing to calibrate, so it is done. */
-API BOOL TouchCalibrate(void) { return ok(); }
+/* Touch calibration: no touch panel here, so it answers as absent hardware (FALSE, ERROR_NOT_SUPPORTED). */
+API BOOL TouchCalibrate(void) { return fail(E_NOT_SUPPORTED); }
 
 /* No CE network redirector here: both answer ERROR_NO_NETWORK. */
 API int32_t WNetAddConnection3(HANDLE owner, void *netResource, const char *password, const char *user, int32_t flags) { return E_NO_NETWORK; }

@@ -1,10 +1,17 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): option protection, use time, hardware and firmware
-// facts. All of it is data from CncSettings.xml (<OptionProtect .../>, <Option ID=".." Status=".." Left=".."/>,
-// <UseTime .../>, <Hardware .../>). PASSWORD CHECKS ALWAYS REFUSE: the controller's key algorithm is not known
-// here, so no entered key is ever accepted (OptionProtect.putPassKey answers 1 "wrong key", UseTime.putPassKey 0
-// "wrong key") and nothing changes the protection state. No key is made or derived anywhere.
+// facts. Model, serial, counts and the use-time seed are data from CncSettings.xml (<OptionProtect .../>,
+// <UseTime PassSeed=".." TimeRemain=".."/>, <Hardware .../>). PASSWORD CHECKS ALWAYS REFUSE: the controller's key
+// algorithm is not known here, so no entered key is ever accepted (OptionProtect.putPassKey answers 1 "wrong key",
+// UseTime.putPassKey 0 "wrong key"). No key is made or derived anywhere, and no setting, start or date passes a check:
+// - every option and function starts off; only SetOption/SetFunction (internal: a test's own call) change them;
+// - the use time is a trial: the hours of TimeRemain at the controller's first start, counted down on a monotonic
+//   clock while it runs and kept in System\Data\usetime.dat (read at start, so a restart gives nothing back);
+//   Status answers CorrectWithTrialRemain while time remains and TimeOut at zero. Only SetRemain (internal) changes it.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -18,7 +25,12 @@ namespace Calleno.OpenCNC
         {
             static string S(string szName) { return CncStore.Str("OptionProtect", szName); }
             static int N(string szName) { return CncStore.Int("OptionProtect", szName); }
-            static XElement Option(int nID) { return CncStore.Items("Option").FirstOrDefault(e => CncStore.Int(e, "ID") == nID); }
+            /// <summary>Status and hours left of each option set on, and the functions set on.</summary>
+            static readonly Dictionary<int, KeyValuePair<EOptionStatus, int>> m_Options = new Dictionary<int, KeyValuePair<EOptionStatus, int>>();
+            static readonly HashSet<int> m_Functions = new HashSet<int>();
+            internal static void SetOption(int nID, EOptionStatus st, int nLeft) { lock (m_Options) m_Options[nID] = new KeyValuePair<EOptionStatus, int>(st, nLeft); }
+            internal static void SetFunction(int nID, bool bOn) { lock (m_Options) { if (bOn) m_Functions.Add(nID); else m_Functions.Remove(nID); } }
+            static KeyValuePair<EOptionStatus, int> Option(int nID) { lock (m_Options) { KeyValuePair<EOptionStatus, int> o; m_Options.TryGetValue(nID, out o); return o; } }
 
             public static string SerialNo { get { return S("SerialNo"); } }
             public static string Model { get { return S("Model"); } }
@@ -34,36 +46,68 @@ namespace Calleno.OpenCNC
             public static int getEnabledSpds() { return N("Spindles"); }
             public static int getModeGroupCoordNumber() { return N("AxesGroups"); }
             public static int getWorkPieceNumber() { return N("WorkPieces"); }
-            /// <summary>1 when the function number is listed in Functions="..", else 0.</summary>
-            public static int isFunctionEnabled(int nFunctionID)
-            {
-                return S("Functions").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Contains(nFunctionID.ToString(CultureInfo.InvariantCulture)) ? 1 : 0;
-            }
-            public static EOptionStatus isOptionEnabled(int nOptionID)
-            {
-                XElement e = Option(nOptionID);
-                EOptionStatus st;
-                return e != null && Enum.TryParse((string)e.Attribute("Status"), out st) ? st : EOptionStatus.UnInstall;
-            }
-            public static int TryLeftTime(int nOptionID) { XElement e = Option(nOptionID); return e == null ? 0 : CncStore.Int(e, "Left"); }
+            /// <summary>1 when the function is set on, else 0.</summary>
+            public static int isFunctionEnabled(int nFunctionID) { lock (m_Options) return m_Functions.Contains(nFunctionID) ? 1 : 0; }
+            public static EOptionStatus isOptionEnabled(int nOptionID) { return Option(nOptionID).Key; }
+            public static int TryLeftTime(int nOptionID) { return Option(nOptionID).Value; }
             /// <summary>Always refuses (1 = wrong key): see the top of this file.</summary>
             public static int putPassKey(string szKey) { return 1; }
         }
 
         public static class UseTime
         {
-            static int N(string szName) { return CncStore.Int("UseTime", szName); }
-            public static int Status { get { return N("Status"); } }
-            public static string PassSeed { get { return CncStore.Str("UseTime", "PassSeed"); } }
-            /// <summary>Hours left.</summary>
-            public static int TimeRemain { get { return N("TimeRemain"); } }
-            public static bool NoLimit { get { return N("NoLimit") != 0; } }
-            /// <summary>Packed start date: bits 24-31 years since 1900, 20-23 month (0-based), 15-19 day.</summary>
-            public static int TimeStart { get { return N("TimeStart"); } }
-            public static DateTime TimeSet
+            static string DatFile { get { return Path.Combine(LookupCncDirs("System"), "Data", "usetime.dat"); } }
+            static readonly object m_Lock = new object();
+            static readonly Stopwatch m_Run = Stopwatch.StartNew();
+            static DateTime m_dtStart;
+            static long m_nRemainSec;
+            static readonly System.Threading.Timer m_tmrSave;
+
+            static UseTime()
             {
-                get { DateTime t; DateTime.TryParse(CncStore.Str("UseTime", "TimeSet"), CultureInfo.InvariantCulture, DateTimeStyles.None, out t); return t; }
+                // A controller without the file starts its trial today; a file it cannot read leaves no time.
+                DateTime dt;
+                m_dtStart = DateTime.Today;
+                m_nRemainSec = CncStore.Int("UseTime", "TimeRemain") * 3600L;
+                string[] a = File.Exists(DatFile) ? File.ReadAllLines(DatFile) : null;
+                if (a != null && a.Length == 2 && DateTime.TryParse(a[0], CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
+                {
+                    m_dtStart = dt;
+                    m_nRemainSec = Math.Max(0, CncStore.ParseInt(a[1]));
+                }
+                else if (a != null) m_nRemainSec = 0;
+                Save();
+                m_tmrSave = new System.Threading.Timer(o => Save(), null, 10000, 10000);
+                AppDomain.CurrentDomain.ProcessExit += (o, e) => Save();
             }
+
+            /// <summary>Seconds left: those kept less the time run since.</summary>
+            static long Remain() { lock (m_Lock) return Math.Max(0, m_nRemainSec - (long)m_Run.Elapsed.TotalSeconds); }
+            /// <summary>Keeps what is left (line 1: start date, line 2: seconds left).</summary>
+            static void Save()
+            {
+                lock (m_Lock)
+                {
+                    m_nRemainSec = Remain();
+                    m_Run.Restart();
+                    try { Directory.CreateDirectory(Path.GetDirectoryName(DatFile)); File.WriteAllLines(DatFile, new[] { m_dtStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), m_nRemainSec.ToString(CultureInfo.InvariantCulture) }); }
+                    catch (IOException) { }
+                }
+            }
+            /// <summary>Sets the seconds left (a test's own call) and keeps them.</summary>
+            internal static void SetRemain(long nSeconds) { lock (m_Lock) { m_nRemainSec = nSeconds; m_Run.Restart(); } Save(); }
+
+            /// <summary>UseTimeStatusCode: CorrectWithTrialRemain while time remains, TimeOut at zero.</summary>
+            public static int Status { get { return (int)(Remain() > 0 ? UseTimeStatusCode.CorrectWithTrialRemain : UseTimeStatusCode.TimeOut); } }
+            public static string PassSeed { get { return CncStore.Str("UseTime", "PassSeed"); } }
+            /// <summary>Hours left (a started hour counts).</summary>
+            public static int TimeRemain { get { return (int)((Remain() + 3599) / 3600); } }
+            /// <summary>Always a trial here.</summary>
+            public static bool NoLimit { get { return false; } }
+            /// <summary>Packed start date of the trial: bits 24-31 years since 1900, 20-23 month (0-based), 15-19 day.</summary>
+            public static int TimeStart { get { return (m_dtStart.Year - 1900) << 24 | (m_dtStart.Month - 1) << 20 | m_dtStart.Day << 15; } }
+            /// <summary>When the time left runs out if the controller runs on.</summary>
+            public static DateTime TimeSet { get { return DateTime.Now.AddSeconds(Remain()); } }
             /// <summary>Always refuses (0 = wrong key): see the top of this file.</summary>
             public static int putPassKey(string szKey) { return 0; }
         }
