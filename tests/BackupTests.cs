@@ -119,7 +119,8 @@ namespace MMICommon.Tests
         [Test]
         public void SystemBackupHoldsTheDriveParametersOfEachDriveKind()
         {
-            BackupAs("T8", i => i == (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP);
+            // The turret's drives are backed up with the turret option on.
+            TestApp.WithTurret(() => BackupAs("T8", i => i == (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP));
             using (ZipFile z = new ZipFile(Directory.GetFiles(m_szDir, "T8_MB_*_SB.zip").Single()))
             {
                 List<string> names = z.Cast<ZipEntry>().Select(e => e.Name).ToList();

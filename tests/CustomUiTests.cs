@@ -213,7 +213,7 @@ namespace MMICommon.Tests
         [Test]
         public void PluginsStayBehindTheirOption()
         {
-            // Function 13 is off in the stand-in's settings, so the host loads no plug-in.
+            // Function 13 starts off in the controller stand-in, so the host loads no plug-in.
             Assert.That(Machine.isEnablePlugIn, Is.False);
             Assert.That(TestApp.Ui(() => new Plugin().GetAllPlugin().Count), Is.EqualTo(0));
             Assert.That(TestApp.Ui(() => Sys.ScreenManager.PluginExits("ExamplePlugin")), Is.False);

@@ -71,10 +71,10 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialParamMenu>());
             Assert.AreEqual("CALLENO", TestApp.Prop("SerialServoType.RB_ServoType0.Caption"));
             Assert.AreEqual("False", TestApp.Prop("SerialServoType.RB_ServoType1.Visible"));
-            // The first focus on the vendor lists what its drives run: axes, the PLC axis and the turret.
+            // The first focus on the vendor lists what its drives run: axes and the PLC axis; the turret stays behind its option.
             Assert.AreEqual(ResMap.Lookup("MMI::SerialParamSelect::SPLCAInfoMsg"), TestApp.Prop("Lab_AxisInfoMsg_2.Caption"));
             StringAssert.Contains("P1", TestApp.Prop("Lab_AxisInfoContent_2.Caption"));
-            StringAssert.Contains("T1", TestApp.Prop("Lab_AxisInfoContent_3.Caption"));
+            StringAssert.DoesNotContain("T1", TestApp.Prop("Lab_AxisInfoContent_3.Caption"));
             StringAssert.Contains("Y", TestApp.Prop("Lab_AxisInfoContent_1.Caption"));
             TestApp.Home();
         }
@@ -354,16 +354,21 @@ namespace MMICommon.Tests
             Assert.AreEqual("FF", TestApp.Prop("MonitorGrid.Lab_SPLCAMonitor_1[5].Caption"));
             Assert.AreEqual("", TestApp.Prop("MonitorGrid.Lab_SPLCAMonitor_2[5].Caption"));
 
+            // The turret screens open only with the turret option.
             TestApp.Act("DoShowRotPosParam");
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_RotCncParam>());
-            Assert.AreEqual("45000", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
-            TestApp.Act("DoShowRotParam");
-            Assert.AreEqual("Turret 1", TestApp.Prop("Lab_AxisHead_1.Caption"));
-            Assert.AreEqual("8", TestApp.Prop("ParamGrid.Inp_AxisParam_1[1].Value"));
-            TestApp.Act("DoShowRotDiagnostic");
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_RotDiag>());
-            Assert.AreEqual("1", TestApp.Prop("MonitorGrid.Lab_RotMonitor_1[10].Caption"));
-            TestApp.Home();
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_SPLCADiag>());
+            TestApp.WithTurret(() =>
+            {
+                TestApp.Act("DoShowRotPosParam");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_RotCncParam>());
+                Assert.AreEqual("45000", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
+                TestApp.Act("DoShowRotParam");
+                Assert.AreEqual("Turret 1", TestApp.Prop("Lab_AxisHead_1.Caption"));
+                Assert.AreEqual("8", TestApp.Prop("ParamGrid.Inp_AxisParam_1[1].Value"));
+                TestApp.Act("DoShowRotDiagnostic");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_RotDiag>());
+                Assert.AreEqual("1", TestApp.Prop("MonitorGrid.Lab_RotMonitor_1[10].Caption"));
+            });
         }
 
         [Test]

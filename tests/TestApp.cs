@@ -103,6 +103,44 @@ namespace MMICommon.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the step with the turret option (32) on in the controller stand-in (a test's own call) and in the
+        /// program as a start with it on leaves it (it reads the option once, at start): Machine.isEnableRotTurrent,
+        /// the turret drives' vendors (queried once) and the turret screens with their actions. Puts all back after
+        /// (the screens stay hidden, without their actions).
+        /// </summary>
+        public static void WithTurret(Action step)
+        {
+            MethodInfo set = typeof(Cnc.OptionProtect).GetMethod("SetOption", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo fRot = typeof(Machine.SerialServo).GetField("m_RotServoInfo", BindingFlags.NonPublic | BindingFlags.Static);
+            object rot = fRot.GetValue(null);
+            var actions = (Dictionary<string, ScreenBase.DoActionHandler>)typeof(ScreenManager).GetField("m_UniqueDoAction", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager);
+            ScreenBase[] screens = Ui(() =>
+            {
+                set.Invoke(null, new object[] { 32, Cnc.EOptionStatus.Enabled, 0 });
+                Machine.isEnableRotTurrent = true;
+                IServoInfo on = new RotServoInfo();
+                on.QueryVenderID();
+                on.UpdateAllAxisList();
+                fRot.SetValue(null, on);
+                ScreenBase[] a = { new Scr_RotCncParam(), new Scr_RotDiag() };
+                foreach (ScreenBase scr in a) typeof(ScreenManager).GetMethod("AddScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Sys.ScreenManager, new object[] { scr, s_Form });
+                return a;
+            });
+            try { step(); }
+            finally
+            {
+                Home();
+                Ui(() =>
+                {
+                    foreach (string szKey in screens.SelectMany(scr => scr.UniqueActions.Keys)) actions.Remove(szKey);
+                    fRot.SetValue(null, rot);
+                    Machine.isEnableRotTurrent = false;
+                    set.Invoke(null, new object[] { 32, Cnc.EOptionStatus.UnInstall, 0 });
+                });
+            }
+        }
+
         public static T Ui<T>(Func<T> f) { return (T)s_Form.Invoke(f); }
 
         public static void Ui(Action a) { s_Form.Invoke(a); }
