@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Calleno.OpenCNC.Threading;
 using System.Windows.Forms;
+using Calleno.OpenCNC;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Dialog;
 using Calleno.OpenCNC.Forms;
@@ -22,6 +24,8 @@ namespace MMICommon.Tests
         public static void Start()
         {
             if (s_Form != null) return;
+            // Each run starts from the same trial, whatever an earlier run left in the controller's data.
+            SetUseTime(TrialHours * 3600L);
             MMI_Thread ui = new MMI_Thread(() => Calleno.MMICommon.Startup.Startup.Run(new[] { "0", "1" }));
             ui.IsBackground = true;
             ui.Start();
@@ -32,7 +36,31 @@ namespace MMICommon.Tests
                     s_Form = Application.OpenForms[0];
             }
             if (s_Form == null) throw new TimeoutException("the main window did not come up");
+            // The controller runs a trial: the first one-second tick shows its countdown, answered as the
+            // operator does. The full hint also comes at the next three cycle starts (MMIState.m_nCountDownTimes
+            // < 4); the tests' operator has read it by then.
+            Form box = null;
+            for (int i = 0; i < 100 && box == null; i++)
+            {
+                MMI_Thread.Sleep(100);
+                box = Ui(() => Application.OpenForms.OfType<Frm_MMIMessageBox>().FirstOrDefault(f => f.Visible));
+            }
+            if (box == null) throw new TimeoutException("no use-time countdown at start");
+            UseTimeHint = Ui(() => { string s = Texts(box); box.DialogResult = DialogResult.OK; return s; });
+            object state = s_Form.GetType().GetField("m_mmiState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s_Form);
+            Ui(() => state.GetType().GetField("m_nCountDownTimes", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(state, 4));
             MMI_Thread.Sleep(1000);
+        }
+
+        /// <summary>Hours of the trial each test run starts with (set on the stand-in before the start).</summary>
+        public const int TrialHours = 720;
+        /// <summary>The texts of the use-time countdown the start showed.</summary>
+        public static string UseTimeHint;
+
+        /// <summary>Sets the seconds of use time left in the controller stand-in (a test's own call).</summary>
+        public static void SetUseTime(long nSeconds)
+        {
+            typeof(Cnc.UseTime).GetMethod("SetRemain", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { nSeconds });
         }
 
         /// <summary>
@@ -72,6 +100,44 @@ namespace MMICommon.Tests
                     p.WaitForExit(10000);
                     System.IO.Directory.Delete(szDir, true);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Runs the step with the turret option (32) on in the controller stand-in (a test's own call) and in the
+        /// program as a start with it on leaves it (it reads the option once, at start): Machine.isEnableRotTurrent,
+        /// the turret drives' vendors (queried once) and the turret screens with their actions. Puts all back after
+        /// (the screens stay hidden, without their actions).
+        /// </summary>
+        public static void WithTurret(Action step)
+        {
+            MethodInfo set = typeof(Cnc.OptionProtect).GetMethod("SetOption", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo fRot = typeof(Machine.SerialServo).GetField("m_RotServoInfo", BindingFlags.NonPublic | BindingFlags.Static);
+            object rot = fRot.GetValue(null);
+            var actions = (Dictionary<string, ScreenBase.DoActionHandler>)typeof(ScreenManager).GetField("m_UniqueDoAction", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager);
+            ScreenBase[] screens = Ui(() =>
+            {
+                set.Invoke(null, new object[] { 32, Cnc.EOptionStatus.Enabled, 0 });
+                Machine.isEnableRotTurrent = true;
+                IServoInfo on = new RotServoInfo();
+                on.QueryVenderID();
+                on.UpdateAllAxisList();
+                fRot.SetValue(null, on);
+                ScreenBase[] a = { new Scr_RotCncParam(), new Scr_RotDiag() };
+                foreach (ScreenBase scr in a) typeof(ScreenManager).GetMethod("AddScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Sys.ScreenManager, new object[] { scr, s_Form });
+                return a;
+            });
+            try { step(); }
+            finally
+            {
+                Home();
+                Ui(() =>
+                {
+                    foreach (string szKey in screens.SelectMany(scr => scr.UniqueActions.Keys)) actions.Remove(szKey);
+                    fRot.SetValue(null, rot);
+                    Machine.isEnableRotTurrent = false;
+                    set.Invoke(null, new object[] { 32, Cnc.EOptionStatus.UnInstall, 0 });
+                });
             }
         }
 
