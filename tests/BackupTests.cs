@@ -33,10 +33,12 @@ namespace MMICommon.Tests
         public void BackupZipsTheChosenItemsAndRestorePutsThemBack()
         {
             int nSaved = Cnc.Param[401];
+            Cnc.TMillTool tool = TestApp.Ui(() => Cnc.ToolTable.Mill[1]);
+            string szEdit = TestApp.Ui(() => Cnc.EditProgramName);
             TestApp.Act("DoShowBackupTips");
             TestApp.Act("DoShowSelectItem");
             bool[] b = Scr_SelectItem.GetSelectItemList();
-            for (int i = 0; i < b.Length; i++) b[i] = i == (int)Scr_SelectItem.SelectItem.PARAMETER;
+            for (int i = 0; i < b.Length; i++) b[i] = i == (int)Scr_SelectItem.SelectItem.PARAMETER || i == (int)Scr_SelectItem.SelectItem.REGISTRY;
             TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
             TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T7");
             TestApp.Act("DoEditFileCommit");
@@ -46,13 +48,18 @@ namespace MMICommon.Tests
             string szZip = Directory.GetFiles(m_szDir, "T7_MB_*.zip").Single();
             using (ZipFile z = new ZipFile(szZip))
             {
-                Assert.IsNotNull(z.GetEntry("Parameter/param.dat"));
+                foreach (string szEntry in new[] { "Parameter/param.dat", "Registry/Registry.dat", "Registry/ToolTable.dat" }) Assert.IsNotNull(z.GetEntry(szEntry), szEntry);
                 StringAssert.StartsWith("s7 backup", z.ZipFileComment);
             }
 
             try
             {
-                TestApp.Ui(() => Cnc.Param[401] = nSaved + 7);
+                TestApp.Ui(() =>
+                {
+                    Cnc.Param[401] = nSaved + 7;
+                    Cnc.ToolTable.Mill[1] = new Cnc.TMillTool { LengthGeometry = tool.LengthGeometry + 7 };
+                    Cnc.EditProgramName = "T_CHANGED";
+                });
                 TestApp.Home();
                 TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
                 TestApp.Answering(() => Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
@@ -60,9 +67,9 @@ namespace MMICommon.Tests
                 // focused window; with no window focused under the test it is pressed here.
                 if (!(TestApp.Active is Scr_Restore)) Key(Keys.F1);
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
-                Key(Keys.F2);
-                Key(Keys.F1);
+                foreach (Keys k in new[] { Keys.F2, Keys.F1, Keys.F2, Keys.F1 }) Key(k);
                 Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
+                Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Registry.Select"));
                 Key(Keys.F3);
                 List<string> p = TestApp.Answering(() => Key(Keys.F1), DialogResult.Yes, m_szDir);
                 Assert.That(p, Has.Some.Contains("finished"));
@@ -70,10 +77,12 @@ namespace MMICommon.Tests
                 // The restore is a package the device's installer puts in place at the next start.
                 Assert.That(MI.OpenInstaller.Installer.Run(), Is.GreaterThanOrEqualTo(1));
                 Assert.AreEqual(nSaved, Cnc.Param[401]);
+                Assert.AreEqual(tool.LengthGeometry, Cnc.ToolTable.Mill[1].LengthGeometry);
+                Assert.AreEqual(szEdit, Cnc.EditProgramName);
             }
             finally
             {
-                TestApp.Ui(() => Cnc.Param[401] = nSaved);
+                TestApp.Ui(() => { Cnc.Param[401] = nSaved; Cnc.ToolTable.Mill[1] = tool; Cnc.EditProgramName = szEdit; });
                 foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip")) File.Delete(f);
             }
         }
@@ -111,7 +120,7 @@ namespace MMICommon.Tests
             using (ZipFile z = new ZipFile(Directory.GetFiles(m_szDir, "T8_MB_*.zip").Single()))
             {
                 List<string> dirs = z.Cast<ZipEntry>().Select(e => e.Name.Split('/')[0]).Distinct().ToList();
-                Assert.That(dirs, Is.SupersetOf(new[] { "Parameter", "AlarmMacro", "OCRes", "HistoryAlarm", "OPLog", "DriverParameter", "SystemInfoTxt", "AuthoData" }));
+                Assert.That(dirs, Is.SupersetOf(new[] { "Ladder", "Parameter", "Registry", "AlarmMacro", "OCRes", "HistoryAlarm", "OPLog", "DriverParameter", "SystemInfoTxt", "AuthoData" }));
                 Assert.IsNotNull(z.GetEntry("Parameter/Param.txt"));
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): tool tables, work coordinates, precision records,
-// DNC, drive stations and general parameters, kept in memory. Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>,
+// DNC, drive stations and general parameters, kept in memory (the tool tables also in the user folder's ToolTable.dat). Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>,
 // <WorkPieces Count=".."/>, <Precision Records=".."/>; drive stations from <Station ID=".." Type=".." Version=".."> <Module ..><Unit Key=".."/></Module> </Station>.
 using System;
 using System.Linq;
@@ -67,11 +67,58 @@ namespace Calleno.OpenCNC
             public void PutMillMultiTool(TMillMultiTool tool, int nToolNo, int nAxisID, ToolCompenstation what) { this[nToolNo] = tool; LogToolChange(nToolNo, nAxisID, what); }
         }
 
+        /// <summary>
+        /// The tables are kept in the user folder's ToolTable.dat: a line for each tool that holds a value, "Mill No LG LW RG RW" or
+        /// "Lathe|MultiMill No RG RW Nose LG0..LG17 LW0..LW17" (lengths and radii, geometry and wear; numbers in invariant format).
+        /// </summary>
         public static class ToolTable
         {
             public static readonly CncMillTable Mill = new CncMillTable(CncStore.Int("ToolTable", "Mill"));
             public static readonly CncLatheTable Lathe = new CncLatheTable(CncStore.Int("ToolTable", "Lathe"));
             public static readonly CncMultiMillTable MultiMill = new CncMultiMillTable(CncStore.Int("ToolTable", "MultiMill"));
+
+            static ToolTable()
+            {
+                CncFile file = new CncFile(System.IO.Path.Combine(LookupCncDirs("RegDir"), "ToolTable.dat"), Lines, Load);
+                Mill.Changed = Lathe.Changed = MultiMill.Changed = file.Changed;
+            }
+
+            static double[] Values(TMillTool t) { return new[] { t.LengthGeometry, t.LengthWear, t.RadiusGeometry, t.RadiusWear }; }
+            static double[] Values(TLatheTool t) { return new[] { t.RadiusGeometry, t.RadiusWear, t.ToolNose }.Concat(t.LengthGeometry).Concat(t.LengthWear).ToArray(); }
+            static System.Collections.Generic.IEnumerable<string> Lines<T>(string szName, CncTable<T> table, Func<T, double[]> values)
+            {
+                return Enumerable.Range(0, table.Length + 1).Select(n => new { n, v = values(table[n]) }).Where(t => t.v.Any(d => d != 0))
+                    .Select(t => szName + " " + t.n + " " + string.Join(" ", t.v.Select(d => d.ToString("R", System.Globalization.CultureInfo.InvariantCulture))));
+            }
+            static System.Collections.Generic.IEnumerable<string> Lines()
+            {
+                return Lines("Mill", Mill, Values).Concat(Lines("Lathe", Lathe, Values)).Concat(Lines("MultiMill", MultiMill, Values));
+            }
+
+            /// <summary>The file's tools replace all others.</summary>
+            static void Load(string[] lines)
+            {
+                Load(Mill, lines, "Mill", 4, v => new TMillTool { LengthGeometry = v[0], LengthWear = v[1], RadiusGeometry = v[2], RadiusWear = v[3] });
+                Load(Lathe, lines, "Lathe", 3 + 2 * AxisCount, v => LatheTool(new TLatheTool(), v));
+                Load(MultiMill, lines, "MultiMill", 3 + 2 * AxisCount, v => LatheTool(new TMillMultiTool(), v));
+            }
+            static T LatheTool<T>(T t, double[] v) where T : TLatheTool
+            {
+                t.RadiusGeometry = v[0]; t.RadiusWear = v[1]; t.ToolNose = (short)v[2];
+                Array.Copy(v, 3, t.LengthGeometry, 0, AxisCount); Array.Copy(v, 3 + AxisCount, t.LengthWear, 0, AxisCount);
+                return t;
+            }
+            static void Load<T>(CncTable<T> table, string[] lines, string szName, int nValues, Func<double[], T> make)
+            {
+                for (int n = 0; n <= table.Length; n++) table[n] = make(new double[nValues]);
+                foreach (string[] a in lines.Select(l => l.Split(' ')).Where(a => a[0] == szName && a.Length == nValues + 2))
+                {
+                    int n = CncStore.ParseInt(a[1]);
+                    double d;
+                    double[] v = a.Skip(2).Select(x => double.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : 0).ToArray();
+                    if (n >= 0 && n <= table.Length) table[n] = make(v);
+                }
+            }
         }
 
         public static readonly CncTable<TWorkpieceFrame> WorkpieceFrame = new CncTable<TWorkpieceFrame>(CncStore.Int("WorkPieces", "Count"),

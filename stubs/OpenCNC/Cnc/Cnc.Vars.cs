@@ -84,7 +84,7 @@ namespace Calleno.OpenCNC
             public readonly CncView RelativePosition;
 
             public string MainProgram(int nGroup) { return Program(nGroup).szName; }
-            public string SysMainProgram(int nGroup) { return Program(nGroup).szSysName; }
+            public string SysMainProgram(int nGroup) { return Program(nGroup).szName; }
             /// <summary>Nothing executes here, so the executing program is the main program.</summary>
             public string CurrentExeProgram(int nGroup) { return Program(nGroup).szName; }
             public int CurrentExecuteBlockLineno(int nGroup) { return Program(nGroup).nLine; }
@@ -99,10 +99,28 @@ namespace Calleno.OpenCNC
             public int this[int nIndex] { get { return m_Bank[m_nBase + nIndex]; } set { m_Bank[m_nBase + nIndex] = value; } }
         }
 
+        /// <summary>Registry values, kept in the user folder's Registry.dat: a line each, "No=Value" for a number, "No$=Text" for a string.
+        /// A controller without that file starts from the settings.</summary>
         public class CncRegistry : CncIntBank
         {
-            internal const int EditProgramNo = 4071;
-            internal CncRegistry() : base("Registry", 0) { PutString(EditProgramNo, CncStore.Str("Program", "Edit")); }
+            internal const int MainProgramNo = 4070, EditProgramNo = 4071;
+            internal CncRegistry() : base("Registry", 0)
+            {
+                PutString(MainProgramNo, CncStore.Str("Program", "Main"));
+                PutString(EditProgramNo, CncStore.Str("Program", "Edit"));
+                CncFile file = new CncFile(System.IO.Path.Combine(LookupCncDirs("RegDir"), "Registry.dat"), Lines, Load);
+                Changed += n => file.Changed();
+            }
+            IEnumerable<string> Lines() { return Numbers().Select(n => n + "=" + this[n]).Concat(StringNumbers().Select(n => n + "$=" + GetString(n))); }
+            /// <summary>The file's values replace all others.</summary>
+            void Load(string[] lines)
+            {
+                foreach (int n in Numbers()) this[n] = 0;
+                foreach (int n in StringNumbers()) PutString(n, "");
+                foreach (string[] a in lines.Select(l => l.Split(new[] { '=' }, 2)).Where(a => a.Length == 2))
+                    if (a[0].EndsWith("$")) PutString(CncStore.ParseInt(a[0].TrimEnd('$')), a[1]);
+                    else this[CncStore.ParseInt(a[0])] = CncStore.ParseInt(a[1]);
+            }
             public int RegistryVersion { get { return CncStore.Int("Registry", "Version"); } }
             public string PollingString(int nNo) { return GetString(nNo); }
         }

@@ -128,18 +128,24 @@ namespace Calleno.OpenCNC
         public static string NcSubDirProgName = CncStore.Str("Program", "MainSubDir");
         public static bool bWorkRecordAccess;
 
-        class TProgram { public string szName = "", szSysName = ""; public int nLine; }
+        /// <summary>A group's main program; group 1's name is kept as the string of registry variable 4070 (a page's FileSource "L4070").</summary>
+        class TProgram
+        {
+            public int nGroup, nLine;
+            string m_szName = "";
+            public string szName
+            {
+                get { return nGroup == 1 ? RegistryVar.GetString(CncRegistry.MainProgramNo) : m_szName; }
+                set { if (nGroup == 1) RegistryVar.PutString(CncRegistry.MainProgramNo, value); else m_szName = value; }
+            }
+        }
         static readonly Dictionary<int, TProgram> m_Programs = new Dictionary<int, TProgram>();
         static TProgram Program(int nGroup)
         {
             lock (m_Programs)
             {
                 TProgram p;
-                if (!m_Programs.TryGetValue(nGroup, out p))
-                {
-                    string s = nGroup == 1 ? CncStore.Str("Program", "Main") : "";
-                    m_Programs[nGroup] = p = new TProgram { szName = s, szSysName = s };
-                }
+                if (!m_Programs.TryGetValue(nGroup, out p)) m_Programs[nGroup] = p = new TProgram { nGroup = nGroup };
                 return p;
             }
         }
@@ -148,7 +154,7 @@ namespace Calleno.OpenCNC
         public static void AssignMainProgram(int nGroup, string szPath, int nMode, int nStartLine)
         {
             TProgram p = Program(nGroup);
-            p.szName = p.szSysName = Path.GetFileName(CncStore.OsPath(szPath ?? ""));
+            p.szName = Path.GetFileName(CncStore.OsPath(szPath ?? ""));
             p.nLine = nStartLine;
         }
 
@@ -176,6 +182,10 @@ namespace Calleno.OpenCNC
         #endregion
 
         #region Control
+        /// <summary>The controller's start (before the program's first call, after the installs): its registry values and tool tables come
+        /// up from their files, and it holds its ladder file from then on.</summary>
+        internal static void Start() { _ = RegistryVar; _ = ToolTable.Mill; _ = PLC.LadderFile; }
+
         /// <summary>Moves pending alarms to the history and leaves a not-ready controller ready.</summary>
         public static void ResetCNC()
         {

@@ -3,6 +3,7 @@
 // CncSettings.xml next to OpenCNC.dll (root <CncSettings>); a value nobody set reads 0 / "" / default.
 // Numbered values in the settings: <Param No=".." Value=".." Min=".." Max=".." Title=".."/>, <State .../>,
 // <Registry .../>, <R .../>, <Global .../>, <SystemVar Group=".." No=".." Value=".."/>, <DebugVar .../>.
+// A store the controller keeps on disk (registry variables, tool tables) has a CncFile: its own plain text file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -55,6 +56,7 @@ namespace Calleno.OpenCNC
     {
         readonly Dictionary<int, int> m_Values = new Dictionary<int, int>();
         readonly int m_nLength;
+        /// <summary>Told of a number whose value or string changed.</summary>
         internal event Action<int> Changed;
 
         internal CncIntBank(string szSetting, int nLength)
@@ -87,7 +89,13 @@ namespace Calleno.OpenCNC
         readonly Dictionary<int, string> m_Strings = new Dictionary<int, string>();
         /// <summary>The string last put at nNo (strings are kept beside the numbers), or "".</summary>
         public string GetString(int nNo) { lock (m_Values) { string s; return m_Strings.TryGetValue(nNo, out s) ? s : ""; } }
-        public void PutString(int nNo, string szValue) { lock (m_Values) m_Strings[nNo] = szValue ?? ""; }
+        public void PutString(int nNo, string szValue)
+        {
+            bool bChanged;
+            lock (m_Values) { bChanged = GetString(nNo) != (szValue ?? ""); m_Strings[nNo] = szValue ?? ""; }
+            if (bChanged) Changed?.Invoke(nNo);
+        }
+        internal int[] StringNumbers() { lock (m_Values) return m_Strings.Keys.OrderBy(n => n).ToArray(); }
     }
 
     /// <summary>Numbered PLC bits (0 or 255); a forced bit with hold keeps its value until released.</summary>
@@ -160,8 +168,10 @@ namespace Calleno.OpenCNC
         public T this[int nIndex]
         {
             get { lock (m_Items) return m_Copy(m_Items[nIndex]); }
-            set { lock (m_Items) m_Items[nIndex] = m_Copy(value); }
+            set { lock (m_Items) m_Items[nIndex] = m_Copy(value); Changed?.Invoke(); }
         }
+        /// <summary>Told after each record stored.</summary>
+        internal Action Changed;
         public int Length { get { return m_nLength; } }
         public T[] Dump(int nStart, int nCount)
         {
@@ -169,5 +179,64 @@ namespace Calleno.OpenCNC
             for (int i = 0; i < nCount; i++) a[i] = nStart + i < m_Items.Length ? this[nStart + i] : default(T);
             return a;
         }
+    }
+
+    /// <summary>
+    /// A file the controller keeps a store in (plain text, its lines made and read by the store): read when the store
+    /// comes up (written then when missing) and again after an install (ReadAll); written a moment after a change, once
+    /// for all the changes made until then, and when the process ends.
+    /// </summary>
+    internal sealed class CncFile
+    {
+        const int SaveDelayMs = 200;
+        static readonly List<CncFile> m_All = new List<CncFile>();
+        readonly string m_szPath;
+        readonly Func<IEnumerable<string>> m_Lines;
+        readonly Action<string[]> m_Load;
+        readonly System.Threading.Timer m_Timer;
+        bool m_bPending, m_bLoading;
+
+        static CncFile() { AppDomain.CurrentDomain.ProcessExit += (o, e) => SaveAll(); }
+
+        internal CncFile(string szPath, Func<IEnumerable<string>> lines, Action<string[]> load)
+        {
+            m_szPath = szPath; m_Lines = lines; m_Load = load;
+            m_Timer = new System.Threading.Timer(o => Save());
+            lock (m_All) m_All.Add(this);
+            Read();
+        }
+
+        internal void Changed()
+        {
+            lock (this) { if (m_bLoading || m_bPending) return; m_bPending = true; }
+            m_Timer.Change(SaveDelayMs, System.Threading.Timeout.Infinite);
+        }
+
+        void Save()
+        {
+            lock (this)
+            {
+                m_bPending = false;
+                try { Directory.CreateDirectory(Path.GetDirectoryName(m_szPath)); File.WriteAllLines(m_szPath, m_Lines().ToArray()); }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { }
+            }
+        }
+
+        void Read()
+        {
+            lock (this)
+            {
+                if (!File.Exists(m_szPath)) { Save(); return; }
+                m_bLoading = true;
+                try { m_Load(File.ReadAllLines(m_szPath)); }
+                finally { m_bLoading = false; }
+            }
+        }
+
+        static CncFile[] All() { lock (m_All) return m_All.ToArray(); }
+        /// <summary>Writes the changes not yet written (before an install puts files back, so no later write undoes them).</summary>
+        internal static void SaveAll() { foreach (CncFile f in All()) lock (f) if (f.m_bPending) f.Save(); }
+        /// <summary>Each store takes its file again (after an install).</summary>
+        internal static void ReadAll() { foreach (CncFile f in All()) f.Read(); }
     }
 }

@@ -15,8 +15,8 @@ namespace Calleno.OpenCNC.Core
     {
         static bool m_bMMICore;
         /// <summary>Marks this process as the operator interface of the controller. The system start before it runs
-        /// the installs queued for it (MI.OpenInstaller.Installer).</summary>
-        public static void SetMMICore() { MI.OpenInstaller.Installer.Run(); m_bMMICore = true; }
+        /// the installs queued for it (MI.OpenInstaller.Installer) and starts the controller.</summary>
+        public static void SetMMICore() { MI.OpenInstaller.Installer.Run(); Cnc.Start(); m_bMMICore = true; }
     }
 
     public static class CncSetting

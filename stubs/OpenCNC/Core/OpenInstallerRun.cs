@@ -46,8 +46,9 @@ namespace MI.OpenInstaller
                 }
             if (queued.Count == 0) return 0;
             Cnc.CncParam param = Cnc.Param;   // the controller is up before its files change
+            CncFile.SaveAll();
             int nDone = queued.Count(Install);
-            if (nDone > 0) param.Reload();
+            if (nDone > 0) { param.Reload(); CncFile.ReadAll(); }   // and reads its parameter, registry and tool files again
             return nDone;
         }
 
