@@ -1,6 +1,7 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): tool tables, work coordinates, precision records,
-// DNC, drive stations and general parameters, kept in memory (the tool tables also in the user folder's ToolTable.dat). Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>,
-// <WorkPieces Count=".."/>, <Precision Records=".."/>; drive stations from <Station ID=".." Type=".." Version=".."> <Module ..><Unit Key=".."/></Module> </Station>.
+// DNC, drive stations and general parameters, kept in memory (the tool tables also in a file, see ToolTable).
+// Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>, <WorkPieces Count=".."/>, <Precision Records=".."/>;
+// drive stations from <Station ID=".." Type=".." Version=".."> <Module ..><Unit Key=".."/></Module> </Station>.
 using System;
 using System.Linq;
 using System.Xml.Linq;
