@@ -1,8 +1,8 @@
 // Stand-in for the device's installer program (\DiskC\Shared\dotnet\OpenInstaller.exe), which the system runs at the next
 // start when the launch list names it as `OpenInstaller.exe "package.zip" <program>` (HKLM\Init LaunchNN on CE 6 and
 // later, else the autorun list of AutoRunSetting). Run() is that start: it installs each queued package, puts the program
-// back in its launch entry and, when a package went in, reloads the controller's parameter file. The program's start
-// (CoreAPI.SetMMICore, its first call) runs it, as the system runs the installer before the program.
+// back in its launch entry and, when a package went in, reloads the controller's parameter, registry and tool files. The
+// program's start (CoreAPI.SetMMICore, its first call) runs it, as the system runs the installer before the program.
 // Install() unpacks a package as its OpenInstallerConfigurationFile.xml says: each <Install><Directory source=".."
 // destination=".." recursive=".."/> puts the files below the package folder source into destination. On the device the
 // controller's folders lie on those disks; here they lie in the output folder's work tree, so a file whose name is a path
