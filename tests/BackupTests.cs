@@ -71,17 +71,17 @@ namespace MMICommon.Tests
                 File.WriteAllText(szSri, "changed");
                 TestApp.Home();
                 TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
-                TestApp.Answering(() => Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
+                TestApp.Answering(() => TestApp.Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
                 // The screen goes on with the keystroke KEYCODE_F1, which the desktop hands to the
                 // focused window; with no window focused under the test it is pressed here.
-                if (!(TestApp.Active is Scr_Restore)) Key(Keys.F1);
+                if (!(TestApp.Active is Scr_Restore)) TestApp.Key(Keys.F1);
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
-                foreach (Keys k in new[] { Keys.F2, Keys.F1, Keys.F2, Keys.F1, Keys.F2, Keys.F1 }) Key(k);
+                foreach (Keys k in new[] { Keys.F2, Keys.F1, Keys.F2, Keys.F1, Keys.F2, Keys.F1 }) TestApp.Key(k);
                 Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
                 Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Registry.Select"));
                 Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.SriParameter.Select"));
-                Key(Keys.F3);
-                List<string> p = TestApp.Answering(() => Key(Keys.F1), DialogResult.Yes, m_szDir);
+                TestApp.Key(Keys.F3);
+                List<string> p = TestApp.Answering(() => TestApp.Key(Keys.F1), DialogResult.Yes, m_szDir);
                 Assert.That(p, Has.Some.Contains("finished"));
                 Assert.AreEqual(nSaved + 7, Cnc.Param[401]);
                 // The restore is a package the device's installer puts in place at the next start.
@@ -186,12 +186,6 @@ namespace MMICommon.Tests
             TestApp.Act("DoEditFileCommit");
             TestApp.Act("DoQueryTips");
             Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
-        }
-
-        static void Key(Keys k)
-        {
-            TestApp.Ui(() => Sys.Fenubar.KeyDown(null, new KeyEventArgs(k)));
-            MMI_Thread.Sleep(800);
         }
 
         static CheckBox SriBox()
