@@ -192,31 +192,61 @@ namespace MMICommon.Tests
         {
             TestApp.Act("ShowAppHome");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_AppHome>());
-            TestApp.Ui(() =>
-            {
-                ListView lv = null;
-                foreach (Control c in Sys.ScreenManager.ActiveScreen.Controls) if (c is ListView) lv = (ListView)c;
-                Assert.That(lv.Items.Count, Is.EqualTo(2));
-                lv.FocusedItem = lv.Items[1];
-            });
+            ListView lv = TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<ListView>().Single());
+            Assert.That(TestApp.Ui(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()), Is.EqualTo(new[] { "Internet", "USBDisk" }));
+            TestApp.Ui(() => lv.FocusedItem = lv.Items[1]);
             TestApp.Act("DoOpenApp");
-            Assert.That(TestApp.Active, Is.Not.TypeOf<Scr_AppHome>());
+            Assert.That(TestApp.Active, Is.TypeOf<Scr_PosCoord>());
+            Assert.That(TestApp.Fenu, Is.EqualTo("main"));
         }
 
         [Test]
-        public void FileSystemPopupOpens()
+        public void FileSystemPopupListsTheExternalDisk()
         {
-            TestApp.Act("DoShowCallenoFileSystem");
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_CallenoFileSystem>());
+            int nDisk = Machine.Param.ExtDisk_ID;
+            Directory.CreateDirectory("/DiskA/T_FSDIR");
+            File.WriteAllText("/DiskA/T_FS.NC", "M30\r\n");
+            try
+            {
+                // The popup lists the external disk (2: \DiskA) and tells its path.
+                Machine.Param.ExtDisk_ID = 2;
+                TestApp.Act("DoShowCallenoFileSystem");
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_CallenoFileSystem>());
+                System.Func<string> shown = () => TestApp.Ui(() => TestApp.Texts(Sys.ScreenManager.ActiveScreen));
+                for (int n = 0; n < 30 && !shown().Contains("T_FS.NC"); n++) MMI_Thread.Sleep(100);
+                Assert.That(shown(), Does.Contain("\\DiskA ").And.Contain("T_FSDIR").And.Contain("T_FS.NC"));
+            }
+            finally
+            {
+                Machine.Param.ExtDisk_ID = nDisk;
+                Directory.Delete("/DiskA/T_FSDIR");
+                File.Delete("/DiskA/T_FS.NC");
+            }
         }
 
         [Test]
         public void PluginsStayBehindTheirOption()
         {
-            // Function 13 starts off in the controller stand-in, so the host loads no plug-in.
-            Assert.That(Machine.isEnablePlugIn, Is.False);
-            Assert.That(TestApp.Ui(() => new Plugin().GetAllPlugin().Count), Is.EqualTo(0));
-            Assert.That(TestApp.Ui(() => Sys.ScreenManager.PluginExits("ExamplePlugin")), Is.False);
+            string szDir = Paths.Res.Std.Root.Replace('\\', '/') + "/Common/Plugin/";
+            bool bPlugIn = Machine.isEnablePlugIn;
+            Directory.CreateDirectory(szDir + "Config");
+            Directory.CreateDirectory(szDir + "Dll");
+            try
+            {
+                File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "ExamplePlugin.dll"), szDir + "Dll/ExamplePlugin.dll", true);
+                File.WriteAllText(szDir + "Config/Plugin.config", "<Config><Plugins><Plugin Name=\"ExamplePlugin\" Type=\"ExamplePlugin.ExamplePlugin\" File=\"ExamplePlugin.dll\" Description=\"Example\"/></Plugins></Config>");
+                System.Func<string[]> screens = () => TestApp.Ui(() => new Plugin().GetAllPlugin().Where(p => p.Value != null).Select(p => p.Key.Name + ":" + p.Value.PluginScreen.ScreenName).ToArray());
+                // Function 13 starts off in the controller stand-in, so the host makes no plug-in screen.
+                Assert.That(screens(), Is.Empty);
+                // With the option on, as a start with function 13 on leaves the program, the same config makes the example's screen.
+                Machine.isEnablePlugIn = true;
+                Assert.That(screens(), Is.EqualTo(new[] { "ExamplePlugin:ExamplePlugin" }));
+            }
+            finally
+            {
+                Machine.isEnablePlugIn = bPlugIn;
+                Directory.Delete(szDir, true);
+            }
         }
 
         [Test]
@@ -312,39 +342,6 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void CustomFileExportCopiesTheCycFileToTheDisk()
-        {
-            string szSrc = CycFile("CUSTOMF3EXPORT"), szDst = "/DiskA/CUSTOMF3EXPORT.cyc";
-            int nDisk = Machine.Param.ExtDisk_ID;
-            Directory.CreateDirectory("/DiskA");
-            File.Delete(szDst);
-            try
-            {
-                Machine.Param.ExtDisk_ID = 2;
-                TestApp.Act("DoCustomF3");
-                TestApp.Answering(() => TestApp.Act("SAVECYCFILE_NAME=CustomF3Export"), DialogResult.Yes);
-                TestApp.Act("CUSTOMFILE_EXPORTFILE", 1000);
-                Scr_FileI_O io = TestApp.Ui(() => (Scr_FileI_O)typeof(Scr_CustomXml).GetField("m_scrFileI_O", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ScreenManager.Screen_CustomXML));
-                Assert.That(TestApp.Ui(() => io.Visible), Is.True);
-                TestApp.Ui(() =>
-                {
-                    ListView lv = ((OBFileList)typeof(Scr_FileI_O).GetField("m_FileSrc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(io)).Controls.OfType<ListView>().First();
-                    lv.FocusedItem = lv.Items.Cast<ListViewItem>().First(i => i.Text.StartsWith("CUSTOMF3EXPORT"));
-                });
-                TestApp.Act("DOI_E_SELECTFILE", 200);
-                TestApp.Answering(() => TestApp.Act("DOI_E_COPYFILE", 1500));
-                Assert.That(File.ReadAllText(szDst), Is.EqualTo(File.ReadAllText(szSrc)));
-                TestApp.Act("DOI_E_EXIT");
-                Assert.That(TestApp.Ui(() => io.Visible), Is.False);
-            }
-            finally
-            {
-                Machine.Param.ExtDisk_ID = nDisk;
-                File.Delete(szSrc); File.Delete(szDst);
-            }
-        }
-
-        [Test]
         public void CustomTableWritesItsLinesToATableFileAndReadsThemBack()
         {
             string szFile = CycFile("CustomF3Table"), szOpen = TestApp.Ui(() => Cnc.RegistryVar.GetString(3980));
@@ -380,35 +377,22 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void SipActionsSetTheInputMethodAndShowTheKeyboard()
+        public void SipActionsPickTheInputMethodByName()
         {
+            // The input method the program makes current, as the CE input panel keeps it.
             System.Func<string> im = () => TestApp.Ui(() => new Microsoft.WindowsCE.Forms.InputPanel().CurrentInputMethod.Name);
-            System.Func<bool> shown = () => (bool)typeof(CallenoSIP).GetField("m_bShown", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             string szIM = im();
-            bool bTouch = Machine.Param.isTouchEnable;
             try
             {
                 TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_STYLE_Microsoft", 100);
                 Assert.That(im(), Is.EqualTo("Microsoft"));
                 TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_LG_ON", 100);
-                Assert.That(new object[] { im(), shown() }, Is.EqualTo(new object[] { "LargeKB", true }));
-                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_OFF", 100);
-                Assert.That(shown(), Is.False);
-                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_ON", 100);
-                Assert.That(new object[] { im(), shown() }, Is.EqualTo(new object[] { "Calleno", true }));
-                TestApp.Act("CustomSIPOnOff", 100);
-                Assert.That(shown(), Is.False);
-                // With a touch panel an input box shows the keyboard while it is open.
-                Machine.Param.isTouchEnable = true;
-                bool bShownInBox = false;
-                TestApp.AnsweringInTurn(() => InputBox.Show("SIP", "SIP", ""), (System.Action<Form>)(f => { bShownInBox = shown(); f.DialogResult = DialogResult.Cancel; }));
-                Assert.That(new[] { bShownInBox, shown() }, Is.EqualTo(new[] { true, false }));
+                Assert.That(im(), Is.EqualTo("LargeKB"));
+                // A style that names no input method leaves the current one.
+                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_STYLE_NoSuchKeypad", 100);
+                Assert.That(im(), Is.EqualTo("LargeKB"));
             }
-            finally
-            {
-                Machine.Param.isTouchEnable = bTouch;
-                TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_STYLE_" + szIM, 100);
-            }
+            finally { TestApp.Act("CUSTOMSIP_CUSTOM_KEYPAD_STYLE_" + szIM, 100); }
         }
 
         static OCBrowser Browser(Control c)

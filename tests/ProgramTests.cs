@@ -14,7 +14,7 @@ namespace MMICommon.Tests
 {
     /// <summary>Program screens: editor, file manager, main program, MDI, simulation, DNC.</summary>
     [TestFixture]
-    public class ProgramTests
+    public class ProgramTests : AppFixture
     {
         static string NcPath(string szName) { return Path.Combine(Paths.CncDir.NC.Replace('\\', '/'), szName); }
 
@@ -65,7 +65,6 @@ namespace MMICommon.Tests
         [Test]
         public void EditorOpensEditsAndSavesTheEditProgram()
         {
-            TestApp.Start(); TestApp.Home();
             string szPath = OpenEditor("T_EDIT1", "O0001\r\nG00 X10.\r\nM30\r\n");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_TxtEditor>());
             Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
@@ -76,13 +75,11 @@ namespace MMICommon.Tests
             TestApp.Act("DoSaveFile");
             StringAssert.Contains("G01 Y5.", File.ReadAllText(szPath));
             StringAssert.StartsWith("O0001\r\n", File.ReadAllText(szPath, System.Text.Encoding.ASCII), "no byte-order mark before the first block");
-            TestApp.Home();
         }
 
         [Test]
         public void EditorCopiesAMarkedBlock()
         {
-            TestApp.Start(); TestApp.Home();
             string szPath = OpenEditor("T_BLOCK", "N1 G00 X0.\r\nN2 G01 X5.\r\nM30\r\n");
             TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
             TestApp.Act("DoBlockStart");
@@ -95,13 +92,11 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => EditorText().LineText), Is.EqualTo(new[] { "N1 G00 X0.", "N2 G01 X5.", "N1 G00 X0.", "N2 G01 X5.", "M30" }));
             TestApp.Act("DoSaveFile");
             StringAssert.StartsWith("N1 G00 X0.\r\nN2 G01 X5.\r\nN1", File.ReadAllText(szPath));
-            TestApp.Home();
         }
 
         [Test]
         public void FileManagerMakesCopiesRenamesAndDeletesFiles()
         {
-            TestApp.Start(); TestApp.Home();
             foreach (string s in new[] { "T_NEW", "T_COPY", "T_REN" }) File.Delete(NcPath(s));
             TestApp.Act("ShowProgramFileMang");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_FileMgr>());
@@ -124,13 +119,11 @@ namespace MMICommon.Tests
             FocusFile("T_REN");
             TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
             Assert.That(File.Exists(NcPath("T_REN")), Is.False);
-            TestApp.Home();
         }
     
         [Test]
         public void DiskOutCopiesTheCheckedProgramToTheUSBDisk()
         {
-            TestApp.Start(); TestApp.Home();
             NcFile("T_OUT", "O0003\r\nM30\r\n");
             bool bPlugged = !Directory.Exists("/USBDisk");
             Directory.CreateDirectory("/USBDisk");   // the USB disk is plugged in (\USBDisk, external disk parameter 3915 = 1)
@@ -146,19 +139,18 @@ namespace MMICommon.Tests
                 TestApp.Act("DoI_E_CopyFile", 1500);
                 Assert.That(File.ReadAllText("/USBDisk/T_OUT"), Is.EqualTo("O0003\r\nM30\r\n"));
                 TestApp.Act("DoI_E_Exit");
+                Assert.That(TestApp.Ui(() => io.Visible), Is.False);
             }
             finally
             {
                 File.Delete("/USBDisk/T_OUT");
                 if (bPlugged) Directory.Delete("/USBDisk");
-                TestApp.Home();
             }
         }
 
         [Test]
         public void SelectMainProgramMakesThePickedFileTheMainProgram()
         {
-            TestApp.Start(); TestApp.Home();
             NcFile("T_MAIN", "O0002\r\nM30\r\n");
             TestApp.Act("DoSelectMainProg");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_FileSel>());
@@ -166,13 +158,11 @@ namespace MMICommon.Tests
             FocusFile("T_MAIN");
             ActivateFile();
             Assert.That(TestApp.Ui(() => Cnc.State.MainProgram(1)), Is.EqualTo("T_MAIN"));
-            TestApp.Home();
         }
     
         [Test]
         public void MDIKeepsTheTypedBlockInMDIBlock()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Ui(() => { Cnc.State[5] = (int)Cnc.ECncMode.MDI; Cnc.PLC.RRegister[13] = 3; });   // the mode switch at MDI, as the PLC reports it
             TestApp.Act("DoMDI", 800);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_MDI>());
@@ -189,13 +179,11 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.Not.TypeOf<Scr_MDI>());
             StringAssert.Contains("G91 G01 X1. F100", File.ReadAllText(NcPath("MDIBlock")));
             TestApp.Ui(() => { Cnc.State[5] = (int)Cnc.ECncMode.AUTO; Cnc.PLC.RRegister[13] = 0; });
-            TestApp.Home();
         }
     
         [Test]
         public void SimulationDrawsTheEditProgram()
         {
-            TestApp.Start(); TestApp.Home();
             NcFile("T_SIMU", "G00 X10. Y20.\r\nG01 Z-1. F100\r\nM30\r\n");
             TestApp.Ui(() => Cnc.EditProgramName = "T_SIMU");
             TestApp.Act("ShowMenuSimulation", 1000);
@@ -203,13 +191,11 @@ namespace MMICommon.Tests
             OCSimuView v = TestApp.Ui(() => (OCSimuView)typeof(Scr_Simu).GetField("m_ocsSimu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen));
             StringAssert.EndsWith("T_SIMU", TestApp.Ui(() => v.MainProgram));
             Assert.That(TestApp.Prop("Coord_Simulation_CBDefAxis1.Visible"), Is.EqualTo("True").IgnoreCase);
-            TestApp.Home();
         }
 
         [Test]
         public void SimulationSettingsKeepTheRangeAndRefuseBadColours()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Act("DoSimuSetting");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SimuParam>());
             TestApp.Ui(() =>
@@ -231,7 +217,6 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => Cnc.RegistryVar[4001]), Is.EqualTo(nPath), "the refused colour is not saved");
             Assert.That(TestApp.Ui(() => Cnc.RegistryVar.GetString(4004)), Is.EqualTo("N20"));
             Assert.That(TestApp.Ui(() => Cnc.RegistryVar.GetString(4006)), Is.EqualTo(" "), "an end of 8 or more characters is not kept");
-            TestApp.Home();
         }
     
         static void CycleStart(bool bStart)
@@ -246,42 +231,46 @@ namespace MMICommon.Tests
         [Test]
         public void DNCFeedsThePickedOutsideFileOnCycleStart()
         {
-            TestApp.Start(); TestApp.Home();
-            string szDir = Path.Combine(Path.GetTempPath(), "s2dnc");
+            string szDir = Path.Combine(Path.GetTempPath(), "s2dnc_" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(szDir);
-            string szText = "G00 X1.\r\nG01 Y2. F100\r\nM30\r\n";
-            File.WriteAllText(Path.Combine(szDir, "PART.NC"), szText);
-
-            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ShowDNCProgFileMang")), new Action<Form>(dlg =>
+            try
             {
-                Calleno.MMICommon.Dialog.Frm_FileDialog f = (Calleno.MMICommon.Dialog.Frm_FileDialog)dlg;
-                ((TextBox)typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetField("TxtLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).Text = szDir;
-                f.TxtLocation_KeyDown(null, new KeyEventArgs(Keys.Return));
-                f.FileName = "PART.NC";
-                typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetMethod("ProcessInput", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
-            }));
-            StringAssert.EndsWith("PART.NC", DNCVar.DNC_FileName);
-            Assert.That(TestApp.Ui(() => Cnc.State.MainProgram(1)), Is.EqualTo("FILEDNC"));
+                string szText = "G00 X1.\r\nG01 Y2. F100\r\nM30\r\n";
+                File.WriteAllText(Path.Combine(szDir, "PART.NC"), szText);
 
-            int nFree = TestApp.Ui(() => Cnc.DNC.GetBufferSize());
-            CycleStart(true);
-            MMI_Thread.Sleep(1000);
-            Assert.That(TestApp.Ui(() => Cnc.DNC.GetBufferSize()), Is.EqualTo(nFree - szText.Length), "the whole file went to the controller's DNC buffer");
-            CycleStart(false);
+                TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ShowDNCProgFileMang")), new Action<Form>(dlg =>
+                {
+                    Calleno.MMICommon.Dialog.Frm_FileDialog f = (Calleno.MMICommon.Dialog.Frm_FileDialog)dlg;
+                    ((TextBox)typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetField("TxtLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).Text = szDir;
+                    f.TxtLocation_KeyDown(null, new KeyEventArgs(Keys.Return));
+                    f.FileName = "PART.NC";
+                    typeof(Calleno.MMICommon.Dialog.Frm_FileDialog).GetMethod("ProcessInput", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
+                }));
+                StringAssert.EndsWith("PART.NC", DNCVar.DNC_FileName);
+                Assert.That(TestApp.Ui(() => Cnc.State.MainProgram(1)), Is.EqualTo("FILEDNC"));
 
-            DNCVar.DNC_FileName = Path.Combine(szDir, "MISSING.NC");
-            string szShown = TestApp.AnsweringInTurn(() => CycleStart(true), "OK");
-            StringAssert.Contains("cannot be read", szShown);
-            CycleStart(false);
-            TestApp.Act("ResetDNCData");
-            TestApp.Ui(() => Cnc.AssignMainProgram(1, "", 0, 1));
-            TestApp.Home();
+                int nFree = TestApp.Ui(() => Cnc.DNC.GetBufferSize());
+                CycleStart(true);
+                MMI_Thread.Sleep(1000);
+                Assert.That(TestApp.Ui(() => Cnc.DNC.GetBufferSize()), Is.EqualTo(nFree - szText.Length), "the whole file went to the controller's DNC buffer");
+                CycleStart(false);
+
+                DNCVar.DNC_FileName = Path.Combine(szDir, "MISSING.NC");
+                string szShown = TestApp.AnsweringInTurn(() => CycleStart(true), "OK");
+                StringAssert.Contains("cannot be read", szShown);
+            }
+            finally
+            {
+                CycleStart(false);
+                TestApp.Act("ResetDNCData");
+                TestApp.Ui(() => Cnc.AssignMainProgram(1, "", 0, 1));
+                Directory.Delete(szDir, true);
+            }
         }
     
         [Test]
         public void EditorReplacesAllMatchesAndRefusesEditsWhileThePLCLocksIt()
         {
-            TestApp.Start(); TestApp.Home();
             string szPath = OpenEditor("T_REPL", "G01 X1.\r\nG01 X2.\r\nM30\r\n");
             TestApp.Act("ShowMenuReplace");
             TestApp.Ui(() =>
@@ -304,13 +293,11 @@ namespace MMICommon.Tests
             TestApp.Act("DoInsertLine");
             Assert.That(TestApp.Ui(() => EditorText().LineCount), Is.EqualTo(nLines + 1));
             TestApp.Act("DoSaveFile");
-            TestApp.Home();
         }
 
         [Test]
         public void CycleInputInsertsTheCycleBlock()
         {
-            TestApp.Start(); TestApp.Home();
             OpenEditor("T_CYC", "G00 X0. Y0.\r\nM30\r\n");
             TestApp.Act("DoInsertCycle");
             Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("FenuSpace"));
@@ -329,13 +316,11 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => EditorText().LineText[1]), Does.StartWith("G81").And.EndsWith(" X10. Z-3. R2. F100;"));
             Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
             TestApp.Act("DoSaveFile");
-            TestApp.Home();
         }
 
         [Test]
         public void EditCycleShowsTheLinesValuesAndReplacesTheLine()
         {
-            TestApp.Start(); TestApp.Home();
             OpenEditor("T_CYCED", "G81 X10. Z-3. R2. F100;\r\nM30\r\n");
             TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
             TestApp.Act("DoEditCycle");
@@ -346,13 +331,11 @@ namespace MMICommon.Tests
             TestApp.Act("ScrCanCycleDoInputOk");
             Assert.That(TestApp.Ui(() => EditorText().LineText), Has.Length.EqualTo(2).And.Some.Match(@"^G81 +X10\. Z-5\. R2\. F100;$"));
             TestApp.Act("DoSaveFile");
-            TestApp.Home();
         }
 
         [Test]
         public void TeachWritesTheMachinePositionIntoTheProgram()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Ui(() => { Cnc.State[181] = 12500; Cnc.State[182] = -3000; });
             OpenEditor("T_TEACH", "M30\r\n");
             TestApp.Act("ShowMenuTeach");
@@ -361,7 +344,6 @@ namespace MMICommon.Tests
             TestApp.Act("DoSaveFile");
             TestApp.Act("ExitProgramTeach");
             TestApp.Ui(() => { Cnc.State[181] = 0; Cnc.State[182] = 0; });
-            TestApp.Home();
         }
     }
 }
