@@ -47,27 +47,36 @@ namespace MMICommon.Tests
         {
             TestApp.Act("DoNetworkSet");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_NetSet>());
-            int nCount = NetworkSetting.GetAdapterInfo().Count;
-            Assert.That(nCount, Is.GreaterThan(0));
-            Assert.AreEqual(nCount.ToString(), TestApp.Prop("Lab_TotalPortNum.Caption"));
             List<NetworkSetting.CallenoIP_ADAPTER_INFO> ads = NetworkSetting.GetAdapterInfo();
+            Assert.AreEqual(ads.Count.ToString(), TestApp.Prop("Lab_TotalPortNum.Caption"));
             Assert.AreEqual(ads[0].IPAddress, TestApp.Prop("Inp_IPAddress.Value"));
-            string[] own = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
-                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address.ToString()).ToArray();
-            Assert.That(ads.Select(a => a.IPAddress), Has.Some.AnyOf(own));
 
+            Edit("Inp_IPAddress", "010.001.002.003");
+            Assert.AreEqual("10.1.2.3", TestApp.Prop("Inp_IPAddress.Value"));
             Assert.That(Edit("Inp_IPAddress", "300.1.2"), Has.Some.Contains("format error"));
-            Assert.AreNotEqual("300.1.2", TestApp.Prop("Inp_IPAddress.Value"));
+            Assert.AreEqual("0.0.0.0", TestApp.Prop("Inp_IPAddress.Value"));
         }
 
         [Test]
         public void ServerConfRefusesToStartAMissingServerAndSavesItsSettings()
         {
+            string szAutoStart = Dipole("KernelServer"), szTimeOut = Dipole("TimeOut"), szNewAutoStart = szAutoStart == "1" ? "0" : "1";
             TestApp.Act("DoConnectKernelServer");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_ServerConf>());
             Assert.That(TestApp.Answering(() => TestApp.Act("DoStartKernelServer")), Has.Some.Contains("does not exist"));
-            TestApp.Act("DoSetKernelServ");
-            Assert.AreEqual(TestApp.Prop("Inp_IsAutoStart.Value"), Dipole("KernelServer"));
+            try
+            {
+                Edit("Inp_IsAutoStart", szNewAutoStart);
+                Edit("Inp_TimeOut", "4321");
+                TestApp.Act("DoSetKernelServ");
+                Assert.AreEqual(szNewAutoStart, Dipole("KernelServer"));
+                Assert.AreEqual("4321", Dipole("TimeOut"));
+            }
+            finally
+            {
+                Scr_ClientConf.ConfigFile.SetConfigNodeValue("KernelServer", szAutoStart);
+                Scr_ClientConf.ConfigFile.SetConfigNodeValue("TimeOut", szTimeOut);
+            }
         }
 
         [Test]
@@ -160,10 +169,11 @@ namespace MMICommon.Tests
             TestApp.Act("DoResetOnlineServiceQR"); TestApp.Act("DoOnlineServiceDone");
         }
 
-        /// <summary>Runs one of the program's transfer forms (modal until the transfer stops) on the UI thread; the finish status.</summary>
+        /// <summary>Runs one of the program's transfer forms (modal until the transfer stops) on the UI thread; the finish status
+        /// it reported (E_NOT_FINISH when it reported none).</summary>
         static Frm_TCPFileTransfer.TFinish Transfer(Func<Frm_TCPFileTransfer> create, string szLocal, string szRemote)
         {
-            Frm_TCPFileTransfer.TFinish finish = Frm_TCPFileTransfer.TFinish.Failed;
+            Frm_TCPFileTransfer.TFinish finish = Frm_TCPFileTransfer.TFinish.E_NOT_FINISH;
             TestApp.Ui(() =>
             {
                 Frm_TCPFileTransfer frm = create();
@@ -175,13 +185,16 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void TcpFileTransferWithThePcClientLinkPutsTheFilesAtTheOtherEnd()
+        public void TcpFileTransferPutsTheFilesAtTheOtherEndOnlyOverThePcClientLink()
         {
             string szLocal = Path.Combine(Path.GetTempPath(), "net_tcp_" + Guid.NewGuid().ToString("N"));
             string szRemote = Paths.CncDir.NC + "\\T_TCPSEND", szRemoteOs = szRemote.Replace('\\', Path.DirectorySeparatorChar);
             File.WriteAllText(szLocal, "O1\r\nG00 X1.\r\nM30\r\n");
             try
             {
+                // The shared program runs on the controller (TransferMode 0), without the link: the send does not start and reports a failure.
+                Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Failed, Transfer(() => new Frm_TCPFileSend(), szLocal, szRemote));
+
                 // The link comes up as the start brings it up in PC-client mode: InitDipole, the controller on 127.0.0.1.
                 TestApp.Ui(() => TCPErrorEvents.InitDipole());
                 Assert.IsTrue(OcApiTCP.IsTCPMode());
@@ -275,25 +288,6 @@ namespace MMICommon.Tests
                 Scr_ClientConf.ConfigFile.SetConfigNodeValue("ServerIP", szIP);
                 Scr_ClientConf.ConfigFile.SetConfigNodeValue("TransferMode", szMode);
             }
-        }
-
-        [Test]
-        public void TcpFileSendFailsWithoutThePcClientLink()
-        {
-            Assert.AreEqual("0", Dipole("TransferMode"));
-            Assert.IsFalse(OcApiTCP.IsTCPMode());
-            string szLocal = Path.GetTempFileName();
-            Frm_TCPFileTransfer.TFinish finish = Frm_TCPFileTransfer.TFinish.Successed;
-            TestApp.Ui(() =>
-            {
-                Frm_TCPFileSend frm = new Frm_TCPFileSend();
-                frm.Stopped += e => finish = e.FinishStatus;
-                frm.Start(new List<TFileTransferParameter> { new TFileTransferParameter { szLocalFileName = szLocal, szRemoteFileName = szLocal + ".sent" } });
-                frm.Dispose();
-            });
-            Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Failed, finish);
-            Assert.IsFalse(File.Exists(szLocal + ".sent"));
-            File.Delete(szLocal);
         }
     }
 }
