@@ -32,36 +32,39 @@ namespace MMICommon.Tests
         [Test]
         public void BackupZipsTheChosenItemsAndRestorePutsThemBack()
         {
-            int nSaved = Cnc.Param[401];
+            int nSaved = Cnc.Param[401], nStatus = Cnc.State[6];
             string szSri = Path.Combine(Paths.CncDir.Param.Replace('\\', '/'), "SriParam.dat");
             Cnc.TMillTool tool = TestApp.Ui(() => Cnc.ToolTable.Mill[1]);
             string szEdit = TestApp.Ui(() => Cnc.EditProgramName);
-            TestApp.Act("DoShowBackupTips");
-            TestApp.Act("DoShowSelectItem");
-            // Remote I/O is offered once the controller has one of its files.
-            File.Delete(szSri);
-            Assert.IsFalse(TestApp.Ui(() => SriBox().Enabled));
-            File.WriteAllText(szSri, "sri 7");
-            TestApp.Act("DoShowSelectItem");
-            Assert.IsTrue(TestApp.Ui(() => SriBox().Enabled));
-            bool[] b = Scr_SelectItem.GetSelectItemList();
-            int[] picked = { (int)Scr_SelectItem.SelectItem.PARAMETER, (int)Scr_SelectItem.SelectItem.REGISTRY, (int)Scr_SelectItem.SelectItem.SRI_PARAMETER };
-            for (int i = 0; i < b.Length; i++) b[i] = picked.Contains(i);
-            TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
-            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T7");
-            TestApp.Act("DoEditFileCommit");
-            TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).Last().Text = "s7 backup");
-            TestApp.Act("DoQueryTips");
-            Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Has.Some.Contains("Backup finished"));
-            string szZip = Directory.GetFiles(m_szDir, "T7_MB_*.zip").Single();
-            using (ZipFile z = new ZipFile(szZip))
-            {
-                foreach (string szEntry in new[] { "Parameter/param.dat", "Registry/Registry.dat", "Registry/ToolTable.dat", "SriParameter/SriParam.dat" }) Assert.IsNotNull(z.GetEntry(szEntry), szEntry);
-                StringAssert.StartsWith("s7 backup", z.ZipFileComment);
-            }
-
+            object drive = DriveParam(3, 101);
             try
             {
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 101, 4321);
+                TestApp.Act("DoShowBackupTips");
+                TestApp.Act("DoShowSelectItem");
+                // Remote I/O is offered once the controller has one of its files.
+                File.Delete(szSri);
+                Assert.IsFalse(TestApp.Ui(() => SriBox().Enabled));
+                File.WriteAllText(szSri, "sri 7");
+                TestApp.Act("DoShowSelectItem");
+                Assert.IsTrue(TestApp.Ui(() => SriBox().Enabled));
+                // All items but the system backup: the backup holds each item the controller has.
+                bool[] b = Scr_SelectItem.GetSelectItemList();
+                for (int i = 0; i < b.Length; i++) b[i] = i != (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP;
+                TestApp.Answering(() => TestApp.Act("DoSelectBackupLoc"), DialogResult.Yes, m_szDir);
+                TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).First().Text = "T7");
+                TestApp.Act("DoEditFileCommit");
+                TestApp.Ui(() => TextBoxes().OrderBy(t => t.Top).Last().Text = "s7 backup");
+                TestApp.Act("DoQueryTips");
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
+                string szZip = Directory.GetFiles(m_szDir, "T7_MB_*.zip").Single();
+                using (ZipFile z = new ZipFile(szZip))
+                {
+                    Assert.That(z.Cast<ZipEntry>().Select(e => e.Name.Split('/')[0]).Distinct(), Is.SupersetOf(new[] { "Ladder", "Parameter", "Registry", "AlarmMacro", "OCRes", "HistoryAlarm", "OPLog", "DriverParameter", "SystemInfoTxt", "AuthoData", "SriParameter" }));
+                    foreach (string szEntry in new[] { "Parameter/param.dat", "Parameter/Param.txt", "Registry/Registry.dat", "Registry/ToolTable.dat", "SriParameter/SriParam.dat" }) Assert.IsNotNull(z.GetEntry(szEntry), szEntry);
+                    StringAssert.StartsWith("s7 backup", z.ZipFileComment);
+                }
+
                 TestApp.Ui(() =>
                 {
                     Cnc.Param[401] = nSaved + 7;
@@ -69,6 +72,7 @@ namespace MMICommon.Tests
                     Cnc.EditProgramName = "T_CHANGED";
                 });
                 File.WriteAllText(szSri, "changed");
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 101, 777);
                 TestApp.Home();
                 TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
                 TestApp.Answering(() => TestApp.Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
@@ -76,13 +80,19 @@ namespace MMICommon.Tests
                 // focused window; with no window focused under the test it is pressed here.
                 if (!(TestApp.Active is Scr_Restore)) TestApp.Key(Keys.F1);
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
-                foreach (Keys k in new[] { Keys.F2, Keys.F1, Keys.F2, Keys.F1, Keys.F2, Keys.F1 }) TestApp.Key(k);
-                Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
-                Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Registry.Select"));
-                Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.SriParameter.Select"));
+                // Each item to restore: the next item (F2) until it has the focus, then ticked (F1).
+                foreach (string szItem in new[] { "Parameter", "Registry", "DriverParameter", "SriParameter" })
+                {
+                    for (int i = 0; i < 25 && TestApp.Ui(() => TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First().FocusName) != "BackupItemGroup." + szItem; i++) TestApp.Key(Keys.F2);
+                    TestApp.Key(Keys.F1);
+                    Assert.AreEqual("True", TestApp.Prop("BackupItemGroup." + szItem + ".Select"), szItem);
+                }
                 TestApp.Key(Keys.F3);
+                // The drives take their parameters back only from a controller that is not ready.
+                TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.NOT_READY);
                 List<string> p = TestApp.Answering(() => TestApp.Key(Keys.F1), DialogResult.Yes, m_szDir);
                 Assert.That(p, Has.Some.Contains("finished"));
+                Assert.AreEqual(4321, DriveParam(3, 101));
                 Assert.AreEqual(nSaved + 7, Cnc.Param[401]);
                 // The restore is a package the device's installer puts in place at the next start.
                 Assert.That(MI.OpenInstaller.Installer.Run(), Is.GreaterThanOrEqualTo(1));
@@ -93,7 +103,8 @@ namespace MMICommon.Tests
             }
             finally
             {
-                TestApp.Ui(() => { Cnc.Param[401] = nSaved; Cnc.ToolTable.Mill[1] = tool; Cnc.EditProgramName = szEdit; });
+                TestApp.Ui(() => { Cnc.Param[401] = nSaved; Cnc.ToolTable.Mill[1] = tool; Cnc.EditProgramName = szEdit; Cnc.State[6] = nStatus; });
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 101, drive);
                 File.Delete(szSri);
                 foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip")) File.Delete(f);
             }
@@ -109,7 +120,8 @@ namespace MMICommon.Tests
                 WaitAutoBackupEnd();
                 // A fresh start has no abort pending (a restore leaves one for the rest of the run).
                 ab.Assembly.GetType("Calleno.MMICommon.BackupRestore.AB_Status").GetProperty("isAbort").SetValue(null, false);
-                foreach (string f in new[] { @"\DiskC\AB\isNeedAutoBackup.txt", @"\DiskA\AB\isNeedAutoBackup.txt" }) File.Delete(f);
+                // Neither disk holds an auto backup or its flag yet: what the checks find below is this run's.
+                foreach (string d in new[] { @"\DiskC\AB", @"\DiskA\AB" }) if (Directory.Exists(d)) Directory.Delete(d, true);
                 TestApp.Ui(() => { Cnc.Param[401] = nParam + 5; Cnc.State[101] = nAbs + 1000; });
                 MMI_Thread.Sleep(500);
                 Assert.IsTrue(File.Exists(@"\DiskC\AB\isNeedAutoBackup.txt") && File.Exists(@"\DiskA\AB\isNeedAutoBackup.txt"));
@@ -123,18 +135,6 @@ namespace MMICommon.Tests
                 Assert.That(Directory.GetFiles(@"\DiskC\AB", "*_AB_*.zip"), Is.Not.Empty);
             }
             finally { TestApp.Ui(() => { Cnc.Param[401] = nParam; Cnc.State[101] = nAbs; }); }
-        }
-
-        [Test]
-        public void BackupOfAllItemsHoldsEachItemTheControllerHas()
-        {
-            BackupAs("T8", i => i != (int)Scr_SelectItem.SelectItem.CALLENO_BACKUP);
-            using (ZipFile z = new ZipFile(Directory.GetFiles(m_szDir, "T8_MB_*.zip").Single()))
-            {
-                List<string> dirs = z.Cast<ZipEntry>().Select(e => e.Name.Split('/')[0]).Distinct().ToList();
-                Assert.That(dirs, Is.SupersetOf(new[] { "Ladder", "Parameter", "Registry", "AlarmMacro", "OCRes", "HistoryAlarm", "OPLog", "DriverParameter", "SystemInfoTxt", "AuthoData" }));
-                Assert.IsNotNull(z.GetEntry("Parameter/Param.txt"));
-            }
         }
 
         [Test]
@@ -157,14 +157,10 @@ namespace MMICommon.Tests
             TestApp.Answering(() => TestApp.Act("DoSelectBootPicture"), DialogResult.Yes, m_szDir, "Boot.bmp");
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SelBootPic"));
             StringAssert.Contains("boot picture", TestApp.Prop("Lab_QueryMsg.Caption"));
-            List<string> p = TestApp.Answering(() => TestApp.Act("DoUpdateBootPicture"), DialogResult.Yes, m_szDir);
-            if (Platform.isX86)
-            {
-                CollectionAssert.AreEqual(File.ReadAllBytes(Path.Combine(m_szDir, "Boot.bmp")), File.ReadAllBytes(@"\DiskC\Bootcepc.bmp"));
-                File.Delete(@"\DiskC\Bootcepc.bmp");
-            }
-            else
-                Assert.That(p, Is.Not.Empty);
+            File.Delete(@"\DiskC\Bootcepc.bmp");
+            TestApp.Answering(() => TestApp.Act("DoUpdateBootPicture"), DialogResult.Yes, m_szDir);
+            CollectionAssert.AreEqual(File.ReadAllBytes(Path.Combine(m_szDir, "Boot.bmp")), File.ReadAllBytes(@"\DiskC\Bootcepc.bmp"));
+            File.Delete(@"\DiskC\Bootcepc.bmp");
         }
 
         /// <summary>Waits for the running auto backup (AB_Status.CurrentState) to end.</summary>
@@ -186,6 +182,13 @@ namespace MMICommon.Tests
             TestApp.Act("DoEditFileCommit");
             TestApp.Act("DoQueryTips");
             Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
+        }
+
+        static object DriveParam(int nID, int nNo)
+        {
+            object v = null;
+            Calleno.KrnlAPI.SerialServo.API.AxisParamGetValue(nID, nNo, ref v);
+            return v;
         }
 
         static CheckBox SriBox()

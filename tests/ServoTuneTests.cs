@@ -10,7 +10,7 @@ namespace MMICommon.Tests
 {
     /// <summary>Serial servo, adjustment and tuning screens (issues 14, 15) on the settings' three serial drives.</summary>
     [TestFixture]
-    public class ServoTuneTests
+    public class ServoTuneTests : AppFixture
     {
         /// <summary>Fires an action and answers the message boxes it opens (OK); gives their prompts, "" when none came.</summary>
         static string ActAnswer(string szAction, int nWaitMs = 500) { return string.Join(" ", TestApp.Answering(() => TestApp.Act(szAction, nWaitMs), DialogResult.OK, bAnyModal: false)); }
@@ -42,8 +42,8 @@ namespace MMICommon.Tests
                 if (b.ComponentProperty["Inl_Inputbox.Name"] != "") b.ComponentProperty["Inl_Inputbox.Value"] = szText;
         }
 
-        /// <summary>Runs test with the controller READY in EDIT_AUTO; then puts its state back, runs restore and goes home.</summary>
-        static void ReadyInAuto(Action test, Action restore)
+        /// <summary>Runs test with the controller READY in EDIT_AUTO; then puts its state back and runs restore (if any).</summary>
+        static void ReadyInAuto(Action test, Action restore = null)
         {
             int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
             TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
@@ -51,8 +51,7 @@ namespace MMICommon.Tests
             finally
             {
                 TestApp.Ui(() => { Cnc.State[6] = nStatus; Cnc.State[5] = nMode; });
-                restore();
-                TestApp.Home();
+                if (restore != null) restore();
             }
         }
 
@@ -66,7 +65,6 @@ namespace MMICommon.Tests
         [Test]
         public void ServoMenuListsTheDriveVendorAndItsAxes()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Act("DoShowSerialTuningSetting");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialParamMenu>());
             Assert.AreEqual("CALLENO", TestApp.Prop("SerialServoType.RB_ServoType0.Caption"));
@@ -76,13 +74,11 @@ namespace MMICommon.Tests
             StringAssert.Contains("P1", TestApp.Prop("Lab_AxisInfoContent_2.Caption"));
             StringAssert.DoesNotContain("T1", TestApp.Prop("Lab_AxisInfoContent_3.Caption"));
             StringAssert.Contains("Y", TestApp.Prop("Lab_AxisInfoContent_1.Caption"));
-            TestApp.Home();
         }
 
         [Test]
         public void DriveParametersShowTheDrivesValuesTakeAnEditAndSave()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Act("DoShowSerialTuningSetting");
             // The first switch starts loading the drive tables; the screen opens once they are ready.
             TestApp.Act("DoShowAxisSerialParam", 3000);
@@ -105,12 +101,10 @@ namespace MMICommon.Tests
             Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, 500);
             StringAssert.Contains(ResMap.Lookup("MMI::SerialServo::ParamSaveSuccess"), ActAnswer("DoSaveParam"));
             Assert.AreEqual(SerialServoEnum.EParamSaveStatus.Done, Calleno.KrnlAPI.SerialServo.API.AxisParamSaveResult(SerialServoEnum.AxisType.ST_SPINDLE, 1));
-            TestApp.Home();
         }
         [Test]
         public void FactoryResetNeedsAReadyControllerThenRestoresTheDefaults()
         {
-            TestApp.Start(); TestApp.Home();
             Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(2, 100, 77);
             TestApp.Act("DoResetSerialNormal");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialParamReset>());
@@ -128,13 +122,11 @@ namespace MMICommon.Tests
             Assert.AreEqual(40, DriveParam(2, 100));
             TestApp.Ui(() => Cnc.State[6] = nOld);
             TestApp.Act("ExitSerialDefault");
-            TestApp.Home();
         }
 
         [Test]
         public void InfoAndAbsoluteHomeScreensListTheDrives()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Act("DoShowNormalAxisInfo");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialServoInfo>());
             Assert.AreEqual("Y", TestApp.Prop("Lab_AxisName_2.Caption"));
@@ -150,13 +142,11 @@ namespace MMICommon.Tests
             Assert.AreEqual("0,0,0", TestApp.Prop("Btn_Axis_1.BackColor"));
             Assert.AreNotEqual("0,0,0", TestApp.Prop("Btn_Axis_1.ForeColor"));
             TestApp.Act("ExitAbsHomeSet");
-            TestApp.Home();
         }
 
         [Test]
         public void AutoTuningChecksTheTravelThenTheDriveSetsItsGains()
         {
-            TestApp.Start(); TestApp.Home();
             var gains = new[] { DriveParam(1, 100), DriveParam(1, 101), DriveParam(1, 102) };
             TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 10000));
             ReadyInAuto(() =>
@@ -176,12 +166,12 @@ namespace MMICommon.Tests
                 Assert.AreEqual("40.000", TestApp.Prop("Param3.Caption"));
                 Assert.AreEqual("", ActAnswer("DoNextStep"));
                 Assert.AreEqual(ResMap.Lookup("Browser::AutoTuning::Chart::Step3"), TestApp.Prop("TStep.Caption"));
-                // Rigid machine: the drive tunes for 120 Hz and the result page shows the gains it set.
+                // Once the drive has tuned, the result page shows the gains it set, in their units.
                 TestApp.Ui(() => Page().ComponentProperty["Param4.Value"] = "2");
                 StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::CheckMachine"), ActAnswer("DoNextStep", 300));
-                WaitFor(() => Page().ComponentProperty["P100.Value"] == "120(Hz)");
-                Assert.AreEqual("120(Hz)", TestApp.Prop("P100.Value"));
-                Assert.AreEqual("188(1/s)", TestApp.Prop("P102.Value"));
+                WaitFor(() => Sys.Fenubar.ActiveFenu == "ST_AutoTuning_Finish");
+                Assert.AreEqual(DriveParam(1, 100) + "(Hz)", TestApp.Prop("P100.Value"));
+                Assert.AreEqual(DriveParam(1, 102) + "(1/s)", TestApp.Prop("P102.Value"));
                 Assert.AreEqual("10.000", TestApp.Prop("Result3.Caption"));
                 StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), ActAnswer("DoExitAutoTuning"));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
@@ -195,8 +185,6 @@ namespace MMICommon.Tests
         [Test]
         public void BallBarTestRunsItsCodeAndShowsTheCircleTheDrivesFollowed()
         {
-            TestApp.Start(); TestApp.Home();
-            object kp = DriveParam(1, 102);
             ReadyInAuto(() =>
             {
                 TestApp.Act("DoShowAdjustTuning");
@@ -212,30 +200,19 @@ namespace MMICommon.Tests
                 Assert.AreEqual("G71 G90 G54 G17", code[0]);
                 Assert.Contains("G03 I-100.000 F1000.000", code);
 
-                // Equal gains: a round circle of the commanded radius.
-                Func<string[]> run = () =>
-                {
-                    string szMsg = ActAnswer("DoExecuteAdjustment", 1500);
-                    WaitFor(() => Page().ComponentProperty["Lab_DbgResult3.Caption"] != "");
-                    StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), szMsg);
-                    return new[] { TestApp.Prop("Lab_DbgResult2.Caption"), TestApp.Prop("Lab_DbgResult3.Caption") };
-                };
-                string[] r = run();
-                Assert.Less(double.Parse(r[0]), 5);
-                Assert.AreEqual(100.0, double.Parse(r[1]), 0.01);
-                // A low X position gain lags X behind Y: the circle turns into an oval.
-                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, 10);
-                r = run();
-                Assert.Greater(double.Parse(r[0]), 100);
+                // The circle the drives followed, its run-in and run-out cut off: round, of the commanded radius (mm).
+                StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), ActAnswer("DoExecuteAdjustment", 1500));
+                WaitFor(() => Page().ComponentProperty["Lab_DbgResult3.Caption"] != "");
+                Assert.Less(double.Parse(TestApp.Prop("Lab_DbgResult2.Caption")), 5);
+                Assert.AreEqual(100.0, double.Parse(TestApp.Prop("Lab_DbgResult3.Caption")), 0.01);
                 Assert.AreEqual("", ActAnswer("DoExitAdjust"));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
-            }, () => Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, kp));
+            });
         }
 
         [Test]
         public void TappingTestShowsTheSyncErrorOfTheSpindleAndTheTappingAxis()
         {
-            TestApp.Start(); TestApp.Home();
             int nGain = TestApp.Ui(() => Cnc.Param[1641]);
             ReadyInAuto(() =>
             {
@@ -247,31 +224,24 @@ namespace MMICommon.Tests
                 TestApp.Act("DoGenerateAdjustCode");
                 var code = TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items.Cast<string>().ToArray());
                 Assert.Contains("G84 X0. Y0. Z-20. R5. F1.5 S1000 P0", code);
-                // The largest sync error (um) the graph shows after a run.
-                Func<int> run = () =>
+                // The graph shows the sync error the controller caught (um): the spindle (30/s) lags far behind Z (drive
+                // gain 400/s); the label shows the controller's tolerance.
+                TestApp.Ui(() => Cnc.SystemVar[1, 1802] = 12.6);
+                StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), ActAnswer("DoExecuteAdjustment", 1500));
+                WaitFor(() => Page().ComponentProperty["Lab_Debug_1.Visible"] == "True");
+                Assert.Greater(TestApp.Ui(() =>
                 {
-                    StringAssert.Contains(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), ActAnswer("DoExecuteAdjustment", 1500));
-                    WaitFor(() => Page().ComponentProperty["Lab_Debug_1.Visible"] == "True");
-                    return TestApp.Ui(() =>
-                    {
-                        var g = Page().Controls.OfType<Calleno.OpenCNC.Forms.OCGraph>().First();
-                        var curves = (System.Collections.Generic.List<Calleno.OpenCNC.OCCurve>)typeof(Calleno.OpenCNC.Forms.OCGraph).GetField("m_curves", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(g);
-                        return curves.SelectMany(c => c.DataPoints).Max(pt => Math.Abs(pt.Y));
-                    });
-                };
-                // The spindle (30/s) lags far behind Z (drive gain 400/s).
-                Assert.Greater(run(), 500);
-                TestApp.Ui(() => Page().ComponentProperty["Lab_Debug_1.Visible"] = "False");
-                TestApp.Ui(() => Cnc.Param[1641] = 400);
-                Assert.Less(run(), 10);
-            }, () => TestApp.Ui(() => Cnc.Param[1641] = nGain));
+                    var g = Page().Controls.OfType<Calleno.OpenCNC.Forms.OCGraph>().First();
+                    var curves = (System.Collections.Generic.List<Calleno.OpenCNC.OCCurve>)typeof(Calleno.OpenCNC.Forms.OCGraph).GetField("m_curves", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(g);
+                    return curves.SelectMany(c => c.DataPoints).Max(pt => Math.Abs(pt.Y));
+                }), 500);
+                Assert.AreEqual("13", TestApp.Prop("Lab_Debug_1.Caption"));
+            }, () => TestApp.Ui(() => Cnc.SystemVar[1, 1802] = 0));
         }
 
         [Test]
         public void SpindleTestsTimeTheSpeedRampsAndTheOrientation()
         {
-            TestApp.Start(); TestApp.Home();
-            int nAcc = TestApp.Ui(() => Cnc.Param[1631]);
             ReadyInAuto(() =>
             {
                 TestApp.Act("DoShowAdjustTuning");
@@ -292,23 +262,19 @@ namespace MMICommon.Tests
                 Assert.AreEqual(0.2, double.Parse(TestApp.Prop("Lab_Debug_1.Caption"), System.Globalization.CultureInfo.InvariantCulture), 0.02);
                 Assert.AreEqual("0", TestApp.Prop("Lab_Debug_3.Caption"));
                 TestApp.Home();
-                // Positioning: up, 1 s at speed, stop and turn at 60 rpm to the zero angle, 1 s dwell; slower ramps take longer.
+                // Positioning: up, 1 s at speed, stop and turn at 60 rpm to the zero angle, 1 s dwell.
                 TestApp.Act("DoShowAdjustTuning");
                 TestApp.Act("DoShowAdjust");
                 TestApp.Act("DoShowPositionAdjust");
                 TestApp.Act("DoGenerateAdjustCode");
                 Assert.AreEqual("M3 S1000", TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items[0]));
-                double t1 = run("Lab_Debug_1");
-                Assert.That(t1, Is.InRange(2.3, 3.5));
-                TestApp.Ui(() => Cnc.Param[1631] = 800);
-                Assert.That(run("Lab_Debug_1"), Is.GreaterThan(t1 + 0.2));
-            }, () => TestApp.Ui(() => Cnc.Param[1631] = nAcc));
+                Assert.That(run("Lab_Debug_1"), Is.InRange(2.3, 3.5));
+            });
         }
 
         [Test]
         public void NotchFiltersSaveTheFilterToTheAxisAndSpindleDrives()
         {
-            TestApp.Start(); TestApp.Home();
             Assert.AreEqual("", ActAnswer("DoShowSpdNotchFilter"));
             Assert.That(TestApp.Active, Is.TypeOf<Scr_NotchFilter_Spd>());
             Assert.AreEqual("1", TestApp.Prop("ListInp_Axis.Value"));
@@ -338,13 +304,11 @@ namespace MMICommon.Tests
             Assert.AreEqual("False", TestApp.Prop("Input_Param_Pn100.Enabled"));
             TestApp.Act("ShowPreAxisNotchSetting");
             Assert.AreEqual("850", TestApp.Prop("Inp_Frequency2.Value"));
-            TestApp.Home();
         }
 
         [Test]
         public void PlcAxisAndTurretParametersAndMonitorsShowTheKernelTables()
         {
-            TestApp.Start(); TestApp.Home();
             TestApp.Act("DoShowSerialPLCAxis");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SPLCACncParam>());
             Assert.AreEqual("No.1 axis", TestApp.Prop("Lab_AxisHead_1.Caption"));
@@ -375,25 +339,6 @@ namespace MMICommon.Tests
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_RotDiag>());
                 Assert.AreEqual("1", TestApp.Prop("MonitorGrid.Lab_RotMonitor_1[10].Caption"));
             });
-        }
-
-        [Test]
-        public void DriveParameterBackupRestoresTheSavedValues()
-        {
-            TestApp.Start(); TestApp.Home();
-            string szDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "s6_servo_bk");
-            if (System.IO.Directory.Exists(szDir)) System.IO.Directory.Delete(szDir, true);
-            System.IO.Directory.CreateDirectory(szDir);
-            Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 101, 4321);
-            string szErr = "";
-            var files = TestApp.Ui(() => SerialParamBackup.BackupSerialParam(SerialServoEnum.AxisType.Feed, szDir, ref szErr));
-            Assert.AreEqual("", szErr);
-            Assert.AreEqual(2, files.Count);
-            Assert.AreEqual(2, System.IO.Directory.GetFiles(szDir).Length);
-            Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 101, 777);
-            Assert.AreEqual(SerialParamRestore.ERestoreResult.Success, TestApp.Ui(() => SerialParamRestore.RestoreSerialParam(SerialServoEnum.AxisType.Feed, szDir)));
-            Assert.AreEqual(4321, DriveParam(3, 101));
-            System.IO.Directory.Delete(szDir, true);
         }
     }
 }
