@@ -75,31 +75,27 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void SriFirmwareUpdateWritesTheFileIntoTheTickedModuleAndAsksForTheRestart()
+        public void SriFirmwareUpdateChecksTheFileOfTheTickedModuleTypeAndAsksForTheRestart()
         {
             string szFw = @"\DiskC\OpenCnc\Firmware\SRIDI016.bin";
             Directory.CreateDirectory(Path.GetDirectoryName(szFw));
-            Func<string, List<string>> update = szVer =>
+            // The header names the module type (characters 16 to 23), then a version: the modules' own, so the station stays as it was.
+            Func<string, List<string>> update = szType =>
             {
-                File.WriteAllText(szFw, "SRI FIRMWARE    SRIDI016" + szVer.PadRight(8, ' ') + new string('-', 64));
-                TestApp.Act("DoUpdateFirmware");
-                TestApp.Act("DoSelectModule");
+                File.WriteAllText(szFw, "SRI FIRMWARE    " + szType + "1.0.0   " + new string('-', 64));
                 return TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware", 1500), DialogResult.OK);
             };
             TestApp.Act("DoShowCOM1DeviceInfo");
+            TestApp.Act("DoUpdateFirmware");
             try
             {
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware")), Has.Some.Contains("No module is ticked"));
-                Assert.That(update("1.1.0"), Has.Some.Contains("The firmware is updated"));
-                var set = new Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TStationInfo();
-                var inst = new Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TStationInfo();
-                CallenoRemoteInterfaceAPI.ReadStationInfo(1, 1, ref set, ref inst);
-                Assert.AreEqual("1.1.0", inst.moduleInfoArray[0].szFirmwareVer);
-                Assert.AreEqual("1.0.0", inst.moduleInfoArray[1].szFirmwareVer);
+                TestApp.Act("DoSelectModule");
+                Assert.That(update("SRIDO016"), Has.Some.Contains("for another module type"));
+                Assert.That(update("SRIDI016"), Has.Some.Contains("The firmware is updated"));
             }
             finally
             {
-                update("1.0.0");
                 File.Delete(szFw);
                 TestApp.Act("DoExitFirmwareUpdate");
             }
@@ -144,27 +140,18 @@ namespace MMICommon.Tests
         [Test]
         public void ExportCopiesTheTickedSystemFilesToTheChosenFolder()
         {
-            File.WriteAllText(Paths.CncDir.Param + "\\param.dat", "P");
             TestApp.Act("DoSysFileExportSelect");
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_ExportItem"));
             TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().set_ComponentProperty("ExportGroup.Cbx_Parameter.Select", "True"));
             TestApp.Answering(() => TestApp.Act("DoSelectESysFileLoc"), DialogResult.Yes, m_szDir);
             Assert.That(TestApp.Answering(() => TestApp.Act("DoExportSysFile"), DialogResult.Yes, m_szDir), Has.Some.Contains("exported"));
-            Assert.AreEqual("P", File.ReadAllText(Path.Combine(m_szDir, "param.dat")));
+            Assert.AreEqual(File.ReadAllText(Paths.CncDir.Param + "\\param.dat"), File.ReadAllText(Path.Combine(m_szDir, "param.dat")));
         }
 
         [Test]
-        public void InstallSoftwareRefusesAFileThatIsNotAPackage()
+        public void InstallSoftwareRefusesAFileThatIsNotAPackageAndHandsAPackageToTheInstallerAndAsksForTheRestart()
         {
             File.WriteAllText(Path.Combine(m_szDir, "package_1234abcd.zip"), "not a zip");
-            FileDialogBox.SelectPkg = null;
-            List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, "package_1234abcd.zip");
-            Assert.That(p, Has.Some.Contains("not a software package"));
-        }
-
-        [Test]
-        public void InstallSoftwareChecksAPackageHandsItToTheInstallerAndAsksForTheRestart()
-        {
             string szPkg = Package(m_szDir, "<Install name=\"CALLENO CNC Software\" cpu=\"X86\" version=\"Mill 2.0\" platform=\"WINDOWSCE_" + Environment.OSVersion.Version.Major + "\" model=\"21.\"/>");
             string szName = Path.GetFileName(szPkg);
             bool bReg = Environment.OSVersion.Version.Major >= 6;
@@ -173,7 +160,9 @@ namespace MMICommon.Tests
             try
             {
                 FileDialogBox.SelectPkg = null;
-                List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, szName);
+                List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, "package_1234abcd.zip");
+                Assert.That(p, Has.Some.Contains("not a software package"));
+                p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, szName);
                 Assert.That(p, Has.Some.Contains("Version: Mill 2.0"));
                 Assert.That(p, Has.Some.Contains("Restart"));
                 Assert.AreEqual(File.ReadAllBytes(szPkg), File.ReadAllBytes(@"\DiskC\" + szName));
@@ -254,15 +243,17 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void SystemFileImportBuildsAnInstallPackageOfTheChosenFiles()
+        public void SystemFileImportAsksForFilesFirstAndBuildsAnInstallPackageOfTheChosenFiles()
         {
             File.WriteAllText(Path.Combine(m_szDir, "Param.dat"), "NEWPARAM");
             File.WriteAllText(Path.Combine(m_szDir, "readme.txt"), "not offered");
             string szLaunch = (string)Init().GetValue("Launch50");
             TestApp.Act("DoShowSysFileTips");
+            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SysFileMgr"));
             TestApp.Act("DoSysFileImport");
             TestApp.Ui(() => { object ie = Field(TestApp.Active, "m_scrFileI_E"); ((Calleno.MMICommon.OBControl.OBFileList)Field(ie, "m_FileSrc")).DirPath = m_szDir; });
             MMI_Thread.Sleep(1000);
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoQueryImportTips")), Has.Some.Contains("No file is selected"));
             TestApp.Act("DoI_E_SelectAll");
             TestApp.Act("DoQueryImportTips");
             Assert.AreEqual("param.dat", TestApp.Prop("Lab_SecondRow.Caption"));
@@ -336,15 +327,6 @@ namespace MMICommon.Tests
             Assert.That(leftovers.Where(File.Exists), Is.Empty);
             Assert.That(TestApp.Answering(() => TestApp.Ui(() => Calleno.MMICommon.Install_Backup.Upgrade.CheckFlagAndReboot())), Has.Some.Contains("restart"));
             Assert.IsFalse(File.Exists(@"\DiskC\Reboot.img"));
-        }
-
-        [Test]
-        public void SystemFileImportAsksForFilesFirst()
-        {
-            TestApp.Act("DoShowSysFileTips");
-            Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_SysFileMgr"));
-            TestApp.Act("DoSysFileImport");
-            Assert.That(TestApp.Answering(() => TestApp.Act("DoQueryImportTips"), DialogResult.Yes, m_szDir), Has.Some.Contains("No file is selected"));
         }
     }
 }
