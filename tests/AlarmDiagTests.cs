@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.OpenCNC;
@@ -26,6 +28,7 @@ namespace MMICommon.Tests
             TestApp.Ui(() => { Cnc.PLC.ABit[7] = 0; });
             MMI_Thread.Sleep(300);
             if (TestApp.Active is Scr_PopupAlarm) TestApp.Act("ExitMessageBox");
+            Directory.Delete(s_Dir, true);
         }
 
         static string ListText() { return TestApp.Ui(() => TestApp.Texts(Sys.ScreenManager.ActiveScreen)); }
@@ -195,13 +198,33 @@ namespace MMICommon.Tests
             StringAssert.Contains(TestApp.Ui(() => Machine.GetModelAliasName()), TestApp.Prop("Lab_CNCModelInfo.Caption"));
         }
 
+        /// <summary>
+        /// The state values of the serial drive nID in the controller stand-in, by data number, as the
+        /// screen reads them by the drive's handle (a test's own call sets them).
+        /// </summary>
+        static Dictionary<int, int> DriveValues(int nID)
+        {
+            object drive = typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.ServoDrives")
+                .GetMethod("Find", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(SerialServoEnum.AxisType), typeof(int) }, null)
+                .Invoke(null, new object[] { SerialServoEnum.AxisType.ST_SPINDLE, nID });
+            return (Dictionary<int, int>)drive.GetType().GetField("StateValues").GetValue(drive);
+        }
+
         [Test]
         public void DriveDiagnosisListsTheDriveValues()
         {
             TestApp.Act("DoShowDriverDiagnostic");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_DriverDiag>());
-            Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverDataNo[1].Caption"), Is.EqualTo("1"));
-            Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[1].Caption"), Is.EqualTo("0"));
+            Dictionary<int, int> values = DriveValues(int.Parse(TestApp.Prop("LtInp_AxisHead_1.Value")));
+            try
+            {
+                TestApp.Ui(() => { values[1] = 1234; values[2] = -5; });   // data 2 is signed
+                MMI_Thread.Sleep(500);
+                Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverDataNo[1].Caption"), Is.EqualTo("1"));
+                Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[1].Caption"), Is.EqualTo("1234"));
+                Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[2].Caption"), Is.EqualTo("-5"));
+            }
+            finally { TestApp.Ui(() => { values[1] = 0; values[2] = 0; }); }
         }
 
         static TMapTable[] IOTable(int nType)
@@ -236,9 +259,13 @@ namespace MMICommon.Tests
         }
 
         [Test]
-        public void TheServerLogShowsItsFileAndFollowsIt()
+        public void TheServerLogWithoutItsFileSaysSoElseShowsItAndFollowsIt()
         {
             string szLog = @"\DiskC\ServLOG.txt";
+            ScreenBase before = TestApp.Active;
+            StringAssert.Contains("not found", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDipoleLog")), "OK"));
+            Assert.That(TestApp.Active, Is.SameAs(before));
+
             Directory.CreateDirectory(@"\DiskC");
             File.WriteAllText(szLog, "Server started\r\nClient 127.0.0.1 connected\r\n");
             File.SetLastWriteTime(szLog, DateTime.Now.AddMinutes(-1));
@@ -259,14 +286,6 @@ namespace MMICommon.Tests
                 TestApp.Home();   // the screen reads the file while shown
                 File.Delete(szLog);
             }
-        }
-
-        [Test]
-        public void TheServerLogWithoutItsFileSaysSoAndStays()
-        {
-            ScreenBase before = TestApp.Active;
-            StringAssert.Contains("not found", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDipoleLog")), "OK"));
-            Assert.That(TestApp.Active, Is.SameAs(before));
         }
     }
 }

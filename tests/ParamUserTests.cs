@@ -129,14 +129,15 @@ namespace MMICommon.Tests
             Directory.CreateDirectory(szDir);
             File.WriteAllText(Path.Combine(szDir, "X.RTL"), "FILE TYPE RTL\nTARGET-COUNT 2\nTARGETS\n0 10\nAXIS X\nRUN-COUNT 2\nRUN TARGET DATA\n"
                 + "1 1 -3\n1 2 -5\n2 1 -4\n2 2 -6\nEND\n");
-            TestApp.Answering(() => TestApp.Act("DoLoadPitchTableFile"), DialogResult.OK, szDir, "X.RTL");
             try
             {
+                TestApp.Answering(() => TestApp.Act("DoLoadPitchTableFile"), DialogResult.OK, szDir, "X.RTL");
                 Assert.That(TestApp.Ui(() => new[] { Cnc.Param[8050], Cnc.Param[8051], Cnc.Param[8150], Cnc.Param[1321] }), Is.EqualTo(new[] { 3, 5, 4, 10000 }));
             }
             finally
             {
                 TestApp.Ui(() => { for (int n = 8001; n <= 8200; n++) Cnc.Param[n] = 0; Cnc.Param[1321] = 0; });
+                Directory.Delete(szDir, true);
             }
         }
 

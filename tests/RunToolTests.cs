@@ -45,14 +45,28 @@ namespace MMICommon.Tests
         static int Cycles() { return Records().Split(new[] { "<Cycle " }, StringSplitOptions.None).Length - 1; }
         #endregion
 
+        [OneTimeTearDown]
+        public void RemoveSaveDir() { if (Directory.Exists(s_szSaveDir)) Directory.Delete(s_szSaveDir, true); }
+
         [Test]
         public void RunKeyShowsMonitorWithPositionsAndModalCodes()
         {
-            TestApp.Act("ShowMenuRun", 800);
-            Assert.That(TestApp.Active, Is.TypeOf<Scr_Monitor>());
-            Assert.That(TestApp.Prop("Coord_Absolute.Name"), Is.EqualTo("Coord_Absolute"));
-            Assert.That(TestApp.Prop("Lab_G00_OverrideValue.Caption"), Is.Not.Empty);
-            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Run_"));
+            // X at 12.345 (absolute, 3 decimal places); modal G02 (group 1, item 0 from 1833) and G70 (item 5 = 70).
+            int nAbs = TestApp.Ui(() => Cnc.State[(int)NCStructure.eAbsolute]);
+            TestApp.Ui(() => { Cnc.State[(int)NCStructure.eAbsolute] = 12345; Cnc.SystemVar[1, 1833] = 2; Cnc.SystemVar[1, 1838] = 70; });
+            try
+            {
+                TestApp.Act("ShowMenuRun", 800);
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_Monitor>());
+                // The monitor's own page (its hidden data sub-screen names the same labels).
+                OCBrowser page = TestApp.Ui(() => (OCBrowser)typeof(Scr_Monitor).GetField("m_ocbMonStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TestApp.Active));
+                StringAssert.Contains("12.345", TestApp.Ui(() => page.get_ComponentProperty("Coord_Absolute.Caption")));
+                Assert.That(TestApp.Ui(() => page.get_ComponentProperty("Val_Interpolation.Caption")), Is.EqualTo("G2"));
+                Assert.That(TestApp.Ui(() => page.get_ComponentProperty("Val_Unit.Caption")), Is.EqualTo("G70"));
+                Assert.That(TestApp.Ui(() => page.get_ComponentProperty("Lab_G00_OverrideValue.Caption")), Is.Not.Empty);
+                Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Run_"));
+            }
+            finally { TestApp.Ui(() => { Cnc.State[(int)NCStructure.eAbsolute] = nAbs; Cnc.SystemVar[1, 1833] = null; Cnc.SystemVar[1, 1838] = null; }); }
         }
 
         [Test]
