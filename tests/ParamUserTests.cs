@@ -90,6 +90,7 @@ namespace MMICommon.Tests
         {
             TestApp.Key(Keys.F5);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_Param>());
+            Assert.That(TestApp.Ui(() => Page("ParamGrid.Lab_ParamNo[1]").Focused), Is.True, "the page takes the arrow keys");
             Assert.That(TestApp.Prop("ParamGrid.Lab_ParamNo[3].Caption"), Is.EqualTo("3225"));
             Assert.That(TestApp.Prop("ParamGrid.Inp_Param[3].InputRange"), Is.EqualTo("0~999"));
 

@@ -601,6 +601,8 @@ namespace Calleno.OpenCNC.Forms
             PageComponent old = m_Focus;
             m_Focus = c;
             FocusMoved(old);
+            // Focusing a component gives the page the keys, as a component's own window took them.
+            if (CanFocus) Focus();
         }
 
         /// <summary>Hides (0) or shows (1) the focus mark of a component without moving the focus.</summary>
