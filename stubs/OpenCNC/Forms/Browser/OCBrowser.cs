@@ -320,6 +320,8 @@ namespace Calleno.OpenCNC.Forms
         {
             bool bVisibleBefore = c.IsVisible;
             c.SetProp(szProp, szValue);
+            // A page with nothing to focus gives the focus to the first component shown or enabled, as a load does.
+            if (!m_bBuilding && c.Focusable && (m_Focus == null || !m_Focus.Focusable)) { m_Focus = c; FocusMoved(null, false); }
             if (c.Custom && bVisibleBefore != c.IsVisible && OnCustomComponentVisibleChanged != null)
                 OnCustomComponentVisibleChanged(this, new VisibleChangedEventArgs(c.Name, c.IsVisible));
         }
