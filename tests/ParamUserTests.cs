@@ -78,7 +78,8 @@ namespace MMICommon.Tests
         static string LogIn(string szName, string szPassword)
         {
             Do("ShowLogIn");
-            Set("Inp_UserName", "Value", szName);
+            // The name is typed as the operator does, into the field the popup opens on.
+            TestApp.Ui(() => { Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = szName; Page("Inp_UserName").ProcessKeyInFinish(); });
             Set("Inp_UserPassword", "Value", szPassword);
             string szMsg = FireAct("DoLogIn");
             Do("DoExitLogIn");
