@@ -315,6 +315,10 @@ namespace MMICommon.Tests
             TestApp.Act("ScrCanCycleDoInputOk");
             Assert.That(TestApp.Ui(() => EditorText().LineText[1]), Does.StartWith("G81").And.EndsWith(" X10. Z-3. R2. F100;"));
             Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
+            // Escape leaves the cycle list for the program keys.
+            TestApp.Act("DoInsertCycle");
+            TestApp.Key(Keys.Escape);
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Does.StartWith("Program_"));
             TestApp.Act("DoSaveFile");
         }
 
