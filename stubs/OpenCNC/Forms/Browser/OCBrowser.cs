@@ -429,11 +429,13 @@ namespace Calleno.OpenCNC.Forms
             foreach (PageComponent c in m_Order)
                 if (c.Custom) AttachCustom(c);
             if (OnPageLoad != null) OnPageLoad(this, new PageLoadEventArgs(m_szPageName));
-            // The first focus is shown but not reported while the page loads: the code hooks
-            // OnFocusChanged before LoadPage; the next SetFocusFirst or move reports it.
+            // The first focus is shown at once but reported only after the load, as a focus message
+            // comes after the page is built (the code hooks OnFocusChanged before LoadPage and sets
+            // its state after it), and only on a shown page; a move before then reports it instead.
             m_Reported = null;
             m_Focus = m_Order.Find(c => c.Focusable);
             FocusMoved(null, false);
+            if (IsHandleCreated) BeginInvoke(new MethodInvoker(() => { if (m_Reported == null && Visible) FocusMoved(null); }));
         }
 
         /// <summary>The values of the page's inputs without storage; given kept values, sets them back.</summary>
@@ -587,6 +589,7 @@ namespace Calleno.OpenCNC.Forms
         #endregion
 
         #region focus, keys and editing
+        /// <summary>This and SetFocusTo give the page the keys too, as a focused component's own window took them.</summary>
         public void SetFocusFirst()
         {
             PageComponent old = m_Focus;
@@ -594,6 +597,7 @@ namespace Calleno.OpenCNC.Forms
             foreach (PageComponent c in m_Order)
                 if (c.Focusable) { m_Focus = c; break; }
             FocusMoved(old);
+            if (CanFocus) Focus();
         }
 
         public void SetFocusTo(string szName)
@@ -603,7 +607,6 @@ namespace Calleno.OpenCNC.Forms
             PageComponent old = m_Focus;
             m_Focus = c;
             FocusMoved(old);
-            // Focusing a component gives the page the keys, as a component's own window took them.
             if (CanFocus) Focus();
         }
 
