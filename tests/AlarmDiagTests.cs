@@ -15,20 +15,14 @@ namespace MMICommon.Tests
 {
     /// <summary>Alarm, diagnosis, ladder, operator log and information screens (issue 12).</summary>
     [TestFixture]
-    public class AlarmDiagTests : AppFixture
+    public class AlarmDiagTests : TempDirFixture
     {
-        static readonly string s_Dir = Path.Combine(Path.GetTempPath(), "alarmdiag_tests");
-
-        [SetUp]
-        public void Begin() { Directory.CreateDirectory(s_Dir); }
-
         [TearDown]
         public void End()
         {
             TestApp.Ui(() => { Cnc.PLC.ABit[7] = 0; });
             MMI_Thread.Sleep(300);
             if (TestApp.Active is Scr_PopupAlarm) TestApp.Act("ExitMessageBox");
-            Directory.Delete(s_Dir, true);
         }
 
         static string ListText() { return TestApp.Ui(() => TestApp.Texts(Sys.ScreenManager.ActiveScreen)); }
@@ -74,9 +68,9 @@ namespace MMICommon.Tests
             TestApp.Act("ShowMenuAlarm");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_Alarm>());
             StringAssert.Contains("MLC", ListText());
-            string szFile = Path.Combine(s_Dir, "Actalm.txt");
+            string szFile = Path.Combine(m_szDir, "Actalm.txt");
             File.Delete(szFile);
-            StringAssert.Contains("Actalm.txt", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoSaveAlarm")), SaveTo(s_Dir, "Actalm.txt"), "OK"));
+            StringAssert.Contains("Actalm.txt", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoSaveAlarm")), SaveTo(m_szDir, "Actalm.txt"), "OK"));
             StringAssert.Contains(" 7 ", File.ReadAllText(szFile));
 
             TestApp.Ui(() => { Cnc.PLC.ABit[7] = 0; });
@@ -171,9 +165,8 @@ namespace MMICommon.Tests
             StringAssert.Contains("Invalid", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogIBit")), "X5", "OK"));
 
             TestApp.Ui(() => Cnc.OPLogFlush());
-            File.Delete(Path.Combine(s_Dir, "OPLog.0"));
-            StringAssert.Contains("exported", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ExportLogData")), SaveTo(s_Dir, ""), "OK"));
-            Assert.That(new FileInfo(Path.Combine(s_Dir, "OPLog.0")).Length, Is.GreaterThan(0));
+            StringAssert.Contains("exported", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ExportLogData")), SaveTo(m_szDir, ""), "OK"));
+            Assert.That(new FileInfo(Path.Combine(m_szDir, "OPLog.0")).Length, Is.GreaterThan(0));
         }
 
         [Test]

@@ -14,12 +14,12 @@ namespace MMICommon.Tests
 {
     /// <summary>Run screens (monitor, its data pages, breakpoint search, work records) and tool screens.</summary>
     [TestFixture]
-    public class RunToolTests : AppFixture
+    public class RunToolTests : TempDirFixture
     {
         #region helpers
         /// <summary>Types the text on the input line and presses Enter on a component of the active screen;
         /// answers OK to the message boxes that shows and returns their texts.</summary>
-        static List<string> Enter(string szComponent, string szText)
+        List<string> Enter(string szComponent, string szText)
         {
             return TestApp.Answering(() =>
             {
@@ -35,18 +35,13 @@ namespace MMICommon.Tests
                         }
                 });
                 MMI_Thread.Sleep(300);
-            }, DialogResult.OK, s_szSaveDir, "WorkRec.txt", false);
+            }, DialogResult.OK, m_szDir, "WorkRec.txt", false);
         }
-
-        static readonly string s_szSaveDir = Path.Combine(Path.GetTempPath(), "s3_workrec");
 
         static string Records() { return File.ReadAllText(Path.Combine(Paths.Dir.User.Replace('\\', '/'), "Records.str")); }
 
         static int Cycles() { return Records().Split(new[] { "<Cycle " }, StringSplitOptions.None).Length - 1; }
         #endregion
-
-        [OneTimeTearDown]
-        public void RemoveSaveDir() { if (Directory.Exists(s_szSaveDir)) Directory.Delete(s_szSaveDir, true); }
 
         [Test]
         public void RunKeyShowsMonitorWithPositionsAndModalCodes()
@@ -134,20 +129,18 @@ namespace MMICommon.Tests
             Assert.That(Cycles(), Is.EqualTo(n + 1));
             StringAssert.Contains("Col_StartDate", Records());
             // The controller's part-count bit S34 adds one on its rising edge and says so.
-            List<string> msg = TestApp.Answering(() => { TestApp.Ui(() => Cnc.PLC.SBit[34] = 0xff); MMI_Thread.Sleep(1500); }, DialogResult.OK, s_szSaveDir, "WorkRec.txt", false);
+            List<string> msg = TestApp.Answering(() => { TestApp.Ui(() => Cnc.PLC.SBit[34] = 0xff); MMI_Thread.Sleep(1500); }, DialogResult.OK, m_szDir, "WorkRec.txt", false);
             TestApp.Ui(() => Cnc.PLC.SBit[34] = 0);
             Assert.That(msg, Has.Some.Contains(TestApp.Ui(() => ResMap.Lookup("MMI::Run::PartCountReach"))));
             Assert.That(Cycles(), Is.EqualTo(n + 2));
 
             // Export: the save dialog is answered with a folder and name as the user picks them.
-            Directory.CreateDirectory(s_szSaveDir);
-            File.Delete(Path.Combine(s_szSaveDir, "WorkRec.txt"));
-            TestApp.Answering(() => TestApp.Act("DoSaveWorkRecord"), DialogResult.OK, s_szSaveDir, "WorkRec.txt", false);
-            string[] lines = File.ReadAllLines(Path.Combine(s_szSaveDir, "WorkRec.txt"));
+            TestApp.Answering(() => TestApp.Act("DoSaveWorkRecord"), DialogResult.OK, m_szDir, "WorkRec.txt", false);
+            string[] lines = File.ReadAllLines(Path.Combine(m_szDir, "WorkRec.txt"));
             Assert.That(lines[0], Does.StartWith(TestApp.Ui(() => ResMap.Lookup("MMI::WorkRecord::No")) + "\t"));
             Assert.That(lines.Length, Is.EqualTo(n + 3));
 
-            TestApp.Answering(() => TestApp.Act("DoClearWorkRecord"), DialogResult.Yes, s_szSaveDir, "WorkRec.txt", false);
+            TestApp.Answering(() => TestApp.Act("DoClearWorkRecord"), DialogResult.Yes, m_szDir, "WorkRec.txt", false);
             Assert.That(Cycles(), Is.EqualTo(1));
             TestApp.Ui(() => Cnc.PLC.RRegister[1000] = 0);
             TestApp.Act("DoExitWorkRecord");
