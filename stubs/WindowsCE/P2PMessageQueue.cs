@@ -1,6 +1,7 @@
 // Stand-in for System.MessagingCE (OpenNETCF point-to-point message queues of Windows CE): P2PMessageQueue,
 // Message and ReadWriteResult. Queues are kept by name inside this process; as on CE, a write with no open reader
-// is refused (Disconnected) and a read waits for a message up to its timeout.
+// is refused (Disconnected) and a read waits for a message up to its timeout. The remote-monitoring agent
+// (RemoteMonitorAgent.cs) starts with the first queue, as the device starts it before any program.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -39,6 +40,8 @@ namespace System.MessagingCE
 		private static readonly Dictionary<string, Queue> s_queues = new Dictionary<string, Queue>();
 		private readonly bool m_forReading;
 		private Queue m_queue;
+
+		static P2PMessageQueue() { RemoteMonitorAgent.Start(); }
 
 		public P2PMessageQueue(bool forReading, string name)
 		{
