@@ -126,12 +126,15 @@ namespace Calleno.OpenCNC
             public event FileTransferUpdateProgress EventUpdate;
             public event FileTransferStoppedEventHandler EventStopped;
 
-            /// <summary>False when there is no link; otherwise the copy runs and EventStopped tells how it ended.</summary>
+            /// <summary>False when there is no link; otherwise the copy runs and EventStopped tells how it ended. Progress
+            /// reaches a caller that runs a message loop through that loop, so it comes once the caller waits for the
+            /// transfer it asked for (a caller without one hears it from the link's thread, as it hears EventStopped).</summary>
             public bool Start(string szLocalFileName, string szRemoteFileName)
             {
                 if (!IsTCPMode()) return false;
                 string src = P(Upload ? szLocalFileName : szRemoteFileName), dst = P(Upload ? szRemoteFileName : szLocalFileName);
-                Thread t = new Thread(() => { TErrorCode e = Copy(src, dst); EventStopped?.Invoke(e); });
+                SynchronizationContext caller = SynchronizationContext.Current;
+                Thread t = new Thread(() => { TErrorCode e = Copy(src, dst, caller); EventStopped?.Invoke(e); });
                 t.IsBackground = true;
                 t.Start();
                 return true;
@@ -139,7 +142,15 @@ namespace Calleno.OpenCNC
 
             protected abstract bool Upload { get; }
 
-            TErrorCode Copy(string src, string dst)
+            void Report(SynchronizationContext caller, int nCurrent, int nTotal)
+            {
+                FileTransferUpdateProgress update = EventUpdate;
+                if (update == null) return;
+                if (caller != null) caller.Post(_ => update(nCurrent, nTotal), null);
+                else update(nCurrent, nTotal);
+            }
+
+            TErrorCode Copy(string src, string dst, SynchronizationContext caller)
             {
                 try
                 {
@@ -153,9 +164,9 @@ namespace Calleno.OpenCNC
                         while ((n = i.Read(buf, 0, buf.Length)) > 0)
                         {
                             o.Write(buf, 0, n);
-                            EventUpdate?.Invoke((int)Math.Min(total, (o.Position + 1023) / 1024), total);
+                            Report(caller, (int)Math.Min(total, (o.Position + 1023) / 1024), total);
                         }
-                        EventUpdate?.Invoke(total, total);
+                        Report(caller, total, total);
                     }
                     return TErrorCode.OK;
                 }
