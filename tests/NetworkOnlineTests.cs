@@ -79,32 +79,76 @@ namespace MMICommon.Tests
             }
         }
 
+        /// <summary>The remote-monitoring agent's state and password: off, then preparing with a new password once enabled
+        /// (no monitoring service to reach here), then off again once disabled.</summary>
         [Test]
-        public void EagleEyeShowsTheSerialNumber()
+        public void EagleEyeShowsTheAgentsStateAndEnableDisableChangeIt()
         {
+            Func<string, string> until = szState =>
+            {
+                for (int i = 0; i < 50 && TestApp.Prop("Lab_SEEStatus.Caption") != szState; i++) MMI_Thread.Sleep(100);
+                return TestApp.Prop("Lab_SEEStatus.Caption");
+            };
             TestApp.Act("DoShowCallenoEagleEye");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_CallenoEagleEye>());
             Assert.AreEqual(Cnc.OptionProtect.SerialNo, TestApp.Prop("Lab_SerialNo.Caption"));
+            try
+            {
+                Assert.AreEqual("Unready", until("Unready"));
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoEnableCallenoEagleEye"), DialogResult.Yes), Has.Some.Contains("Enable"));
+                Assert.AreEqual("Preparing", until("Preparing"));
+                StringAssert.IsMatch("^[0-9]{6}$", TestApp.Prop("Lab_SEEPassword.Caption"));
+            }
+            finally { TestApp.Answering(() => TestApp.Act("DoDisableCallenoEagleEye"), DialogResult.Yes); }
+            Assert.AreEqual("Unready", until("Unready"));
+            Assert.AreEqual("", TestApp.Prop("Lab_SEEPassword.Caption"));
             TestApp.Act("DoExitCallenoEagleEye", 1000);
         }
 
+        /// <summary>The Wi-Fi bridge module (the stand-in, answering on this machine) walked through from the preset:
+        /// login, a site survey listing its networks, the second one chosen and set with a password.</summary>
         [Test]
-        public void WifiSetShowsItsPage()
+        public void WifiSetLogsInScansAndSetsTheSSIDOnTheModule()
         {
             TestApp.Act("DoWifiSetting");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_WifiSet>());
-            Assert.IsNotNull(TestApp.Prop("Inp_SSIDName.Value"));
 
             List<NetworkSetting.CallenoIP_ADAPTER_INFO> org = NetworkSetting.GetAdapterInfo();
+            Func<string, string> saved = szNode =>
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(Paths.Res.Maker.Root + "\\Common\\ConfigInfo_Wifi.xml");
+                return doc.SelectSingleNode("//WifiPlace/" + szNode).InnerText;
+            };
+            System.Net.HttpListener module = WifiModule.Listen(new[] { "Office", "Shop Floor" });
             try
             {
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoWifiPreSet")), Has.Some.Contains("Preset"));
                 Assert.AreEqual("192.168.2.2", NetworkSetting.GetAdapterInfo()[0].IPAddress);
-                XmlDocument doc = new XmlDocument();
-                doc.Load(Paths.Res.Maker.Root + "\\Common\\ConfigInfo_Wifi.xml");
-                Assert.AreEqual("False", doc.SelectSingleNode("//WifiPlace/WifiSetup").InnerText);
+                Assert.AreEqual("False", saved("WifiSetup"));
+
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoLoginWifiMudule")), Is.Empty);
+                Assert.AreEqual(ResMap.Lookup("MMI::WifiSet::LoginSuccess"), TestApp.Prop("Lab_ModuleStatue.Caption"));
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoScanSSID")), Is.Empty);
+                Assert.AreEqual("Shop Floor", TestApp.Prop("SSIDGrid.Inp_SSID[2].Value"));
+                Assert.AreEqual("", TestApp.Prop("SSIDGrid.Inp_SSID[3].Value"));
+
+                TestApp.Act("DoChooseSSID");
+                TestApp.Ui(() => Page("SSIDGrid.Inp_SSID[2]").SetFocusTo("SSIDGrid.Inp_SSID[2]"));
+                TestApp.Act("DoSSIDOk");
+                Assert.AreEqual("Shop Floor", TestApp.Prop("Inp_SSIDName.Value"));
+                Edit("Inp_Password", "secret1");
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoWifiConnect")), Has.Some.Contains("Setting the SSID"));
+                Assert.AreEqual(ResMap.Lookup("MMI::WifiSet::WifiSSIDSetOk"), TestApp.Prop("Lab_ConnectStatus.Caption"));
+                Assert.AreEqual("True", saved("WifiSetup"));
+                Assert.AreEqual("Shop Floor", saved("SSIDName"));
             }
-            finally { TestApp.Ui(() => NetworkSetting.SetAdpaterInfo(org)); }
+            finally
+            {
+                module.Close();
+                TestApp.Answering(() => TestApp.Act("DoWifiPreSet"));
+                TestApp.Ui(() => NetworkSetting.SetAdpaterInfo(org));
+            }
         }
 
         [Test]
@@ -169,18 +213,21 @@ namespace MMICommon.Tests
             TestApp.Act("DoResetOnlineServiceQR"); TestApp.Act("DoOnlineServiceDone");
         }
 
-        /// <summary>Runs one of the program's transfer forms (modal until the transfer stops) on the UI thread; the finish status
-        /// it reported (E_NOT_FINISH when it reported none).</summary>
-        static Frm_TCPFileTransfer.TFinish Transfer(Func<Frm_TCPFileTransfer> create, string szLocal, string szRemote)
+        /// <summary>Runs one of the program's transfer forms (modal for each file until its transfer stops) on the UI thread; the finish status
+        /// it reported (E_NOT_FINISH when it reported none; a failure when a dialog stays open).</summary>
+        static Frm_TCPFileTransfer.TFinish Transfer(Func<Frm_TCPFileTransfer> create, string szLocal, params string[] remotes)
         {
             Frm_TCPFileTransfer.TFinish finish = Frm_TCPFileTransfer.TFinish.E_NOT_FINISH;
-            TestApp.Ui(() =>
+            Form main = TestApp.Ui(() => Application.OpenForms[0]);
+            IAsyncResult run = main.BeginInvoke((Action)(() =>
             {
                 Frm_TCPFileTransfer frm = create();
                 frm.Stopped += e => finish = e.FinishStatus;
-                frm.Start(new List<TFileTransferParameter> { new TFileTransferParameter { szLocalFileName = szLocal, szRemoteFileName = szRemote } });
+                frm.Start(remotes.Select(r => new TFileTransferParameter { szLocalFileName = szLocal, szRemoteFileName = r }).ToList());
                 frm.Dispose();
-            });
+            }));
+            Assert.IsTrue(run.AsyncWaitHandle.WaitOne(30000), "a transfer dialog stays open");
+            main.EndInvoke(run);
             return finish;
         }
 
@@ -189,6 +236,7 @@ namespace MMICommon.Tests
         {
             string szLocal = Path.Combine(Path.GetTempPath(), "net_tcp_" + Guid.NewGuid().ToString("N"));
             string szRemote = Paths.CncDir.NC + "\\T_TCPSEND", szRemoteOs = szRemote.Replace('\\', Path.DirectorySeparatorChar);
+            string[] ten = Enumerable.Range(0, 10).Select(i => "_" + i).ToArray();
             File.WriteAllText(szLocal, "O1\r\nG00 X1.\r\nM30\r\n");
             try
             {
@@ -201,6 +249,9 @@ namespace MMICommon.Tests
 
                 Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Successed, Transfer(() => new Frm_TCPFileSend(), szLocal, szRemote));
                 Assert.AreEqual(File.ReadAllText(szLocal), File.ReadAllText(szRemoteOs));
+                // Ten sends in a row, as a COPY of ten files sends them: each reports to its dialog.
+                Assert.AreEqual(Frm_TCPFileTransfer.TFinish.Successed, Transfer(() => new Frm_TCPFileSend(), szLocal, ten.Select(f => szRemote + f).ToArray()));
+                foreach (string f in ten) Assert.AreEqual(File.ReadAllText(szLocal), File.ReadAllText(szRemoteOs + f));
                 List<string> names = TestApp.Ui(() =>
                 {
                     Calleno.MMICommon.OBControl.OBDipoleFileList l = new Calleno.MMICommon.OBControl.OBDipoleFileList();
@@ -220,7 +271,7 @@ namespace MMICommon.Tests
             {
                 // The program keeps the link until it ends; the test takes it down to leave the shared program as it was.
                 typeof(OcApiTCP).GetField("m_szHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-                foreach (string f in new[] { szLocal, szLocal + ".back", szRemoteOs }) File.Delete(f);
+                foreach (string f in new[] { szLocal, szLocal + ".back", szRemoteOs }.Concat(ten.Select(f => szRemoteOs + f))) File.Delete(f);
             }
         }
 
