@@ -160,7 +160,11 @@ namespace MMICommon.Tests
             TestApp.Act("DoViewSystemInfo");
             TestApp.Act("DoDisplayLogData");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_OpLogData>());
-            Assert.That(TestApp.Prop("LogDataTable.Dis_Col1[1].Caption"), Is.Not.Empty);
+            // The log begins with the date and time the controller stamped it with, and reads as text; today's date is found.
+            Assert.That(TestApp.Prop("LogDataTable.Dis_Col1[1].Caption"), Does.Match(@"^\d\d/\d\d/\d\d$"));
+            Assert.That(Enumerable.Range(1, 16).Select(i => TestApp.Prop("LogDataTable.Dis_Col1[" + i + "].Caption")), Has.Member("MMI started"));
+            Assert.That(TestApp.Answering(() => TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogDateTime")), DateTime.Now.ToString("yyyyMMdd")), bAnyModal: false), Is.Empty);
+            Assert.That(TestApp.Fenu, Is.EqualTo("SysLogFindDateTime"));
 
             StringAssert.Contains("Invalid", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogIBit")), "X5", "OK"));
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Calleno.MMICommon;
@@ -97,6 +98,15 @@ namespace MMICommon.Tests
             Enter("TableTop.Inp_Axis_1[1]", "12.5");
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(12.5));
             Assert.That(TestApp.Prop("TableTop.Inp_Axis_1[1].Value"), Is.EqualTo("12.50000"));
+            // The controller keeps its work offsets in the user folder's WorkOffset.dat and takes them from there when it
+            // starts again (as after an install here).
+            string szFile = Path.Combine(Paths.CncDir.User.Replace('\\', '/'), "WorkOffset.dat");
+            MMI_Thread.Sleep(500);
+            Assert.That(File.ReadAllLines(szFile), Has.Some.StartsWith("Frame 1 12.5 "));
+            File.WriteAllText(szFile, "Frame 1 7.25\nMPGShift 0 1.5\n");
+            TestApp.Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+            Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(7.25));
+            Assert.That(TestApp.Ui(() => Cnc.SystemVar[(int)SysVarStructure.eMPGShift, (int)SysVarStructure.eMPGShift_Start + 1]), Is.EqualTo(1.5));
 
             List<string> p = ActAnswering("ClearCurrentWorkPieceTable", DialogResult.Yes);
             Assert.That(p, Has.Some.Contains(ResMap.Lookup("MMI::Message::ClearCurrentWorkPieceTable")));

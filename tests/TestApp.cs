@@ -65,7 +65,8 @@ namespace MMICommon.Tests
 
         /// <summary>
         /// Runs MMI.exe (args) in a copy of the test output prepared by prepare(folder), until done(folder)
-        /// or 60 s; asserts it still runs, then ends it and removes the copy.
+        /// or 60 s; asserts it still runs, then ends it and removes the copy. The copy is a controller of its own:
+        /// its folders are work/OpenCNC in the copy instead of \DiskC\OpenCNC.
         /// </summary>
         public static void RunCopy(string szArgs, Action<string> prepare, Func<string, bool> done)
         {
@@ -78,6 +79,10 @@ namespace MMICommon.Tests
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.Combine(szDir, szRel)));
                 System.IO.File.Copy(f, System.IO.Path.Combine(szDir, szRel));
             }
+            System.Xml.XmlDocument settings = new System.Xml.XmlDocument();
+            settings.Load(System.IO.Path.Combine(szDir, "CncSettings.xml"));
+            ((System.Xml.XmlElement)settings.SelectSingleNode("/CncSettings/Dirs")).SetAttribute("Work", "work/OpenCNC");
+            settings.Save(System.IO.Path.Combine(szDir, "CncSettings.xml"));
             prepare(szDir);
             System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono", "--debug MMI.exe " + szArgs)
             { WorkingDirectory = szDir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };

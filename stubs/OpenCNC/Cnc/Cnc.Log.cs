@@ -1,5 +1,6 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): alarms (pending list and history), the operator
-// log (posted records kept in memory, flushed to <User folder>/OPLog.0 as little-endian ushort pairs ID, Data) and
+// log (kept in <User folder>/OPLog.0 as little-endian ushort pairs ID, Data: read at start, written after each post;
+// date and time records come before a record when the date or hour changed since the last ones) and
 // the event-trigger listeners. Pending alarms at start come from <Alarm Class=".." ID=".." Object=".." Hint=".."/>;
 // setting A bit n raises PLC alarm n (as the ladder's alarm bits do), clearing it moves the alarm to the history.
 // A listener's records come from the motion recorder (stubs/OpenCNC/Servo/Recorder.cs) while NC blocks run.
@@ -61,20 +62,55 @@ namespace Calleno.OpenCNC
         }
 
         static readonly List<TOPLog> m_OPLog = new List<TOPLog>();
-        public static bool OPLogPost(ushort nID, ushort nData) { return OPLogPost(new TOPLog(nID, nData)); }
-        public static bool OPLogPost(TOPLog log) { lock (m_OPLog) m_OPLog.Add(new TOPLog(log.ID, log.Data)); return true; }
+        /// <summary>The last date and time records in the log (null before the first).</summary>
+        static TOPLog m_LastDate, m_LastTime;
+        static readonly CncFile m_OPLogFile = new CncFile(Path.Combine(LookupCncDirs("RegDir"), "OPLog.0"), WriteOPLog, ReadOPLog);
 
-        /// <summary>Writes the whole log to OPLog.0 in the user folder.</summary>
-        public static bool OPLogFlush()
+        public static bool OPLogPost(ushort nID, ushort nData) { return OPLogPost(new TOPLog(nID, nData)); }
+        /// <summary>Adds the record; before any other record comes a date record when the date differs from the last one
+        /// posted and a time record when the hour does (the formats of Log.PostDateTimeLog).</summary>
+        public static bool OPLogPost(TOPLog log)
         {
-            try
+            lock (m_OPLog)
             {
-                using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(LookupCncDirs("RegDir"), "OPLog.0"))))
-                    lock (m_OPLog) foreach (TOPLog l in m_OPLog) { w.Write(l.ID); w.Write(l.Data); }
-                return true;
+                if (!IsStamp(log.ID, EOPLog.eTOP_LOG_DATE) && !IsStamp(log.ID, EOPLog.eTOP_LOG_TIME))
+                {
+                    DateTime dt = DateTime.Now;
+                    bool bNewDate = m_LastDate == null || m_LastDate.ID != (ushort)EOPLog.eTOP_LOG_DATE + dt.Year % 100 || m_LastDate.Data != (dt.Month << 8 | dt.Day);
+                    if (bNewDate) AddOPLog(new TOPLog((ushort)((ushort)EOPLog.eTOP_LOG_DATE + dt.Year % 100), (ushort)(dt.Month << 8 | dt.Day)));
+                    if (bNewDate || m_LastTime == null || m_LastTime.Data >> 8 != dt.Hour)
+                        AddOPLog(new TOPLog((ushort)((ushort)EOPLog.eTOP_LOG_TIME + dt.Second), (ushort)(dt.Hour << 8 | dt.Minute)));
+                }
+                AddOPLog(new TOPLog(log.ID, log.Data));
             }
-            catch (IOException) { return false; }
-            catch (UnauthorizedAccessException) { return false; }
+            m_OPLogFile.Changed();
+            return true;
+        }
+        static bool IsStamp(ushort nID, EOPLog stamp) { return (nID & 0xFF00) == (ushort)stamp; }
+        static void AddOPLog(TOPLog log)
+        {
+            m_OPLog.Add(log);
+            if (IsStamp(log.ID, EOPLog.eTOP_LOG_DATE)) m_LastDate = log;
+            else if (IsStamp(log.ID, EOPLog.eTOP_LOG_TIME)) m_LastTime = log;
+        }
+
+        /// <summary>Writes the whole log to OPLog.0 in the user folder (it is also written a moment after each post).</summary>
+        public static bool OPLogFlush() { return m_OPLogFile.Save(); }
+        static void WriteOPLog(string szFile)
+        {
+            using (BinaryWriter w = new BinaryWriter(File.Create(szFile)))
+                lock (m_OPLog) foreach (TOPLog l in m_OPLog) { w.Write(l.ID); w.Write(l.Data); }
+        }
+        /// <summary>The file's records replace the log (at start and after an install).</summary>
+        static void ReadOPLog(string szFile)
+        {
+            byte[] a = File.ReadAllBytes(szFile);
+            lock (m_OPLog)
+            {
+                m_OPLog.Clear();
+                m_LastDate = m_LastTime = null;
+                for (int i = 0; i + 4 <= a.Length; i += 4) AddOPLog(new TOPLog(BitConverter.ToUInt16(a, i), BitConverter.ToUInt16(a, i + 2)));
+            }
         }
 
         /// <summary>Reads the log oldest first, a page at a time; ReadNext answers null at the end.</summary>

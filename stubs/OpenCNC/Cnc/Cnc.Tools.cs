@@ -1,5 +1,6 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): tool tables, work coordinates, precision records,
-// DNC, drive stations and general parameters, kept in memory (the tool tables also in a file, see ToolTable).
+// DNC, drive stations and general parameters, kept in memory (the tool tables and work offsets also in a file, see
+// ToolTable and WorkOffsets).
 // Sizes come from <ToolTable Mill=".." Lathe=".." MultiMill=".."/>, <WorkPieces Count=".."/>, <Precision Records=".."/>;
 // drive stations from <Station ID=".." Type=".." Version=".."> <Module ..><Unit Key=".."/></Module> </Station>.
 using System;
@@ -124,6 +125,43 @@ namespace Calleno.OpenCNC
 
         public static readonly CncTable<TWorkpieceFrame> WorkpieceFrame = new CncTable<TWorkpieceFrame>(CncStore.Int("WorkPieces", "Count"),
             () => new TWorkpieceFrame(), f => new TWorkpieceFrame { Origin = (double[])f.Origin.Clone() });
+
+        /// <summary>
+        /// The work offsets are kept in the user folder's WorkOffset.dat: a line for each frame that holds a value, "Frame No X0..X17"
+        /// (0 the external shift, 1.. G54..), and "MPGShift X0..X17" for the MPG shift (system variables 1900.. of group 1).
+        /// </summary>
+        static class WorkOffsets
+        {
+            internal static readonly CncFile File = new CncFile(System.IO.Path.Combine(LookupCncDirs("RegDir"), "WorkOffset.dat"), Lines, Load);
+            static WorkOffsets() { WorkpieceFrame.Changed = SystemVar.Changed = File.Changed; }
+
+            static string Line(string szHead, double[] v) { return szHead + " " + string.Join(" ", v.Select(d => d.ToString("R", System.Globalization.CultureInfo.InvariantCulture))); }
+            static double[] MPGShift()
+            {
+                return SystemVar.Dump((int)SysVarStructure.eMPGShift, (int)SysVarStructure.eMPGShift_Start, (int)SysVarStructure.eMPGShift_Size)
+                    .Select(o => o is double ? (double)o : 0).ToArray();
+            }
+            static System.Collections.Generic.IEnumerable<string> Lines()
+            {
+                return Enumerable.Range(0, WorkpieceFrame.Length).Where(n => WorkpieceFrame[n].Origin.Any(d => d != 0)).Select(n => Line("Frame " + n, WorkpieceFrame[n].Origin))
+                    .Concat(new[] { Line("MPGShift", MPGShift()) });
+            }
+            /// <summary>The file's offsets replace all others.</summary>
+            static void Load(string[] lines)
+            {
+                double d;
+                for (int n = 0; n < WorkpieceFrame.Length; n++) WorkpieceFrame[n] = new TWorkpieceFrame();
+                for (int i = 0; i < (int)SysVarStructure.eMPGShift_Size; i++) SystemVar[(int)SysVarStructure.eMPGShift, (int)SysVarStructure.eMPGShift_Start + i] = 0.0;
+                foreach (string[] a in lines.Select(l => l.Split(' ')))
+                {
+                    double[] v = a.Skip(a[0] == "Frame" ? 2 : 1).Select(x => double.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : 0).ToArray();
+                    int n = a[0] == "Frame" && a.Length > 1 ? CncStore.ParseInt(a[1]) : -1;
+                    if (n >= 0 && n < WorkpieceFrame.Length) { TWorkpieceFrame f = new TWorkpieceFrame(); Array.Copy(v, f.Origin, Math.Min(v.Length, f.Origin.Length)); WorkpieceFrame[n] = f; }
+                    else if (a[0] == "MPGShift")
+                        for (int i = 0; i < v.Length && i < (int)SysVarStructure.eMPGShift_Size; i++) SystemVar[(int)SysVarStructure.eMPGShift, (int)SysVarStructure.eMPGShift_Start + i] = v[i];
+                }
+            }
+        }
 
         /// <summary>Record 0 is the working set (parameters 401, 402, 404, 406, 408, 3808); the others are stored records.</summary>
         public class CncPrecision

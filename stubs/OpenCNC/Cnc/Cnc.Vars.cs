@@ -1,7 +1,7 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): parameters, states, registry values, macro and
-// system variables, axis variables. State numbers: 5 CNC mode (ECncMode), 6 CNC status (ECncStatus), 13 metric (0)
-// or inch, 16 current tool; per axis (0-based) 101.. absolute, 141.. relative, 181.. machine, 221.. remaining, 261.. decimal
-// places of the positions (NCStructure). Writes to 5, 6 and the absolute block raise their events.
+// system variables, axis variables. State numbers: 5 CNC mode (ECncMode; R13 reports it), 6 CNC status (ECncStatus), 13 metric (0)
+// or inch, 16 current tool, 76 'G' while metric (follows 13); per axis (0-based) 101.. absolute, 141.. relative, 181.. machine,
+// 221.. remaining, 261.. decimal places of the positions (NCStructure). Writes to 5, 6 and the absolute block raise their events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,10 +29,14 @@ namespace Calleno.OpenCNC
 
         public class CncParam : CncIntBank
         {
-            internal CncParam() : base("Param", 0) { Changed += n => { Save(); Raise(OnParamChanged); }; Save(); }
+            internal CncParam() : base("Param", 0)
+            {
+                Changed += n => { Save(); Raise(OnParamChanged); };
+                if (System.IO.File.Exists(DatFile)) Reload(); else Save();
+            }
 
             /// <summary>The kernel's parameter file (System\Data\param.dat, a "No=Value" line each): written at each change,
-            /// read again only when the controller restarts after an install (Reload); a start takes CncSettings.xml.</summary>
+            /// read at start and when the controller restarts after an install (Reload); a first start takes CncSettings.xml.</summary>
             static string DatFile { get { return System.IO.Path.Combine(LookupCncDirs("System"), "Data", "param.dat"); } }
             bool m_bLoading;
             void Save()
@@ -67,13 +71,17 @@ namespace Calleno.OpenCNC
 
         public class CncState : CncIntBank
         {
-            internal const int StatusNo = 6;
+            internal const int StatusNo = 6, UnitNo = 76;
+            /// <summary>The PLC's mode register, which reports the mode (state 5) as the PLC does.</summary>
+            internal const int ModeRegister = 13;
             internal CncState() : base("State", 0)
             {
+                this[UnitNo] = this[KState.EMetric] == 0 ? 'G' : 0;
                 Changed += n =>
                 {
-                    if (n == KState.EOperating_Mode) Raise(OnCncModeChanged);
+                    if (n == KState.EOperating_Mode) { PLC.RRegister[ModeRegister] = this[n]; Raise(OnCncModeChanged); }
                     else if (n == StatusNo) Raise(OnCncStatusChanged);
+                    else if (n == KState.EMetric) this[UnitNo] = this[n] == 0 ? 'G' : 0;
                     else if (n >= (int)NCStructure.eAbsolute && n < (int)NCStructure.eFeedbackREL) Raise(OnAbsCoordChanged);
                 };
                 RelativePosition = new CncView(this, (int)NCStructure.eFeedbackREL);
@@ -150,8 +158,11 @@ namespace Calleno.OpenCNC
                     lock (m_Values)
                         if (value == null || value is Vacant) m_Values.Remove(Key(nGroup, nNo));
                         else m_Values[Key(nGroup, nNo)] = value is string ? value : Convert.ToDouble(value);
+                    Changed?.Invoke();
                 }
             }
+            /// <summary>Told after each value stored.</summary>
+            internal Action Changed;
             public object this[int nNo] { get { return this[0, nNo]; } set { this[0, nNo] = value; } }
             public object Polling(int nGroup, int nNo) { return this[nGroup, nNo]; }
             public object Polling(int nNo) { return this[0, nNo]; }
@@ -188,7 +199,8 @@ namespace Calleno.OpenCNC
             public double this[SerialServoEnum.AxisType type, int nID, EAxisVarNo item] { get { return this[type, nID, (int)item]; } }
             public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Hidden") != 0; }
             public int AxisNameKey(SerialServoEnum.AxisType type, int nID) { return Attr(type, nID, "NameKey"); }
-            public int SearchOriginStatus(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Home"); }
+            /// <summary>The axis' Home attribute; without one, 1 (set) when the panel starts homed.</summary>
+            public int SearchOriginStatus(int nID) { XElement e = Axis(SerialServoEnum.AxisType.AXIS_NULL, nID); return e == null ? 0 : e.Attribute("Home") != null ? CncStore.Int(e, "Home") : Panel.Homed ? 1 : 0; }
             public int PitchCompSpace(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchSpace"); }
             public int PitchCompHomeIndex(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchHome"); }
         }

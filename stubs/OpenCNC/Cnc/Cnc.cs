@@ -182,21 +182,47 @@ namespace Calleno.OpenCNC
         #endregion
 
         #region Control
-        /// <summary>The controller's start (before the program's first call, after the installs): its registry values and tool tables come
-        /// up from their files, and it holds its ladder file from then on.</summary>
-        internal static void Start() { _ = RegistryVar; _ = ToolTable.Mill; _ = PLC.LadderFile; }
+        /// <summary>The controller's start (before the program's first call, after the installs): its registry values, tool tables and
+        /// work offsets come up from their files, it holds its ladder file and the firmware files (Firmware\&lt;module type&gt;.bin, from
+        /// the output folder's Firmware when missing) from then on, and the operator panel stands as the settings say.</summary>
+        internal static void Start()
+        {
+            _ = RegistryVar; _ = ToolTable.Mill; _ = WorkOffsets.File; _ = PLC.LadderFile;
+            string szShipped = Path.Combine(CncStore.OutDir, "Firmware"), szFirmware = LookupCncDirs("Firmware");
+            if (Directory.Exists(szShipped))
+                foreach (string f in Directory.GetFiles(szShipped))
+                    if (!File.Exists(Path.Combine(szFirmware, Path.GetFileName(f)))) File.Copy(f, Path.Combine(szFirmware, Path.GetFileName(f)));
+            Panel.Start();
+        }
 
-        /// <summary>Moves pending alarms to the history and leaves a not-ready controller ready.</summary>
+        /// <summary>The operator panel, hardware this machine lacks: its position at start is &lt;Panel Mode=".." EStop="0|1" Homed="0|1"/&gt;.</summary>
+        static class Panel
+        {
+            /// <summary>The emergency stop is pressed: the controller stays not ready.</summary>
+            internal static bool EStop { get { return CncStore.Int("Panel", "EStop") != 0; } }
+            /// <summary>The CNC axes are homed.</summary>
+            internal static bool Homed { get { return CncStore.Int("Panel", "Homed") != 0; } }
+            /// <summary>The mode switch sets the mode (an ECncMode name; state 5, which R13 reports); homed axes set their home bits
+            /// (axis ID n: S(15+n), so X, Y, Z are S16-S18).</summary>
+            internal static void Start()
+            {
+                ECncMode mode;
+                if (Enum.TryParse(CncStore.Str("Panel", "Mode", "AUTO"), out mode)) State[KState.EOperating_Mode] = (int)mode;
+                if (Homed) foreach (XElement e in Axes(SerialServoEnum.AxisType.AXIS)) PLC.SBit[15 + CncStore.Int(e, "ID")] = SBitState.ON;
+            }
+        }
+
+        /// <summary>Moves pending alarms to the history and leaves a not-ready controller ready (not while the emergency stop is pressed).</summary>
         public static void ResetCNC()
         {
             Alarm.Clear();
-            if (State.CncStatus == ECncStatus.NOT_READY) State[CncState.StatusNo] = (int)ECncStatus.READY;
+            if (State.CncStatus == ECncStatus.NOT_READY && !Panel.EStop) State[CncState.StatusNo] = (int)ECncStatus.READY;
             Raise(OnResetHappen);
         }
 
         public static void NcStartControlSystem()
         {
-            if (State.CncStatus == ECncStatus.NOT_READY) State[CncState.StatusNo] = (int)ECncStatus.READY;
+            if (State.CncStatus == ECncStatus.NOT_READY && !Panel.EStop) State[CncState.StatusNo] = (int)ECncStatus.READY;
         }
 
         /// <summary>Sets the machine position (in the axis' least input units) of axis nAxisID (0-based).</summary>

@@ -3,7 +3,7 @@
 // CncSettings.xml next to OpenCNC.dll (root <CncSettings>); a value nobody set reads 0 / "" / default.
 // Numbered values in the settings: <Param No=".." Value=".." Min=".." Max=".." Title=".."/>, <State .../>,
 // <Registry .../>, <R .../>, <Global .../>, <SystemVar Group=".." No=".." Value=".."/>, <DebugVar .../>.
-// A store the controller keeps on disk (registry variables, tool tables) has a CncFile: its own plain text file.
+// A store the controller keeps on disk (registry variables, tool tables, work offsets, operator log) has a CncFile: its own file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -182,7 +182,7 @@ namespace Calleno.OpenCNC
     }
 
     /// <summary>
-    /// A file the controller keeps a store in (plain text, its lines made and read by the store): read when the store
+    /// A file the controller keeps a store in (its lines, or another format, made and read by the store): read when the store
     /// comes up (written then when missing) and again after an install (ReadAll); written a moment after a change, once
     /// for all the changes made until then, and when the process ends.
     /// </summary>
@@ -191,16 +191,19 @@ namespace Calleno.OpenCNC
         const int SaveDelayMs = 200;
         static readonly List<CncFile> m_All = new List<CncFile>();
         readonly string m_szPath;
-        readonly Func<IEnumerable<string>> m_Lines;
-        readonly Action<string[]> m_Load;
+        readonly Action<string> m_Write, m_Read;
         readonly System.Threading.Timer m_Timer;
         bool m_bPending, m_bLoading;
 
         static CncFile() { AppDomain.CurrentDomain.ProcessExit += (o, e) => SaveAll(); }
 
         internal CncFile(string szPath, Func<IEnumerable<string>> lines, Action<string[]> load)
+            : this(szPath, f => File.WriteAllLines(f, lines().ToArray()), f => load(File.ReadAllLines(f))) { }
+
+        /// <summary>A file of another format: write and read take the file's path.</summary>
+        internal CncFile(string szPath, Action<string> write, Action<string> read)
         {
-            m_szPath = szPath; m_Lines = lines; m_Load = load;
+            m_szPath = szPath; m_Write = write; m_Read = read;
             m_Timer = new System.Threading.Timer(o => Save());
             lock (m_All) m_All.Add(this);
             Read();
@@ -212,13 +215,14 @@ namespace Calleno.OpenCNC
             m_Timer.Change(SaveDelayMs, System.Threading.Timeout.Infinite);
         }
 
-        void Save()
+        /// <summary>Writes the file now; false when it can't be written.</summary>
+        internal bool Save()
         {
             lock (this)
             {
                 m_bPending = false;
-                try { Directory.CreateDirectory(Path.GetDirectoryName(m_szPath)); File.WriteAllLines(m_szPath, m_Lines().ToArray()); }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { }
+                try { Directory.CreateDirectory(Path.GetDirectoryName(m_szPath)); m_Write(m_szPath); return true; }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { return false; }
             }
         }
 
@@ -228,7 +232,7 @@ namespace Calleno.OpenCNC
             {
                 if (!File.Exists(m_szPath)) { Save(); return; }
                 m_bLoading = true;
-                try { m_Load(File.ReadAllLines(m_szPath)); }
+                try { m_Read(m_szPath); }
                 finally { m_bLoading = false; }
             }
         }

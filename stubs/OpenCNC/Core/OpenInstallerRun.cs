@@ -4,9 +4,9 @@
 // back in its launch entry and, when a package went in, reloads the controller's parameter, registry and tool files. The
 // program's start (CoreAPI.SetMMICore, its first call) runs it, as the system runs the installer before the program.
 // Install() unpacks a package as its OpenInstallerConfigurationFile.xml says: each <Install><Directory source=".."
-// destination=".." recursive=".."/> puts the files below the package folder source into destination. On the device the
-// controller's folders lie on those disks; here they lie in the output folder's work tree, so a file whose name is a path
-// in that tree goes back there. Registry entries (WindowsRegistry) are not applied.
+// destination=".." recursive=".."/> puts the files below the package folder source into destination. The controller's
+// folders lie on those disks (\DiskC\OpenCNC), so a file whose name is a path in that tree goes back there. Registry
+// entries (WindowsRegistry) are not applied.
 using System;
 using System.Collections.Generic;
 using System.IO;

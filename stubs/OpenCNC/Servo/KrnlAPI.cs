@@ -189,7 +189,12 @@ namespace Calleno.KrnlAPI.Rot
 
 namespace Calleno.KrnlAPI
 {
-    /// <summary>Notch filters of the drives whose notch attribute names this axis type (Axis, SPD, ...); identification needs the drive and so never succeeds here.</summary>
+    /// <summary>
+    /// Notch filters of the drives whose notch attribute names this axis type (Axis, SPD, ...). Identification sweeps the drive's
+    /// mechanics as the settings describe them (resonance="Hz" peak="dB" on the drive): after IdentifyMs the response of a
+    /// lightly damped resonance there (frequency every FftStepHz Hz, gain in dB, phase in degrees) is the result, and the
+    /// resonance is read from it; a drive without a resonance finds none and fails.
+    /// </summary>
     public class NotchFilter
     {
         private readonly E.AxisType m_Type;
@@ -218,16 +223,36 @@ namespace Calleno.KrnlAPI
             return new TDisplayBoundary { nLowerFreq = f.nFrequency - half, nMidFreq = f.nFrequency, nUpperFreq = f.nFrequency + half, nMagnitude = -f.nDepth };
         }
 
-        public void StartIdentify(int nID) { }
-        public void StopIdentify(int nID) { }
-        /// <summary>No drive answers, so the identification ends at once without a result.</summary>
-        public bool IsIdentifyFinished(int nID) { return true; }
-        public bool IsIdentifySuccess(int nID) { return false; }
-        public int GetFftDataLength(int nID) { return 0; }
-        public int[] GetFrequencyData(int nID, int nStart, int nLength) { return new int[0]; }
-        public int[] GetGainData(int nID, int nStart, int nLength) { return new int[0]; }
-        public int[] GetPhaseData(int nID, int nStart, int nLength) { return new int[0]; }
-        public int GetResonanceFrequency(int nID) { return 0; }
-        public int GetResonancePeak(int nID) { return 0; }
+        private const int IdentifyMs = 2000, FftStepHz = 10, FftLength = 200;
+
+        public void StartIdentify(int nID) { var d = D(nID); if (d != null) { d.Identify = System.Diagnostics.Stopwatch.StartNew(); d.Fft = null; } }
+        public void StopIdentify(int nID) { var d = D(nID); if (d != null) d.Identify = null; }
+        /// <summary>A sweep takes IdentifyMs; none running is finished.</summary>
+        public bool IsIdentifyFinished(int nID) { var d = D(nID); return d?.Identify == null || d.Identify.ElapsedMilliseconds >= IdentifyMs; }
+        /// <summary>A finished sweep of a drive with a resonance succeeds; its response is then the data.</summary>
+        public bool IsIdentifySuccess(int nID)
+        {
+            var d = D(nID);
+            if (d?.Identify == null || !IsIdentifyFinished(nID) || d.Resonance <= 0) return false;
+            d.Fft = Response(d.Resonance, d.ResonancePeak);
+            return true;
+        }
+        /// <summary>Frequencies, gains and phases of a second-order resonance at nResonance Hz peaking nPeak dB.</summary>
+        private static int[][] Response(int nResonance, int nPeak)
+        {
+            double zeta = 0.5 / Math.Pow(10, nPeak / 20.0);
+            int[] f = Enumerable.Range(1, FftLength).Select(i => i * FftStepHz).ToArray();
+            double[] r = f.Select(x => (double)x / nResonance).ToArray();
+            return new[] { f, r.Select(x => (int)Math.Round(-10 * Math.Log10((1 - x * x) * (1 - x * x) + 4 * zeta * zeta * x * x))).ToArray(),
+                r.Select(x => (int)Math.Round(-Math.Atan2(2 * zeta * x, 1 - x * x) * 180 / Math.PI)).ToArray() };
+        }
+        private int[] Fft(int nID, int nKind, int nStart, int nLength) { var d = D(nID); return d?.Fft == null ? new int[0] : d.Fft[nKind].Skip(nStart).Take(nLength).ToArray(); }
+        public int GetFftDataLength(int nID) { return Fft(nID, 0, 0, FftLength).Length; }
+        public int[] GetFrequencyData(int nID, int nStart, int nLength) { return Fft(nID, 0, nStart, nLength); }
+        public int[] GetGainData(int nID, int nStart, int nLength) { return Fft(nID, 1, nStart, nLength); }
+        public int[] GetPhaseData(int nID, int nStart, int nLength) { return Fft(nID, 2, nStart, nLength); }
+        /// <summary>The frequency of the highest gain of the result (0 without one).</summary>
+        public int GetResonanceFrequency(int nID) { int[] g = Fft(nID, 1, 0, FftLength); return g.Length == 0 ? 0 : Fft(nID, 0, 0, FftLength)[Array.IndexOf(g, g.Max())]; }
+        public int GetResonancePeak(int nID) { int[] g = Fft(nID, 1, 0, FftLength); return g.Length == 0 ? 0 : g.Max(); }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the controller's servo-drive side: the drives named under <Servo> in CncSettings.xml, kept in memory.
 // The drive list, names and vendors are the controller's <Axis Types=".." ID=".."/> entries (Cnc.GetSvoDevIDArray, Cnc.AxisVar); <Servo> holds what
-// the drives themselves keep, by axis type and ID: <Servo ready="1"> <Drive type="ST_SPINDLE" id="1" abs="1" tuning="1" limit="1" tunemin="20" tunemax="1000" backlash="0" reset="1" save="1" notch="Axis" notchid="1" hex="0">
+// the drives themselves keep, by axis type and ID: <Servo ready="1"> <Drive type="ST_SPINDLE" id="1" abs="1" tuning="1" limit="1" tunemin="20" tunemax="1000" backlash="0" reset="1" save="1" notch="Axis" notchid="1" hex="0" resonance="820" peak="18">
 //   <P no="1" size="2" count="1" common="0" hex="0" signed="0" write="1" min="0" max="100" def="0" bits="0-3,4-7"/> (drive parameters)
 //   <S no="16" common="1" signed="0" value="0"/> (state variables)  <Monitor bReady="1" CurPos="0"/> (ROT/SPLCA monitor record)
 // </Drive> <SPLCAParam no="1" min="0" max="10" def="0"/> <RotParam .../> <RotPosParam .../> <Convert from="1" to="2" old="10" new="12"/> </Servo>
@@ -82,6 +82,8 @@ namespace Calleno.OpenCNC
         /// <summary>The number the notch-filter API knows the drive by (notchid, else its ID; spindle drives: the spindle number).</summary>
         public int NotchID;
         public TNotchFilterData[] Filters = new TNotchFilterData[4];
+        /// <summary>The mechanics' resonance (resonance, Hz; peak, dB) that notch identification finds; the running sweep and its result.</summary>
+        public int Resonance, ResonancePeak; public System.Diagnostics.Stopwatch Identify; public int[][] Fft;
 
         public Drive(XElement e)
         {
@@ -89,6 +91,7 @@ namespace Calleno.OpenCNC
             ID = ServoSettings.I(e, "id"); NotchID = ServoSettings.I(e, "notchid", ID);
             Abs = ServoSettings.B(e, "abs"); Tuning = ServoSettings.B(e, "tuning"); Limit = ServoSettings.B(e, "limit");
             Reset = ServoSettings.B(e, "reset"); NeedSave = ServoSettings.B(e, "save"); if (e.Attribute("notch") != null) NotchFor = ServoSettings.E(e, "notch", AxisType.AXIS_NULL);
+            Resonance = ServoSettings.I(e, "resonance"); ResonancePeak = ServoSettings.I(e, "peak");
             HexFormat = ServoSettings.I(e, "hex"); TuneMin = ServoSettings.L(e, "tunemin"); TuneMax = ServoSettings.L(e, "tunemax"); Backlash = ServoSettings.L(e, "backlash");
             Params = e.Elements("P").Select(p => new ParamDef(p)).ToList();
             StateVars = e.Elements("S").Select(p => new ParamDef(p)).ToList();
