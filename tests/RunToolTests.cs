@@ -154,6 +154,9 @@ namespace MMICommon.Tests
             TestApp.Act("ShowMenuRun");
             TestApp.Act("ShowMenuToolSet");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_ToolMill>());
+            // A whole number is in the least input unit of the metric machine (1 um at precision 2).
+            Enter("TableMill.Inp_LengthGeometry[2]", "50");
+            Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[2].LengthGeometry), Is.EqualTo(0.05).Within(1e-9));
             Enter("TableMill.Inp_LengthGeometry[2]", "12.5");
             Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[2].LengthGeometry), Is.EqualTo(12.5));
             Enter("TableMill.Inp_LengthWear[2]", "0.02");

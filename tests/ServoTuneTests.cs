@@ -287,6 +287,8 @@ namespace MMICommon.Tests
             Assert.AreEqual("S1", TestApp.Prop("Label_Spindle_Name.Caption"));
             TestApp.Act("GenerateSpdNotchFilterCode");
             Assert.AreEqual("M3 S1000", TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items[0]));
+            // Identification sweeps the spindle's mechanics (a resonance in the settings) and ends with a result, not a failure.
+            Assert.AreEqual(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), ActAnswer("RunSpindleIdentify", 4000));
             TestApp.Act("ShowPreSpdNotchSetting");
             Assert.AreEqual("420", TestApp.Prop("Inp_Frequency1.Value"));
             TestApp.Home();

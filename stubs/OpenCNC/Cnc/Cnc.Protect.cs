@@ -5,7 +5,8 @@
 // UseTime.putPassKey 0 "wrong key"). No key is made or derived anywhere, and no setting, start or date passes a check:
 // - every option and function starts off; only SetOption/SetFunction (internal: a test's own call) change them;
 // - the use time is a trial: the hours of TimeRemain at the controller's first start, counted down on a monotonic
-//   clock while it runs and kept in System\Data\usetime.dat (read at start, so a restart gives nothing back);
+//   clock while it runs and kept in System\Data\usetime.dat (read at start, so a restart gives nothing back; no package
+//   an install or restore puts in place replaces it);
 //   Status answers CorrectWithTrialRemain while time remains and TimeOut at zero. Only SetRemain (internal) changes it.
 using System;
 using System.Collections.Generic;
@@ -56,7 +57,7 @@ namespace Calleno.OpenCNC
 
         public static class UseTime
         {
-            static string DatFile { get { return Path.Combine(LookupCncDirs("System"), "Data", "usetime.dat"); } }
+            internal static string DatFile { get { return Path.Combine(LookupCncDirs("System"), "Data", "usetime.dat"); } }
             static readonly object m_Lock = new object();
             static readonly Stopwatch m_Run = Stopwatch.StartNew();
             static DateTime m_dtStart;

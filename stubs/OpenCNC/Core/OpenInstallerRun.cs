@@ -85,7 +85,8 @@ namespace MI.OpenInstaller
                     szTarget = OsPath((string)d.Attribute("destination") + "\\" + szSub);
                 }
                 if (szTarget == null && Path.GetFullPath("/" + f.Key).StartsWith(szWork + Path.DirectorySeparatorChar)) szTarget = "/" + f.Key;
-                if (szTarget == null || f.Key.EndsWith("/")) continue;
+                // The controller's use-time record is its own: no package puts an older one back.
+                if (szTarget == null || f.Key.EndsWith("/") || string.Equals(Path.GetFullPath(szTarget), Path.GetFullPath(Cnc.UseTime.DatFile), StringComparison.OrdinalIgnoreCase)) continue;
                 try { Directory.CreateDirectory(Path.GetDirectoryName(szTarget)); File.WriteAllBytes(szTarget, f.Value); }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { return false; }
             }
