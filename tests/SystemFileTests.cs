@@ -77,26 +77,24 @@ namespace MMICommon.Tests
         [Test]
         public void SriFirmwareUpdateChecksTheFileOfTheTickedModuleTypeAndAsksForTheRestart()
         {
+            // The controller's firmware file of the module type; its header names the type (characters 16 to 23).
             string szFw = @"\DiskC\OpenCnc\Firmware\SRIDI016.bin";
-            Directory.CreateDirectory(Path.GetDirectoryName(szFw));
-            // The header names the module type (characters 16 to 23), then a version: the modules' own, so the station stays as it was.
-            Func<string, List<string>> update = szType =>
-            {
-                File.WriteAllText(szFw, "SRI FIRMWARE    " + szType + "1.0.0   " + new string('-', 64));
-                return TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware", 1500), DialogResult.OK);
-            };
+            byte[] shipped = File.ReadAllBytes(szFw);
+            Func<List<string>> update = () => TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware", 1500), DialogResult.OK);
             TestApp.Act("DoShowCOM1DeviceInfo");
             TestApp.Act("DoUpdateFirmware");
             try
             {
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoUpdateModuleFirmware")), Has.Some.Contains("No module is ticked"));
                 TestApp.Act("DoSelectModule");
-                Assert.That(update("SRIDO016"), Has.Some.Contains("for another module type"));
-                Assert.That(update("SRIDI016"), Has.Some.Contains("The firmware is updated"));
+                File.WriteAllText(szFw, "SRI FIRMWARE    SRIDO0161.0.0   " + new string('-', 64));
+                Assert.That(update(), Has.Some.Contains("for another module type"));
+                File.WriteAllBytes(szFw, shipped);
+                Assert.That(update(), Has.Some.Contains("The firmware is updated"));
             }
             finally
             {
-                File.Delete(szFw);
+                File.WriteAllBytes(szFw, shipped);
                 TestApp.Act("DoExitFirmwareUpdate");
             }
         }
