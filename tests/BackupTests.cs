@@ -147,6 +147,8 @@ namespace MMICommon.Tests
                 List<string> names = z.Cast<ZipEntry>().Select(e => e.Name).ToList();
                 foreach (string szKind in new[] { "AxSpd", "SPLCA", "Rot" })
                     Assert.That(names, Has.Some.Match("^DriverParameter/.*_" + szKind + "_SerialParam_.*\\.dat$"));
+                // The controller's own folder lies on its disk, which the whole-system backup holds.
+                Assert.That(names, Has.Member("DiskC/OpenCNC/System/Data/param.dat"));
             }
         }
 

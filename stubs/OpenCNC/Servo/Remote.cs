@@ -250,7 +250,7 @@ namespace Calleno.OpenCNC.CallenoRemoteInterfaceEnum
 {
     public enum ESubEventID { Com_ScanCompleted, ComInfo_Updated, Station_InfoUpdated, SCAN_END, PRECENT_CHANGE, UPDATE_END, MACHINE_RESTART }
     public enum EStationSetting { Disabled, Normal, Warning }
-    /// <summary>The port's settings as the COM-port page lists them (Screen/SRIComParam).</summary>
+    /// <summary>The port's settings as the COM-port page lists them (Screen/SRIComParam: RTU/ASCII, the rates, half/full duplex).</summary>
     public enum EProtocolType { MODBUS_RTU, MODBUS_ASCII }
     public enum EBaudrateType { BAUD_9600, BAUD_19200, BAUD_38400, BAUD_115200 }
     public enum EControlMode { HALF_DUPLEX, FULL_DUPLEX }
