@@ -183,7 +183,7 @@ namespace Calleno.OpenCNC
 
         #region Control
         /// <summary>The controller's start (before the program's first call, after the installs): its registry values, tool tables and
-        /// work offsets come up from their files, it holds its ladder file and the firmware files (work offsets come up from their files, it holds its ladder file and the firmware files (Firmware\&lt;module type&gt;.bin, fromlt;module typework offsets come up from their files, it holds its ladder file and the firmware files (Firmware\&lt;module type&gt;.bin, fromgt;.bin in its Dirs Firmware, from
+        /// work offsets come up from their files, it holds its ladder file and the firmware files (&lt;module type&gt;.bin in the Dirs Firmware folder, from
         /// the output folder's Firmware when missing) from then on, and the operator panel stands as the settings say.</summary>
         internal static void Start()
         {
