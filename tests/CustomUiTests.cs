@@ -20,10 +20,13 @@ namespace MMICommon.Tests
     {
         static void Key(Keys k) { TestApp.Ui(() => Sys.ScreenManager.On_KeyDown(null, new KeyEventArgs(k))); MMI_Thread.Sleep(400); }
 
+        /// <summary>The maker's CUSTOM key (CusCncFenu5.xml), on the main keys' fourth page.</summary>
+        static void CustomF3Key() { TestApp.Keys(Keys.F6, Keys.F6, Keys.F6, Keys.F1); }
+
         [Test]
         public void CustomF3ShowsTheMakerPageAndItsAttributesAndPopups()
         {
-            TestApp.Act("DoCustomF3");
+            CustomF3Key();
             Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_CustomXML));
             Assert.That(TestApp.Prop("Lab_Title.Caption"), Is.EqualTo("STR::MMI::CustomUi::Title"));
             TestApp.Act("CUSTOMATTR_Lab_Note.Caption=Custom page OK");
@@ -53,7 +56,7 @@ namespace MMICommon.Tests
             try
             {
                 TestApp.Ui(() => Cnc.AssignMainProgram(1, "T_CUSTOMEXT", 0, 1));
-                TestApp.Act("DoCustomF3");
+                CustomF3Key();
                 TestApp.Act("POPUPXML_CustomExt.xml_W=600_H=380_X=100_Y=50", 800);
                 Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_PopupCustomXML));
                 OCText txt = TestApp.Ui(() => (OCText)ExtCompManager.FindCompInfo("Txt_Prog").obj);
@@ -79,7 +82,7 @@ namespace MMICommon.Tests
         [Test]
         public void F12AndShowHelpWindowShowTheHelpOfTheActivePage()
         {
-            TestApp.Act("DoCustomF3");
+            CustomF3Key();
             Key(Keys.F12);
             Assert.That(TestApp.Active.ScreenName, Is.EqualTo("Help"));
             Assert.That(TestApp.Prop("Lab_Help.Caption"), Is.EqualTo("STR::MMI::CustomUi::Help"));
@@ -146,11 +149,11 @@ namespace MMICommon.Tests
         [Test]
         public void PopupInputSetsTheFocusedFieldAndIgnoresText()
         {
-            TestApp.Act("DoCustomF3");
+            CustomF3Key();
             TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).SetFocusTo("Inp_R100"));
             foreach (string szTyped in new[] { "abc", "42" })
             {
-                TestApp.Act("DoAbsoluteModifyValue");
+                TestApp.Key(Keys.F1);
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_PopupInput>());
                 TestApp.Ui(() =>
                 {
@@ -172,7 +175,7 @@ namespace MMICommon.Tests
             Machine.Param.isTouchEnable = true;
             try
             {
-                TestApp.Act("DoCustomF3");
+                CustomF3Key();
                 TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).SetFocusTo("Inp_R100"));
                 TestApp.Ui(() => Sys.ActionCenter.ProcessOld(ScreenManager.Screen_CustomXML, new Calleno.OpenCNC.Forms.ActionEventArgs("CustomKeyBoard")));
                 MMI_Thread.Sleep(400);
@@ -190,12 +193,13 @@ namespace MMICommon.Tests
         [Test]
         public void AppHomeListsTheAppsAndOpensTheMachineMenu()
         {
-            TestApp.Act("ShowAppHome");
+            // The main keys' third page's MORE, then APPS.
+            TestApp.Keys(Keys.F6, Keys.F6, Keys.F5, Keys.F2);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_AppHome>());
             ListView lv = TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<ListView>().Single());
             Assert.That(TestApp.Ui(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()), Is.EqualTo(new[] { "Internet", "USBDisk" }));
             TestApp.Ui(() => lv.FocusedItem = lv.Items[1]);
-            TestApp.Act("DoOpenApp");
+            TestApp.Key(Keys.F1);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_PosCoord>());
             Assert.That(TestApp.Fenu, Is.EqualTo("main"));
         }
@@ -210,7 +214,9 @@ namespace MMICommon.Tests
             {
                 // The popup lists the external disk (2: \DiskA) and tells its path.
                 Machine.Param.ExtDisk_ID = 2;
-                TestApp.Act("DoShowCallenoFileSystem");
+                // The file manager (as PROGRAM's key opens it), then DISKS on its third page.
+                TestApp.Act("ShowProgramFileMang;FenuLinkTo_FileMgr");
+                TestApp.Keys(Keys.F6, Keys.F6, Keys.F3);
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_CallenoFileSystem>());
                 System.Func<string> shown = () => TestApp.Ui(() => TestApp.Texts(Sys.ScreenManager.ActiveScreen));
                 for (int n = 0; n < 30 && !shown().Contains("T_FS.NC"); n++) MMI_Thread.Sleep(100);
@@ -280,7 +286,7 @@ namespace MMICommon.Tests
                 TestApp.Ui(() => fRouter.SetValue(null, new Calleno.MMICommon.ActionSpace.ActionRouter()));
                 TestApp.Act("EXAMPLEROUTE");
                 Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_Hint.Caption"]), Is.EqualTo("Example router on Scr_PosCoord"));
-                TestApp.Act("DoCustomF3");
+                CustomF3Key();
                 Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_CustomXML));
             }
             finally
@@ -299,7 +305,7 @@ namespace MMICommon.Tests
             File.Delete(szSaved); File.Delete(szNew);
             try
             {
-                TestApp.Act("DoCustomF3");
+                CustomF3Key();
                 TestApp.Act("CUSTOMDEFAULT_CustomXMLDBData");
                 Assert.That(TestApp.Prop("Inp_Feed.Value"), Is.EqualTo("100"));
                 TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).ComponentProperty["Inp_Feed.Value"] = "250");
@@ -348,7 +354,7 @@ namespace MMICommon.Tests
             File.Delete(szFile);
             try
             {
-                TestApp.Act("DoCustomF3");
+                CustomF3Key();
                 TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new Calleno.OpenCNC.Forms.ActionEventArgs("CUSTOMTABLE_NEWFILE=CustomTable")), "CustomF3Table");
                 OCCycleEdit table = TestApp.Ui(() => (OCCycleEdit)CustomApi.OCC_Custom);
                 Assert.That(TestApp.Ui(() => table.Length), Is.EqualTo(1));

@@ -394,20 +394,21 @@ namespace MMICommon.Tests
         [Test]
         public void AFavouriteKeyIsWrittenToTheConfig()
         {
-            Do("mainF6FavorSet");
+            // PARAMETER, then FAVORITE on its second page; SELECT gives key 6 the focused item.
+            TestApp.Keys(Keys.F5, Keys.F6, Keys.F5);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_MyFavorite>());
             Assert.That(TestApp.Prop("main.Program.Value"), Is.EqualTo("PROGRAM"));
             try
             {
                 TestApp.Ui(() => Page("main.Program").SetFocusTo("main.Program"));
-                Do("SelFavorItem");
+                TestApp.Key(Keys.F4);
                 Assert.That(TestApp.Prop("lbl_SelItem.Caption"), Is.EqualTo("PROGRAM"));
                 StringAssert.Contains("<main-6>main.Program</main-6>", File.ReadAllText(TestApp.Ui(() => MMIConfig.CustomCofigFilePath)));
             }
             finally
             {
                 TestApp.Ui(() => Page("nullSet").SetFocusTo("nullSet"));
-                Do("SelFavorItem");
+                TestApp.Key(Keys.F4);
             }
         }
 

@@ -15,6 +15,9 @@ namespace MMICommon.Tests
         /// <summary>Fires an action and answers the message boxes it opens (OK); gives their prompts, "" when none came.</summary>
         static string ActAnswer(string szAction, int nWaitMs = 500) { return string.Join(" ", TestApp.Answering(() => TestApp.Act(szAction, nWaitMs), DialogResult.OK, bAnyModal: false)); }
 
+        /// <summary>Presses a soft key and answers the message boxes it opens (OK), as ActAnswer.</summary>
+        static string KeyAnswer(Keys k) { return string.Join(" ", TestApp.Answering(() => TestApp.Key(k), DialogResult.OK, bAnyModal: false)); }
+
         static void WaitFor(Func<bool> cond, int nMs = 10000)
         {
             for (int i = 0; i < nMs / 100 && !TestApp.Ui(cond); i++) MMI_Thread.Sleep(100);
@@ -42,11 +45,11 @@ namespace MMICommon.Tests
                 if (b.ComponentProperty["Inl_Inputbox.Name"] != "") b.ComponentProperty["Inl_Inputbox.Value"] = szText;
         }
 
-        /// <summary>Runs test with the controller READY in EDIT_AUTO; then puts its state back and runs restore (if any).</summary>
-        static void ReadyInAuto(Action test, Action restore = null)
+        /// <summary>Runs test with the controller READY in EDIT_AUTO (or the mode given); then puts its state back and runs restore (if any).</summary>
+        static void ReadyInAuto(Action test, Action restore = null, Cnc.ECncMode mode = Cnc.ECncMode.EDIT_AUTO)
         {
             int nStatus = TestApp.Ui(() => Cnc.State[6]), nMode = TestApp.Ui(() => Cnc.State[5]);
-            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)Cnc.ECncMode.EDIT_AUTO; });
+            TestApp.Ui(() => { Cnc.State[6] = (int)Cnc.ECncStatus.READY; Cnc.State[5] = (int)mode; });
             try { test(); }
             finally
             {
@@ -106,7 +109,9 @@ namespace MMICommon.Tests
         public void FactoryResetNeedsAReadyControllerThenRestoresTheDefaults()
         {
             Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(2, 100, 77);
-            TestApp.Act("DoResetSerialNormal");
+            // As the drive parameters' DEFAULT key opens it, over their keys.
+            TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SerialTunning"));
+            TestApp.Act("DoResetSerialNormal;FenuLinkTo_SerialDefault");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialParamReset>());
             Assert.AreEqual("True", TestApp.Prop("AxisItem.Cbx_AxisItem2.Visible"));
             Assert.AreEqual("False", TestApp.Prop("AxisItem.Cbx_AxisItem4.Visible"));
@@ -121,7 +126,10 @@ namespace MMICommon.Tests
             ActAnswer("DoRestoreParam", 1500);
             Assert.AreEqual(40, DriveParam(2, 100));
             TestApp.Ui(() => Cnc.State[6] = nOld);
-            TestApp.Act("ExitSerialDefault");
+            // EXIT gives back the screen and the keys under it.
+            TestApp.Key(Keys.F5);
+            Assert.That(TestApp.Active, Is.Not.TypeOf<Scr_SerialParamReset>());
+            Assert.AreEqual("SerialTunning", TestApp.Fenu);
         }
 
         [Test]
@@ -141,7 +149,16 @@ namespace MMICommon.Tests
             TestApp.Ui(() => { Page().SetFocusTo("Btn_Axis_1"); Page().SetFocusTo("Btn_Axis_2"); });
             Assert.AreEqual("0,0,0", TestApp.Prop("Btn_Axis_1.BackColor"));
             Assert.AreNotEqual("0,0,0", TestApp.Prop("Btn_Axis_1.ForeColor"));
-            TestApp.Act("ExitAbsHomeSet");
+            // SET HOME makes where the focused axis stands its machine home, in JOG with the controller ready.
+            int nID = TestApp.Ui(() => Machine.SerialServo.AbsUsageAxisIDList[1]);
+            Func<int> pos = () => TestApp.Ui(() => Cnc.State[(int)NCStructure.eFeedbackMACH + nID]);
+            TestApp.Ui(() => Cnc.NcSetMachinePosition(nID, 12345));
+            StringAssert.Contains(ResMap.Lookup("MMI::AbsoluteSetting::AbsHomeSetEntranceCondition"), KeyAnswer(Keys.F1));
+            Assert.AreEqual(12345, pos());
+            ReadyInAuto(() => Assert.AreEqual("", KeyAnswer(Keys.F1)), mode: Cnc.ECncMode.EXE_MANUAL);
+            Assert.AreEqual(0, pos());
+            TestApp.Key(Keys.F5);
+            Assert.AreEqual("SerialTunning", TestApp.Fenu);
         }
 
         [Test]
@@ -151,30 +168,32 @@ namespace MMICommon.Tests
             TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 10000));
             ReadyInAuto(() =>
             {
-                TestApp.Act("DoShowAdjustTuning");
+                // The drive menu's tuning key, then AUTO TUNING and its steps' keys (NEXT is F1 on the first step, F4 after).
+                TestApp.Act("DoShowAdjustTuning;FenuLinkTo_AdjustTuningMenu");
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
-                TestApp.Act("DoShowAutoTuning");
+                TestApp.Key(Keys.F1);
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_AutoTune>());
                 Assert.AreEqual("0", TestApp.Prop("Param1.Value"));
                 // Step 2 records both limits where the axis stands: no travel yet, which the drive refuses.
-                Assert.AreEqual("", ActAnswer("DoNextStep"));
+                Assert.AreEqual("", KeyAnswer(Keys.F1));
                 Assert.AreEqual("10.000", TestApp.Prop("Param3.Caption"));
-                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::LimitLength") + "20.000", ActAnswer("DoNextStep"));
+                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::LimitLength") + "20.000", KeyAnswer(Keys.F4));
                 TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 40000));
                 WaitFor(() => Page().ComponentProperty["DCoord.Caption"] == "40.000");
-                TestApp.Act("DoSetLimit2");
+                TestApp.Key(Keys.F2);
                 Assert.AreEqual("40.000", TestApp.Prop("Param3.Caption"));
-                Assert.AreEqual("", ActAnswer("DoNextStep"));
+                Assert.AreEqual("", KeyAnswer(Keys.F4));
                 Assert.AreEqual(ResMap.Lookup("Browser::AutoTuning::Chart::Step3"), TestApp.Prop("TStep.Caption"));
                 // Once the drive has tuned, the result page shows the gains it set, in their units.
                 TestApp.Ui(() => Page().ComponentProperty["Param4.Value"] = "2");
-                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::CheckMachine"), ActAnswer("DoNextStep", 300));
+                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::CheckMachine"), KeyAnswer(Keys.F4));
                 WaitFor(() => Sys.Fenubar.ActiveFenu == "ST_AutoTuning_Finish");
                 Assert.AreEqual(DriveParam(1, 100) + "(Hz)", TestApp.Prop("P100.Value"));
                 Assert.AreEqual(DriveParam(1, 102) + "(1/s)", TestApp.Prop("P102.Value"));
                 Assert.AreEqual("10.000", TestApp.Prop("Result3.Caption"));
-                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), ActAnswer("DoExitAutoTuning"));
+                StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), KeyAnswer(Keys.F5));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
+                Assert.AreEqual("AdjustTuningMenu", TestApp.Fenu);
             }, () =>
             {
                 TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 0));
@@ -205,8 +224,11 @@ namespace MMICommon.Tests
                 WaitFor(() => Page().ComponentProperty["Lab_DbgResult3.Caption"] != "");
                 Assert.Less(double.Parse(TestApp.Prop("Lab_DbgResult2.Caption")), 5);
                 Assert.AreEqual(100.0, double.Parse(TestApp.Prop("Lab_DbgResult3.Caption")), 0.01);
-                Assert.AreEqual("", ActAnswer("DoExitAdjust"));
+                // EXIT (the second page's first key) gives back the tuning menu and its keys.
+                TestApp.Key(Keys.F6);
+                Assert.AreEqual("", KeyAnswer(Keys.F1));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
+                Assert.AreEqual("AdjustTuningMenu", TestApp.Fenu);
             });
         }
 
@@ -309,7 +331,8 @@ namespace MMICommon.Tests
         [Test]
         public void PlcAxisAndTurretParametersAndMonitorsShowTheKernelTables()
         {
-            TestApp.Act("DoShowSerialPLCAxis");
+            // PARAMETER, then its fourth page's third key.
+            TestApp.Keys(Keys.F5, Keys.F6, Keys.F6, Keys.F6, Keys.F3);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SPLCACncParam>());
             Assert.AreEqual("No.1 axis", TestApp.Prop("Lab_AxisHead_1.Caption"));
             Assert.AreEqual("10000", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));

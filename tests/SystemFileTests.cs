@@ -67,7 +67,10 @@ namespace MMICommon.Tests
         [Test]
         public void SriDeviceParamShowsTheModulesOfAStation()
         {
-            TestApp.Act("DoShowCOM1DeviceInfo");
+            // SYSTEM on the main keys' third page, its SRI PARAM on its third, then DEVICES of the focused port.
+            TestApp.Keys(Keys.F6, Keys.F6, Keys.F4, Keys.F6, Keys.F6, Keys.F1);
+            TestApp.Ui(() => TestApp.Browsers(TestApp.Active).First().SetFocusTo("ParamGrid.Btn_DeviceInfo[1]"));
+            TestApp.Key(Keys.F2);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SRIDeviceParam>());
             Assert.AreEqual("SRIDI016", TestApp.Prop("InstallGrid.Lbl_ModuleType[1].Caption"));
             Assert.AreEqual("SRIDO016", TestApp.Prop("ParamGrid.Lbl_ModuleType[2].Caption"));

@@ -159,6 +159,9 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(800);
         }
 
+        /// <summary>Presses the soft keys in turn (F6 turns the page).</summary>
+        public static void Keys(params Keys[] keys) { foreach (Keys k in keys) Key(k); }
+
         public static string Fenu { get { return Ui(() => Sys.Fenubar.ActiveFenu); } }
 
         /// <summary>Back to the first screen and the main soft keys, as the hot keys do first.</summary>
