@@ -1206,7 +1206,7 @@ namespace Calleno.MMICommon.OBControl
             if ( nIndex != -1 )
             {
                 lvw_List.Items.RemoveAt( nIndex );
-                m_FileListArray.FileList.RemoveAt( nIndex );
+                m_FileListArray.FileList.RemoveAt( nIndex - m_FileListArray.SubDirList.Count );   // the folder rows come first
             }
         }
 
@@ -1361,7 +1361,7 @@ namespace Calleno.MMICommon.OBControl
             ListViewItem lviItem;
             int nForwardBound, nBackBound, nCenter;  // 二分法
             nForwardBound = 0;
-            nBackBound = lvw_List.Items.Count - 1;
+            nBackBound = lvw_List.Items.Count;
             nCenter = ( nBackBound - nForwardBound ) / 2 + nForwardBound;
             lviItem = new ListViewItem( "" );
 
