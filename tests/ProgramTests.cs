@@ -84,6 +84,7 @@ namespace MMICommon.Tests
             TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
             TestApp.Act("DoBlockStart");
             TestApp.Ui(() => EditorText().SetRowColumn(3, 0));
+            MMI_Thread.Sleep(500);   // the editor's timer marks the lines up to the caret meanwhile
             TestApp.Act("DoBlockEnd");
             TestApp.Act("DoBlockCopy");
             TestApp.Ui(() => EditorText().SetRowColumn(3, 0));
@@ -97,7 +98,7 @@ namespace MMICommon.Tests
         [Test]
         public void FileManagerMakesCopiesRenamesAndDeletesFiles()
         {
-            foreach (string s in new[] { "T_NEW", "T_COPY", "T_REN" }) File.Delete(NcPath(s));
+            foreach (string s in new[] { "T_NEW", "T_COPY", "Z_REN" }) File.Delete(NcPath(s));
             TestApp.Act("ShowProgramFileMang");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_FileMgr>());
 
@@ -113,12 +114,13 @@ namespace MMICommon.Tests
             Assert.That(File.Exists(NcPath("T_COPY")), Is.True, "copy");
 
             FocusFile("T_COPY");
-            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoRenameFile")), "T_REN");
-            Assert.That(File.Exists(NcPath("T_REN")) && !File.Exists(NcPath("T_COPY")), Is.True, "rename");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoRenameFile")), "Z_REN");
+            Assert.That(File.Exists(NcPath("Z_REN")) && !File.Exists(NcPath("T_COPY")), Is.True, "rename");
 
-            FocusFile("T_REN");
+            FocusFile("Z_REN");
             TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
-            Assert.That(File.Exists(NcPath("T_REN")), Is.False);
+            Assert.That(File.Exists(NcPath("Z_REN")), Is.False);
+            Assert.That(TestApp.Ui(() => ((ListView)typeof(OBFileList).GetField("m_FileListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FileList())).Items.Cast<ListViewItem>().Any(i => i.Text == "Z_REN")), Is.False, "the last row goes with its file");
         }
     
         [Test]
