@@ -245,7 +245,7 @@ namespace MMICommon.Tests
         [Test]
         public void SystemFileImportAsksForFilesFirstAndBuildsAnInstallPackageOfTheChosenFiles()
         {
-            File.WriteAllText(Path.Combine(m_szDir, "Param.dat"), "NEWPARAM");
+            File.WriteAllText(Path.Combine(m_szDir, "param.dat"), "NEWPARAM");   // the controller's name; the list asks for "Param.dat"
             File.WriteAllText(Path.Combine(m_szDir, "readme.txt"), "not offered");
             string szLaunch = (string)Init().GetValue("Launch50");
             TestApp.Act("DoShowSysFileTips");
@@ -255,7 +255,7 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(1000);
             Assert.That(TestApp.Answering(() => TestApp.Act("DoQueryImportTips")), Has.Some.Contains("No file is selected"));
             TestApp.Act("DoI_E_SelectAll");
-            TestApp.Act("DoQueryImportTips");
+            Assert.That(TestApp.Answering(() => TestApp.Act("DoQueryImportTips")), Is.Empty, "param.dat is listed and chosen");
             Assert.AreEqual("param.dat", TestApp.Prop("Lab_SecondRow.Caption"));
             string szPkg = null;
             try

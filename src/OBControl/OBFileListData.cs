@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Text.RegularExpressions;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon;
 
@@ -489,7 +490,10 @@ namespace Calleno.MMICommon.OBControl
                 }
                 else
                 {
-                    FileInfo[] fis = di.GetFiles(szFilterEach);
+                    // Windows CE matches a pattern whatever the case ("Param.dat" lists param.dat), this
+                    // machine's disk does not: the names are matched here as on the device.
+                    Regex rxFilter = new Regex("^" + Regex.Escape(szFilterEach == "*.*" ? "*" : szFilterEach).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+                    FileInfo[] fis = Array.FindAll(di.GetFiles("*"), f => rxFilter.IsMatch(f.Name));
                     for (int j = 0; j < fis.Length; j++)
                     {
                         fis[j] = CheckAndReNameToUnicodeFile(fis[j]);
