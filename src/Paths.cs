@@ -138,7 +138,7 @@ namespace Calleno.MMICommon
                     foreach (DirectoryInfo _di in dis)
                     {
                         if (Directory.Exists(_di.FullName + @"\String"))
-                            szList.Add(_di.FullName);
+                            szList.Add(_di.FullName.Replace(Path.DirectorySeparatorChar, '\\'));   // '\' between names, as on the device: callers cut at it
                     }
                     return szList;
                 }
@@ -212,7 +212,7 @@ namespace Calleno.MMICommon
                     foreach (DirectoryInfo _di in dis)
                     {
                         if (Directory.Exists(_di.FullName + @"\String"))
-                            szList.Add(_di.FullName);
+                            szList.Add(_di.FullName.Replace(Path.DirectorySeparatorChar, '\\'));   // '\' between names, as on the device: callers cut at it
                     }
                     return szList;
                 }
