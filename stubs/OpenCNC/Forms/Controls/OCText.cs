@@ -60,10 +60,10 @@ namespace Calleno.OpenCNC.Forms
         public string[] LineText { get { return m_lines ?? (m_lines = Text.Replace("\r\n", "\n").Split('\n')); } }
         public int LineCount { get { return LineText.Length; } }
 
-        // Caret line (0-based); setting it moves the caret to the start of that line.
+        // Caret line (0-based; the caret stands at the end of a selection); setting it moves the caret to the start of that line.
         public int LineNo
         {
-            get { return ToEnc(base.SelectionStart) / W; }
+            get { return ToEnc(base.SelectionStart + base.SelectionLength) / W; }
             set { base.Select(ToIndex(Math.Max(0, value) * W), 0); ShowLine(); }
         }
         public int Col { get { return ToEnc(base.SelectionStart) % W; } }
