@@ -1,5 +1,6 @@
 // Stand-in for the maker's OCGraph control (Calleno.OpenCNC.Forms): x/y chart of OCCurves,
-// scaled to fit, with an optional log10 x axis and vertical marker lines.
+// scaled to fit, with an optional log10 x axis and vertical marker lines. Draw() paints the curves
+// added so far; what it painted stays, as on the device, until Clear(), even if the curves are removed.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -9,7 +10,7 @@ namespace Calleno.OpenCNC.Forms
 {
     public class OCGraph : Control
     {
-        readonly List<OCCurve> m_curves = new List<OCCurve>();
+        readonly List<OCCurve> m_curves = new List<OCCurve>(), m_drawn = new List<OCCurve>();
         readonly List<int> m_marks = new List<int>();
 
         public OCGraph(int nWidth, int nHeight) { Size = new Size(nWidth, nHeight); DoubleBuffered = true; GraphBackColor = Color.Black; GridLineColor = Color.White; ForeColor = Color.White; }
@@ -24,8 +25,8 @@ namespace Calleno.OpenCNC.Forms
         public void RemoveCurve(OCCurve curve) { m_curves.Remove(curve); }
         // Adds a vertical marker line at x and redraws.
         public void DrawGridLine(int x) { m_marks.Add(x); Invalidate(); }
-        public void Draw() { Invalidate(); }
-        public void Clear() { m_curves.Clear(); m_marks.Clear(); Invalidate(); }
+        public void Draw() { m_drawn.AddRange(m_curves.Except(m_drawn).ToList()); Invalidate(); Update(); }
+        public void Clear() { m_curves.Clear(); m_drawn.Clear(); m_marks.Clear(); Invalidate(); }
         public void ClearGraph() { Clear(); }
 
         double X(double x) { return XLog10 ? Math.Log10(Math.Max(x, 1)) : x; }
@@ -34,7 +35,8 @@ namespace Calleno.OpenCNC.Forms
         {
             Graphics g = e.Graphics;
             g.Clear(GraphBackColor);
-            var pts = m_curves.Where(c => c.DataPoints != null).SelectMany(c => c.DataPoints).ToList();
+            var curves = m_curves.Union(m_drawn).ToList();
+            var pts = curves.Where(c => c.DataPoints != null).SelectMany(c => c.DataPoints).ToList();
             double x0 = pts.Count > 0 ? pts.Min(p => X(p.X)) : 0, x1 = pts.Count > 0 ? pts.Max(p => X(p.X)) : 1;
             double y0 = pts.Count > 0 ? pts.Min(p => p.Y) : 0, y1 = pts.Count > 0 ? pts.Max(p => p.Y) : 1;
             if (x1 <= x0) x1 = x0 + 1;
@@ -62,7 +64,7 @@ namespace Calleno.OpenCNC.Forms
             }
             using (var mark = new Pen(Color.Yellow))
                 foreach (int m in m_marks) { float x = map(m, y0).X; g.DrawLine(mark, x, area.Top, x, area.Bottom); }
-            foreach (OCCurve c in m_curves)
+            foreach (OCCurve c in curves)
                 if (c.DataPoints != null && c.DataPoints.Count > 1)
                     using (var pen = new Pen(c.Color, c.Width))
                         g.DrawLines(pen, c.DataPoints.Select(p => map(p.X, p.Y)).ToArray());
