@@ -48,6 +48,7 @@ namespace Calleno.MMICommon
             // This replaces the visible-axis count set in the constructor, so paging follows the
             // loaded parameter table.
             m_nTotalCols = ParamInfo.ColSize;
+            m_nTotalRows = ParamInfo.RowSize;
 
             UpdateAxisLabel();
 
