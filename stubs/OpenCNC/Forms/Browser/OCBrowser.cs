@@ -785,6 +785,7 @@ namespace Calleno.OpenCNC.Forms
             double d;
             if (!double.TryParse(szText, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return "OCBrowser::ErrNumberOnly";
             if (szFormat.StartsWith("LONG") && d != Math.Floor(d)) return "OCBrowser::ErrNumberOnly";
+            if (szFormat.StartsWith("LONG") && (d < int.MinValue || d > int.MaxValue)) return "OCBrowser::ErrInvalidRange";   // a Long holds 32 bits
             string[] r = szRange.Split('~');
             double lo, hi;
             if (r.Length == 2 && double.TryParse(r[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lo)
