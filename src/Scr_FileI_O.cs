@@ -330,10 +330,10 @@ namespace Calleno.MMICommon
 
             // Download is labelled Export and upload Import, matching the direction seen from the
             // controller.
-            m_downloadStoppedParam.SuccessMessage = ResMap.Lookup("MMI::SysFile::Export::Success");
-            m_downloadStoppedParam.FailMessage = ResMap.Lookup("MMI::SysFile::Export::Fail");
-            m_uploadStoppedParam.SuccessMessage = ResMap.Lookup("MMI::SysFile::Import::Success");
-            m_uploadStoppedParam.FailMessage = ResMap.Lookup("MMI::SysFile::Import::Fail");
+            m_downloadStoppedParam.SuccessMessage = ResMap.Lookup("MMI::SysFile::FileName") + ResMap.Lookup("MMI::SysFile::Export::Success");
+            m_downloadStoppedParam.FailMessage = ResMap.Lookup("MMI::SysFile::FileName") + ResMap.Lookup("MMI::SysFile::Export::Fail");
+            m_uploadStoppedParam.SuccessMessage = ResMap.Lookup("MMI::SysFile::FileName") + ResMap.Lookup("MMI::SysFile::Import::Success");
+            m_uploadStoppedParam.FailMessage = ResMap.Lookup("MMI::SysFile::FileName") + ResMap.Lookup("MMI::SysFile::Import::Fail");
             // The layout is applied now, once the XML page has supplied the PanelSrc, PanelDes and
             // PanelDevice geometry that ComponentLayoutAdjust reads.
             OnResize(null);

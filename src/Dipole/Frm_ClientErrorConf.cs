@@ -52,7 +52,7 @@ namespace Calleno.MMICommon.Dipole
             catch
             {
             }
-            ShowMessageBox.Show(ResMap.Lookup("TCP::ConnectTo") + " " + szServerIP + " : " + (bOk ? "OK" : ResMap.Lookup("TCP::Hint::IPConnectFail")));
+            ShowMessageBox.Show(bOk ? ResMap.Lookup("TCP::ConnectTo") + " " + szServerIP + " : OK" : szServerIP + " : " + ResMap.Lookup("TCP::Hint::IPConnectFail"));
             return bOk;
         }
 
