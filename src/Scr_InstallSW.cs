@@ -208,7 +208,7 @@ namespace Calleno.MMICommon
                 else
                 {
                     ShowMessageBox.Show(
-                    ResMap.Lookup("MMI::Install::MsgTitle") + ResMap.Lookup("MMI::Setup::InstallSuccess"),
+                    ResMap.Lookup("MMI::Setup::InstallSuccess"),
                         ResMap.Lookup("MMI::Install::MsgTitle"),
                         Frm_MMIMessageBox.InputButton.OK
                         );
@@ -385,7 +385,7 @@ namespace Calleno.MMICommon
                             else
                             {
                                 ShowMessageBox.Show(
-                                ResMap.Lookup("MMI::Install::MsgTitle") + ResMap.Lookup("MMI::Setup::InstallSuccess"),
+                                ResMap.Lookup("MMI::Setup::InstallSuccess"),
                                     ResMap.Lookup("MMI::Install::MsgTitle"),
                                     Frm_MMIMessageBox.InputButton.OK
                                     );

@@ -500,7 +500,7 @@ namespace Calleno.MMICommon.BackupRestore
                 return;
             }
 
-            ShowMessageBox.Show(ResMap.Lookup("MMI::Install::MsgTitle") + ResMap.Lookup("MMI::Setup::InstallSuccess"),
+            ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::InstallSuccess"),
                 ResMap.Lookup("MMI::Install::MsgTitle"), Frm_MMIMessageBox.InputButton.OK);
         }
 
