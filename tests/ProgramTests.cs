@@ -96,6 +96,19 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void EditorClipboardKeysCopyAndPasteTheText()
+        {
+            OpenEditor("T_CLIP", "N1 G00 X0.\r\nM30");
+            TestApp.Keys(Keys.F1, Keys.F6, Keys.F3);   // EDIT, next page, CLIPBOARD
+            Assert.AreEqual("CopyPaste", TestApp.Fenu);
+            TestApp.Keys(Keys.F5, Keys.F2);            // SELECT ALL, COPY
+            TestApp.Ui(() => EditorText().SetRowColumn(2, 3));
+            TestApp.Key(Keys.F3);                      // PASTE
+            Assert.That(TestApp.Ui(() => EditorText().LineText), Is.EqualTo(new[] { "N1 G00 X0.", "M30N1 G00 X0.", "M30" }));
+            TestApp.Key(Keys.Escape);
+        }
+
+        [Test]
         public void FileManagerMakesCopiesRenamesAndDeletesFiles()
         {
             foreach (string s in new[] { "T_NEW", "T_COPY", "Z_REN" }) File.Delete(NcPath(s));

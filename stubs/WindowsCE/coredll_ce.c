@@ -899,8 +899,41 @@ API HANDLE CreateWindowExW(int32_t exStyle, const char *cls, const char *title, 
 	return NULL;
 }
 
-/* No keyboard or mouse input is injected here; the cursor count is kept as CE keeps it. */
-API void keybd_event(int32_t vk, int32_t scan, int32_t flags, int32_t extra) { }
+/* keybd_event puts the key into this machine's X display (XTEST), as the device's keyboard driver puts it into the
+   input queue: the keys the code sends (letters, Backspace, Ctrl). No mouse input is injected here; the cursor count
+   is kept as CE keeps it. */
+static void *g_dpy;
+static int (*x_fake_key)(void *, unsigned int, int, unsigned long);
+static unsigned char (*x_keycode)(void *, unsigned long);
+static int (*x_flush)(void *);
+
+static unsigned long vk_keysym(int32_t vk)
+{
+	if (vk >= 'A' && vk <= 'Z') return vk + 'a' - 'A';
+	if (vk == 0x08) return 0xff08; /* VK_BACK: BackSpace */
+	if (vk == 0x11) return 0xffe3; /* VK_CONTROL: Control_L */
+	return 0;
+}
+
+API void keybd_event(int32_t vk, int32_t scan, int32_t flags, int32_t extra)
+{
+	static int tried;
+	unsigned long ks = vk_keysym(vk);
+	pthread_mutex_lock(&g_lock);
+	if (!tried++) {
+		void *x11 = dlopen("libX11.so.6", RTLD_NOW), *xtst = dlopen("libXtst.so.6", RTLD_NOW);
+		void *(*open_display)(const char *) = x11 ? (void *(*)(const char *))dlsym(x11, "XOpenDisplay") : NULL;
+		x_keycode = x11 ? (unsigned char (*)(void *, unsigned long))dlsym(x11, "XKeysymToKeycode") : NULL;
+		x_flush = x11 ? (int (*)(void *))dlsym(x11, "XFlush") : NULL;
+		x_fake_key = xtst ? (int (*)(void *, unsigned int, int, unsigned long))dlsym(xtst, "XTestFakeKeyEvent") : NULL;
+		if (open_display && x_keycode && x_flush && x_fake_key) g_dpy = open_display(NULL);
+	}
+	if (g_dpy && ks) {
+		x_fake_key(g_dpy, x_keycode(g_dpy, ks), !(flags & 2 /* KEYEVENTF_KEYUP */), 0);
+		x_flush(g_dpy);
+	}
+	pthread_mutex_unlock(&g_lock);
+}
 API void mouse_event(int32_t flags, int32_t dx, int32_t dy, int32_t data, void *extra) { }
 API BOOL SetCursorPos(int32_t x, int32_t y) { return fail(E_NOT_SUPPORTED); }
 
