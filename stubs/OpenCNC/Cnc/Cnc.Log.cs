@@ -76,8 +76,9 @@ namespace Calleno.OpenCNC
                 if (!IsStamp(log.ID, EOPLog.eTOP_LOG_DATE) && !IsStamp(log.ID, EOPLog.eTOP_LOG_TIME))
                 {
                     DateTime dt = DateTime.Now;
-                    bool bNewDate = m_LastDate == null || m_LastDate.ID != (ushort)EOPLog.eTOP_LOG_DATE + dt.Year % 100 || m_LastDate.Data != (dt.Month << 8 | dt.Day);
-                    if (bNewDate) AddOPLog(new TOPLog((ushort)((ushort)EOPLog.eTOP_LOG_DATE + dt.Year % 100), (ushort)(dt.Month << 8 | dt.Day)));
+                    TOPLog date = new TOPLog((ushort)((ushort)EOPLog.eTOP_LOG_DATE + dt.Year % 100), (ushort)(dt.Month << 8 | dt.Day));
+                    bool bNewDate = m_LastDate == null || m_LastDate.ID != date.ID || m_LastDate.Data != date.Data;
+                    if (bNewDate) AddOPLog(date);
                     if (bNewDate || m_LastTime == null || m_LastTime.Data >> 8 != dt.Hour)
                         AddOPLog(new TOPLog((ushort)((ushort)EOPLog.eTOP_LOG_TIME + dt.Second), (ushort)(dt.Hour << 8 | dt.Minute)));
                 }
