@@ -38,7 +38,8 @@
 //   Marquee   items (Component[name].AddItem) shown one after another.
 //   Meter     MeterValue 0..MeterMax (100).
 //   Coord     axis positions: CoordType 0 machine, 1 relative, 2 absolute, 3 distance to go;
-//             Axes = lines per page; "Name.NextPage" / "Name.PrevPage" actions page it.
+//             Axes = lines per page; "Name.NextPage" / "Name.PrevPage" actions page it;
+//             ShowTitle True puts the type's title (Machine, Relative, ..) on the first line.
 //   FileList, OCText, OCSimu  handed to the screen through OnCustomComponentAttached as the
 //             settings block it reads; their other children are the block's fields (DirectoryPath..)
 // Storage strings: R12, R12.3 (register bit), L12 (registry var), @12 (global var), P12 (param),

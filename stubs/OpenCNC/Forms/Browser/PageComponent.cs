@@ -319,7 +319,7 @@ namespace Calleno.OpenCNC.Forms
             ShowCoord();
         }
 
-        /// <summary>One line "name value" per axis, Axes lines from the current page on.</summary>
+        /// <summary>One line "name value" per axis, Axes lines from the current page on (under the type's title with ShowTitle).</summary>
         internal void ShowCoord()
         {
             if (Kind != "Coord" || Ctl == null) return;
@@ -327,6 +327,7 @@ namespace Calleno.OpenCNC.Forms
             OCBrowser.Coord(OCBrowser.Num(P("CoordType"), 0), names, values);
             int nAxes = OCBrowser.Num(P("Axes"), names.Count);
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            if (IsTrue(P("ShowTitle"))) sb.Append(OCBrowser.ResText("STR::MMI::PosCoord::" + new[] { "Machine", "Relative", "Absolute", "Distance" }[Math.Abs(OCBrowser.Num(P("CoordType"), 0)) % 4])).Append("\r\n");
             for (int i = m_nCoordStart; i < names.Count && i < m_nCoordStart + nAxes; i++)
                 sb.Append(names[i]).Append("  ").Append(values[i].PadLeft(12)).Append("\r\n");
             m_szDisplay = sb.ToString();
