@@ -58,7 +58,7 @@ namespace Calleno.MMICommon
             AddAction("DoIncrementalModifyValue", new DoActionHandler(DoIncrementalModifyValue));
             AddAction("DoMassModifyValue", new DoActionHandler(DoMassModifyValue));
             AddAction("GetScrPopupInput", new DoActionHandler(GetScrPopupInput));
-            AddAction("DoExitScrPopup_Input", new DoActionHandler(DoExitScrPopup_Input));
+            AddAction("DoExitScrPopupInput", new DoActionHandler(DoExitScrPopup_Input));
             SetPopupbase(true);
             // Starts at 1x1; each Do*ModifyValue action sets the real size after the screen is
             // shown.
