@@ -142,6 +142,7 @@ namespace Calleno.MMICommon
             RaiseSwitchScreen();
 
             m_ocbFavorSet.ComponentProperty["lbl_btnIndex.Caption"] = m_nBtnIndex.ToString();
+            m_ocbFavorSet.ComponentProperty["lbl_SelItem.Caption"] = m_settingList[m_nBtnArrayIndex].szTitle;
         }
         private void MainF7FavorSet(object sender, EventArgs e)
         {
@@ -149,6 +150,7 @@ namespace Calleno.MMICommon
             RaiseSwitchScreen();
 
             m_ocbFavorSet.ComponentProperty["lbl_btnIndex.Caption"] = m_nBtnIndex.ToString();
+            m_ocbFavorSet.ComponentProperty["lbl_SelItem.Caption"] = m_settingList[m_nBtnArrayIndex].szTitle;
         }
         private void MainF8FavorSet(object sender, EventArgs e)
         {
@@ -156,6 +158,7 @@ namespace Calleno.MMICommon
             RaiseSwitchScreen();
 
             m_ocbFavorSet.ComponentProperty["lbl_btnIndex.Caption"] = m_nBtnIndex.ToString();
+            m_ocbFavorSet.ComponentProperty["lbl_SelItem.Caption"] = m_settingList[m_nBtnArrayIndex].szTitle;
         }
     }
 }
