@@ -90,7 +90,7 @@ namespace Calleno.OpenCNC
         public static int GetLoaderAxesNumber() { return Value("LoaderAxes"); }
         public static bool IsRecordModeEnabled() { return Value("RecordMode") != 0; }
         public static void RecordModeStart() { SetValue("RecordModeStarted", 1); }
-        public static void ClearAccCycleTime() { SetValue("AccCycleTime", 0); }
+        public static void ClearAccCycleTime() { PLC.RRegister[1011] = 0; }
         public static void ClearHint() { SetValue("Hint", 0); }
 
         public static int GetSpdPosingHomeOffset(int nSpindleID) { return Value("SpdHomeOffset" + nSpindleID); }
