@@ -93,13 +93,14 @@ namespace MMICommon.Tests
             // The code draws the values white (read-only yellow): the page gives the cells a dark field.
             Assert.AreNotEqual(TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].BackColor"), TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].ForeColor"));
 
-            // Enter on a cell with an empty input line opens the input panel; OK writes the value to the drive.
+            // Enter on a cell with an empty input line opens the input panel; its OK key writes the value to the drive.
             TestApp.Ui(() => { Page().SetFocusTo("ParamGrid.Inp_AxisParam_1[2]"); Page().ProcessKeyInFinish(); });
             MMI_Thread.Sleep(300);
             TestApp.Ui(() => { var c = Sys.ScreenManager.ActiveScreen.Controls.OfType<Scr_TuningInput>().First(); Assert.IsTrue(c.Visible); c.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().ComponentProperty["Inp_Value.Value"] = "3210"; });
-            TestApp.Act("DoInputOK", 800);
+            TestApp.Key(Keys.F1);
             Assert.AreEqual(3210, DriveParam(1, 101));
             Assert.AreEqual("3210", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
+            Assert.AreEqual("SerialTunning", TestApp.Fenu);
 
             Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 102, 500);
             StringAssert.Contains(ResMap.Lookup("MMI::SerialServo::ParamSaveSuccess"), ActAnswer("DoSaveParam"));
