@@ -58,7 +58,7 @@ namespace Calleno.MMICommon
             for (int i = 0; i < axisIdList.Count; i++)
             {
                 string strAxisName = Machine.Axis.GetName(axisIdList[i] - 1);
-                if (m_axisType == SerialServoEnum.AxisType.ROT)
+                if (m_axisType == SerialServoEnum.AxisType.SPD)
                 {
                     strAxisName = "S" + axisIdList[i].ToString();
                 }
@@ -195,11 +195,8 @@ namespace Calleno.MMICommon
         {
             int freq = m_Filter.GetResonanceFrequency(nAxisID);
             int peak = m_Filter.GetResonancePeak(nAxisID);
-            if (m_axisType == SerialServoEnum.AxisType.SPD)
-            {
-                SetComponentProperty("lbl_frequency", "Caption", ResMap.Lookup("MMI::Resonance::MaxFreq") + freq.ToString() + " (Hz)");
-                SetComponentProperty("lbl_peak", "Caption", ResMap.Lookup("MMI::Resonance::MaxGain") + peak.ToString() + " (dB)");
-            }
+            SetComponentProperty("lbl_frequency", "Caption", ResMap.Lookup("MMI::Resonance::MaxFreq") + freq.ToString() + " (Hz)");
+            SetComponentProperty("lbl_peak", "Caption", ResMap.Lookup("MMI::Resonance::MaxGain") + peak.ToString() + " (dB)");
             m_Display.GainGraph.DrawGridLine(freq);
             m_Display.PhaseGraph.DrawGridLine(freq);
         }

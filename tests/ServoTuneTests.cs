@@ -312,6 +312,7 @@ namespace MMICommon.Tests
             Assert.AreEqual("M3 S1000", TestApp.Ui(() => Page().Controls.OfType<ListBox>().First().Items[0]));
             // Identification sweeps the spindle's mechanics (a resonance in the settings) and ends with a result, not a failure.
             Assert.AreEqual(ResMap.Lookup("MMI::AdjustApplication::WarnningDescripotion"), ActAnswer("RunSpindleIdentify", 4000));
+            Assert.AreEqual(ResMap.Lookup("MMI::Resonance::MaxFreq") + "1210 (Hz)", TestApp.Prop("lbl_frequency.Caption"));
             TestApp.Act("ShowPreSpdNotchSetting");
             Assert.AreEqual("420", TestApp.Prop("Inp_Frequency1.Value"));
             TestApp.Home();

@@ -251,8 +251,8 @@ namespace Calleno.KrnlAPI
         public int[] GetFrequencyData(int nID, int nStart, int nLength) { return Fft(nID, 0, nStart, nLength); }
         public int[] GetGainData(int nID, int nStart, int nLength) { return Fft(nID, 1, nStart, nLength); }
         public int[] GetPhaseData(int nID, int nStart, int nLength) { return Fft(nID, 2, nStart, nLength); }
-        /// <summary>The frequency of the highest gain of the result (0 without one).</summary>
-        public int GetResonanceFrequency(int nID) { int[] g = Fft(nID, 1, 0, FftLength); return g.Length == 0 ? 0 : Fft(nID, 0, 0, FftLength)[Array.IndexOf(g, g.Max())]; }
+        /// <summary>The frequency of the highest gain of the result, the middle of its whole-dB plateau (0 without one).</summary>
+        public int GetResonanceFrequency(int nID) { int[] g = Fft(nID, 1, 0, FftLength); return g.Length == 0 ? 0 : Fft(nID, 0, 0, FftLength)[(Array.IndexOf(g, g.Max()) + Array.LastIndexOf(g, g.Max())) / 2]; }
         public int GetResonancePeak(int nID) { int[] g = Fft(nID, 1, 0, FftLength); return g.Length == 0 ? 0 : g.Max(); }
     }
 }
