@@ -59,6 +59,7 @@ namespace Calleno.MMICommon
 
         protected override void On_Hide(object sender, ActionEventArgs e)
         {
+            m_tmr100ms.Enabled = false;
             RaisePutHint(null, new HintEventArgs(""));
         }
 
@@ -177,6 +178,7 @@ namespace Calleno.MMICommon
                     // Going back to axis selection re-arms the limit capture, so the next SetLimit
                     // entry takes fresh limits for the possibly new axis.
                     m_bUpdateLimit = true;
+                    m_tmr100ms.Enabled = false;
                     break;
                 case FlowChart.AT_State.SetLimit:
                     // retreive postion, transfer to decoord
@@ -190,7 +192,7 @@ namespace Calleno.MMICommon
                         m_bUpdateLimit = false;
                     }
                     // The 100 ms timer refreshes the live position only while the limit page is
-                    // shown; SetMode turns it off again.
+                    // shown; SetMode, SetAxis and hiding the screen turn it off again.
                     m_tmr100ms.Enabled = true;
                     break;
                 case FlowChart.AT_State.SetMode:

@@ -438,7 +438,7 @@ namespace Calleno.OpenCNC.Forms
             if (IsHandleCreated) BeginInvoke(new MethodInvoker(() => { if (m_Reported == null && Visible) FocusMoved(null); }));
         }
 
-        /// <summary>The values of the page's inputs without storage; given kept values, sets them back.</summary>
+        /// <summary>The values of the page's inputs without storage (and the items of its lists); given kept values, sets them back.</summary>
         Dictionary<string, string> KeptValues(Dictionary<string, string> kept)
         {
             Dictionary<string, string> d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -446,8 +446,9 @@ namespace Calleno.OpenCNC.Forms
             foreach (PageComponent c in m_Order)
             {
                 if ((c.Kind != "Input" && c.Kind != "ListInput") || c.GetProp("InputStorage").Length > 0) continue;
-                if (kept == null) d[c.Name] = c.GetProp("Value");
-                else if (kept.TryGetValue(c.Name, out v)) c.SetProp("Value", v);
+                if (kept == null) { d[c.Name] = c.GetProp("Value"); d[c.Name + ".ListItems"] = c.GetProp("ListItems"); continue; }
+                if (c.Kind == "ListInput" && kept.TryGetValue(c.Name + ".ListItems", out v)) c.SetProp("ListItems", v);
+                if (kept.TryGetValue(c.Name, out v)) c.SetProp("Value", v);
             }
             return d;
         }
