@@ -132,6 +132,32 @@ namespace MMICommon.Tests
             Assert.AreEqual("SerialTunning", TestApp.Fenu);
         }
 
+        static readonly string s_szSettings = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Cnc).Assembly.Location), "CncSettings.xml");
+
+        /// <summary>Runs test, then puts back the settings file its jogs changed.</summary>
+        static void Jogging(Action test)
+        {
+            string s = System.IO.File.ReadAllText(s_szSettings);
+            try { test(); } finally { System.IO.File.WriteAllText(s_szSettings, s); }
+        }
+
+        /// <summary>The operator panel's jog: &lt;Panel MachPos{nID}=".."/&gt; saved in the settings file moves that axis (mm); waits until it stands there.</summary>
+        static void Jog(int nID, double dPos)
+        {
+            string f = s_szSettings;
+            var doc = System.Xml.Linq.XDocument.Load(f);
+            doc.Root.Element("Panel").SetAttributeValue("MachPos" + nID, dPos.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            doc.Save(f);
+            WaitFor(() => Cnc.State[(int)NCStructure.eFeedbackMACH + nID - 1] == (int)Math.Round(dPos * 1000));
+        }
+
+        /// <summary>Presses or releases the panel's emergency stop (held in the settings the controller started from; a test's own call).</summary>
+        static void EStop(bool bPressed)
+        {
+            var settings = (System.Xml.Linq.XElement)typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncStore").GetField("Settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            settings.Element("Panel").SetAttributeValue("EStop", bPressed ? "1" : "0");
+        }
+
         [Test]
         public void InfoAndAbsoluteHomeScreensListTheDrives()
         {
@@ -149,25 +175,45 @@ namespace MMICommon.Tests
             TestApp.Ui(() => { Page().SetFocusTo("Btn_Axis_1"); Page().SetFocusTo("Btn_Axis_2"); });
             Assert.AreEqual("0,0,0", TestApp.Prop("Btn_Axis_1.BackColor"));
             Assert.AreNotEqual("0,0,0", TestApp.Prop("Btn_Axis_1.ForeColor"));
-            // SET HOME makes where the focused axis stands its machine home, in JOG with the controller ready.
-            int nID = TestApp.Ui(() => Machine.SerialServo.AbsUsageAxisIDList[1]);
-            Func<int> pos = () => TestApp.Ui(() => Cnc.State[(int)NCStructure.eFeedbackMACH + nID]);
-            TestApp.Ui(() => Cnc.NcSetMachinePosition(nID, 12345));
-            StringAssert.Contains(ResMap.Lookup("MMI::AbsoluteSetting::AbsHomeSetEntranceCondition"), KeyAnswer(Keys.F1));
-            Assert.AreEqual(12345, pos());
-            ReadyInAuto(() => Assert.AreEqual("", KeyAnswer(Keys.F1)), mode: Cnc.ECncMode.EXE_MANUAL);
-            Assert.AreEqual(0, pos());
+            // SET HOME makes where the focused axis (Y) stands its machine home, in JOG with the controller ready; the drive's home is
+            // then set, shown once the screen is opened again.
+            Func<int> pos = () => TestApp.Ui(() => Cnc.State[(int)NCStructure.eFeedbackMACH + 1]);
+            Jogging(() =>
+            {
+                Jog(2, 12.345);
+                StringAssert.Contains(ResMap.Lookup("MMI::AbsoluteSetting::AbsHomeSetEntranceCondition"), KeyAnswer(Keys.F1));
+                Assert.AreEqual(12345, pos());
+                ReadyInAuto(() => Assert.AreEqual("", KeyAnswer(Keys.F1)), mode: Cnc.ECncMode.EXE_MANUAL);
+                Assert.AreEqual(0, pos());
+            });
             TestApp.Key(Keys.F5);
             Assert.AreEqual("SerialTunning", TestApp.Fenu);
+            TestApp.Act("DoShowAbsHomeSet");
+            Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::TippsSetContext"), TestApp.Prop("Lab_Status_2.Caption"));
+            // CLEAR ENCODER: the drive refuses while its servo is on, and clears (the home lost) with the emergency stop pressed.
+            int nStatus = TestApp.Ui(() => Cnc.State[6]);
+            TestApp.Ui(() => { Page().SetFocusTo("Btn_Axis_2"); Cnc.State[6] = (int)Cnc.ECncStatus.NOT_READY; });
+            try
+            {
+                TestApp.Key(Keys.F2);
+                Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::ClearEncNotSVOff"), TestApp.Prop("Lab_Status_ClearEnc.Caption"));
+                EStop(true);
+                TestApp.Key(Keys.F2);
+                Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::ClearEncSuccess"), TestApp.Prop("Lab_Status_ClearEnc.Caption"));
+                WaitFor(() => Page().ComponentProperty["Lab_Status_2.Caption"] == ResMap.Lookup("MMI::AbsoluteSetting::TippsUnsetContext"), 3000);
+                Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::TippsUnsetContext"), TestApp.Prop("Lab_Status_2.Caption"));
+            }
+            finally { EStop(false); TestApp.Ui(() => Cnc.State[6] = nStatus); }
+            TestApp.Key(Keys.F5);
         }
 
         [Test]
         public void AutoTuningChecksTheTravelThenTheDriveSetsItsGains()
         {
             var gains = new[] { DriveParam(1, 100), DriveParam(1, 101), DriveParam(1, 102) };
-            TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 10000));
-            ReadyInAuto(() =>
+            Jogging(() => ReadyInAuto(() =>
             {
+                Jog(1, 10);
                 // The drive menu's tuning key, then AUTO TUNING and its steps' keys (NEXT is F1 on the first step, F4 after).
                 TestApp.Act("DoShowAdjustTuning;FenuLinkTo_AdjustTuningMenu");
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());
@@ -178,7 +224,8 @@ namespace MMICommon.Tests
                 Assert.AreEqual("", KeyAnswer(Keys.F1));
                 Assert.AreEqual("10.000", TestApp.Prop("Param3.Caption"));
                 StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::LimitLength") + "20.000", KeyAnswer(Keys.F4));
-                TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 40000));
+                // The operator jogs the axis from the panel and sets the second limit there.
+                Jog(1, 40);
                 WaitFor(() => Page().ComponentProperty["DCoord.Caption"] == "40.000");
                 TestApp.Key(Keys.F2);
                 Assert.AreEqual("40.000", TestApp.Prop("Param3.Caption"));
@@ -196,9 +243,9 @@ namespace MMICommon.Tests
                 Assert.AreEqual("AdjustTuningMenu", TestApp.Fenu);
             }, () =>
             {
-                TestApp.Ui(() => Cnc.NcSetMachinePosition(0, 0));
+                Jog(1, 0);
                 for (int i = 0; i < 3; i++) Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(1, 100 + i, gains[i]);
-            });
+            }));
         }
 
         [Test]

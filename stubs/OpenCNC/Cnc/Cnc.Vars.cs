@@ -199,8 +199,14 @@ namespace Calleno.OpenCNC
             public double this[SerialServoEnum.AxisType type, int nID, EAxisVarNo item] { get { return this[type, nID, (int)item]; } }
             public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Hidden") != 0; }
             public int AxisNameKey(SerialServoEnum.AxisType type, int nID) { return Attr(type, nID, "NameKey"); }
-            /// <summary>The axis' Home attribute; without one, 1 (set) when the panel starts homed.</summary>
-            public int SearchOriginStatus(int nID) { XElement e = Axis(SerialServoEnum.AxisType.AXIS_NULL, nID); return e == null ? 0 : e.Attribute("Home") != null ? CncStore.Int(e, "Home") : Panel.Homed ? 1 : 0; }
+            readonly Dictionary<int, int> m_Home = new Dictionary<int, int>();
+            /// <summary>The axis' home as last set (1) or lost (0) on its drive; before that its Home attribute, without one 1 (set) when the panel starts homed.</summary>
+            public int SearchOriginStatus(int nID)
+            {
+                lock (m_Home) { int n; if (m_Home.TryGetValue(nID, out n)) return n; }
+                XElement e = Axis(SerialServoEnum.AxisType.AXIS_NULL, nID); return e == null ? 0 : e.Attribute("Home") != null ? CncStore.Int(e, "Home") : Panel.Homed ? 1 : 0;
+            }
+            internal void SetHome(int nID, bool bSet) { lock (m_Home) m_Home[nID] = bSet ? 1 : 0; }
             public int PitchCompSpace(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchSpace"); }
             public int PitchCompHomeIndex(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchHome"); }
         }

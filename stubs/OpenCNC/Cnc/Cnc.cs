@@ -195,8 +195,9 @@ namespace Calleno.OpenCNC
             Panel.Start();
         }
 
-        /// <summary>The operator panel, hardware this machine lacks: its position at start is &lt;Panel Mode=".." EStop="0|1" Homed="0|1"/&gt;.</summary>
-        static class Panel
+        /// <summary>The operator panel, hardware this machine lacks: its position at start is &lt;Panel Mode=".." EStop="0|1" Homed="0|1"/&gt;;
+        /// its jog is &lt;Panel MachPos{n}=".."/&gt; (mm), read again whenever the settings file changes while the controller runs.</summary>
+        internal static class Panel
         {
             /// <summary>The emergency stop is pressed: the controller stays not ready.</summary>
             internal static bool EStop { get { return CncStore.Int("Panel", "EStop") != 0; } }
@@ -209,6 +210,29 @@ namespace Calleno.OpenCNC
                 ECncMode mode;
                 if (Enum.TryParse(CncStore.Str("Panel", "Mode", "AUTO"), out mode)) State[KState.EOperating_Mode] = (int)mode;
                 if (Homed) foreach (XElement e in Axes(SerialServoEnum.AxisType.AXIS)) PLC.SBit[15 + CncStore.Int(e, "ID")] = SBitState.ON;
+                m_tmrJog = new System.Threading.Timer(o => Jog(), null, 0, 500);
+            }
+
+            static System.Threading.Timer m_tmrJog;
+            static DateTime m_tSettings;
+            /// <summary>The jog: when the settings file has changed, each MachPos{n} of its &lt;Panel&gt; moves CNC axis ID n (the controller's
+            /// axis n-1) to that machine position, as the operator jogs it there; a file being written is read at the next look.</summary>
+            static void Jog()
+            {
+                string f = Path.Combine(CncStore.OutDir, "CncSettings.xml");
+                DateTime t = File.GetLastWriteTimeUtc(f);
+                if (t == m_tSettings) return;
+                XElement panel;
+                try { panel = XDocument.Load(f).Root.Element("Panel"); }
+                catch (Exception) { return; }
+                m_tSettings = t;
+                foreach (XAttribute a in panel == null ? new XAttribute[0] : panel.Attributes().Where(x => x.Name.LocalName.StartsWith("MachPos")).ToArray())
+                {
+                    int n = CncStore.ParseInt(a.Name.LocalName.Substring(7));
+                    double d;
+                    if (n > 0 && double.TryParse(a.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d))
+                        State[(int)NCStructure.eFeedbackMACH + n - 1] = (int)Math.Round(d * Math.Pow(10, State[(int)NCStructure.ePositionDP + n - 1]));
+                }
             }
         }
 
@@ -225,8 +249,9 @@ namespace Calleno.OpenCNC
             if (State.CncStatus == ECncStatus.NOT_READY && !Panel.EStop) State[CncState.StatusNo] = (int)ECncStatus.READY;
         }
 
-        /// <summary>Sets the machine position (in the axis' least input units) of axis nAxisID (0-based).</summary>
-        public static void NcSetMachinePosition(int nAxisID, int nValue) { State[(int)NCStructure.eFeedbackMACH + nAxisID] = nValue; }
+        /// <summary>Sets the machine position (in the axis' least input units) of axis ID nAxisID (the controller's axis n-1) where it
+        /// stands: its absolute home is then set.</summary>
+        public static void NcSetMachinePosition(int nAxisID, int nValue) { State[(int)NCStructure.eFeedbackMACH + nAxisID - 1] = nValue; AxisVar.SetHome(nAxisID, true); }
 
         /// <summary>A work coordinate can be written while the controller is not running a program.</summary>
         public static bool IsCoordSysWritable(int nCoordSysType, int nIndex)

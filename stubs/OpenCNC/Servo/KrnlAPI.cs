@@ -1,7 +1,7 @@
 // Stand-in for the maker's kernel API Calleno.KrnlAPI: serial servo drives, serial PLC axes (SPLCA), rotary (ROT)
 // axes and notch filters. The drives live in memory (ServoDrives, from CncSettings.xml <Servo>); parameters answer with
-// what was last written. Auto tuning runs on the in-memory drive (ServoDrives); other commands that need drive
-// hardware (motor jog, encoder clear) answer as a drive that does not respond.
+// what was last written. Auto tuning runs on the in-memory drive (ServoDrives); an absolute drive clears its encoder's turns
+// with the servo off; other commands that need drive hardware (motor jog) answer as a drive that does not respond.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,7 +108,10 @@ namespace Calleno.KrnlAPI.SerialServo
         {
             var d = D(nID);
             if (d == null || !d.Abs) return E.EClearMultiTurnAbsEncResult.Unsupport;
-            return E.EClearMultiTurnAbsEncResult.Fail;
+            // The servo is off only while the emergency stop is pressed; the turns cleared, the axis has lost its home.
+            if (!Cnc.Panel.EStop) return E.EClearMultiTurnAbsEncResult.NotSvOff;
+            Cnc.AxisVar.SetHome(nID, false);
+            return E.EClearMultiTurnAbsEncResult.Success;
         }
     }
 }
