@@ -206,11 +206,19 @@ namespace Calleno.OpenCNC
         /// <summary>
         /// Drive stations of the settings file with their modules and units (&lt;Module Type Slot Ver SN&gt;&lt;Unit Key/&gt;).
         /// Burning in boot mode takes the given unit files as the device would: it records each file on its unit
-        /// (File, Ver) and the module's new version, then reports progress in two steps.
+        /// (File, Ver) and the module's new version, then reports progress in two steps. The stations keep what was
+        /// written over a restart: System\Data\Drives.dat holds each station as its settings element, a line each.
         /// </summary>
         public static class DriverDevice
         {
             static readonly System.Collections.Generic.Dictionary<int, int> m_Progress = new System.Collections.Generic.Dictionary<int, int>();
+            static readonly CncFile m_File;
+            static DriverDevice()
+            {
+                m_File = new CncFile(System.IO.Path.Combine(LookupCncDirs("System"), "Data", "Drives.dat"),
+                    () => Stations.Select(e => { XElement c = new XElement(e); c.SetAttributeValue("Boot", null); return c.ToString(SaveOptions.DisableFormatting); }),
+                    lines => { foreach (XElement e in lines.Select(XElement.Parse)) Station(CncStore.Int(e, "ID"))?.ReplaceWith(e); });
+            }
             static XElement[] Stations { get { return CncStore.Items("Station").ToArray(); } }
             static XElement Station(int nID) { return Stations.FirstOrDefault(e => CncStore.Int(e, "ID") == nID); }
             static XElement Module(int nStationID, int nModuleNo) { XElement e = Station(nStationID); return e?.Elements("Module").ElementAtOrDefault(nModuleNo); }
@@ -251,6 +259,7 @@ namespace Calleno.OpenCNC
                         m.Elements("Unit").ElementAt(b.nUnitNo).SetAttributeValue("File", System.IO.Path.GetFileName(CncStore.OsPath(b.lpszFullFilename)));
                         m.Elements("Unit").ElementAt(b.nUnitNo).SetAttributeValue("Ver", b.nUnitVer);
                     }
+                    m_File.Changed();
                     m_Progress[nStationID] = 0;
                     return true;
                 }

@@ -3,6 +3,8 @@
 // <SRI> <Port no="1" enabled="1" protocol="0" baudrate="0" control="0" scan="10" timeout="100"/>
 //   <Station port="1" no="1" id="1"> <Module slot="1" module="1" hw="1" mode="0" serial="1001" type="DI16DO16" fw="1.0.0" rsize="2" wsize="2"/> </Station> </SRI>
 // Found modules are the installed state; the saved setting starts equal to it. A firmware update changes the installed version.
+// The ports, the saved settings and the installed modules are kept in System\Data\SriParam.dat (read at start and after an
+// install), a line each: "Port c field=value ...", "Setting|Install c s nID=.. nModuleCount=..", "Module Setting|Install c s i field=value ...".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +22,7 @@ namespace Calleno.OpenCNC
         private static readonly object m_Lock = new object();
         private static TComPortConfig[] m_Ports;
         private static TStationInfo[,] m_Install, m_Setting;
+        private static CncFile m_File;
 
         private static void Init()
         {
@@ -62,6 +65,52 @@ namespace Calleno.OpenCNC
                 m_Install[c, s] = info;
                 m_Setting[c, s] = Copy(info);
             }
+            m_File = new CncFile(System.IO.Path.Combine(Cnc.LookupCncDirs("System"), "Data", "SriParam.dat"), Lines, Read);
+        }
+
+        private static string Fields(object o)
+        {
+            return string.Concat(o.GetType().GetFields().Where(f => !f.FieldType.IsArray).Select(f => " " + f.Name + "=" + f.GetValue(o)));
+        }
+
+        private static IEnumerable<string> Lines()
+        {
+            var l = new List<string>();
+            lock (m_Lock)
+            {
+                for (int c = 0; c < m_Ports.Length; c++) l.Add("Port " + (c + 1) + Fields(m_Ports[c]));
+                foreach (var kind in new[] { "Setting", "Install" })
+                    for (int c = 0; c < m_Ports.Length; c++)
+                        for (int s = 0; s < MAX_STATION; s++)
+                        {
+                            var st = (kind == "Setting" ? m_Setting : m_Install)[c, s];
+                            string at = kind + " " + (c + 1) + " " + (s + 1);
+                            l.Add(at + Fields(st));
+                            for (int i = 0; i < MAX_MODULE; i++)
+                                if (!st.moduleInfoArray[i].Equals(Empty().moduleInfoArray[0])) l.Add("Module " + at + " " + i + Fields(st.moduleInfoArray[i]));
+                        }
+            }
+            return l;
+        }
+
+        /// <summary>The kept lines replace what they name; a station line empties the station's modules first.</summary>
+        private static void Read(string[] lines)
+        {
+            lock (m_Lock)
+                foreach (var a in lines.Select(l => l.Split(' ')))
+                {
+                    var e = new XElement("Kept", a.Where(w => w.Contains('=')).Select(w => new XAttribute(w.Substring(0, w.IndexOf('=')), w.Substring(w.IndexOf('=') + 1))));
+                    string[] h = a.TakeWhile(w => !w.Contains('=')).ToArray();
+                    bool bModule = h[0] == "Module";
+                    string kind = bModule ? h.ElementAtOrDefault(1) : h[0];
+                    int[] n = h.Skip(bModule ? 2 : 1).Select(w => { int x; return int.TryParse(w, out x) ? x : 0; }).ToArray();
+                    if (kind == "Port" && n.Length == 1 && Valid(n[0])) m_Ports[n[0] - 1] = (TComPortConfig)ServoSettings.Fill(m_Ports[n[0] - 1], e);
+                    if ((kind != "Setting" && kind != "Install") || n.Length < 2 || !Valid(n[0], n[1])) continue;
+                    var st = kind == "Setting" ? m_Setting : m_Install;
+                    if (!bModule) st[n[0] - 1, n[1] - 1] = (TStationInfo)ServoSettings.Fill(Empty(), e);
+                    else if (n.Length == 3 && n[2] >= 0 && n[2] < MAX_MODULE)
+                        st[n[0] - 1, n[1] - 1].moduleInfoArray[n[2]] = (TModuleInfo)ServoSettings.Fill(st[n[0] - 1, n[1] - 1].moduleInfoArray[n[2]], e);
+                }
         }
 
         private static TStationInfo Empty()
@@ -90,7 +139,9 @@ namespace Calleno.OpenCNC
 
         public static bool WriteComPortConfig(int nComNo, TComPortConfig config)
         {
-            lock (m_Lock) { if (!Valid(nComNo)) return false; m_Ports[nComNo - 1] = config; return true; }
+            lock (m_Lock) { if (!Valid(nComNo)) return false; m_Ports[nComNo - 1] = config; }
+            m_File.Changed();
+            return true;
         }
 
         /// <summary>An enabled port runs at its configured scan time; the in-memory link has no errors.</summary>
@@ -165,8 +216,9 @@ namespace Calleno.OpenCNC
                             if (!used.Add(r)) { nDupID = r; return false; }
                     }
                 }
-                return true;
             }
+            m_File.Changed();
+            return true;
         }
 
         /// <summary>Scanning finds the modules already known; nothing changes.</summary>
@@ -203,6 +255,7 @@ namespace Calleno.OpenCNC
                         foreach (int i in mods) m_Install[nComNo - 1, nStnNo - 1].moduleInfoArray[i].szFirmwareVer = szVer;
                         m_nPercent = -1;
                     }
+                    m_File.Changed();
                     Cnc.RaiseSri((int)ESubEventID.UPDATE_END);
                     Cnc.RaiseSri((int)ESubEventID.Station_InfoUpdated);
                     Cnc.RaiseSri((int)ESubEventID.MACHINE_RESTART);
