@@ -114,13 +114,13 @@ namespace Calleno.OpenCNC
             }
         }
 
-        /// <summary>Reads the log oldest first, a page at a time; ReadNext answers null at the end.</summary>
+        /// <summary>Reads the log newest first (a day's date record after its records), a page at a time; ReadNext answers null at the end.</summary>
         public class OPLogReader
         {
             TOPLog[] m_Logs;
             int m_nRead;
             public OPLogReader() { Restart(); }
-            public void Restart() { lock (m_OPLog) m_Logs = m_OPLog.ToArray(); m_nRead = 0; }
+            public void Restart() { lock (m_OPLog) m_Logs = m_OPLog.AsEnumerable().Reverse().ToArray(); m_nRead = 0; }
             public uint ReadCount { get { return (uint)m_nRead; } }
             public uint EstimateTotalCount { get { return (uint)m_Logs.Length; } }
             public TOPLog[] ReadNext(uint nCount)
