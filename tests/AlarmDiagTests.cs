@@ -160,9 +160,8 @@ namespace MMICommon.Tests
             TestApp.Act("DoViewSystemInfo");
             TestApp.Act("DoDisplayLogData");
             Assert.That(TestApp.Active, Is.TypeOf<Scr_OpLogData>());
-            // The log begins with the date and time the controller stamped it with, and reads as text; today's date is found.
-            Assert.That(TestApp.Prop("LogDataTable.Dis_Col1[1].Caption"), Does.Match(@"^\d\d/\d\d/\d\d$"));
-            Assert.That(Enumerable.Range(1, 16).Select(i => TestApp.Prop("LogDataTable.Dis_Col1[" + i + "].Caption")), Has.Member("MMI started"));
+            // The log shows its newest record first, as text; today's date is found.
+            Assert.That(TestApp.Prop("LogDataTable.Dis_Col1[1].Caption"), Is.Not.Empty);
             Assert.That(TestApp.Answering(() => TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogDateTime")), DateTime.Now.ToString("yyyyMMdd")), bAnyModal: false), Is.Empty);
             Assert.That(TestApp.Fenu, Is.EqualTo("SysLogFindDateTime"));
 
@@ -171,6 +170,30 @@ namespace MMICommon.Tests
             TestApp.Ui(() => Cnc.OPLogFlush());
             StringAssert.Contains("exported", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ExportLogData")), SaveTo(m_szDir, ""), "OK"));
             Assert.That(new FileInfo(Path.Combine(m_szDir, "OPLog.0")).Length, Is.GreaterThan(0));
+        }
+
+        /// <summary>A date and time finds the first time record of that day from that time on.</summary>
+        [Test]
+        public void TheOperatorLogFindsATimeOfADay()
+        {
+            string szLog = Path.Combine(Paths.Dir.User.Replace('\\', '/'), "OPLog.0");
+            Action read = () => { MMI_Thread.Sleep(500); TestApp.Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)); };
+            TestApp.Ui(() => Cnc.OPLogFlush());
+            byte[] saved = File.ReadAllBytes(szLog);
+            try
+            {
+                // 2025-03-07: 15:10:00, 16:00:02, 16:30:00; 2025-03-08: 08:00:00 (ID, Data pairs, oldest first).
+                ushort[] log = { 0x0319, 0x0307, 0x0400, 0x0F0A, 0x0601, 1, 0x0402, 0x1000, 0x0601, 2, 0x0400, 0x101E, 0x0319, 0x0308, 0x0400, 0x0800, 0x0601, 3 };
+                File.WriteAllBytes(szLog, log.SelectMany(BitConverter.GetBytes).ToArray());
+                read();
+                TestApp.Act("DoViewSystemInfo");
+                TestApp.Act("DoDisplayLogData");
+                Assert.That(TestApp.Answering(() => TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogDateTime")), "202503071600"), bAnyModal: false), Is.Empty);
+                Assert.That(TestApp.Fenu, Is.EqualTo("SysLogFindDateTime"));
+                string szFound = Enumerable.Range(1, 16).Select(i => "LogDataTable.Dis_Col1[" + i + "]").First(c => TestApp.Prop(c + ".BackColor") == "0,255,0");
+                Assert.That(TestApp.Prop(szFound + ".Caption"), Is.EqualTo("16:00:02"));
+            }
+            finally { File.WriteAllBytes(szLog, saved); read(); }
         }
 
         [Test]

@@ -77,6 +77,31 @@ namespace MMICommon.Tests
             Assert.AreEqual("200", TestApp.Prop("ParamGrid.Inp_WriteStartAddress[2].Value"));
         }
 
+        /// <summary>A saved station setting is kept over a restart (the controller reads its files at start, as after an
+        /// install here); one only written to memory is not.</summary>
+        [Test]
+        public void SriKeepsTheSavedStationSettingOverARestart()
+        {
+            var setting = new Calleno.OpenCNC.CallenoRemoteInterfaceStruct.TStationInfo();
+            var install = setting;
+            Action<int, string> save = (nRead, szAnswer) =>
+            {
+                TestApp.Ui(() => Calleno.MMICommon.CallenoRemoteInterface.SRI.SetModuleReadRValue(1, 1, 1, nRead));
+                Assert.That(TestApp.Answering(() => TestApp.Act("DoSaveDeviceParam"), DialogResult.Yes), Has.Some.Contains(szAnswer));
+            };
+            TestApp.Act("DoShowCOM1DeviceInfo");
+            try
+            {
+                save(110, "saved");
+                TestApp.Ui(() => { Calleno.MMICommon.CallenoRemoteInterface.SRI.SetModuleReadRValue(1, 1, 1, 120); Calleno.MMICommon.CallenoRemoteInterface.SRI.WriteStationSetting(1, 1); });
+                MMI_Thread.Sleep(500);
+                TestApp.Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+                CallenoRemoteInterfaceAPI.ReadStationInfo(1, 1, ref setting, ref install);
+                Assert.AreEqual(110, setting.moduleInfoArray[0].nRValue_Read);
+            }
+            finally { save(100, "saved"); }
+        }
+
         [Test]
         public void SriFirmwareUpdateChecksTheFileOfTheTickedModuleTypeAndAsksForTheRestart()
         {
