@@ -18,7 +18,7 @@ namespace Calleno.OpenCNC.Forms
         EOpMode m_mode = EOpMode.Normal;
         bool m_editable = true, m_modified, m_loading;
         string[] m_lines;
-        string m_start = "BOF", m_end = "EOF";
+        string m_start = "BOF", m_end = "EOF", m_last = "", m_undo;
         int m_lastSel = -1;
         readonly Dictionary<string, Color> m_keywords = new Dictionary<string, Color>();
 
@@ -176,17 +176,26 @@ namespace Calleno.OpenCNC.Forms
             ScrollToCaret();
         }
 
-        // Text set by the program is not an edit.
+        // Text set by the program is not an edit; Clear is.
         public override string Text
         {
             get { return base.Text; }
-            set { m_loading = true; base.Text = value; m_loading = false; m_modified = false; }
+            set { m_loading = true; base.Text = value; m_loading = false; m_modified = false; m_undo = null; }
         }
+        public new void Clear() { base.Text = ""; }
         protected override void OnTextChanged(EventArgs e)
         {
             m_lines = null;
-            if (!m_loading) m_modified = true;
+            if (!m_loading) { m_modified = true; m_undo = m_last; }
+            m_last = base.Text;
             base.OnTextChanged(e);
+        }
+        // UNDO (Ctrl+Z) gives back the text as it was before the last change (again: the change back).
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData != (Keys.Control | Keys.Z)) return base.ProcessCmdKey(ref msg, keyData);
+            if (m_undo != null && Editable) { int i = base.SelectionStart; base.Text = m_undo; base.Select(Math.Min(i, TextLength), 0); }
+            return true;
         }
         protected override void OnKeyUp(KeyEventArgs e) { base.OnKeyUp(e); CheckSel(); }
         protected override void OnMouseUp(MouseEventArgs mevent) { base.OnMouseUp(mevent); CheckSel(); }
