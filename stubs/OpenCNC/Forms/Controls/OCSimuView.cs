@@ -303,6 +303,12 @@ namespace Calleno.OpenCNC.Forms
             m_done = true;
             Raise(OnAlarm);
         }
-        void Raise(EventHandler h) { if (h != null) h(this, EventArgs.Empty); }
+        // Reported through the message loop after the call that ran the blocks, as the controller's simulation reports them.
+        void Raise(EventHandler h)
+        {
+            System.Threading.SynchronizationContext ui = System.Threading.SynchronizationContext.Current;
+            if (h == null) return;
+            if (ui is WindowsFormsSynchronizationContext) ui.Post(o => h(this, EventArgs.Empty), null); else h(this, EventArgs.Empty);
+        }
     }
 }
