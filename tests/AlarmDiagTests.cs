@@ -80,6 +80,28 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void ASimulationAlarmUnderRunKeepsThePopupsExitAndAlarmOpensTheAlarmScreen()
+        {
+            string szFile = Path.Combine(Paths.CncDir.NC.Replace('\\', '/'), "T_ARC"), szProg = TestApp.Ui(() => Cnc.State.MainProgram(1));
+            File.WriteAllText(szFile, "G01 X10. Y0 F100\r\nG02 X25. Y0 R2.\r\nM30\r\n");
+            try
+            {
+                TestApp.Ui(() => Cnc.AssignMainProgram(1, "T_ARC", 0, 1));
+                TestApp.Key(Keys.F3);   // RUN
+                MMI_Thread.Sleep(1000);
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_PopupAlarm>());
+                Assert.AreEqual("MessageBox", TestApp.Fenu);
+                TestApp.Keys(Keys.Escape, Keys.Escape, Keys.F4);   // the popup's EXIT, back to the main keys, ALARM
+                Assert.That(TestApp.Active, Is.TypeOf<Scr_Alarm>());
+            }
+            finally
+            {
+                TestApp.Ui(() => Cnc.AssignMainProgram(1, szProg, 0, 1));
+                File.Delete(szFile);
+            }
+        }
+
+        [Test]
         public void DiagnosisShowsBitsAndRegistersAndSetsAGlobalVariable()
         {
             TestApp.Act("ShowMenuDiagnostic");

@@ -197,6 +197,18 @@ namespace MMICommon.Tests
         }
     
         [Test]
+        public void MDIClearIsKeptInMDIBlock()
+        {
+            NcFile("MDIBlock", "G91 G01 X1. F100\r\n");
+            TestApp.Ui(() => { Cnc.State[5] = (int)Cnc.ECncMode.MDI; Cnc.PLC.RRegister[13] = 3; });
+            TestApp.Act("DoMDI", 800);
+            TestApp.Act("DoClearMDI");
+            TestApp.Act("DoExitMDI");
+            Assert.That(File.ReadAllText(NcPath("MDIBlock")).Trim(), Is.Empty);
+            TestApp.Ui(() => { Cnc.State[5] = (int)Cnc.ECncMode.AUTO; Cnc.PLC.RRegister[13] = 0; });
+        }
+
+        [Test]
         public void SimulationDrawsTheEditProgram()
         {
             NcFile("T_SIMU", "G00 X10. Y20.\r\nG01 Z-1. F100\r\nM30\r\n");

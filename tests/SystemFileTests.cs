@@ -319,6 +319,21 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void DeleteMacroDeletesTheTickedMacroFile()
+        {
+            string szMacro = Paths.CncDir.Macro + "\\S7DEL";
+            Directory.CreateDirectory(Paths.CncDir.Macro);
+            File.WriteAllText(szMacro, "M99");
+            TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("MacroManager"));
+            TestApp.Key(Keys.F1);   // DELETE MACRO
+            Assert.AreEqual("MacroDelete", TestApp.Fenu);
+            TestApp.Ui(() => ((Calleno.MMICommon.OBControl.OBFileList)Field(TestApp.Active, "m_OBFileList")).SetFocus("S7DEL"));
+            TestApp.Key(Keys.F1);   // DEL SELECT
+            TestApp.Answering(() => TestApp.Key(Keys.F4), DialogResult.Yes);   // DEL CHECKED
+            Assert.IsFalse(File.Exists(szMacro));
+        }
+
+        [Test]
         public void StartUpRemovesLeftoversAndAsksForTheRestartAfterAnUpgrade()
         {
             string[] leftovers = { @"\DiskC\SB\SB.zip", @"\DiskA\SB\SB.zip", @"\DiskA\x_SB_CRC.zip" };
