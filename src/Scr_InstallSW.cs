@@ -357,6 +357,10 @@ namespace Calleno.MMICommon
                 #region 關閉正在安裝等待畫面
                 if (m_WaitMsgThread != null)
                 {
+                    // The box is made on its own thread and the answer may come before it is up there: wait for it, as
+                    // Frm_TCPFileTransfer waits for its dialog, so that CloseSafe closes it on its own thread.
+                    while (m_tWaitingMsg == null || !m_tWaitingMsg.InvokeRequired)
+                        MMI_Thread.Sleep(1);
                     m_tWaitingMsg.CloseSafe();
 
                 }

@@ -181,6 +181,36 @@ namespace MMICommon.Tests
             }
         }
 
+        /// <summary>With the PC-client link up the package goes to the remote unit too: the install there ends with its
+        /// message, the program going on, and the unit has taken the package it was sent and queued it for its restart.</summary>
+        [Test]
+        public void InstallSoftwareOverThePcClientLinkEndsWithItsMessageAndQueuesThePackageOnTheRemoteUnit()
+        {
+            string szPkg = Package(m_szDir, "<Install name=\"CALLENO CNC Software\" cpu=\"X86\" version=\"Mill 2.0\" platform=\"WINDOWSCE_" + Environment.OSVersion.Version.Major + "\" model=\"21.\"/>");
+            string szName = Path.GetFileName(szPkg), szLaunch = (string)Init().GetValue("Launch50");
+            string szAutoRun = Path.Combine(Path.GetDirectoryName(typeof(MI.OpenInstaller.AutoRunSetting).Assembly.Location), "AutoRun.xml");
+            TestApp.Ui(() => TCPErrorEvents.InitDipole());
+            try
+            {
+                FileDialogBox.SelectPkg = null;
+                List<string> p = TestApp.Answering(() => TestApp.Act("DoInstallSoftware"), DialogResult.Yes, m_szDir, szName, false);
+                Assert.That(p, Has.Some.Contains("remote unit too"));
+                Assert.AreEqual(2, p.Count(s => s.Contains("Restart the controller")));
+                Assert.IsFalse(File.Exists(@"\DiskC\ServerTmp\Software." + szName));
+                Assert.AreEqual(File.ReadAllBytes(szPkg), File.ReadAllBytes(@"\DiskC\" + szName));
+                StringAssert.Contains(@"OpenInstaller.exe ""\DiskC\" + szName + @"""", (string)Init().GetValue("Launch50"));
+            }
+            finally
+            {
+                typeof(OcApiTCP).GetField("m_szHost", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                using (var k = Init()) k.SetValue("Launch50", szLaunch);
+                if (Environment.OSVersion.Version.Major < 6) File.Delete(szAutoRun);
+                File.Delete(@"\DiskC\" + szName);
+                File.Delete(@"\DiskC\SoftwareBackup\temp\" + szName);
+                EnableInstallKeys();
+            }
+        }
+
         /// <summary>The CE image's launch list (HKLM\Init), where an install queues its package.</summary>
         static Microsoft.Win32.RegistryKey Init() { return Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true); }
 

@@ -194,8 +194,9 @@ namespace MMICommon.Tests
                     MMI_Thread.Sleep(100);
                     List<Form> forms = new List<Form>();
                     try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
+                    // A box the program closes itself (a wait box) may be gone by the time it is answered.
                     foreach (Form f in forms.Where(f => f.Visible && (bAnyModal ? f.Modal : f is Frm_MMIMessageBox || (szDir != null && f is Frm_FileDialog))))
-                        f.BeginInvoke((Action)(() =>
+                        try { f.BeginInvoke((Action)(() =>
                         {
                             if (!f.Visible) return;
                             if (szDir != null && !(f is Frm_MMIMessageBox))
@@ -210,7 +211,7 @@ namespace MMICommon.Tests
                                 foreach (Control c in f.Controls) if (c is Label) prompts.Add(c.Text);
                                 f.DialogResult = answer;
                             }
-                        }));
+                        })); } catch (InvalidOperationException) { }
                 }
             });
             t.IsBackground = true;

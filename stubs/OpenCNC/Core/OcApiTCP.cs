@@ -3,11 +3,14 @@
 // CncSettings.xml holds <TcpServer Host="..."/> naming this machine (loopback or one of its own addresses). The controller is
 // then this machine: a remote path is a path of the controller here (its \DiskC, its folders from Cnc.LookupCncDirs, while
 // Cnc.LookupDirs answers the PC's own tree ClientWork), so transfers and file commands are real local file operations.
-// Without the link IsTCPMode stays false, file commands answer false and transfers refuse to start. Install UpdateDataModel
-// takes the files staged in \DiskC\ServerTmp\Tmp\<folder> into the controller's <folder>; the other remote install
-// commands are controller processes this stand-in does not carry out: they answer "not supported".
+// Without the link IsTCPMode stays false, file commands answer false and transfers refuse to start. Install is what the
+// controller does with what was sent: UpdateDataModel takes the files staged in \DiskC\ServerTmp\Tmp\<folder> into the
+// controller's <folder>, the custom-file methods into the folder they name (a staged subfolder below it); INSTALL,
+// ImportConfig and REBOOT take the package sent as \DiskC\ServerTmp\Software.<name> to \DiskC\<name> and queue it for
+// the controller's installer at its next start, as an install on the controller itself does.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 
@@ -81,14 +84,28 @@ namespace Calleno.OpenCNC
         public static TModifyError Install(TModifyMethods method)
         {
             if (!IsTCPMode()) return TModifyError.ERR_FAIL;
-            if (method != TModifyMethods.UpdateDataModel) return TModifyError.TCP_MODIFY_CMD_DONT_SUPPORT;
+            if (method == TModifyMethods.INSTALL || method == TModifyMethods.ImportConfig || method == TModifyMethods.REBOOT)
+                return Do(() =>
+                {
+                    string[] sent = Directory.GetFiles(P("\\DiskC\\ServerTmp"), "Software.*").OrderBy(File.GetLastWriteTimeUtc).ToArray();
+                    if (sent.Length == 0) throw new FileNotFoundException();
+                    foreach (string f in sent)
+                    {
+                        string pkg = "\\DiskC\\" + Path.GetFileName(f).Substring("Software.".Length);
+                        File.Copy(f, P(pkg), true);
+                        File.Delete(f);
+                        if (!MI.OpenInstaller.Installer.Queue(pkg)) throw new IOException();
+                    }
+                }) ? TModifyError.OK : TModifyError.ERR_FAIL;
+            string root = method == TModifyMethods.WCP_DIPOLE_OPT_GNCFILES ? "GNcFiles" : method == TModifyMethods.WCP_DIPOLE_OPT_NCFILES ? "NcFiles" : method == TModifyMethods.WCP_DIPOLE_OPT_USER ? "RegDir" : null;
             string tmp = P("\\DiskC\\ServerTmp\\Tmp");
             return !Directory.Exists(tmp) || Do(() =>
             {
                 foreach (string d in Directory.GetDirectories(tmp))
                 {
-                    string dst = Cnc.LookupCncDirs(Path.GetFileName(d));
-                    foreach (string f in Directory.GetFiles(d)) { File.Copy(f, Path.Combine(dst, Path.GetFileName(f)), true); File.Delete(f); }
+                    string n = Path.GetFileName(d), dst = Cnc.LookupCncDirs(root ?? n);
+                    if (root != null && !string.Equals(n, Path.GetFileName(dst), StringComparison.OrdinalIgnoreCase)) dst = Path.Combine(dst, n);
+                    foreach (string f in Directory.GetFiles(d)) { Directory.CreateDirectory(dst); File.Copy(f, Path.Combine(dst, Path.GetFileName(f)), true); File.Delete(f); }
                 }
             }) ? TModifyError.OK : TModifyError.ERR_FAIL;
         }

@@ -1,7 +1,8 @@
 // Stand-in for the device's installer program (\DiskC\Shared\dotnet\OpenInstaller.exe), which the system runs at the next
 // start when the launch list names it as `OpenInstaller.exe "package.zip" <program>` (HKLM\Init LaunchNN on CE 6 and
-// later, else the autorun list of AutoRunSetting). Run() is that start: it installs each queued package, puts the program
-// back in its launch entry and, when a package went in, reloads the controller's parameter, registry and tool files. The
+// later, else the autorun list of AutoRunSetting; Queue() puts a package sent over the PC-client link there). Run() is
+// that start: it installs each queued package, puts the program back in its launch entry and, when a package went in,
+// reloads the controller's parameter, registry and tool files. The
 // program's start (CoreAPI.SetMMICore, its first call) runs it, as the system runs the installer before the program.
 // Install() unpacks a package as its OpenInstallerConfigurationFile.xml says: each <Install><Directory source=".."
 // destination=".." recursive=".."/> puts the files below the package folder source into destination. The controller's
@@ -50,6 +51,22 @@ namespace MI.OpenInstaller
             int nDone = queued.Count(Install);
             if (nDone > 0) { param.Reload(); CncFile.ReadAll(); }   // and reads its parameter, registry and tool files again
             return nDone;
+        }
+
+        /// <summary>Queues a package for the next start in the launch list: the last LaunchNN of HKLM\Init runs the installer
+        /// with it before its program (a package queued there before gives way); false without a launch entry.</summary>
+        internal static bool Queue(string szPackage)
+        {
+            int n;
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true))
+            {
+                string szLast = key == null ? null : key.GetValueNames().Where(s => s.StartsWith("Launch") && int.TryParse(s.Substring(6), out n)).OrderBy(s => int.Parse(s.Substring(6))).LastOrDefault();
+                if (szLast == null) return false;
+                string szRest = key.GetValue(szLast).ToString();
+                if (szRest.StartsWith(EXE, StringComparison.OrdinalIgnoreCase)) Queued(szRest.Substring(EXE.Length), out szRest);
+                key.SetValue(szLast, EXE + " \"" + szPackage + "\" " + szRest);
+                return true;
+            }
         }
 
         /// <summary>The quoted package of a command line; szRest gets what follows it (the program).</summary>
