@@ -197,6 +197,12 @@ namespace Calleno.OpenCNC.Forms
             if (m_undo != null && Editable) { int i = base.SelectionStart; base.Text = m_undo; base.Select(Math.Min(i, TextLength), 0); }
             return true;
         }
+        // A typed Enter breaks the line with "\r\n", as the device's text box does (Mono's own Enter puts a bare "\n").
+        protected override void OnKeyPress(KeyPressEventArgs e)
+        {
+            base.OnKeyPress(e);
+            if (e.KeyChar == '\r' && !e.Handled && !ReadOnly) { SelectedText = "\r\n"; e.Handled = true; }
+        }
         protected override void OnKeyUp(KeyEventArgs e) { base.OnKeyUp(e); CheckSel(); }
         protected override void OnMouseUp(MouseEventArgs mevent) { base.OnMouseUp(mevent); CheckSel(); }
         void CheckSel()
