@@ -199,7 +199,7 @@ namespace MMICommon.Tests
         public void TheOperatorLogFindsATimeOfADay()
         {
             string szLog = Path.Combine(Paths.Dir.User.Replace('\\', '/'), "OPLog.0");
-            Action read = () => { MMI_Thread.Sleep(500); TestApp.Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)); };
+            Action read = () => { MMI_Thread.Sleep(500); TestApp.ReadControllerFiles(); };
             TestApp.Ui(() => Cnc.OPLogFlush());
             byte[] saved = File.ReadAllBytes(szLog);
             try

@@ -104,7 +104,7 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(500);
             Assert.That(File.ReadAllLines(szFile), Has.Some.StartsWith("Frame 1 12.5 "));
             File.WriteAllText(szFile, "Frame 1 7.25\nMPGShift 0 1.5\n");
-            TestApp.Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+            TestApp.ReadControllerFiles();
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(7.25));
             Assert.That(TestApp.Ui(() => Cnc.SystemVar[(int)SysVarStructure.eMPGShift, (int)SysVarStructure.eMPGShift_Start + 1]), Is.EqualTo(1.5));
 

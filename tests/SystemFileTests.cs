@@ -95,7 +95,7 @@ namespace MMICommon.Tests
                 save(110, "saved");
                 TestApp.Ui(() => { Calleno.MMICommon.CallenoRemoteInterface.SRI.SetModuleReadRValue(1, 1, 1, 120); Calleno.MMICommon.CallenoRemoteInterface.SRI.WriteStationSetting(1, 1); });
                 MMI_Thread.Sleep(500);
-                TestApp.Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+                TestApp.ReadControllerFiles();
                 CallenoRemoteInterfaceAPI.ReadStationInfo(1, 1, ref setting, ref install);
                 Assert.AreEqual(110, setting.moduleInfoArray[0].nRValue_Read);
             }

@@ -148,6 +148,12 @@ namespace MMICommon.Tests
 
         public static T Ui<T>(Func<T> f) { return (T)s_Form.Invoke(f); }
 
+        /// <summary>The controller reads its kept files again, as at its start (and after an install).</summary>
+        public static void ReadControllerFiles()
+        {
+            Ui(() => typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.CncFile").GetMethod("ReadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+        }
+
         public static void Ui(Action a) { s_Form.Invoke(a); }
 
         /// <summary>Fires an action as a soft key or page does, then lets the timers run.</summary>

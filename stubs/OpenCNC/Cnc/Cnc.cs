@@ -219,11 +219,10 @@ namespace Calleno.OpenCNC
             /// axis n-1) to that machine position, as the operator jogs it there; a file being written is read at the next look.</summary>
             static void Jog()
             {
-                string f = Path.Combine(CncStore.OutDir, "CncSettings.xml");
-                DateTime t = File.GetLastWriteTimeUtc(f);
+                DateTime t = File.GetLastWriteTimeUtc(CncStore.SettingsFile);
                 if (t == m_tSettings) return;
                 XElement panel;
-                try { panel = XDocument.Load(f).Root.Element("Panel"); }
+                try { panel = XDocument.Load(CncStore.SettingsFile).Root.Element("Panel"); }
                 catch (Exception) { return; }
                 m_tSettings = t;
                 foreach (XAttribute a in panel == null ? new XAttribute[0] : panel.Attributes().Where(x => x.Name.LocalName.StartsWith("MachPos")).ToArray())

@@ -16,12 +16,12 @@ namespace Calleno.OpenCNC
     internal static class CncStore
     {
         internal static readonly string OutDir = Path.GetDirectoryName(typeof(Cnc).Assembly.Location);
+        internal static readonly string SettingsFile = Path.Combine(OutDir, "CncSettings.xml");
         internal static readonly XElement Settings = Load();
 
         static XElement Load()
         {
-            string f = Path.Combine(OutDir, "CncSettings.xml");
-            return File.Exists(f) ? XDocument.Load(f).Root : new XElement("CncSettings");
+            return File.Exists(SettingsFile) ? XDocument.Load(SettingsFile).Root : new XElement("CncSettings");
         }
 
         /// <summary>The attribute of the first element of that name, or szDefault.</summary>
