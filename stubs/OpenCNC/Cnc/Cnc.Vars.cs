@@ -200,13 +200,20 @@ namespace Calleno.OpenCNC
             public bool AxisIsHidden(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "Hidden") != 0; }
             public int AxisNameKey(SerialServoEnum.AxisType type, int nID) { return Attr(type, nID, "NameKey"); }
             readonly Dictionary<int, int> m_Home = new Dictionary<int, int>();
+            readonly CncFile m_HomeFile;
+            /// <summary>The absolute homes set (1) or lost (0) on the drives are kept in System\Data\AbsHome.dat, an "ID=0|1" line each.</summary>
+            internal CncAxisVar()
+            {
+                m_HomeFile = new CncFile(System.IO.Path.Combine(LookupCncDirs("System"), "Data", "AbsHome.dat"), () => { lock (m_Home) return m_Home.Select(h => h.Key + "=" + h.Value).ToArray(); },
+                    lines => { lock (m_Home) { m_Home.Clear(); foreach (string[] a in lines.Select(l => l.Split('=')).Where(a => a.Length == 2)) m_Home[CncStore.ParseInt(a[0])] = CncStore.ParseInt(a[1]); } });
+            }
             /// <summary>The axis' home as last set (1) or lost (0) on its drive; before that its Home attribute, without one 1 (set) when the panel starts homed.</summary>
             public int SearchOriginStatus(int nID)
             {
                 lock (m_Home) { int n; if (m_Home.TryGetValue(nID, out n)) return n; }
                 XElement e = Axis(SerialServoEnum.AxisType.AXIS_NULL, nID); return e == null ? 0 : e.Attribute("Home") != null ? CncStore.Int(e, "Home") : Panel.Homed ? 1 : 0;
             }
-            internal void SetHome(int nID, bool bSet) { lock (m_Home) m_Home[nID] = bSet ? 1 : 0; }
+            internal void SetHome(int nID, bool bSet) { lock (m_Home) m_Home[nID] = bSet ? 1 : 0; m_HomeFile.Changed(); }
             public int PitchCompSpace(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchSpace"); }
             public int PitchCompHomeIndex(int nID) { return Attr(SerialServoEnum.AxisType.AXIS_NULL, nID, "PitchHome"); }
         }

@@ -182,12 +182,13 @@ namespace Calleno.OpenCNC
         #endregion
 
         #region Control
-        /// <summary>The controller's start (before the program's first call, after the installs): its registry values, tool tables and
-        /// work offsets come up from their files, it holds its ladder file and the firmware files (&lt;module type&gt;.bin in the Dirs Firmware folder, from
-        /// the output folder's Firmware when missing) from then on, and the operator panel stands as the settings say.</summary>
+        /// <summary>The controller's start (before the program's first call, after the installs): its registry values, tool tables,
+        /// work offsets, absolute homes, drives and kernel tables come up from their files, it holds its ladder file and the firmware
+        /// files (&lt;module type&gt;.bin in the Dirs Firmware folder, from the output folder's Firmware when missing) from then on,
+        /// and the operator panel stands as the settings say.</summary>
         internal static void Start()
         {
-            _ = RegistryVar; _ = ToolTable.Mill; _ = WorkOffsets.File; _ = PLC.LadderFile;
+            _ = RegistryVar; _ = ToolTable.Mill; _ = WorkOffsets.File; _ = PLC.LadderFile; ServoDrives.Start();
             string szShipped = Path.Combine(CncStore.OutDir, "Firmware"), szFirmware = LookupCncDirs("Firmware");
             if (Directory.Exists(szShipped))
                 foreach (string f in Directory.GetFiles(szShipped))
@@ -196,7 +197,7 @@ namespace Calleno.OpenCNC
         }
 
         /// <summary>The operator panel, hardware this machine lacks: its position at start is &lt;Panel Mode=".." EStop="0|1" Homed="0|1"/&gt;;
-        /// its jog is &lt;Panel MachPos{n}=".."/&gt; (mm), read again whenever the settings file changes while the controller runs.</summary>
+        /// its jog is &lt;Panel MachPos{n}=".." SPLCAPos{n}=".."/&gt; (mm), read again whenever the settings file changes while the controller runs.</summary>
         internal static class Panel
         {
             /// <summary>The emergency stop is pressed: the controller stays not ready.</summary>
@@ -216,7 +217,8 @@ namespace Calleno.OpenCNC
             static System.Threading.Timer m_tmrJog;
             static DateTime m_tSettings;
             /// <summary>The jog: when the settings file has changed, each MachPos{n} of its &lt;Panel&gt; moves CNC axis ID n (the controller's
-            /// axis n-1) to that machine position, as the operator jogs it there; a file being written is read at the next look.</summary>
+            /// axis n-1) to that machine position, its absolute and relative positions by the same distance, as the operator jogs it there,
+            /// and each SPLCAPos{n} serial PLC axis n to that position; a file being written is read at the next look.</summary>
             static void Jog()
             {
                 DateTime t = File.GetLastWriteTimeUtc(CncStore.SettingsFile);
@@ -225,12 +227,16 @@ namespace Calleno.OpenCNC
                 try { panel = XDocument.Load(CncStore.SettingsFile).Root.Element("Panel"); }
                 catch (Exception) { return; }
                 m_tSettings = t;
-                foreach (XAttribute a in panel == null ? new XAttribute[0] : panel.Attributes().Where(x => x.Name.LocalName.StartsWith("MachPos")).ToArray())
+                foreach (XAttribute a in panel == null ? new XAttribute[0] : panel.Attributes().Where(x => x.Name.LocalName.StartsWith("MachPos") || x.Name.LocalName.StartsWith("SPLCAPos")).ToArray())
                 {
-                    int n = CncStore.ParseInt(a.Name.LocalName.Substring(7));
+                    bool bPLC = a.Name.LocalName.StartsWith("SPLCAPos");
+                    int n = CncStore.ParseInt(a.Name.LocalName.Substring(bPLC ? 8 : 7));
                     double d;
-                    if (n > 0 && double.TryParse(a.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d))
-                        State[(int)NCStructure.eFeedbackMACH + n - 1] = (int)Math.Round(d * Math.Pow(10, State[(int)NCStructure.ePositionDP + n - 1]));
+                    Drive plc = bPLC ? ServoDrives.Find(DriveFamily.SPLCA, n) : null;
+                    if (n <= 0 || (bPLC && plc == null) || !double.TryParse(a.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) continue;
+                    if (bPLC) { TSPLCAMonitor m = (TSPLCAMonitor)plc.Monitor; m.CurPosition = (int)Math.Round(d * 1000); plc.Monitor = m; continue; }
+                    int nMove = (int)Math.Round(d * Math.Pow(10, State[(int)NCStructure.ePositionDP + n - 1])) - State[(int)NCStructure.eFeedbackMACH + n - 1];
+                    foreach (NCStructure p in new[] { NCStructure.eFeedbackMACH, NCStructure.eAbsolute, NCStructure.eFeedbackREL }) State[(int)p + n - 1] += nMove;
                 }
             }
         }

@@ -104,7 +104,8 @@ namespace MI.OpenInstaller
                 if (szTarget == null && Path.GetFullPath("/" + f.Key).StartsWith(szWork + Path.DirectorySeparatorChar)) szTarget = "/" + f.Key;
                 // The controller's use-time record is its own: no package puts an older one back.
                 if (szTarget == null || f.Key.EndsWith("/") || string.Equals(Path.GetFullPath(szTarget), Path.GetFullPath(Cnc.UseTime.DatFile), StringComparison.OrdinalIgnoreCase)) continue;
-                try { Directory.CreateDirectory(Path.GetDirectoryName(szTarget)); File.WriteAllBytes(szTarget, f.Value); }
+                // The device's disk ignores case: a file of that name spelt otherwise is the one replaced.
+                try { Directory.CreateDirectory(Path.GetDirectoryName(szTarget)); File.WriteAllBytes(Directory.GetFiles(Path.GetDirectoryName(szTarget)).FirstOrDefault(x => string.Equals(Path.GetFileName(x), Path.GetFileName(szTarget), StringComparison.OrdinalIgnoreCase)) ?? szTarget, f.Value); }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { return false; }
             }
             return true;

@@ -1,7 +1,8 @@
 // Stand-in for the maker's kernel API Calleno.KrnlAPI: serial servo drives, serial PLC axes (SPLCA), rotary (ROT)
-// axes and notch filters. The drives live in memory (ServoDrives, from CncSettings.xml <Servo>); parameters answer with
-// what was last written. Auto tuning runs on the in-memory drive (ServoDrives); an absolute drive clears its encoder's turns
-// with the servo off; other commands that need drive hardware (motor jog) answer as a drive that does not respond.
+// axes and notch filters. The drives live in memory (ServoDrives, from CncSettings.xml <Servo>, with what they saved to their
+// memory); parameters answer with what was last written. The kernel's tables (KrnlParamTable) are kept in its files.
+// Auto tuning runs on the in-memory drive (ServoDrives); an absolute drive clears its encoder's turns with the servo off;
+// other commands that need drive hardware (motor jog) answer as a drive that does not respond.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,7 +124,7 @@ namespace Calleno.KrnlAPI.SerialPLCAxis
         private static Drive D(int nID) { return ServoDrives.Find(DriveFamily.SPLCA, nID); }
 
         public static int NumOfAxis { get { return Cnc.GetSvoDevNum(E.AxisType.SPLCA); } }
-        public static readonly KrnlParamTable Param = new KrnlParamTable("SPLCAParam");
+        public static readonly KrnlParamTable Param = new KrnlParamTable("SPLCAParam", @"SerialPLC\Param\SerialPLCParam{0}.dat", () => Enumerable.Range(1, NumOfAxis).ToArray());
         public static TSPLCAMonitor GetMonitorData(int nID) { var d = D(nID); return d == null ? new TSPLCAMonitor() : (TSPLCAMonitor)d.Monitor; }
         public static bool isSerialParamReady { get { return ServoDrives.Ready; } }
 
@@ -161,8 +162,8 @@ namespace Calleno.KrnlAPI.Rot
         private static Drive D(int nID) { return ServoDrives.Find(DriveFamily.ROT, nID); }
 
         public static int NumOfRotAxis { get { return Cnc.GetSvoDevNum(E.AxisType.ROT); } }
-        public static readonly KrnlParamTable Param = new KrnlParamTable("RotParam");
-        public static readonly KrnlParamTable PosParam = new KrnlParamTable("RotPosParam");
+        public static readonly KrnlParamTable Param = new KrnlParamTable("RotParam", "RotParam.dat", () => NumOfRotAxis > 0 ? new[] { 0 } : new int[0]);
+        public static readonly KrnlParamTable PosParam = new KrnlParamTable("RotPosParam", Param, "Pos");
         /// <summary>Monitor record of ROT axis nIndex (0-based, ROT drive ID nIndex + 1).</summary>
         public static TRotMonitor GetMonitorData(int nIndex) { var d = D(nIndex + 1); return d == null ? new TRotMonitor() : (TRotMonitor)d.Monitor; }
         public static bool isSerialParamReady { get { return ServoDrives.Ready; } }

@@ -1,4 +1,6 @@
 // Stand-in for the controller's servo-drive side: the drives named under <Servo> in CncSettings.xml, kept in memory.
+// What a drive saved to its memory is kept in System\Data\ServoParam.dat (read at start), a line each: "<family> <id> No=Value ..."
+// (family: Serial, SPLCA, ROT).
 // The drive list, names and vendors are the controller's <Axis Types=".." ID=".."/> entries (Cnc.GetSvoDevIDArray, Cnc.AxisVar); <Servo> holds what
 // the drives themselves keep, by axis type and ID: <Servo ready="1"> <Drive type="ST_SPINDLE" id="1" abs="1" tuning="1" limit="1" tunemin="20" tunemax="1000" backlash="0" reset="1" save="1" notch="Axis" notchid="1" hex="0" resonance="820" peak="18">
 //   <P no="1" size="2" count="1" common="0" hex="0" signed="0" write="1" min="0" max="100" def="0" bits="0-3,4-7"/> (drive parameters)
@@ -68,7 +70,7 @@ namespace Calleno.OpenCNC
         public DriveFamily Family; public AxisType Type; public int ID;
         public bool Abs, Tuning, Limit, Reset, NeedSave; public AxisType? NotchFor; public int HexFormat;
         public List<ParamDef> Params, StateVars;
-        public Dictionary<int, object> Values = new Dictionary<int, object>();
+        public Dictionary<int, object> Values = new Dictionary<int, object>(), Saved;
         public Dictionary<int, int> Status = new Dictionary<int, int>(), StateValues = new Dictionary<int, int>(), Adv = new Dictionary<int, int>();
         public object Monitor;
         public SerialServoEnum.EParamSaveStatus SaveStatus = SerialServoEnum.EParamSaveStatus.Done;
@@ -96,6 +98,7 @@ namespace Calleno.OpenCNC
             Params = e.Elements("P").Select(p => new ParamDef(p)).ToList();
             StateVars = e.Elements("S").Select(p => new ParamDef(p)).ToList();
             foreach (var p in Params) Values[p.No] = (int)p.Def;
+            Saved = new Dictionary<int, object>(Values);
             foreach (var s in StateVars) StateValues[s.No] = (int)s.Def;
             Monitor = ServoSettings.Fill(Family == DriveFamily.ROT ? (object)new TRotMonitor() : new TSPLCAMonitor(), e.Element("Monitor"));
         }
@@ -119,6 +122,7 @@ namespace Calleno.OpenCNC
     {
         private static List<Drive> m_Drives;
         private static XElement m_Root;
+        private static CncFile m_File;
         private static readonly Dictionary<int, Drive> m_StateHandles = new Dictionary<int, Drive>();
         private static int m_nNextHandle = 1;
 
@@ -133,7 +137,30 @@ namespace Calleno.OpenCNC
                 if (m_Drives != null) return;
                 m_Root = ServoSettings.Load("Servo");
                 m_Drives = m_Root.Elements("Drive").Select(e => new Drive(e)).ToList();
+                m_File = new CncFile(Path.Combine(Cnc.LookupCncDirs("System"), "Data", "ServoParam.dat"),
+                    () => m_Drives.Select(d => d.Family + " " + d.ID + string.Concat(d.Saved.Select(v => " " + v.Key + "=" + v.Value))), Read);
             }
+        }
+
+        /// <summary>Each drive named by a line starts from the values it saved.</summary>
+        private static void Read(string[] lines)
+        {
+            foreach (string[] a in lines.Select(l => l.Split(' ')).Where(a => a.Length > 1))
+            {
+                var d = m_Drives.FirstOrDefault(x => x.Family.ToString() == a[0] && x.ID.ToString() == a[1]);
+                if (d == null) continue;
+                foreach (string[] v in a.Skip(2).Select(w => w.Split('=')).Where(v => v.Length == 2 && d.Values.ContainsKey(CncStore.ParseInt(v[0]))))
+                    d.Values[CncStore.ParseInt(v[0])] = CncStore.ParseInt(v[1]);
+                d.Saved = new Dictionary<int, object>(d.Values);
+            }
+        }
+
+        /// <summary>The controller's start: the drives and the kernel's tables come up from their files.</summary>
+        internal static void Start()
+        {
+            Init();
+            Calleno.KrnlAPI.SerialPLCAxis.API.Param.Keep();
+            Calleno.KrnlAPI.Rot.API.Param.Keep();
         }
 
         internal static DriveFamily FamilyOf(AxisType t)
@@ -203,6 +230,8 @@ namespace Calleno.OpenCNC
         internal static bool MemorySave(Drive d)
         {
             if (d == null || !d.NeedSave) return false;
+            d.Saved = new Dictionary<int, object>(d.Values);
+            m_File.Changed();
             d.SaveStatus = SerialServoEnum.EParamSaveStatus.Done;
             return true;
         }
@@ -315,23 +344,77 @@ namespace Calleno.OpenCNC
         internal static Drive ByHandle(int nHandle) { Drive d; lock (m_StateHandles) m_StateHandles.TryGetValue(nHandle, out d); return d; }
 
     }
-    /// <summary>A parameter table held by the kernel (ROT card, serial PLC axes), indexed by parameter number.</summary>
+    /// <summary>
+    /// A parameter table held by the kernel (ROT card, serial PLC axes), indexed by parameter number. The kernel keeps it in the
+    /// controller's Param folder (System\Data), a "No=Value" line for each parameter of the table: the serial PLC axes a file each
+    /// (SerialPLC\Param\SerialPLCParam{n}.dat), the turret RotParam.dat, which holds its tool positions too ("Pos{No}=Value").
+    /// Written at each change, read at start (Keep) and after an install.
+    /// </summary>
     public class KrnlParamTable
     {
-        private readonly string m_szName;
+        private readonly string m_szName, m_szFile, m_szKey = "";
+        private readonly Func<int[]> m_Axes;
+        private readonly KrnlParamTable m_Host;
+        private KrnlParamTable m_Guest;
+        private readonly Dictionary<int, CncFile> m_Files = new Dictionary<int, CncFile>();
         private readonly Dictionary<long, int> m_Values = new Dictionary<long, int>();
-        internal KrnlParamTable(string szName) { m_szName = szName; }
+        /// <summary>A table kept in files of its own: szFile names axis {0}'s, axes gives the axes (0: a table without axes).</summary>
+        internal KrnlParamTable(string szName, string szFile, Func<int[]> axes) { m_szName = szName; m_szFile = szFile; m_Axes = axes; }
+        /// <summary>A table kept in the host's file, its numbers after szKey.</summary>
+        internal KrnlParamTable(string szName, KrnlParamTable host, string szKey) { m_szName = szName; m_Host = host; m_szKey = szKey; host.m_Guest = this; }
+
+        private static long Key(int nAxis, int nNo) { return ((long)nAxis << 32) | (uint)nNo; }
 
         private int Read(long key, int nNo)
         {
             int v;
-            if (m_Values.TryGetValue(key, out v)) return v;
+            lock (m_Values) if (m_Values.TryGetValue(key, out v)) return v;
             var e = ServoDrives.Root.Elements(m_szName).FirstOrDefault(x => ServoSettings.I(x, "no") == nNo);
             return e == null ? 0 : (int)ServoSettings.L(e, "def", ServoSettings.L(e, "value"));
         }
 
-        public int this[int nNo] { get { return Read(nNo, nNo); } set { m_Values[nNo] = value; } }
-        public int this[int nAxis, int nNo] { get { return Read(((long)nAxis << 32) | (uint)nNo, nNo); } set { m_Values[((long)nAxis << 32) | (uint)nNo] = value; } }
+        /// <summary>The file of the axis, read when first asked for; null for an axis the kernel does not have.</summary>
+        private CncFile File(int nAxis)
+        {
+            if (m_Host != null) return m_Host.File(nAxis);
+            lock (m_Files)
+            {
+                CncFile f;
+                if (!m_Files.TryGetValue(nAxis, out f) && m_Axes().Contains(nAxis))
+                    m_Files[nAxis] = f = new CncFile(Path.Combine(Cnc.LookupCncDirs("System"), "Data", CncStore.OsPath(string.Format(m_szFile, nAxis))), () => Lines(nAxis), l => Load(nAxis, l));
+                return f;
+            }
+        }
+        internal void Keep() { foreach (int n in m_Axes()) File(n); }
+
+        private IEnumerable<string> Lines(int nAxis)
+        {
+            var l = ServoDrives.Root.Elements(m_szName).Select(e => ServoSettings.I(e, "no")).Select(n => m_szKey + n + "=" + Read(Key(nAxis, n), n)).ToList();
+            return m_Guest == null ? l : l.Concat(m_Guest.Lines(nAxis));
+        }
+
+        /// <summary>The file's values replace the axis' others.</summary>
+        private void Load(int nAxis, string[] lines)
+        {
+            foreach (var t in new[] { this, m_Guest }.Where(t => t != null))
+                lock (t.m_Values)
+                {
+                    foreach (long k in t.m_Values.Keys.Where(k => k >> 32 == nAxis).ToArray()) t.m_Values.Remove(k);
+                    foreach (string[] a in lines.Select(x => x.Split('=')).Where(a => a.Length == 2 && a[0].Length > t.m_szKey.Length && a[0].StartsWith(t.m_szKey) && char.IsDigit(a[0], t.m_szKey.Length)))
+                        t.m_Values[Key(nAxis, CncStore.ParseInt(a[0].Substring(t.m_szKey.Length)))] = CncStore.ParseInt(a[1]);
+                }
+        }
+
+        private int Get(int nAxis, int nNo) { File(nAxis); return Read(Key(nAxis, nNo), nNo); }
+        private void Set(int nAxis, int nNo, int value)
+        {
+            CncFile f = File(nAxis);
+            lock (m_Values) m_Values[Key(nAxis, nNo)] = value;
+            if (f != null) f.Changed();
+        }
+
+        public int this[int nNo] { get { return Get(0, nNo); } set { Set(0, nNo, value); } }
+        public int this[int nAxis, int nNo] { get { return Get(nAxis, nNo); } set { Set(nAxis, nNo, value); } }
         public TParamSpec[] GetSchema() { return ServoDrives.Root.Elements(m_szName).Select(e => new ParamDef(e).ToSpec()).ToArray(); }
         /// <summary>The schema of one axis (1-based), or null for an axis that does not exist.</summary>
         public TParamSpec[] GetSchema(int nAxis) { return nAxis >= 1 && nAxis <= Cnc.GetSvoDevNum(AxisType.SPLCA) ? GetSchema() : null; }
