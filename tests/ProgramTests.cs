@@ -37,6 +37,15 @@ namespace MMICommon.Tests
 
         static OCText EditorText() { return TestApp.Ui(() => (OCText)ExtCompManager.FindCompInfo("ScrProgramEditor_Txt1").obj); }
 
+        /// <summary>Presses and releases a key on the editor as the keyboard's messages reach it (the form previews it first).</summary>
+        static void TypeKey(Keys k)
+        {
+            OCText t = EditorText();
+            foreach (int nMsg in new[] { 0x100, 0x101 })   // WM_KEYDOWN, WM_KEYUP
+                TestApp.Ui(() => typeof(TextBox).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(t, new object[] { Message.Create(t.Handle, nMsg, (IntPtr)(int)k, IntPtr.Zero) }));
+            MMI_Thread.Sleep(500);
+        }
+
         static OCBrowser CycleInputPage()
         {
             Scr_CycleInput ci = (Scr_CycleInput)typeof(Scr_TxtEditor).GetField("m_scrCycleInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
@@ -80,17 +89,16 @@ namespace MMICommon.Tests
         [Test]
         public void EditorCopiesAMarkedBlock()
         {
-            string szPath = OpenEditor("T_BLOCK", "N1 G00 X0.\r\nN2 G01 X5.\r\nM30\r\n");
+            string szPath = OpenEditor("T_BLOCK", "N1 G00 X0.\r\nN2 G01 X5.\r\nM30\r\n%\r\n");
+            TestApp.Keys(Keys.F1, Keys.F4);   // EDIT, BLOCK MENU
             TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
-            TestApp.Act("DoBlockStart");
+            // BLOCK START, Down twice (the editor's timer marks the lines up to the caret meanwhile), BLOCK END, on the keyboard
+            foreach (Keys k in new[] { Keys.F1, Keys.Down, Keys.Down, Keys.F2 }) TypeKey(k);
+            TestApp.Key(Keys.F4);             // BLOCK COPY
             TestApp.Ui(() => EditorText().SetRowColumn(3, 0));
-            MMI_Thread.Sleep(500);   // the editor's timer marks the lines up to the caret meanwhile
-            TestApp.Act("DoBlockEnd");
-            TestApp.Act("DoBlockCopy");
-            TestApp.Ui(() => EditorText().SetRowColumn(3, 0));
-            TestApp.Act("DoBlockPaste");
+            TestApp.Key(Keys.F5);             // BLOCK PASTE
             TestApp.Act("ExitBlockEdit");
-            Assert.That(TestApp.Ui(() => EditorText().LineText), Is.EqualTo(new[] { "N1 G00 X0.", "N2 G01 X5.", "N1 G00 X0.", "N2 G01 X5.", "M30" }));
+            Assert.That(TestApp.Ui(() => EditorText().LineText), Is.EqualTo(new[] { "N1 G00 X0.", "N2 G01 X5.", "N1 G00 X0.", "N2 G01 X5.", "M30", "%" }));
             TestApp.Act("DoSaveFile");
             StringAssert.StartsWith("N1 G00 X0.\r\nN2 G01 X5.\r\nN1", File.ReadAllText(szPath));
         }

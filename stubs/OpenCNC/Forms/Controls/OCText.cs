@@ -60,10 +60,11 @@ namespace Calleno.OpenCNC.Forms
         public string[] LineText { get { return m_lines ?? (m_lines = Text.Replace("\r\n", "\n").Split('\n')); } }
         public int LineCount { get { return LineText.Length; } }
 
-        // Caret line (0-based; the caret stands at the end of a selection); setting it moves the caret to the start of that line.
+        // Caret line (0-based; the caret stands at the end of a selection, after the selected text: Mono's SelectionLength
+        // counts more than the text over "\r\n"); setting it moves the caret to the start of that line.
         public int LineNo
         {
-            get { return ToEnc(base.SelectionStart + base.SelectionLength) / W; }
+            get { return ToEnc(base.SelectionStart + SelectedText.Length) / W; }
             set { base.Select(ToIndex(Math.Max(0, value) * W), 0); ShowLine(); }
         }
         public int Col { get { return ToEnc(base.SelectionStart) % W; } }
@@ -76,7 +77,7 @@ namespace Calleno.OpenCNC.Forms
         }
         public new int SelectionLength
         {
-            get { return ToEnc(base.SelectionStart + base.SelectionLength) - ToEnc(base.SelectionStart); }
+            get { return ToEnc(base.SelectionStart + SelectedText.Length) - ToEnc(base.SelectionStart); }
             set { int s = base.SelectionStart; base.Select(s, ToIndex((long)ToEnc(s) + Math.Max(0, value)) - s); }
         }
         public string SelectionText { get { return SelectedText; } set { SelectedText = (value ?? "").Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\r\n"); } }
@@ -203,6 +204,10 @@ namespace Calleno.OpenCNC.Forms
             base.OnKeyPress(e);
             if (e.KeyChar == '\r' && !e.Handled && !ReadOnly) { SelectedText = "\r\n"; e.Handled = true; }
         }
+        // OnSelChanged reports the selection changes the user makes: those between a key's or button's press and release
+        // (a soft key's action, run from the form's key preview before the press reaches this box, is not one).
+        protected override void OnKeyDown(KeyEventArgs e) { m_lastSel = base.SelectionStart; base.OnKeyDown(e); }
+        protected override void OnMouseDown(MouseEventArgs e) { m_lastSel = base.SelectionStart; base.OnMouseDown(e); }
         protected override void OnKeyUp(KeyEventArgs e) { base.OnKeyUp(e); CheckSel(); }
         protected override void OnMouseUp(MouseEventArgs mevent) { base.OnMouseUp(mevent); CheckSel(); }
         void CheckSel()
