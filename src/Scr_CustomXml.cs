@@ -1409,6 +1409,7 @@ namespace Calleno.MMICommon
             m_LocalCustomDoAction.Add("DOEXITPOPUP", DoExitPopup);
             m_LocalCustomDoAction.Add("DOEXITPOPUPWITHOUTFENU", DoExitPopupWithoutFenu);
             m_LocalCustomDoAction.Add("SCRPOPUPINPUTMODIFYFINISH", DOSCRPOPUPINPUTMODIFYFINISH);
+            m_LocalCustomDoAction.Add("RETURNSCRPOPUPINPUT", DOSCRPOPUPINPUTMODIFYFINISH);
 
             m_LocalCustomDoAction.Add("TEACHMACHINECOORD", TEACHMACHINECOORD);
 

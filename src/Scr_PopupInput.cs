@@ -334,6 +334,8 @@ namespace Calleno.MMICommon
 
         private void GetScrPopupInput(Object sender, EventArgs e)
         {
+            // As Return on the last box: the popup goes first, so its caller takes the input.
+            RaiseBackPreScreen();
             RaiseBrowserAction(this, new ActionEventArgs("ReturnScrPopupInput"));
         }
 

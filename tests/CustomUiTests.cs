@@ -169,6 +169,18 @@ namespace MMICommon.Tests
         }
 
         [Test]
+        public void PopupInputOkWritesTheValueAsEnterDoes()
+        {
+            CustomF3Key();
+            TestApp.Ui(() => Browser(ScreenManager.Screen_CustomXML).SetFocusTo("Inp_R100"));
+            TestApp.Key(Keys.F1);   // ABSOLUTE
+            TestApp.Ui(() => FirstTextBox(Sys.ScreenManager.ActiveScreen).Text = "17");
+            TestApp.Key(Keys.F4);   // OK
+            Assert.That(TestApp.Active, Is.SameAs(ScreenManager.Screen_CustomXML));
+            Assert.That(TestApp.Ui(() => Cnc.PLC.RRegister[100]), Is.EqualTo(17));
+        }
+
+        [Test]
         public void TouchKeyboardTypesIntoTheFocusedField()
         {
             bool bTouch = Machine.Param.isTouchEnable;
