@@ -171,7 +171,8 @@ namespace Calleno.OpenCNC
     /// <summary>R registers of the operator panel's relative position.</summary>
     public enum OPStructure { eXRelativePosition = 5920, eYRelativePosition, eZRelativePosition }
 
-    public enum EPLC_RRegister { FeedRateGP1 = 1010, FeedRateGP2, FeedRateGP3, FeedRateGP4 }
+    /// <summary>R registers of the axis groups' feedrates (R1010 and R1011 are the work and cycle times).</summary>
+    public enum EPLC_RRegister { FeedRateGP1 = 1030, FeedRateGP2, FeedRateGP3, FeedRateGP4 }
 
     /// <summary>Axis-group state variables (Cnc.CoordStateVar).</summary>
     public enum ECoordState { ActiveSpdSpeed = 1, ActiveSpdCurrRate = 2 }
