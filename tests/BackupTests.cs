@@ -91,7 +91,7 @@ namespace MMICommon.Tests
                 // The drives take their parameters back only from a controller that is not ready.
                 TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.NOT_READY);
                 List<string> p = TestApp.Answering(() => TestApp.Key(Keys.F1), DialogResult.Yes, m_szDir);
-                Assert.That(p, Has.Some.Contains("finished"));
+                Assert.That(p, Has.Some.Contains("Finished"));
                 Assert.AreEqual(4321, DriveParam(3, 101));
                 Assert.AreEqual(nSaved + 7, Cnc.Param[401]);
                 // The restore is a package the device's installer puts in place at the next start.
