@@ -195,8 +195,11 @@ namespace Calleno.MMICommon
         {
             int freq = m_Filter.GetResonanceFrequency(nAxisID);
             int peak = m_Filter.GetResonancePeak(nAxisID);
-            SetComponentProperty("lbl_frequency", "Caption", ResMap.Lookup("MMI::Resonance::MaxFreq") + freq.ToString() + " (Hz)");
-            SetComponentProperty("lbl_peak", "Caption", ResMap.Lookup("MMI::Resonance::MaxGain") + peak.ToString() + " (dB)");
+            if (m_axisType == SerialServoEnum.AxisType.SPD)
+            {
+                SetComponentProperty("lbl_frequency", "Caption", ResMap.Lookup("MMI::Resonance::MaxFreq") + freq.ToString() + " (Hz)");
+                SetComponentProperty("lbl_peak", "Caption", ResMap.Lookup("MMI::Resonance::MaxGain") + peak.ToString() + " (dB)");
+            }
             m_Display.GainGraph.DrawGridLine(freq);
             m_Display.PhaseGraph.DrawGridLine(freq);
         }
