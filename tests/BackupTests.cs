@@ -36,7 +36,7 @@ namespace MMICommon.Tests
             string szSri = Path.Combine(Paths.CncDir.Param.Replace('\\', '/'), "SriParam.dat");
             Cnc.TMillTool tool = TestApp.Ui(() => Cnc.ToolTable.Mill[1]);
             string szEdit = TestApp.Ui(() => Cnc.EditProgramName);
-            object drive = DriveParam(3, 101);
+            object drive = TestApp.DriveParam(3, 101);
             try
             {
                 Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 101, 4321);
@@ -92,7 +92,7 @@ namespace MMICommon.Tests
                 TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.NOT_READY);
                 List<string> p = TestApp.Answering(() => TestApp.Key(Keys.F1), DialogResult.Yes, m_szDir);
                 Assert.That(p, Has.Some.Contains("Finished"));
-                Assert.AreEqual(4321, DriveParam(3, 101));
+                Assert.AreEqual(4321, TestApp.DriveParam(3, 101));
                 Assert.AreEqual(nSaved + 7, Cnc.Param[401]);
                 // The restore is a package the device's installer puts in place at the next start.
                 Assert.That(MI.OpenInstaller.Installer.Run(), Is.GreaterThanOrEqualTo(1));
@@ -184,13 +184,6 @@ namespace MMICommon.Tests
             TestApp.Act("DoEditFileCommit");
             TestApp.Act("DoQueryTips");
             Assert.That(TestApp.Answering(() => TestApp.Act("DoBackupFile", 1500), DialogResult.Yes, m_szDir), Is.EqualTo(new[] { "Backup finished." }));
-        }
-
-        static object DriveParam(int nID, int nNo)
-        {
-            object v = null;
-            Calleno.KrnlAPI.SerialServo.API.AxisParamGetValue(nID, nNo, ref v);
-            return v;
         }
 
         static CheckBox SriBox()

@@ -11,13 +11,6 @@ namespace MMICommon.Tests
     [TestFixture]
     public class KeptServoTests : AppFixture
     {
-        static int DriveParam(int nID, int nNo)
-        {
-            object v = null;
-            Calleno.KrnlAPI.SerialServo.API.AxisParamGetValue(nID, nNo, ref v);
-            return (int)v;
-        }
-
         [Test]
         public void DriveStartsWithTheValuesSavedToItsMemory()
         {
@@ -32,7 +25,7 @@ namespace MMICommon.Tests
                 StringAssert.Contains(ResMap.Lookup("MMI::SerialServo::ParamSaveSuccess"), string.Join(" ", TestApp.Answering(() => TestApp.Act("DoSaveParam"), DialogResult.OK, bAnyModal: false)));
                 Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(2, 101, 999);
                 TestApp.ReadControllerFiles();
-                Assert.AreEqual(1234, DriveParam(2, 101));
+                Assert.AreEqual(1234, TestApp.DriveParam(2, 101));
                 TestApp.Act("DoShowAllParam", 1000);
                 Assert.AreEqual("1234", TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].Value"));
             }

@@ -58,13 +58,6 @@ namespace MMICommon.Tests
             }
         }
 
-        static object DriveParam(int nID, int nNo)
-        {
-            object v = null;
-            Calleno.KrnlAPI.SerialServo.API.AxisParamGetValue(nID, nNo, ref v);
-            return v;
-        }
-
         [Test]
         public void ServoMenuListsTheDriveVendorAndItsAxes()
         {
@@ -89,7 +82,7 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.TypeOf<Scr_SerialParam>());
             TestApp.Act("DoShowAllParam", 1000);
             Assert.AreEqual("P101", TestApp.Prop("ParamGrid.Lab_ParamNo[2].Caption"));
-            Assert.AreEqual(DriveParam(1, 101).ToString(), TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
+            Assert.AreEqual(TestApp.DriveParam(1, 101).ToString(), TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
             // The code draws the values white (read-only yellow): the page gives the cells a dark field.
             Assert.AreNotEqual(TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].BackColor"), TestApp.Prop("ParamGrid.Inp_AxisParam_2[2].ForeColor"));
 
@@ -98,7 +91,7 @@ namespace MMICommon.Tests
             MMI_Thread.Sleep(300);
             TestApp.Ui(() => { var c = Sys.ScreenManager.ActiveScreen.Controls.OfType<Scr_TuningInput>().First(); Assert.IsTrue(c.Visible); c.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().ComponentProperty["Inp_Value.Value"] = "3210"; });
             TestApp.Key(Keys.F1);
-            Assert.AreEqual(3210, DriveParam(1, 101));
+            Assert.AreEqual(3210, TestApp.DriveParam(1, 101));
             Assert.AreEqual("3210", TestApp.Prop("ParamGrid.Inp_AxisParam_1[2].Value"));
             Assert.AreEqual("SerialTunning", TestApp.Fenu);
 
@@ -121,11 +114,11 @@ namespace MMICommon.Tests
             int nOld = TestApp.Ui(() => Cnc.State[6]);
             TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.NOT_READY);
             StringAssert.Contains(ResMap.Lookup("Browser::RestoreSerialDefault::TransferNotReady"), ActAnswer("DoRestoreParam"));
-            Assert.AreEqual(77, DriveParam(2, 100));
+            Assert.AreEqual(77, TestApp.DriveParam(2, 100));
 
             TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.EStatus_Transferable);
             ActAnswer("DoRestoreParam", 1500);
-            Assert.AreEqual(40, DriveParam(2, 100));
+            Assert.AreEqual(40, TestApp.DriveParam(2, 100));
             TestApp.Ui(() => Cnc.State[6] = nOld);
             // EXIT gives back the screen and the keys under it.
             TestApp.Key(Keys.F5);
@@ -211,7 +204,7 @@ namespace MMICommon.Tests
         [Test]
         public void AutoTuningChecksTheTravelThenTheDriveSetsItsGains()
         {
-            var gains = new[] { DriveParam(1, 100), DriveParam(1, 101), DriveParam(1, 102) };
+            var gains = new[] { TestApp.DriveParam(1, 100), TestApp.DriveParam(1, 101), TestApp.DriveParam(1, 102) };
             Jogging(() => ReadyInAuto(() =>
             {
                 Jog(1, 10);
@@ -236,8 +229,8 @@ namespace MMICommon.Tests
                 TestApp.Ui(() => Page().ComponentProperty["Param4.Value"] = "2");
                 StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::CheckMachine"), KeyAnswer(Keys.F4));
                 WaitFor(() => Sys.Fenubar.ActiveFenu == "ST_AutoTuning_Finish");
-                Assert.AreEqual(DriveParam(1, 100) + "(Hz)", TestApp.Prop("P100.Value"));
-                Assert.AreEqual(DriveParam(1, 102) + "(1/s)", TestApp.Prop("P102.Value"));
+                Assert.AreEqual(TestApp.DriveParam(1, 100) + "(Hz)", TestApp.Prop("P100.Value"));
+                Assert.AreEqual(TestApp.DriveParam(1, 102) + "(1/s)", TestApp.Prop("P102.Value"));
                 Assert.AreEqual("10.000", TestApp.Prop("Result3.Caption"));
                 StringAssert.Contains(ResMap.Lookup("MMI::AutoTuning::MSG::EndTuning"), KeyAnswer(Keys.F5));
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_TuningMenu>());

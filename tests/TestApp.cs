@@ -156,6 +156,14 @@ namespace MMICommon.Tests
 
         public static void Ui(Action a) { s_Form.Invoke(a); }
 
+        /// <summary>Parameter nNo of serial drive nID as the drive answers it.</summary>
+        public static object DriveParam(int nID, int nNo)
+        {
+            object v = null;
+            Calleno.KrnlAPI.SerialServo.API.AxisParamGetValue(nID, nNo, ref v);
+            return v;
+        }
+
         /// <summary>Fires an action as a soft key or page does, then lets the timers run.</summary>
         public static void Act(string szAction, int nWaitMs = 500)
         {
