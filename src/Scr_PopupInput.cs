@@ -334,8 +334,11 @@ namespace Calleno.MMICommon
 
         private void GetScrPopupInput(Object sender, EventArgs e)
         {
-            // As Return on the last box: the popup goes first, so its caller takes the input.
-            RaiseBackPreScreen();
+            // As Return on the last box: a shown popup goes first, so its caller takes the input.
+            if (Visible)
+            {
+                RaiseBackPreScreen();
+            }
             RaiseBrowserAction(this, new ActionEventArgs("ReturnScrPopupInput"));
         }
 

@@ -98,6 +98,11 @@ namespace MMICommon.Tests
             Enter("TableTop.Inp_Axis_1[1]", "12.5");
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(12.5));
             Assert.That(TestApp.Prop("TableTop.Inp_Axis_1[1].Value"), Is.EqualTo("12.50000"));
+            // The controller starts in G54, so its absolute position is the machine position less this offset.
+            Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_WorkPiece1.Caption"]), Is.EqualTo("G54"));
+            TestApp.Act("ShowMenuMachine", 800);
+            StringAssert.Contains((TestApp.Ui(() => Cnc.State[(int)NCStructure.eFeedbackMACH]) / 1000.0 - 12.5).ToString("0.000"), TestApp.Prop("Coord_Absolute1.Text"));
+            TestApp.Act("ShowMenuWorkPieceCord");
             // The controller keeps its work offsets in the user folder's WorkOffset.dat and takes them from there when it
             // starts again (as after an install here).
             string szFile = Path.Combine(Paths.CncDir.User.Replace('\\', '/'), "WorkOffset.dat");

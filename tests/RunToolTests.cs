@@ -101,7 +101,9 @@ namespace MMICommon.Tests
             TestApp.Act("ShowMenuRun", 800);
 
             Enter("Inp_NLabelValue", "N20");
-            Assert.That(TestApp.Ui(() => Cnc.State.CurrentExecuteBlockLineno(1)), Is.EqualTo(3));
+            MMI_Thread.Sleep(600);
+            // The N field shows the restart line the controller answers (state item 32).
+            Assert.That(TestApp.Prop("Inp_NLabelValue.Value"), Is.EqualTo("3"));
 
             List<string> msg = Enter("Inp_NLabelValue", "N99");
             Assert.That(msg, Has.Some.Contains(TestApp.Ui(() => ResMap.Lookup("MMI::BreakPoint::SearchNoFind"))));

@@ -133,7 +133,24 @@ namespace Calleno.OpenCNC
         static class WorkOffsets
         {
             internal static readonly CncFile File = new CncFile(System.IO.Path.Combine(LookupCncDirs("RegDir"), "WorkOffset.dat"), Lines, Load);
-            static WorkOffsets() { WorkpieceFrame.Changed = SystemVar.Changed = File.Changed; }
+            static WorkOffsets() { SystemVar.Changed = File.Changed; WorkpieceFrame.Changed = () => { File.Changed(); FollowWorkOffset(); }; }
+
+            /// <summary>The system variable of an axis group that holds its active work coordinate (1 G54 .. 6 G59: frame 1..6).</summary>
+            internal const int ActiveFrameNo = 1827;
+            /// <summary>Each CNC axis' absolute position is its machine position less the active work offset of its group (the lowest
+            /// bit of AXES_GROUP_OF_AXIS, group 1 when none); no program runs here to shift it otherwise.</summary>
+            internal static void FollowWorkOffset()
+            {
+                for (int i = 0; i < AxisCount; i++)
+                {
+                    int nMask = Param[(int)EParameter.AXES_GROUP_OF_AXIS_1 + i], nGroup = 1;
+                    while (nMask > 1 && (nMask & 1) == 0) { nMask >>= 1; nGroup++; }
+                    int nFrame = Convert.ToInt32(SystemVar[nGroup, ActiveFrameNo]);
+                    double d = nFrame > 0 && nFrame < WorkpieceFrame.Length ? WorkpieceFrame[nFrame].Origin[i] : 0;
+                    int nAbs = State[(int)NCStructure.eFeedbackMACH + i] - (int)Math.Round(d * Math.Pow(10, State[(int)NCStructure.ePositionDP + i]));
+                    if (State[(int)NCStructure.eAbsolute + i] != nAbs) State[(int)NCStructure.eAbsolute + i] = nAbs;
+                }
+            }
 
             static string Line(string szHead, double[] v) { return szHead + " " + string.Join(" ", v.Select(d => d.ToString("R", System.Globalization.CultureInfo.InvariantCulture))); }
             static double[] MPGShift()

@@ -1,6 +1,6 @@
 // Stand-in for the maker's controller API (Calleno.OpenCNC.Cnc): parameters, states, registry values, macro and
 // system variables, axis variables. State numbers: 5 CNC mode (ECncMode; R13 reports it), 6 CNC status (ECncStatus), 13 metric (0)
-// or inch, 16 current tool, 76 'G' while metric (follows 13); per axis (0-based) 101.. absolute, 141.. relative, 181.. machine,
+// or inch, 16 current tool, 32 + 2 * (group - 1) the group's program line, 76 'G' while metric (follows 13); per axis (0-based) 101.. absolute, 141.. relative, 181.. machine,
 // 221.. remaining, 261.. decimal places of the positions (NCStructure). Writes to 5, 6 and the absolute block raise their events.
 using System;
 using System.Collections.Generic;

@@ -128,10 +128,12 @@ namespace Calleno.OpenCNC
         public static string NcSubDirProgName = CncStore.Str("Program", "MainSubDir");
         public static bool bWorkRecordAccess;
 
-        /// <summary>A group's main program; group 1's name is kept as the string of registry variable 4070 (a page's FileSource "L4070").</summary>
+        /// <summary>A group's main program; group 1's name is kept as the string of registry variable 4070 (a page's FileSource "L4070");
+        /// its line (where a restart begins) is state 30 + 2 * group (32 for group 1, 34 for group 2).</summary>
         class TProgram
         {
-            public int nGroup, nLine;
+            public int nGroup;
+            public int nLine { get { return State[30 + 2 * nGroup]; } set { State[30 + 2 * nGroup] = value; } }
             string m_szName = "";
             public string szName
             {
@@ -183,12 +185,14 @@ namespace Calleno.OpenCNC
 
         #region Control
         /// <summary>The controller's start (before the program's first call, after the installs): its registry values, tool tables,
-        /// work offsets, absolute homes, drives and kernel tables come up from their files, it holds its ladder file and the firmware
+        /// work offsets, absolute homes, drives and kernel tables come up from their files, each axis group starts in G54, it holds its ladder file and the firmware
         /// files (&lt;module type&gt;.bin in the Dirs Firmware folder, from the output folder's Firmware when missing) from then on,
         /// and the operator panel stands as the settings say.</summary>
         internal static void Start()
         {
             _ = RegistryVar; _ = ToolTable.Mill; _ = WorkOffsets.File; _ = PLC.LadderFile; ServoDrives.Start();
+            for (int g = 1; g <= OptionProtect.getModeGroupCoordNumber(); g++) SystemVar[g, WorkOffsets.ActiveFrameNo] = 1;
+            WorkOffsets.FollowWorkOffset();
             string szShipped = Path.Combine(CncStore.OutDir, "Firmware"), szFirmware = LookupCncDirs("Firmware");
             if (Directory.Exists(szShipped))
                 foreach (string f in Directory.GetFiles(szShipped))
@@ -217,7 +221,7 @@ namespace Calleno.OpenCNC
             static System.Threading.Timer m_tmrJog;
             static DateTime m_tSettings;
             /// <summary>The jog: when the settings file has changed, each MachPos{n} of its &lt;Panel&gt; moves CNC axis ID n (the controller's
-            /// axis n-1) to that machine position, its absolute and relative positions by the same distance, as the operator jogs it there,
+            /// axis n-1) to that machine position, its relative position by the same distance and its absolute one with it (WorkOffsets), as the operator jogs it there,
             /// and each SPLCAPos{n} serial PLC axis n to that position; a file being written is read at the next look.</summary>
             static void Jog()
             {
@@ -236,8 +240,9 @@ namespace Calleno.OpenCNC
                     if (n <= 0 || (bPLC && plc == null) || !double.TryParse(a.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) continue;
                     if (bPLC) { TSPLCAMonitor m = (TSPLCAMonitor)plc.Monitor; m.CurPosition = (int)Math.Round(d * 1000); plc.Monitor = m; continue; }
                     int nMove = (int)Math.Round(d * Math.Pow(10, State[(int)NCStructure.ePositionDP + n - 1])) - State[(int)NCStructure.eFeedbackMACH + n - 1];
-                    foreach (NCStructure p in new[] { NCStructure.eFeedbackMACH, NCStructure.eAbsolute, NCStructure.eFeedbackREL }) State[(int)p + n - 1] += nMove;
+                    foreach (NCStructure p in new[] { NCStructure.eFeedbackMACH, NCStructure.eFeedbackREL }) State[(int)p + n - 1] += nMove;
                 }
+                WorkOffsets.FollowWorkOffset();
             }
         }
 
