@@ -1471,14 +1471,18 @@ namespace Calleno.MMICommon.OBControl
 
         /// <summary>
         /// The background fill is stopped and joined before the list is cleared, so the thread no
-        /// longer touches the control while it is being disposed.
+        /// longer touches the control while it is being disposed. A finalizer's call touches no
+        /// other object, as those may be gone already.
         /// </summary>
         protected override void Dispose( bool disposing )
         {
-            DisableRefresh();
-            m_tmrUpdateUSBIcon.Enabled = false;
+            if ( disposing )
+            {
+                DisableRefresh();
+                m_tmrUpdateUSBIcon.Enabled = false;
 
-            m_FileListView.Clear();
+                m_FileListView.Clear();
+            }
             base.Dispose( disposing );
 
         }
