@@ -1487,6 +1487,17 @@ namespace Calleno.MMICommon.OBControl
 
         }
 
+        /// <summary>
+        /// A function key is a soft key: the form sees it first (KeyPreview) and the list does not
+        /// get it, since Mono's ListView takes its code as a letter to search for (F1 as "p").
+        /// </summary>
+        protected override bool ProcessKeyPreview( ref Message m )
+        {
+            Keys k = ( Keys )m.WParam.ToInt32();
+            bool bKeyMsg = m.Msg == 0x100 || m.Msg == 0x101;     // WM_KEYDOWN, WM_KEYUP
+            return base.ProcessKeyPreview( ref m ) || ( bKeyMsg && k >= Keys.F1 && k <= Keys.F24 );
+        }
+
         protected override void OnKeyDown( KeyEventArgs e )
         {
             m_FileListView.Focus();
