@@ -76,12 +76,16 @@ namespace MMICommon.Tests
                 TestApp.Home();
                 TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
                 TestApp.Answering(() => TestApp.Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
-                // The screen goes on with the keystroke KEYCODE_F1, which the desktop hands to the
-                // focused window; with no window focused under the test it is pressed here.
-                if (!(TestApp.Active is Scr_Restore)) TestApp.Key(Keys.F1);
+                // The screen goes on by its own key (KEYCODE_F1): the package's items come up ticked.
                 Assert.That(TestApp.Active, Is.TypeOf<Scr_Restore>());
+                string[] items = { "Parameter", "Registry", "DriverParameter", "SriParameter" };
+                foreach (string szItem in items) Assert.AreEqual("True", TestApp.Prop("BackupItemGroup." + szItem + ".Select"), szItem);
+                // Select all (reached by the arrow keys) ticked (F1) clears them.
+                TestApp.Ui(() => TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First().SetFocusTo("BackupItemGroup.SelectAll"));
+                TestApp.Key(Keys.F1);
+                Assert.AreEqual("False", TestApp.Prop("BackupItemGroup.Parameter.Select"));
                 // Each item to restore: the next item (F2) until it has the focus, then ticked (F1).
-                foreach (string szItem in new[] { "Parameter", "Registry", "DriverParameter", "SriParameter" })
+                foreach (string szItem in items)
                 {
                     for (int i = 0; i < 25 && TestApp.Ui(() => TestApp.Browsers(Sys.ScreenManager.ActiveScreen).First().FocusName) != "BackupItemGroup." + szItem; i++) TestApp.Key(Keys.F2);
                     TestApp.Key(Keys.F1);

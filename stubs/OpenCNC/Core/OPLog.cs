@@ -33,43 +33,39 @@ namespace Calleno.OpenCNC
                 + ((key & OPLogKeys.Alt) != 0 ? "Alt+" : "") + ((Keys)(key & OPLogKeys.KeyCode)).ToString();
         }
 
-        static readonly Dictionary<Keys, string> m_SendCodes = new Dictionary<Keys, string>
-        {
-            { Keys.Back, "{BS}" }, { Keys.Enter, "{ENTER}" }, { Keys.Escape, "{ESC}" }, { Keys.Delete, "{DEL}" }, { Keys.Insert, "{INS}" },
-            { Keys.PageUp, "{PGUP}" }, { Keys.PageDown, "{PGDN}" }, { Keys.Home, "{HOME}" }, { Keys.End, "{END}" }, { Keys.Up, "{UP}" },
-            { Keys.Down, "{DOWN}" }, { Keys.Left, "{LEFT}" }, { Keys.Right, "{RIGHT}" }, { Keys.Tab, "{TAB}" }, { Keys.Space, " " },
-            { Keys.Add, "{ADD}" }, { Keys.Subtract, "{SUBTRACT}" }, { Keys.Multiply, "{MULTIPLY}" }, { Keys.Divide, "{DIVIDE}" }
-        };
-
         /// <summary>
-        /// Presses the keys of a script on the focused window: strokes separated by ',', each stroke key names joined by '+'
-        /// (names of System.Windows.Forms.Keys, case and spaces ignored, CTRL/ALT/ESC allowed), e.g. "PAGE UP" or "CTRL+C".
-        /// Keys the platform cannot send (e.g. F17 and above) are skipped.
+        /// Presses the keys of a script on the program's own window (its active form, else its first open form) as key-down
+        /// and key-up messages, queued to run after the current action as a key press is: strokes separated by ',', each
+        /// stroke's key names joined by '+' (names of System.Windows.Forms.Keys, case and spaces ignored, CTRL/ALT/ESC
+        /// allowed), e.g. "PAGE UP" or "CTRL+C"; a stroke's keys go down in order and up in reverse.
         /// </summary>
         public static void ScriptToSendVKCode(string szScript)
         {
-            string send = "";
+            Form form = Form.ActiveForm ?? (Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null);
+            if (form == null || !form.IsHandleCreated) return;
+            List<Message> msgs = new List<Message>();
             foreach (string stroke in szScript.Split(','))
             {
-                string mods = "", key = "";
+                List<Keys> keys = new List<Keys>();
                 foreach (string part in stroke.Split('+'))
                 {
                     string name = part.Replace(" ", "").ToUpperInvariant();
-                    if (name == "CTRL" || name == "CONTROL") { mods += "^"; continue; }
-                    if (name == "ALT" || name == "MENU") { mods += "%"; continue; }
-                    if (name == "SHIFT") { mods += "+"; continue; }
-                    if (name == "ESC") name = "ESCAPE";
                     Keys k;
-                    if (name.Length == 0 || !Enum.TryParse(name, true, out k)) continue;
-                    string code;
-                    if (m_SendCodes.TryGetValue(k, out code)) key = code;
-                    else if (k >= Keys.A && k <= Keys.Z) key = ((char)('a' + (k - Keys.A))).ToString();
-                    else if (k >= Keys.D0 && k <= Keys.D9) key = ((char)('0' + (k - Keys.D0))).ToString();
-                    else if (k >= Keys.F1 && k <= Keys.F16) key = "{F" + (k - Keys.F1 + 1) + "}";
+                    if (name == "CTRL" || name == "CONTROL") k = Keys.ControlKey;
+                    else if (name == "ALT") k = Keys.Menu;
+                    else if (name == "SHIFT") k = Keys.ShiftKey;
+                    else if (name == "ESC") k = Keys.Escape;
+                    else if (name.Length == 0 || !Enum.TryParse(name, true, out k)) continue;
+                    keys.Add(k);
                 }
-                if (key.Length > 0) send += mods + key;
+                foreach (Keys k in keys) msgs.Add(Message.Create(form.Handle, 0x100, (IntPtr)(int)k, IntPtr.Zero));
+                for (int i = keys.Count - 1; i >= 0; i--) msgs.Add(Message.Create(form.Handle, 0x101, (IntPtr)(int)keys[i], IntPtr.Zero));
             }
-            if (send.Length > 0) SendKeys.SendWait(send);
+            if (msgs.Count > 0)
+                form.BeginInvoke(new MethodInvoker(() =>
+                {
+                    for (int i = 0; i < msgs.Count && !form.IsDisposed; i++) { Message m = msgs[i]; form.WindowTarget.OnMessage(ref m); }
+                }));
         }
     }
 

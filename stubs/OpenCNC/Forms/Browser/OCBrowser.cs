@@ -32,7 +32,8 @@
 //   InputLine the shared input line typed characters go to.
 //   Button, CheckBox, Radio   Caption, Action (";" between several); a button's PageUrl (a page
 //             file next to this one) is loaded on Enter/click; boxes and radios have Select
-//             True|False and, with no Action, toggle; radios of the same GroupName exclude each other.
+//             True|False and, with no Action, toggle; radios of the same GroupName exclude each other;
+//             a box named SelectAll in a Group ticks or clears the group's other enabled boxes.
 //   Picture   Picture: a file relative to the page's folder or a folder above it.
 //   Panel     a plain rectangle (no children); BorderStyle 0 none, 1 single, 2 3D (any kind).
 //   Marquee   items (Component[name].AddItem) shown one after another.
@@ -322,7 +323,7 @@ namespace Calleno.OpenCNC.Forms
             bool bVisibleBefore = c.IsVisible;
             c.SetProp(szProp, szValue);
             // A page with nothing to focus gives the focus to the first component shown or enabled, as a load does.
-            if (!m_bBuilding && c.Focusable && (m_Focus == null || !m_Focus.Focusable)) { m_Focus = c; FocusMoved(null, false); }
+            if (!m_bBuilding && c.Focusable && (m_Focus == null || !m_Focus.Focusable)) { PageComponent old = m_Focus; m_Focus = c; FocusMoved(old, false); }
             if (c.Custom && bVisibleBefore != c.IsVisible && OnCustomComponentVisibleChanged != null)
                 OnCustomComponentVisibleChanged(this, new VisibleChangedEventArgs(c.Name, c.IsVisible));
         }

@@ -132,7 +132,13 @@ namespace Calleno.OpenCNC.Forms
                     else if (Kind == "Meter") Props["MeterValue"] = v;
                     else Text = v;
                     break;
-                case "SELECT": case "CHECKED": Checked = IsTrue(v); break;
+                case "SELECT": case "CHECKED":
+                    Checked = IsTrue(v);
+                    // A group's box named SelectAll ticks or clears the group's other enabled boxes.
+                    if (Kind == "CheckBox" && Name.EndsWith(".SelectAll"))
+                        foreach (PageComponent c in Owner.Members(Name.Substring(0, Name.Length - 9)))
+                            if (c != this && c.Kind == "CheckBox" && c.m_bEnabled) c.SetProp(szProp, v);
+                    break;
                 case "VISIBLE": m_bVisible = !IsFalse(v); break;
                 case "ENABLED": m_bEnabled = !IsFalse(v); break;
                 case "LEFT": case "TOP": case "WIDTH": case "HEIGHT":
