@@ -58,6 +58,7 @@ namespace Calleno.OpenCNC
                     else if (name.Length == 0 || !Enum.TryParse(name, true, out k)) continue;
                     keys.Add(k);
                 }
+                // WM_KEYDOWN for each key, then WM_KEYUP in reverse.
                 foreach (Keys k in keys) msgs.Add(Message.Create(form.Handle, 0x100, (IntPtr)(int)k, IntPtr.Zero));
                 for (int i = keys.Count - 1; i >= 0; i--) msgs.Add(Message.Create(form.Handle, 0x101, (IntPtr)(int)keys[i], IntPtr.Zero));
             }

@@ -136,7 +136,7 @@ namespace Calleno.OpenCNC.Forms
                     Checked = IsTrue(v);
                     // A group's box named SelectAll ticks or clears the group's other enabled boxes.
                     if (Kind == "CheckBox" && Name.EndsWith(".SelectAll"))
-                        foreach (PageComponent c in Owner.Members(Name.Substring(0, Name.Length - 9)))
+                        foreach (PageComponent c in Owner.Members(Name.Substring(0, Name.LastIndexOf('.') + 1)))
                             if (c != this && c.Kind == "CheckBox" && c.m_bEnabled) c.SetProp(szProp, v);
                     break;
                 case "VISIBLE": m_bVisible = !IsFalse(v); break;
