@@ -179,9 +179,9 @@ namespace Calleno.MMICommon.BackupRestore
                     Tools.Disk.File.DeletePattern(szDestPath, "*_AB_*.zip", "_OCRes_");
                     break;
                 case E_AB_Action.AB_DiskA:
-                    // On DiskA this pattern also matches "_AB_OCRes_" archives, so a DiskA backup
-                    // deletes any OCRes archive stored there.
-                    Tools.Disk.File.DeletePattern(szDestPath, "*_AB_*.zip");
+                    // On DiskA this pattern also matches "_AB_OCRes_" archives, so files whose
+                    // names contain "_OCRes_" are excluded from deletion.
+                    Tools.Disk.File.DeletePattern(szDestPath, "*_AB_*.zip", "_OCRes_");
                     break;
                 case E_AB_Action.AB_DiskC_OCRes:
                     Tools.Disk.File.DeletePattern(szDestPath, "*_AB_OCRes_*.zip");
