@@ -182,17 +182,26 @@ namespace Calleno.MMICommon.BackupRestore
             else
             {
                 // Silent path. The comment gets no item info, unlike the progress path. If aborted
-                // inside the loop, the stream is not closed and a partial zip remains.
+                // inside the loop, the stream is closed and the partial zip is removed.
                 ZipOutputStream ZipStream = new ZipOutputStream(File.Create(m_szZipPath));
+                bool bZipDone = false;
 
-                for (i = 0; i < AllFiles.Count; i++)
+                try
                 {
-                    if (isNeedToAbortAutoBackup()) return;
+                    for (i = 0; i < AllFiles.Count; i++)
+                    {
+                        if (isNeedToAbortAutoBackup()) return;
 
-                    ZipFunc.Compress(AllFiles[i], rltFileName[i], ZipStream, 5, m_szFileComment);
+                        ZipFunc.Compress(AllFiles[i], rltFileName[i], ZipStream, 5, m_szFileComment);
+                    }
+
+                    bZipDone = true;
                 }
-
-                ZipStream.Close();
+                finally
+                {
+                    ZipStream.Close();
+                    if (!bZipDone) Disk.File.CheckAndRemove(m_szZipPath);
+                }
 
                 if (!File.Exists(m_szZipPath))
                 {
