@@ -20,6 +20,7 @@ namespace Calleno.MMICommon.BackupRestore
         /// WaitOne.
         /// </summary>
         private static System.Threading.AutoResetEvent m_DownLoadSetEvent = new System.Threading.AutoResetEvent(false);
+        private System.Threading.AutoResetEvent m_ProgressReadyEvent = new System.Threading.AutoResetEvent(false);
         #endregion
 
         public void DownLoadDipoleData(List<TFileTransferParameter> DownloadFileList)
@@ -48,6 +49,7 @@ namespace Calleno.MMICommon.BackupRestore
             //进度条线程
             m_ProgressThread = new MMI_Thread(delegate() { ShowLoadProgress(ResMap.Lookup("MMI::BackUp::GetBackUpList")); });
             m_ProgressThread.Start();
+            m_ProgressReadyEvent.WaitOne();
             //获取远程文件列表
             m_DownLoadThread = new MMI_Thread(delegate() { GetRemoteBackUpFileList(Type); });
             m_DownLoadThread.Start();
@@ -80,6 +82,7 @@ namespace Calleno.MMICommon.BackupRestore
             m_ProgressBar.ControlBox = false;
             m_ProgressBar.Update(szTitle, 10);
             m_ProgressBar.Activate();
+            m_ProgressReadyEvent.Set();
             // Runs a message loop on the progress thread, so this call returns only when the form
             // closes. The Join in ReleaseWorkingThreads waits for that.
             System.Windows.Forms.Application.Run(m_ProgressBar);
