@@ -57,9 +57,8 @@ namespace Calleno.MMICommon.BackupRestore
             Disk.Dir.CheckAndCreate(szDestFolder);
 
             AlarmList = Cnc.Alarm.GetPending();
-            // OpenOrCreate does not truncate, so if the old file is longer, its tail stays after
-            // the new text.
-            FileStream actFile = File.Open(szDestFolder + "\\Actalm.txt", FileMode.OpenOrCreate);
+            // Create truncates any existing file, so only the new text remains.
+            FileStream actFile = File.Open(szDestFolder + "\\Actalm.txt", FileMode.Create);
             if (AlarmList != null)
             {
                 for (int i = 0; i < AlarmList.Length; i++)
@@ -76,7 +75,7 @@ namespace Calleno.MMICommon.BackupRestore
             msActAlarm.SetLength(0);
 
             AlarmList = Cnc.Alarm.GetHistory();
-            FileStream hisFile = File.Open(szDestFolder + "\\Histalm.txt", FileMode.OpenOrCreate);
+            FileStream hisFile = File.Open(szDestFolder + "\\Histalm.txt", FileMode.Create);
             if (AlarmList != null)
             {
                 for (int i = 0; i < AlarmList.Length; i++)
