@@ -57,7 +57,10 @@ namespace Calleno.MMICommon.BackupRestore
                     continue;
 
                 TFileTransferParameter MFile = new TFileTransferParameter();
-                MFile.szLocalFileName = szDesDir + "\\Macro\\" + Path.GetFileName(szMacro);
+                string szRelMacro = szMacro.StartsWith(Paths.CncDir.Macro, StringComparison.OrdinalIgnoreCase)
+                    ? szMacro.Substring(Paths.CncDir.Macro.Length).TrimStart('\\')
+                    : Path.GetFileName(szMacro);
+                MFile.szLocalFileName = szDesDir + "\\Macro\\" + szRelMacro;
                 if (Calleno.MMICommon.Tools.Disk.File.CncExist(szMacro))
                 {
                     MFile.szRemoteFileName = szMacro;
