@@ -741,11 +741,11 @@ namespace Calleno.MMICommon
                 if (paramSchemaList == null) continue;
 
                 serialPDReadyCount++;
-                // The zone is indexed by the loop position nRowNo, not by AxisID. This method and
+                // The zone is indexed by the 0-based axis ID (AxisID - 1). This method and
                 // ShowParamDescriptor, which reads by axis ID, must agree on that column order.
-                m_SerialPDZone[nRowNo, 0].LoadParamInfo(m_szSpeedGain, paramSchemaList, AxisID);
-                m_SerialPDZone[nRowNo, 1].LoadParamInfo(m_szSpeedIntTime, paramSchemaList, AxisID);
-                m_SerialPDZone[nRowNo, 2].LoadParamInfo(m_szPosGain, paramSchemaList, AxisID);
+                m_SerialPDZone[AxisID - 1, 0].LoadParamInfo(m_szSpeedGain, paramSchemaList, AxisID);
+                m_SerialPDZone[AxisID - 1, 1].LoadParamInfo(m_szSpeedIntTime, paramSchemaList, AxisID);
+                m_SerialPDZone[AxisID - 1, 2].LoadParamInfo(m_szPosGain, paramSchemaList, AxisID);
             }
 
             // Serial values are only shown once at least two supported drives have loaded. Until
