@@ -642,7 +642,7 @@ namespace Calleno.MMICommon
                
                 foreach (var plugin in plugDict.Keys)
                 {  
-                    if ( plugDict[plugin].PluginScreen == null ) continue;
+                    if ( plugDict[plugin] == null || plugDict[plugin].PluginScreen == null ) continue;
                     var screen = plugDict[plugin].PluginScreen;
                     
                     // The plugin's registered name replaces the screen name. That name is the key

@@ -118,9 +118,10 @@ namespace Calleno.IPlugins
                                 // and a forward index would skip the node after each removal.
                                 for (int i2 = Level3.Count - 1; i2 >= 0; i2--)
                                 {
-                                    // The cast throws on a non-element child of Plugins, aborting
-                                    // removal for this and any remaining files.
-                                    System.Xml.XmlElement Plugin = (System.Xml.XmlElement)Level3[i2];
+                                    // Children of Plugins that are not elements are skipped.
+                                    System.Xml.XmlElement Plugin = Level3[i2] as System.Xml.XmlElement;
+                                    if (Plugin == null)
+                                        continue;
                                     // GetAttribute returns an empty string when Name is missing,
                                     // so passing "" removes such entries.
                                     if (Plugin.GetAttribute("Name") == szPluginname)
@@ -191,16 +192,23 @@ namespace Calleno.IPlugins
                 Assembly fileassembly;
                 Type type;
                 IPlugin iPlugin;
-                // One failing module ends the loop in the catch, so modules after it stay null
-                // while earlier ones are already loaded.
+                // A failing module is reported and stays null; the loop goes on with the
+                // modules after it.
                 foreach(PluginCollection pluginCollection in tempPlugin.Keys)
                 {
+                    try
+                    {
                     fileassembly = Assembly.LoadFrom(pluginCollection.Directory + pluginCollection.File);
                     // GetType returns null for an unknown type name, and CreateInstance then
                     // throws, which lands in the catch.
                     type = fileassembly.GetType(pluginCollection.Type);
                     iPlugin = (IPlugin)Activator.CreateInstance(type);
                     m_Plugins[pluginCollection] = iPlugin;
+                    }
+                    catch (System.Exception ex1)
+                    {
+                        MMICommon.ShowMessageBox.Show(ex1.Message);
+                    }
                 }
             }
             catch (System.Exception ex)
@@ -328,10 +336,11 @@ namespace Calleno.IPlugins
                         {
                             for (int i2 = 0; i2 < Level3.Count; i2++)
                             {
-                                System.Xml.XmlElement Plugin = (System.Xml.XmlElement)Level3[i2];
-                                // Each child of Plugins is cast to XmlElement, so a comment or
-                                // text node inside Plugins throws and the catch stops the scan of
-                                // every later file.
+                                System.Xml.XmlElement Plugin = Level3[i2] as System.Xml.XmlElement;
+                                // Children of Plugins that are not elements, such as comments or
+                                // text nodes, are skipped.
+                                if (Plugin == null)
+                                    continue;
                                 PluginCollection pluginCollection = new PluginCollection();
                                 pluginCollection.Name= Plugin.GetAttribute("Name");
                                 pluginCollection.Type= Plugin.GetAttribute("Type");
