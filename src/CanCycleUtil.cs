@@ -240,10 +240,10 @@ namespace Calleno.MMICommon
         {
             string[] SysActionGCode_Lathe0 = { "G90", "G92", "G94", "G32", "G20", "G21", "G70", "G71", "G72", "G73", "G74", "G75", "G76", "G50", "G98", "G99" };
             string[] SysActionGCode_Lathe2 = { "G77", "G78", "G79", "G33", "G20", "G21", "G70", "G71", "G72", "G73", "G74", "G75", "G76", "G92", "G94", "G95" };
-            string[] SysActionGCode_Lathe3 = { "G20", "G21", "G24", "G33", "G70", "G71", "G72", "G73", "G74", "G75", "G76", "G77", "G78", "G92", "G94", "G95" };
+            string[] SysActionGCode_Lathe3 = { "G77", "G78", "G24", "G33", "G20", "G21", "G70", "G71", "G72", "G73", "G74", "G75", "G76", "G92", "G94", "G95" };
             int i = 0;
             // The code is mapped by its position in one table to the same position in the third
-            // table; with control type 2, "G90" at index 0 becomes "G20".
+            // table; with control type 2, "G90" at index 0 becomes "G77".
             switch (Machine.Param.ControlType)
             {
                 case 2:
