@@ -16,6 +16,11 @@ namespace Calleno.MMICommon
         /// </summary>
         private bool m_isInitState = true;
 
+        /// <summary>
+        /// Shared lock object that guards m_isInitState and the pending flags.
+        /// </summary>
+        private readonly object m_initLock = new object();
+
         private bool m_bCncAlarmChanged;
         private EventHandler m_cncAlarmChanged;
         private bool m_bCncParamChanged;
@@ -134,9 +139,8 @@ namespace Calleno.MMICommon
 
         internal void Enable()
         {
-            // The lock is taken on a new boxed copy of the bool each time, so calls never share a
-            // lock object.
-            lock ((object)m_isInitState)
+            // The lock is taken on one shared object, so the handlers and Enable exclude each other.
+            lock (m_initLock)
             {
                 // The flag is cleared before the pending events are replayed, so later events go
                 // straight through Invoke.
@@ -149,7 +153,7 @@ namespace Calleno.MMICommon
 
         void Cnc_OnCheckedRegisterValueChanged(RegisterValueChangeArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -166,7 +170,7 @@ namespace Calleno.MMICommon
 
         void Cnc_OnCncStatusChanged(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -180,7 +184,7 @@ namespace Calleno.MMICommon
 
         void Cnc_OnCncModeChanged(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -194,7 +198,7 @@ namespace Calleno.MMICommon
 
         void Cnc_OnResetHappen(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -208,7 +212,7 @@ namespace Calleno.MMICommon
 
         private void Cnc_OnCncShutdown(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -222,7 +226,7 @@ namespace Calleno.MMICommon
         
         void Cnc_OnReloadPLC(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -236,7 +240,7 @@ namespace Calleno.MMICommon
 
         void Cnc_OnParamChanged(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -250,7 +254,7 @@ namespace Calleno.MMICommon
 
         private void Cnc_OnAlarmChanged(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -264,7 +268,7 @@ namespace Calleno.MMICommon
 
         void Cnc_OnAbsCoordChanged(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
@@ -278,7 +282,7 @@ namespace Calleno.MMICommon
         }
         void Cnc_SvoPowerOff(object sender, EventArgs e)
         {
-            lock ((object)m_isInitState)
+            lock (m_initLock)
             {
                 if (m_isInitState)
                 {
