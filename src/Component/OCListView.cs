@@ -69,6 +69,10 @@ namespace Calleno.MMICommon.Component
             // lParam points to the NMHDR that the common control sends with WM_NOTIFY.
             Marshal.PtrToStructure(((IntPtr)lParam), Msgr);
 
+            // Only notifications sent by this list are handled here.
+            if (Marshal.ReadIntPtr((IntPtr)lParam) != this.Handle)
+                return 0;
+
             switch (Msgr.code)
             {
                 case WinMessage.NM_DBLCLK:
