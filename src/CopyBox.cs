@@ -427,7 +427,7 @@ namespace Calleno.MMICommon
                     }
 
                     //"Should Overwrite all Files?" Only for ListMultiCopy
-                    if (i > 1)
+                    if (i > 1 && !bForceOverWriteAll)
                     {
                         if (bFirstCheckOverWrite)
                         {
