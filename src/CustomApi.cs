@@ -502,7 +502,7 @@ namespace Calleno.MMICommon
 				// The option plus "ACN:" or "LNK:" is searched only within the first few
 				// characters; its comma-separated commands, or a single "LNK_" entry, are added to
 				// szCommands with ";" between entries.
-				if ((nIndex = strOneCandidator.IndexOf(szOption + "ACN:", 0, 4 + szOption.Length)) != -1)// found.
+				if ((nIndex = strOneCandidator.IndexOf(szOption + "ACN:", 0, Math.Min(4 + szOption.Length, strOneCandidator.Length))) != -1)// found.
 				{
 					string strCmd = strOneCandidator.Substring(nIndex + 4 + szOption.Length, strOneCandidator.Length - 4 - szOption.Length);
 					string[] strPackTestSet = strCmd.Split(",".ToCharArray());
@@ -524,7 +524,7 @@ namespace Calleno.MMICommon
 						}
 					}
 				}
-				else if ((nIndex = strOneCandidator.IndexOf(szOption + "LNK:", 0, 4 + szOption.Length)) != -1)// found.
+				else if ((nIndex = strOneCandidator.IndexOf(szOption + "LNK:", 0, Math.Min(4 + szOption.Length, strOneCandidator.Length))) != -1)// found.
 				{
 					string strCmd = strOneCandidator.Substring(nIndex + 4 + szOption.Length, strOneCandidator.Length - 4 - szOption.Length);
                     if (szCommands.Length != 0)
