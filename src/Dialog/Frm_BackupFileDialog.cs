@@ -25,10 +25,9 @@ namespace Calleno.MMICommon.Dialog
                 570,
                 ClientSize.Height - 58);
 
-            if (SaveDefualtName.Length != 0)
+            if (SaveDefualtName.Length != 0 && SaveDefualtName.LastIndexOf("_") >= 0)
             {
-                // The name is cut at its last underscore, so a non-empty name must contain one or
-                // Substring receives -1 and throws.
+                // The name is cut at its last underscore; a name without one is kept whole.
                 TxtFileName.Text = SaveDefualtName.Substring(0, SaveDefualtName.LastIndexOf("_"));
             }
             TxtFileName.Visible = false;
