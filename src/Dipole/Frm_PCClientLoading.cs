@@ -89,6 +89,7 @@ namespace Calleno.MMICommon.Dipole
             m_tmr200ms.Interval = 200;
             m_tmr200ms.Tick += new EventHandler(m_tmr200ms_Tick);
 
+            IntPtr hWnd = this.Handle;
             m_AutoWait.Set();
             Application.Run(this);
 		}
