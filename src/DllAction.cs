@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using static Calleno.MMICommon.Paths;
 using System.IO;
 using System.Xml;
+using System.Security;
 using Calleno.MMICommon.Tools;
 using System.Resources;
 using LDFS;
@@ -89,6 +90,8 @@ namespace Calleno.MMICommon
                 // With no resolver, the reader never fetches external DTDs or entities.
                 xmlR.XmlResolver = null;
 
+                try
+                {
                 while (xmlR.Read())
                      {
                          switch (xmlR.NodeType)
@@ -98,11 +101,11 @@ namespace Calleno.MMICommon
                                  // its descendants are.
                                  if (xmlR.Name == "DllActionDecl")
                                  {
-                                     DllActionDeclFlag = true;
+                                     DllActionDeclFlag = !xmlR.IsEmptyElement;
                                      break;
                                  }
 
-                                 if (DllActionDeclFlag == false)
+                                 if (DllActionDeclFlag == false || (xmlR.IsEmptyElement && xmlR.Name == "DllAction"))
                                  {
                                      break;
                                  }
@@ -111,15 +114,16 @@ namespace Calleno.MMICommon
                                  szData = xmlR.Name;
                                  //Read current node attribute count
                                  Int32 m = xmlR.AttributeCount;
+                                 Boolean isEmpty = xmlR.IsEmptyElement;
                                  //Splice current node attributes
                                  for (Int32 j = 0; j < m; j++)
                                  {
                                      // Rebuilds the start tag from its attributes, e.g. <DllAction
                                      // a="1">.
                                      xmlR.MoveToNextAttribute();
-                                     szData += " " + xmlR.Name + "=\"" + xmlR.Value + "\"";
+                                     szData += " " + xmlR.Name + "=\"" + SecurityElement.Escape(xmlR.Value) + "\"";
                                  }
-                                 szData = '<' + szData + '>';
+                                 szData = '<' + szData + (isEmpty ? "/>" : ">");
 
                                  //splice
                                  safeData += szData;
@@ -128,7 +132,7 @@ namespace Calleno.MMICommon
                              case XmlNodeType.Text:
                                  if (DllActionDeclFlag == true)
                                  {
-                                     safeData += xmlR.Value;
+                                     safeData += SecurityElement.Escape(xmlR.Value);
                                  }
                                  break;
 
@@ -180,6 +184,11 @@ namespace Calleno.MMICommon
                                  break;
                          }
                      }
+                }
+                finally
+                {
+                    xmlR.Close();
+                }
             }
         }
 
