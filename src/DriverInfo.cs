@@ -137,9 +137,8 @@ namespace Calleno.MMICommon
                         SubParams.nBitEnd = Parameter.ParamSchema.SubParam[j].nEnd;
                         // Bit range is inclusive; bits 4 to 7 give 4 bits.
                         SubParams.nTotalBits = SubParams.nBitEnd - SubParams.nBitStart + 1;
-                        // The values are already strings here, so {0:X} has no effect and the
-                        // limits print in decimal followed by h.
-                        SubParams.szRange = string.Format("{0:X}h~{1:X}h", Parameter.ParamSchema.SubParam[j].nMin.nIntVal.ToString(), Parameter.ParamSchema.SubParam[j].nMax.nIntVal.ToString());
+                        // The limits print in hex followed by h.
+                        SubParams.szRange = string.Format("{0:X}h~{1:X}h", Parameter.ParamSchema.SubParam[j].nMin.nIntVal, Parameter.ParamSchema.SubParam[j].nMax.nIntVal);
                         ParamSchema.SubParams.Add(SubParams);
                     }
                 }
