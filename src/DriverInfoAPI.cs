@@ -20,8 +20,10 @@ namespace Calleno.MMICommon
         {
             switch (axisType)
             {
-                // EAT_Virtual_SV returns the axis list, but EAT_Axis and EAT_Axis_1 fall to
-                // default and return null, unlike GetDriverInfoByVendorID.
+                // EAT_Axis, EAT_Axis_1 and EAT_Virtual_SV return the axis list,
+                // as in GetDriverInfoByVendorID.
+                case AxisType.EAT_Axis:
+                case AxisType.EAT_Axis_1:
                 case AxisType.EAT_Virtual_SV:
                     return m_AxisDriverInfo.GetDriverInfo();
                 case AxisType.EAT_Spindle:
