@@ -188,7 +188,9 @@ namespace Calleno.MMICommon
                         try
                         {
                             // File.Move fails when the target exists, so a confirmed overwrite
-                            // ends in the RenameFail message.
+                            // removes the existing target first.
+                            if (File.Exists(src) && File.Exists(strTarget) && !Tools.Str.Equ(src, strTarget, true))
+                                File.Delete(strTarget);
                             File.Move(src, strTarget);
                             ShowMessageBox.Show(ResMap.Lookup("MMI::Common::RenameOK"));
                             destFile = InputBox.InputValue;
