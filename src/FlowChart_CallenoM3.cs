@@ -89,10 +89,10 @@ namespace Calleno.MMICommon
             FlowChart.ErrCode eRet = ErrCode.NoSupportAction;
             switch (strAction)
             {
-                // P4 is stored as the machine type; the item name "TYPE" goes to SetData, which
-                // accepts only the machine-type name.
+                // P4 is stored as the machine type; the machine-type enum name goes to SetData,
+                // which accepts only that name.
                 case "SetType":
-                    eRet = SetData("P4", "TYPE");
+                    eRet = SetData("P4", SerialServoEnum.ETuningSelect.ETUNINGSELECT_MACHINETYPE.ToString());
                     break;
                 case "ExcuteDataSetting":
                     eRet = ExcuteDataSetting();
