@@ -57,7 +57,7 @@ namespace Calleno.MMICommon
             switch (strAction)
             {
                 case "SetType":
-                    tResult = SetData("P2", "TYPE");
+                    tResult = SetData("P2", SerialServoEnum.ETuningSelect.Machine.ToString());
                     break;
 
                 case "ExcuteDataSetting":
