@@ -66,10 +66,10 @@ namespace Calleno.MMICommon
             switch (szAction)
             {
                 case "SetType":
-                    eRet = SetData("P2", "TYPE");
+                    eRet = SetData("P2", SerialServoEnum.ETuningSelect.ETUNINGSELECT_MACHINETYPE.ToString());
                     break;
                 case "SetMode":
-                    eRet = SetData("P3", "MODE");
+                    eRet = SetData("P3", SerialServoEnum.ETuningSelect.ETUNINGSELECT_TUNINGMODE.ToString());
                     break;
                 case "ExcuteDataSetting":
                     eRet = ExcuteDataSetting();
@@ -205,8 +205,8 @@ namespace Calleno.MMICommon
         #region
 
         /// <summary>
-        /// Accepts the tuning-mode and machine-type item names. The "TYPE" and "MODE" strings sent
-        /// by ExecuteAction only match if they equal those enum names.
+        /// Accepts the tuning-mode and machine-type item names. ExecuteAction passes those enum
+        /// names for the type and mode actions.
         /// </summary>
         protected override ErrCode SetData(string szData, string szItemName)
         {
