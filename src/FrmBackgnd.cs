@@ -209,7 +209,6 @@ namespace Calleno.MMICommon
         {
             frmReboot PowerOffMessage = null;
             PowerOffMessage = new frmReboot(ResMap.Lookup("MMI::Common::PowerOffShutDown"));
-            PowerOffMessage.Visible = true;
             PowerOffMessage.TopMost = true;
             // The notice is modal and blocks this handler until it is closed.
             PowerOffMessage.ShowDialog();
