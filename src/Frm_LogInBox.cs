@@ -206,6 +206,7 @@ namespace Calleno.MMICommon
                                 m_bCombBoxDropped = true;
                                 // Opens the combo box list.
                                 keybd_event(115, 0, 0, 0);	//模擬按下F4
+                                keybd_event(115, 0, 2, 0);	// KEYEVENTF_KEYUP releases F4
                                 break;
                             }
                             else
