@@ -127,6 +127,7 @@ namespace Calleno.MMICommon
             }
             else
             {
+                this.m_tmr1000ms.Enabled = false;
                 this.DialogResult = DialogResult.Cancel;
                 this.Close();
             }
