@@ -124,7 +124,8 @@ namespace Calleno.MMICommon.Install_Backup
             }
             finally
             {
-                m_ProgressBoxEntry.Update(ResMap.Lookup("MMI::Setup::ImgUpgrade::DontTouch"), 100);
+                if (m_ProgressBoxEntry != null)
+                    m_ProgressBoxEntry.Update(ResMap.Lookup("MMI::Setup::ImgUpgrade::DontTouch"), 100);
             }
             m_ProgressMsgThread.Abort();
             m_ProgressMsgThread = null;
