@@ -85,7 +85,7 @@ namespace Calleno.MMICommon
                         // From the text editor it opens the file manager instead of the program
                         // menu. The result is stored in the table, so it stays in place for later
                         // presses.
-                        if (Machine.is3AKeyborad)
+                        if (Machine.is3AKeyborad && !m_hkArray[(int)Machine.HKAction.PROG].isCustomAct)
                             m_hkArray[(int)Machine.HKAction.PROG].szAction = GetProgramAct();
 
                         OnHotKeyProcess();
@@ -139,9 +139,10 @@ namespace Calleno.MMICommon
                 case Keys.F17 | Keys.B:   // 刀具轉換
                     if (bAcceptAct)
                     {
-                        // The offset action is chosen again on every press because it depends on
-                        // the active screen and the machine type.
-                        this.m_hkArray[(int)Machine.HKAction.OFFSET].szAction = this.GetOffsetAction();
+                        // Unless a custom action is configured, the offset action is chosen again on
+                        // every press because it depends on the active screen and the machine type.
+                        if (!this.m_hkArray[(int)Machine.HKAction.OFFSET].isCustomAct)
+                            this.m_hkArray[(int)Machine.HKAction.OFFSET].szAction = this.GetOffsetAction();
                         OnHotKeyProcess();
                         ProcessHKAction(Machine.HKAction.OFFSET);
                     }
