@@ -1322,8 +1322,8 @@ namespace Calleno.MMICommon
 
             private static int GetAxisType(int nAxisID)
             {
-                // Returns 0 when the axis-spindle name starts with "S", and 1 otherwise.
-                return (isSpindleAxis(nAxisID)) ? 0 : 1;
+                // Returns 1 when the axis-spindle name starts with "S", and 0 otherwise.
+                return (isSpindleAxis(nAxisID)) ? 1 : 0;
             }
 
             private static void GetAxisSpindleList()
