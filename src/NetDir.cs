@@ -279,10 +279,10 @@ namespace Calleno.MMICommon
 
                 string szRemoteFolderName = "";
                 string szShell = "";
-                // Starts at 1222, "no network", so that value stays if the share does not exist or
+                // Starts at 1222, "no network", so that value stays if the share is not a UNC path or
                 // is not split.
                 m_nStatusCode = 1222;
-                if (Directory.Exists(szRemoteFolder))
+                if (szRemoteFolder.StartsWith(@"\\"))
                 {
                     szShell = szRemoteFolder;
                     // Drops the leading "\\" of a UNC path, e.g. "\\PC1\Share" gives "PC1\Share",
@@ -297,9 +297,9 @@ namespace Calleno.MMICommon
                         CancelConnection("CNC");
                         AddConnection(netDir.szRemoteName, "CNC", netDir.szUserName, netDir.szPassword);
                     }
-                    // Counted as success whenever the folder exists, even when no backslash
-                    // follows the computer name and no mapping is made.
-                    bSetupSucceeds = true;
+                    // Counted as success when the connection succeeds or the folder exists, even when
+                    // no backslash follows the computer name and no mapping is made.
+                    bSetupSucceeds = m_nStatusCode == (int)ErrorCode.NO_ERROR || Directory.Exists(szRemoteFolder);
                 }
                 else
                 {
