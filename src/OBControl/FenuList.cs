@@ -176,7 +176,7 @@ namespace Calleno.MMICommon.OBControl
             // ResetFenuRoot renders only after FenuDataOk is set, so the root has to be drawn here
             // before m_ActiveData can be used.
             ResetFenuRoot();
-            for (int i = 0; i < m_ActiveData.Count; i++)
+            for (int i = 0; m_ActiveData != null && i < m_ActiveData.Count; i++)
             {
                 Init.m_CanCycle.BuildCanCycleList(Paths.Res.RePath("Common\\CanCycle\\" + m_ActiveData[i].szMenuFile));
                 m_FenuData.AddFenuListData(Paths.Res.RePath("Common\\CanCycle\\" + m_ActiveData[i].szMenuFile));
@@ -361,7 +361,7 @@ namespace Calleno.MMICommon.OBControl
                 {
                     m_ActiveData.RemoveAt(i);
                 }
-                else if (tempButton.szVisible == "false")
+                else if (tempButton.szVisible == "false" || tempButton.szTitle == null)
                 {
                     m_ActiveData.RemoveAt(i);
                 }
@@ -384,8 +384,8 @@ namespace Calleno.MMICommon.OBControl
                 OBFenuListData.ButtonType tempButton = m_ActiveData[i];
                 string szTemp = tempButton.szTitle;
 
-                // Entries without a title are not added to the view but stay in m_ActiveData, so
-                // view and data indexes drift apart after one.
+                // Entries without a title were removed from m_ActiveData above, so view and data
+                // indexes stay aligned.
                 if (szTemp != null)
                 {
 
