@@ -25,6 +25,7 @@ namespace Calleno.MMICommon.OBControl
             string fileSize = "";
             string fileDate = "";
             string fileDescription = "";
+            bool bUpdating = false;
             try
             {
                 count = this.m_FileListView.Items.Count;
@@ -44,14 +45,15 @@ namespace Calleno.MMICommon.OBControl
                     num2 = 200;
                 }
                 this.m_FileListView.BeginUpdate();
+                bUpdating = true;
                 for (int i = 0; i < num2; i++)
                 {
                     text = "";
                     fileSize = "";
                     fileDate = "";
                     fileDescription = "";
-                    // The array index is offset by count, which includes folder rows. The result
-                    // lines up with file positions only when no folders were added to the view.
+                    // The array index is offset by count, which includes the folder rows, as the
+                    // data index does (folders first, then files).
                     text = this.m_FileListArray.GetFileName(count + i);
                     // The hidden file is skipped, yet its slot still uses up one of the num2
                     // iterations.
@@ -75,10 +77,15 @@ namespace Calleno.MMICommon.OBControl
                         this.m_FileListView.Items.Add(this.CreateFileListItem(EItemImageType.TxtFile, text, fileSize, fileDate, fileDescription, ""));
                     }
                 }
+                bUpdating = false;
                 this.m_FileListView.EndUpdate();
             }
             catch (Exception exception)
             {
+                if (bUpdating)
+                {
+                    this.m_FileListView.EndUpdate();
+                }
                 // On failure the USB icon timer is stopped before the stack trace is shown.
                 this.m_tmrUpdateUSBIcon.Enabled = false;
                 ShowMessageBox.Show(exception.StackTrace);
