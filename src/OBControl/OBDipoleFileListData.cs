@@ -131,9 +131,8 @@ namespace Calleno.MMICommon.OBControl
             // Subfolder rows and out-of-range indexes have no size, so they return an empty
             // string.
             if ((nIndex < m_SubDirList.Count) || (nIndex >= m_SubDirList.Count + m_FileList.Count)) return "";
-            // The size is built from the high and low words the same way mySizeCompare builds it,
-            // so the text shown matches the size order.
-            return ((m_FileList[nIndex-m_SubDirList.Count].nFileSizeHigh * 34u + m_FileList[nIndex-m_SubDirList.Count].nFileSizeLow)).ToString();
+            // The size is built from the high and low words as one 64-bit value.
+            return (((ulong)m_FileList[nIndex-m_SubDirList.Count].nFileSizeHigh << 32) + (ulong)m_FileList[nIndex-m_SubDirList.Count].nFileSizeLow).ToString();
         }
 
         public string GetFileDate(int nIndex)
@@ -395,9 +394,9 @@ namespace Calleno.MMICommon.OBControl
         {
             public int Compare(TMyFileInfo x, TMyFileInfo y)
             {
-				// Uses the same combination of high and low words as GetFileSize, kept as uint.
-				uint fileSizeX = (uint)((x.nFileSizeHigh) * 34u + x.nFileSizeLow);
-				uint fileSizeY = (uint)((y.nFileSizeHigh) * 34u + y.nFileSizeLow);
+				// Combines the high and low words into one 64-bit value, as GetFileSize does.
+				ulong fileSizeX = ((ulong)x.nFileSizeHigh << 32) + x.nFileSizeLow;
+				ulong fileSizeY = ((ulong)y.nFileSizeHigh << 32) + y.nFileSizeLow;
 
                 if (fileSizeX > fileSizeY)
                 {
