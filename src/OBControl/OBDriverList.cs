@@ -161,11 +161,11 @@ namespace Calleno.MMICommon.OBControl
             
             if (m_DeviceListView.Items.Count > 0)
             {
-                // With no selection the start index is used; it must be below Items.Count or the
-                // indexer throws.
+                // With no selection the start index is used; one no longer below Items.Count
+                // falls back to 0.
                 if (m_DeviceListView.SelectedIndices.Count <= 0)
                 {
-                    i = m_nStartIndex;
+                    i = m_nStartIndex < m_DeviceListView.Items.Count ? m_nStartIndex : 0;
                 }
                 else
                 {
