@@ -148,13 +148,13 @@ namespace Calleno.MMICommon.OBControl
 
         /// <summary>
         /// Copies only each button's name attribute and inner XML into the existing menu of the
-        /// same name; other attributes on the button are dropped. The binary search depends on the
-        /// array already being sorted, which holds only for menus loaded by an earlier file.
+        /// same name; other attributes on the button are dropped. The existing menu is found by a
+        /// linear search by name, so the array need not be sorted yet.
         /// </summary>
         private bool MergeFenu(string szFenuname,FenuType fenuAppend)
         {
             //搜尋是否有CanCycleMain的FENU
-            int nSeatResult = m_FenuArray.BinarySearch(0, m_FenuArray.Count, fenuAppend, new myNameCompare());
+            int nSeatResult = m_FenuArray.FindIndex(delegate(FenuType f) { return string.Compare(f.szFenuName, fenuAppend.szFenuName) == 0; });
             if (nSeatResult < 0)
                 return false;//沒有找到，因此得回傳PON機種FENU讓這個程序再執行
             XmlDocument xdoc = new XmlDocument();
@@ -266,10 +266,9 @@ namespace Calleno.MMICommon.OBControl
 
                 if (bt.szBtnName != null)
                 {
-                    // The binary search assumes m_ActiveFenu is sorted by name, but buttons are
-                    // only ever appended. In a list that is not sorted, a duplicate name may not
-                    // be found.
-                    int nSeat = m_ActiveFenu.BinarySearch(0, m_ActiveFenu.Count, bt, new btnCompare());
+                    // Buttons are only ever appended, so m_ActiveFenu is not sorted; a duplicate
+                    // name is found by a linear search and the earlier button is replaced.
+                    int nSeat = m_ActiveFenu.FindIndex(delegate(ButtonType b) { return string.Compare(b.szBtnName, bt.szBtnName) == 0; });
                     if (nSeat >= 0)
                         m_ActiveFenu.RemoveAt(nSeat);
                 }
