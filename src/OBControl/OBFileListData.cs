@@ -318,7 +318,7 @@ namespace Calleno.MMICommon.OBControl
             {
                 if (nIndex >= (SubDirList.Count + FileList.Count))
                     return "";
-                else if (nIndex == 0 && this.m_bTopFolder == false)
+                else if (nIndex == 0 && this.m_bTopFolder == false && SubDirList.Count > 0)
                     		return "..";
                 if (nIndex < SubDirList.Count)
                     return SubDirList[nIndex];
