@@ -135,7 +135,6 @@ namespace Calleno.MMICommon
 													2034,
 													2044,
 													2054,
-													2067,
 												  };
 
 		private enum EOpAxesType{
