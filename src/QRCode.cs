@@ -65,14 +65,21 @@ namespace Calleno.MMICommon
         =========================================================*/
         public void Encode(EEncodeType EType)
         {   
-            // The worker reads this field when it starts, so the type chosen here is the one that
-            // gets encoded.
-            m_EEncodeType = EType;
+            // The worker sets this field under m_QRLock just before encoding, so the type chosen
+            // here is the one that gets encoded.
+            EEncodeType RequestedType = EType;
 
             MMI_Thread ThreadEncode ;
 		    // Encoding waits up to m_nServoInfoTimeOut for servo data, so it runs off the calling
 		    // thread. Runs are serialized inside DoEncodeQRCode through m_QRLock.
-		    ThreadEncode = new MMI_Thread(new System.Threading.ThreadStart(this.DoEncodeQRCode));
+		    ThreadEncode = new MMI_Thread(new System.Threading.ThreadStart(delegate
+		    {
+		        lock (m_QRLock)
+		        {
+		            m_EEncodeType = RequestedType;
+		            this.DoEncodeQRCode();
+		        }
+		    }));
 		    ThreadEncode.IsBackground = true;
 		    ThreadEncode.Priority = MMI_ThreadPriority.Normal;
 		    ThreadEncode.Start();
