@@ -62,7 +62,7 @@ namespace Calleno.MMICommon.Remote
 
         internal void Close()
         {
-            m_Connection.Close();
+            if (m_Connection != null) m_Connection.Close();
             m_Connection = null;
             Connected = false;
         }
