@@ -277,6 +277,10 @@ namespace Calleno.MMICommon.Remote
                 m_tmrBoardcast.Dispose();
             if (m_BoardcastSocket != null)
                 m_BoardcastSocket.Close();
+            if (m_tmrConnect != null)
+                m_tmrConnect.Dispose();
+            if (m_ListenSocket != null)
+                m_ListenSocket.Close();
         }
 
         void SetupBoardcast()
@@ -289,6 +293,8 @@ namespace Calleno.MMICommon.Remote
             m_BoardcastData = Boardcast.GetBytes();
 
             // 初始化廣播
+            if (m_BoardcastSocket != null)
+                m_BoardcastSocket.Close();
             m_BoardcastSocket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork,
                                                               SocketType.Dgram,
                                                               ProtocolType.Udp);
@@ -301,6 +307,8 @@ namespace Calleno.MMICommon.Remote
 
         void SetupBoardcastTimer()
         {
+            if (m_tmrBoardcast != null)
+                m_tmrBoardcast.Dispose();
             m_tmrBoardcastDelegate = new System.Threading.TimerCallback(BoardcastTimer_Tick);
             m_tmrBoardcast = new System.Threading.Timer(m_tmrBoardcastDelegate, null, 0, m_nTimeOutInterval);
         }
@@ -334,7 +342,7 @@ namespace Calleno.MMICommon.Remote
             m_ListenSocket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
             try
             {
-                m_ListenSocket.Bind(new IPEndPoint(Addresses[0], m_nPort));
+                m_ListenSocket.Bind(new IPEndPoint(Array.Find(Addresses, delegate(IPAddress a) { return a.AddressFamily == AddressFamily.InterNetwork; }), m_nPort));
                 m_ListenSocket.Listen(10);
                 m_ListenSocket.BeginAccept(new AsyncCallback(OnConnectRequest), m_ListenSocket);
             }
@@ -361,6 +369,8 @@ namespace Calleno.MMICommon.Remote
 
         void OnConnectRequest(IAsyncResult ar)
         {
+            if (m_bShutdown)
+                return;
             // 關閉廣播
             m_tmrBoardcast.Dispose();
             m_bNetworkError = false;
@@ -399,6 +409,8 @@ namespace Calleno.MMICommon.Remote
             }
             else
             {
+                if (m_bShutdown)
+                    return;
                 m_nData = new int[m_nLength];
                 m_bBootTime = true;
                 m_nReadySatus = (uint)1 << m_nID;
