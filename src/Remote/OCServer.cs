@@ -110,22 +110,25 @@ namespace Calleno.MMICommon.Remote
         {
             while (m_bServerOn)
             {
-                if (m_AddClientList.Count > 0)
+                lock (m_AddClientList)
                 {
-                    foreach (OCClientService Client in m_AddClientList)
+                    if (m_AddClientList.Count > 0)
                     {
-                        m_ClientList.Add(Client);
+                        foreach (OCClientService Client in m_AddClientList)
+                        {
+                            m_ClientList.Add(Client);
+                        }
+                        m_AddClientList.Clear();
                     }
-                    m_AddClientList.Clear();
-                }
 
-                if (m_DelClientList.Count > 0)
-                {
-                    foreach (OCClientService Client in m_DelClientList)
+                    if (m_DelClientList.Count > 0)
                     {
-                        m_ClientList.Remove(Client);
+                        foreach (OCClientService Client in m_DelClientList)
+                        {
+                            m_ClientList.Remove(Client);
+                        }
+                        m_DelClientList.Clear();
                     }
-                    m_DelClientList.Clear();
                 }
 
                 if (m_ClientList.Count > 0)
@@ -299,7 +302,10 @@ namespace Calleno.MMICommon.Remote
                             OCClientService newClient = new OCClientService(sock);
                             newClient.SetClient(PDU.ID, PDU.Address, PDU.Length);
 
-                            m_AddClientList.Add(newClient);
+                            lock (m_AddClientList)
+                            {
+                                m_AddClientList.Add(newClient);
+                            }
                             m_nClientNum++;
 
                             m_bBootTime = true;
@@ -318,50 +324,57 @@ namespace Calleno.MMICommon.Remote
 
         private bool CheckConnect(int nID)
         {
-            foreach (OCClientService Client in m_AddClientList)
+            lock (m_AddClientList)
             {
-                if (Client.ID == nID)
+                foreach (OCClientService Client in m_AddClientList)
                 {
-                    if (Client.Connected)
+                    if (Client.ID == nID)
                     {
-                        return true;
-                    }
-                    else
-                    {
-                        m_AddClientList.Remove(Client);
-                        return false;
+                        if (Client.Connected)
+                        {
+                            return true;
+                        }
+                        else
+                        {
+                            m_AddClientList.Remove(Client);
+                            m_nClientNum--;
+                            return false;
+                        }
                     }
                 }
-            }
 
-            foreach (OCClientService Client in m_ClientList)
-            {
-                if (Client.ID == nID)
+                foreach (OCClientService Client in m_ClientList)
                 {
-                    if (Client.Connected)
+                    if (Client.ID == nID)
                     {
-                        return true;
-                    }
-                    else
-                    {
-                        m_ClientList.Remove(Client);
-                        return false;
+                        if (Client.Connected)
+                        {
+                            return true;
+                        }
+                        else
+                        {
+                            m_DelClientList.Add(Client);
+                            m_nClientNum--;
+                            return false;
+                        }
                     }
                 }
+                return false;
             }
-            return false;
         }
 
         private void WaitRecieve(Socket sock)
         {
             AsyncCallback recieveData = new AsyncCallback(OnReceivedData);
-            sock.BeginReceive(m_Buffer, 0, m_Buffer.Length, SocketFlags.None,
-                recieveData, sock);
+            byte[] buffer = new byte[m_Buffer.Length];
+            sock.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None,
+                recieveData, new KeyValuePair<Socket, byte[]>(sock, buffer));
         }
 
         private void OnReceivedData(IAsyncResult ar)
         {
-            Socket Client = (Socket)ar.AsyncState;
+            KeyValuePair<Socket, byte[]> state = (KeyValuePair<Socket, byte[]>)ar.AsyncState;
+            Socket Client = state.Key;
 
             int nLength = 0;
 
@@ -376,16 +389,19 @@ namespace Calleno.MMICommon.Remote
 
             if (nLength > 0)
             {
-                ProcessData(m_Buffer, nLength);
+                ProcessData(state.Value, nLength);
                 WaitRecieve(Client);
             }
             else
             {
-                foreach (OCClientService Received_Client in m_ClientList)
+                lock (m_AddClientList)
                 {
-                    if (Received_Client.Sock == Client)
+                    foreach (OCClientService Received_Client in m_ClientList)
                     {
-                        Received_Client.Connected = false;
+                        if (Received_Client.Sock == Client)
+                        {
+                            Received_Client.Connected = false;
+                        }
                     }
                 }
                 Client.Close();
