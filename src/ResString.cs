@@ -76,10 +76,10 @@ namespace Calleno.MMICommon
                 String szSrcPath = languageDirs[i] + @"\String";
                 List<String> szSrcFiles = Disk.Dir.GetFiles(szSrcPath, true);
 
-                szSrcFiles.Remove(languageDirs[i] + @"\AlarmPLC_" + removeHead + ".xml");
-                szSrcFiles.Remove(languageDirs[i] + @"\AlarmMacro_" + removeHead +  ".xml");
-                szSrcFiles.Remove(languageDirs[i] + @"\ParamExt_" + removeHead + ".xml");
-                szSrcFiles.Remove(languageDirs[i] + @"\ParamExt_Rbit_" + removeHead + ".xml");
+                szSrcFiles.Remove(languageDirs[i] + @"\String\AlarmPLC_" + removeHead + ".xml");
+                szSrcFiles.Remove(languageDirs[i] + @"\String\AlarmMacro_" + removeHead +  ".xml");
+                szSrcFiles.Remove(languageDirs[i] + @"\String\ParamExt_" + removeHead + ".xml");
+                szSrcFiles.Remove(languageDirs[i] + @"\String\ParamExt_Rbit_" + removeHead + ".xml");
                 
 
                 // A folder with no files is skipped, and no ".str" file is added for it.
