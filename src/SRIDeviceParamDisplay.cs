@@ -345,11 +345,15 @@ namespace Calleno.MMICommon
 
                 //------ 取得資訊
                 //安裝的模組
-                if (SRI.GetStationInstallData(m_nComNo, m_nStationNo, ref DeviceInfo) == false)
+                if (SRI.GetStationInstallData(m_nComNo, m_nStationNo, ref DeviceInfo) == false
+                    //參數設定
+                    || SRI.GetStationParamData(m_nComNo, m_nStationNo, ref ParamSetting) == false)
+                {
+                    m_nModuleCount = 0;
+                    RefreshInstallModules(new TStationInfo(), false);
+                    RefreshSettingModules(new TStationInfo(), new TStationInfo(), false);
                     return;
-                //參數設定
-                if (SRI.GetStationParamData(m_nComNo, m_nStationNo, ref ParamSetting) == false)
-                    return;
+                }
                  
                 // The larger of the installed and configured counts is used, so paging reaches
                 // every module present on either side.
