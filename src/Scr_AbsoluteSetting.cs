@@ -187,6 +187,7 @@ namespace Calleno.MMICommon
                     // "Btn_Axis_3" gives (2-1)*8+3-1 = 10. Needs a component with a numeric suffix
                     // to be focused.
                     nSelectIndex = (m_nKeepCurrentPage - 1) * MAX_Row + Convert.ToInt32(m_szCurrentFocusName.Substring(m_szCurrentFocusName.LastIndexOf("_") + 1)) - 1;
+                    if (nSelectIndex < 0 || nSelectIndex >= Machine.SerialServo.AbsUsageAxisIDList.Count) break;
                     tUserSureAbsSet = DialogResult.Yes;
 
                     // An axis already SET or WAITSET is overwritten only after the operator
@@ -230,6 +231,7 @@ namespace Calleno.MMICommon
 
                     // Same focus-to-index mapping as DoSetMachineHome.
                     nSelectIndex = (m_nKeepCurrentPage - 1) * MAX_Row + Convert.ToInt32(m_szCurrentFocusName.Substring(m_szCurrentFocusName.LastIndexOf("_") + 1)) - 1;
+                    if (nSelectIndex < 0 || nSelectIndex >= Machine.SerialServo.AbsUsageAxisIDList.Count) break;
                     nAxisID = Machine.SerialServo.AbsUsageAxisIDList[nSelectIndex];
                     ClearMultiTurnAbsEnc(nAxisID);
                     break;
