@@ -62,6 +62,16 @@ namespace Calleno.MMICommon
             // Unsubscribing on hide keeps CNC status changes from driving the result path while
             // the screen is not shown; On_Show subscribes again.
             Sys.CncEvent.CncStatusChanged -= new EventHandler(CncEvent_CncStatusChanged);
+            if (m_adjustState == AdjustState.Executing || m_adjustState == AdjustState.ShowResult)
+            {
+                m_tmr_DumpData.Enabled = false;
+                m_tmr_WaitToShowResult.Enabled = false;
+                if (m_adjustState == AdjustState.Executing)
+                    m_CurAdjustAPI.Abort();
+                else
+                    m_CurAdjustAPI.Disconnect();
+                EnableFastKey(true);
+            }
             // The state is reset to None before the current display is cleared, so hint, value and
             // dump handlers that check for None skip the null display.
             m_adjustState = AdjustState.None;
