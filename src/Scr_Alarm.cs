@@ -12,14 +12,15 @@ namespace Calleno.MMICommon
 	internal class Scr_Alarm : ScreenBase
 	{
 		/// <summary>
-		/// Tracks which list is shown: 1 means pending alarms, 2 means history. The save, refresh
-		/// and help lookups all branch on it, so it has to stay in step with the list that is on
+		/// Tracks which list is shown: 1 means pending alarms, 2 means history. The save and
+		/// refresh code branch on it, so it has to stay in step with the list that is on
 		/// screen.
 		/// </summary>
 		private int m_nAlarmScreen = 1;
 		private ListView m_Lst_AlarmList;
 		private Frm_MMIMessageBox.InputButton m_buttons = Frm_MMIMessageBox.InputButton.YesNo;
 		private string m_szAlarmSaveFileName;
+		private OpenCNC.TAlarmInfo[] m_ShownAlarmInfos;
 
 		public Scr_Alarm()
 		{
@@ -303,6 +304,7 @@ namespace Calleno.MMICommon
 				
 				m_Lst_AlarmList.Items.Clear();
 
+				m_ShownAlarmInfos = TAlarmInfos;
 				// BeginUpdate and EndUpdate stop the list from repainting once per added row.
 				m_Lst_AlarmList.BeginUpdate();
 				for (int nAlarmIndex = TAlarmInfos.Length - 1; nAlarmIndex >= 0; nAlarmIndex--)
@@ -343,8 +345,8 @@ namespace Calleno.MMICommon
 		/// <summary>
 		/// Points the help file and section at the selected alarm, or at the screen itself when the
 		/// list is empty. The list is reversed, so row n maps to array index Length - n - 1. With 5
-		/// alarms, row 0 maps to index 4. This relies on the fresh array having the same length as
-		/// the list that was shown.
+		/// alarms, row 0 maps to index 4. It uses the array the list was last filled from, so the
+		/// two always have the same length.
 		/// </summary>
 		private void changeHelpFile()
 		{
@@ -354,15 +356,7 @@ namespace Calleno.MMICommon
 				m_szHelpSection = "";
 				return;
 			}
-			OpenCNC.TAlarmInfo[] TAlarmInfos;
-			if(m_nAlarmScreen == 1)
-			{
-				TAlarmInfos = Cnc.Alarm.GetPending();
-			}
-			else
-			{
-				TAlarmInfos = Cnc.Alarm.GetHistory();
-			}
+			OpenCNC.TAlarmInfo[] TAlarmInfos = m_ShownAlarmInfos;
 			int nIndex = ListViewIndexValue();
 
 			// With no selection, the first row (the newest alarm) is used.
