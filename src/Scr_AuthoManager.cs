@@ -356,6 +356,7 @@ namespace Calleno.MMICommon
             if (szDrawValueList == null)
             {
                 ShowMessageBox.Show(ResMap.Lookup("Autho::Error"), ResMap.Lookup("Autho::Error"));
+                return;
             }
 
             for (int i = 0; i < m_nAuthoGridRepeat; i++)
