@@ -559,22 +559,27 @@ namespace Calleno.MMICommon
                     }
                     break;
                 case "Inp_Length":
+                    if (m_szInputLineValue == "") break;
                     m_LengthCenter = Convert.ToDouble(m_szInputLineValue);
                     m_ocbAutoCenter.ComponentValue[m_szFocusField] = m_LengthCenter;
                     break;
                 case "Inp_Width":
+                    if (m_szInputLineValue == "") break;
                     m_WidthCenter = Convert.ToDouble(m_szInputLineValue);
                     m_ocbAutoCenter.ComponentValue[m_szFocusField] = m_WidthCenter;
                     break;
                 case "Inp_SafeDistance":
+                    if (m_szInputLineValue == "") break;
                     m_SaftHeight = Convert.ToDouble(m_szInputLineValue);
                     m_ocbAutoCenter.ComponentValue[m_szFocusField] = m_SaftHeight;
                     break;
                 case "Inp_Feedrate":
+                    if (m_szInputLineValue == "") break;
                     m_Feedrate = Convert.ToDouble(m_szInputLineValue);
                     m_ocbAutoCenter.ComponentValue[m_szFocusField] = m_Feedrate;
                     break;
                 case "Inp_ZCoord":
+                    if (m_szInputLineValue == "") break;
                     m_SafeZ = Convert.ToDouble(m_szInputLineValue);
                     m_ocbAutoCenter.ComponentValue[m_szFocusField] = m_SafeZ;
                     break;
@@ -597,11 +602,11 @@ namespace Calleno.MMICommon
         /// </summary>
         private void DoLatchAuxCord(object sender, EventArgs e)
         {
-            // int.Parse throws on an empty or non-integer workpiece field, before the writability
-            // check runs.
-            int nWorkpieceFrameIndex = int.Parse(m_ocbAutoCenter.ComponentProperty["Inp_WorkPieceNo.Value"]);
+            // An empty or non-integer workpiece field gets the same message as a frame that
+            // cannot be written.
+            int nWorkpieceFrameIndex;
 
-            if (isWritableWorkPiece(nWorkpieceFrameIndex) == false)
+            if (!int.TryParse(m_ocbAutoCenter.ComponentProperty["Inp_WorkPieceNo.Value"], out nWorkpieceFrameIndex) || isWritableWorkPiece(nWorkpieceFrameIndex) == false)
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::Machine::SetInhibit"), ResMap.Lookup("MMI::Machine::Title"));
                 return;
