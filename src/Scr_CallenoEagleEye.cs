@@ -194,8 +194,9 @@ namespace Calleno.MMICommon
             while (m_bRecvStop == false)
             {
                 Message msg = new Message();
-                // Anything other than a timeout is treated as a message.
-                if(m_msgQRead.Receive(msg, 500) != ReadWriteResult.Timeout)
+                // Only a successful receive is treated as a message.
+                ReadWriteResult res = m_msgQRead.Receive(msg, 500);
+                if(res == ReadWriteResult.OK)
                 {
                     byte[] msgContent = msg.MsgContent;
                     // Replies are plain ASCII. The comparisons below are exact and case-sensitive.
@@ -237,6 +238,10 @@ namespace Calleno.MMICommon
                     {   //Display password
                         m_ocbCallenoEagleEye.ComponentProperty["Lab_SEEPassword.Caption"] = szMsg;
                     }
+                }
+                else if (res != ReadWriteResult.Timeout)
+                {
+                    MMI_Thread.Sleep(500);
                 }
             }//end while
         }//end MsgRecvThread
