@@ -241,8 +241,7 @@ namespace Calleno.MMICommon
             try
             {
                 // Writes back the values captured at the last load or show, including transfer
-                // mode, and resets the inputs; the working fields keep the edited values until the
-                // next edit or show.
+                // mode, and resets the inputs and the working fields to them.
                 ConfigFile.SetConfigNodeValue("ServerIP", m_szOrgServerIP);
                 ConfigFile.SetConfigNodeValue("RetryMax", m_szOrgErrRetry);
                 ConfigFile.SetConfigNodeValue("DelayTime", m_szOrgErrWait);
@@ -258,6 +257,11 @@ namespace Calleno.MMICommon
             m_ocbNetworkConnect.ComponentValue["Inp_ErrRetry"] = m_szOrgErrRetry;
             m_ocbNetworkConnect.ComponentValue["Inp_RetryWait"] = m_szOrgErrWait;
             m_ocbNetworkConnect.ComponentValue["Inp_TimeOut"] = m_szOrgTimeOut;
+
+            m_szServerIP = m_szOrgServerIP;
+            m_szErrRetry = m_szOrgErrRetry;
+            m_szErrWait = m_szOrgErrWait;
+            m_szTimeOut = m_szOrgTimeOut;
         }
 
         private void CreateScreen()
