@@ -756,15 +756,15 @@ namespace Calleno.MMICommon
 
         /// <summary>
         /// Parses "file.xml", "file.xml_K=v_..." or "file_W_H". Defaults are 400x400 at (192,100)
-        /// scaled, with the title shown; any parse error restores them.
+        /// in base units, with the title shown; any parse error restores them.
         /// </summary>
         private void getScreenParameter(String szActionContent, ref String szFileName, ref Int32 nWidth,
                                     ref Int32 nHeight, ref Int32 nLeft, ref Int32 nTop, ref Int32 nIsShowTitle)
         {
-            nWidth = (int)(400 * m_CustomStretch.Hstretch);
-            nHeight = (int)(400 * m_CustomStretch.Vstretch);
-            nLeft = (int)(192 * m_CustomStretch.Hstretch);
-            nTop = (int)(100 * m_CustomStretch.Vstretch);
+            nWidth = 400;
+            nHeight = 400;
+            nLeft = 192;
+            nTop = 100;
             nIsShowTitle = 1;
             szFileName = "";
 
@@ -830,10 +830,10 @@ namespace Calleno.MMICommon
                 }
                 else
                 {
-                    // Here the last two parts are width and height and are scaled; in the key form
-                    // W and H are taken unscaled.
-                    nWidth = (int)(Num.FastIntParse(result[actionLenght - 2]) * m_CustomStretch.Hstretch);
-                    nHeight = (int)(Num.FastIntParse(result[actionLenght - 1]) * m_CustomStretch.Vstretch);
+                    // Here the last two parts are width and height in base units, as W and H are
+                    // in the key form.
+                    nWidth = Num.FastIntParse(result[actionLenght - 2]);
+                    nHeight = Num.FastIntParse(result[actionLenght - 1]);
                     szFileName = result[0];
                     for (int i = 1; i < actionLenght - 2; i++)
                     {
@@ -844,10 +844,10 @@ namespace Calleno.MMICommon
             }
             catch
             {
-                nWidth = (int)(400 * m_CustomStretch.Hstretch);
-                nHeight = (int)(400 * m_CustomStretch.Vstretch);
-                nLeft = (int)(192 * m_CustomStretch.Hstretch);
-                nTop = (int)(100 * m_CustomStretch.Vstretch);
+                nWidth = 400;
+                nHeight = 400;
+                nLeft = 192;
+                nTop = 100;
                 nIsShowTitle = 1;
             }
         }
@@ -1035,10 +1035,37 @@ namespace Calleno.MMICommon
         private void SaveTableFile(String szFileName)
         {
             // The header holds the table name, which GetTableScreenName reads back on load,
-            // followed by the table's cycle data.
+            // followed by the table's cycle data and the other cycle sections already in it.
+            String szOldHeader = m_OC_CustomTable.Header;
             m_OC_CustomTable.Header = "<CustomTableName>" + m_szCustomTableName + "</CustomTableName>\n";
             m_OC_CustomTable.Header += XMLDB.getCycleData(m_szCustomTableName);
+            m_OC_CustomTable.Header += GetOtherCycleHeader(szOldHeader, m_szCustomTableName);
             m_OC_CustomTable.SaveCycleFile(m_szWorkFilePath + "\\" + szFileName + m_szEXTENSION_Name);
+        }
+
+        private String GetOtherCycleHeader(String szHeader, String szCycleName)
+        {
+            if (szHeader == null || szHeader.IndexOf("<Cycle Name=") < 0)
+            {
+                return "";
+            }
+            szHeader = szHeader.Substring(szHeader.IndexOf("<Cycle Name="));
+            String startCheck = "<Cycle Name=\"" + szCycleName + "\">";
+            String wholeCheck = "<Cycle Name=\"" + szCycleName + "\"/>";
+            int index = szHeader.IndexOf(startCheck);
+            if (index != -1)
+            {
+                int endIndex = szHeader.IndexOf("</Cycle>", index);
+                if (endIndex != -1)
+                {
+                    szHeader = szHeader.Remove(index, endIndex + "</Cycle>".Length - index);
+                }
+            }
+            else if (szHeader.IndexOf(wholeCheck) != -1)
+            {
+                szHeader = szHeader.Remove(szHeader.IndexOf(wholeCheck), wholeCheck.Length);
+            }
+            return szHeader;
         }
 
         /// <summary>
@@ -1299,6 +1326,8 @@ namespace Calleno.MMICommon
                 if (MMIConfig.isCycleDataBootReload &&
                     m_szOpenFileName[i].Length > 0)
                 {
+                    m_nCurCYCGpIndex = i;
+                    UpdateWorkPath(i);
                     // If the table cannot load, the name is tried as plain cycle data instead.
                     if (!LoadTableFile(m_szOpenFileName[i]))
                     {
@@ -1306,6 +1335,8 @@ namespace Calleno.MMICommon
                     }
                 }
             }
+            m_nCurCYCGpIndex = 0;
+            UpdateWorkPath(0);
         }
 
         /// <summary>
@@ -2253,12 +2284,12 @@ namespace Calleno.MMICommon
 
             String szFileNameValue = Cnc.GetDeviceValueString(szFileNameOrigin, "String");
 
-            int nIndex = m_OB_FileList.FileIndex;
+            int nIndex = OcApiTCP.IsTCPMode() ? m_OB_DipoleFileList.FileIndex : m_OB_FileList.FileIndex;
             // With the default slot the list selection wins; otherwise a name without extension
             // gets ".cyc" and is written back.
             if (nIndex >= 0 && szFileNameOrigin == szDefaultStroage)
             {
-                szFileNameValue = m_OB_FileList.GetFileName(nIndex);
+                szFileNameValue = OcApiTCP.IsTCPMode() ? m_OB_DipoleFileList.GetFileName(nIndex) : m_OB_FileList.GetFileName(nIndex);
                 Cnc.RegistryVar.PutString(m_nOpenFileNameRegistry[m_nCurCYCGpIndex], szFileNameValue);
             }
             else if (szFileNameValue.IndexOf('.') <= 0)
@@ -2451,7 +2482,7 @@ namespace Calleno.MMICommon
             getScreenParameter(XmlName, ref szFileName, ref nWidth, ref nHeight, ref nLeft, ref nTop, ref nIsShowTitle);
 
             m_ocbCustomXml.XmlDefaultSize = new Size(nWidth, nHeight);
-            // The popup screen is sized from base units and scaled again; the browser takes the
+            // The popup screen is sized from base units and scaled; the browser takes the
             // unscaled default.
             this.Size = CustomRelayout_Size(nWidth, nHeight);
             this.Location = CustomRelayout_Point(nLeft, nTop);
