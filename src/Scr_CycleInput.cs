@@ -319,7 +319,7 @@ namespace Calleno.MMICommon
             }
 
             // get the value after the MacroAddr
-            if (arg.Substring(iIndex + macroAddr.Length, 1) == "=")
+            if (iIndex + macroAddr.Length < arg.Length && arg.Substring(iIndex + macroAddr.Length, 1) == "=")
             {
                 tempArg = arg.Substring(iIndex + macroAddr.Length + 1);
             }
@@ -717,6 +717,12 @@ namespace Calleno.MMICommon
             List<string> iPath = new List<string>();
             string sPath = m_GValue.CycleFileName;
             string XMLName = Calleno.MMICommon.Tools.Disk.File.NameAndExt(sPath);
+
+            for (int i = 0; i < m_ArguValue.Count; i++)
+            {
+                m_ArguValue[i] = "";
+            }
+            m_ocbCycleInput.LoadPage(sPath, true);
 
             // Uses the same page walk and repeat guard as FillValToInput.
             while (!iPath.Contains(XMLName))
