@@ -14,6 +14,7 @@ namespace Calleno.MMICommon
     private OCText m_octDipoleLog;
     private Timer m_tmr_300ms;
     private DateTime m_szLastFileWriteTime;
+    private IntPtr m_hDipoleLogMutex = IntPtr.Zero;
 
     private int m_nLinesPerPage = 22;
 
@@ -185,7 +186,9 @@ namespace Calleno.MMICommon
       int result = 0;
       // The named mutex "DipoleLog" serializes this read with any other holder of the same name.
       // The wait gives up after 5000 ms.
-      IntPtr Mutex = WinApi.CreateMutex(IntPtr.Zero, false, "DipoleLog");
+      if (m_hDipoleLogMutex == IntPtr.Zero)
+        m_hDipoleLogMutex = WinApi.CreateMutex(IntPtr.Zero, false, "DipoleLog");
+      IntPtr Mutex = m_hDipoleLogMutex;
       result = WinApi.WaitForSingleObject(Mutex, 5000);
 
       // On timeout the load is skipped and the stored write time stays old, so the next tick sees
