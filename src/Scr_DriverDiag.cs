@@ -415,12 +415,12 @@ namespace Calleno.MMICommon
 			string[] nDataValue = new string[dataInfo.nCapacity];
 			for (int i = 0; i < nDataValue.Length; i++)
 			{
-				// A zero nSigned flag shows the raw value through Convert.ToUInt32.
-				// Convert.ToUInt32 is checked, so a negative raw value throws OverflowException.
+				// A zero nSigned flag shows the raw value reinterpreted as a 32-bit unsigned number.
+				// The cast is unchecked, so a raw value with the high bit set shows as its unsigned value.
 				if (dataInfo.dataSpecList[i].StateVarSchema.nSigned == 0)
 				{
 					//Unsigned
-					nDataValue[i] = Convert.ToUInt32(dataInfo.nDataList[i]).ToString();
+					nDataValue[i] = unchecked((uint)dataInfo.nDataList[i]).ToString();
 				}
 				else
 				{
