@@ -359,7 +359,7 @@ namespace Calleno.MMICommon
 
             // Can still be empty after items were selected, when none of the selected items found
             // any file.
-            if (szSrcFileList.Count == 0)
+            if (szSrcFileList.Count == 0 && szOnePathFileList.Count == 0)
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::SysFile::Export::EmptyItem"));
                 return DialogResult.Abort;
@@ -380,8 +380,11 @@ namespace Calleno.MMICommon
             // Start copy SystemBackUp
             if (OcApiTCP.IsTCPMode() == true)
             {
-                Download_CopyFilesTo(szSrcFileList, szDesPath);
-                return DialogResult.OK;
+                if (szSrcFileList.Count > 0)
+                {
+                    Download_CopyFilesTo(szSrcFileList, szDesPath);
+                    return DialogResult.OK;
+                }
             }
             else
             {
