@@ -188,7 +188,7 @@ namespace Calleno.MMICommon
             Frm_MMIMessageBox.InputButton InputButton = Frm_MMIMessageBox.InputButton.YesNo;    
                         
             // This must run before SolveEulerAngle, which reads the axes it leaves behind. In the
-            // Euler mode the fail flag is cleared by the default branch.
+            // Euler mode the axes are built from the entered angles.
             GetFeatureAxis();     
 
             if (!m_bGetFeatureAxisFail)   
@@ -353,9 +353,10 @@ namespace Calleno.MMICommon
                     V2.Z = Convert.ToDouble(Cnc.RegistryVar[4759] - Cnc.RegistryVar[4753]) / 1000;
                     V2 = V2.Normalize();
                     
-                    // Only exactly parallel directions are rejected; points that are almost but
-                    // not exactly in a line still get through.
-                    if (m_FeatureAxisX.X == V2.X && m_FeatureAxisX.Y == V2.Y && m_FeatureAxisX.Z == V2.Z)
+                    // Directions that are parallel or opposite, or nearly so, and repeated points
+                    // (a zero direction, NaN once normalised) are rejected.
+                    Vector3D Normal = m_FeatureAxisX * V2;
+                    if (!(Normal.Length >= 0.001))
                     {
                         ShowMessageBox.Show(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear"));
                         m_bGetFeatureAxisFail = true;
@@ -443,6 +444,22 @@ namespace Calleno.MMICommon
                         ShowMessageBox.Show(ResMap.Lookup("MMI::FeatureCoordinate::VectorsNotVertical"));
                         m_bGetFeatureAxisFail = true;
                     }
+                    break;
+                case 2://euler angles
+                    // The angles are in thousandths of a degree and describe Rz(1) * Rx(2) * Rz(3),
+                    // the same order that SolveEulerAngle reads back.
+                    double dEuler1 = Convert.ToDouble(Cnc.RegistryVar[4760]) / 1000 / 180 * Math.PI;
+                    double dEuler2 = Convert.ToDouble(Cnc.RegistryVar[4761]) / 1000 / 180 * Math.PI;
+                    double dEuler3 = Convert.ToDouble(Cnc.RegistryVar[4762]) / 1000 / 180 * Math.PI;
+                    Matrix3D EulerRz1 = new Matrix3D(Math.Cos(dEuler1), -Math.Sin(dEuler1), 0, Math.Sin(dEuler1), Math.Cos(dEuler1), 0, 0, 0, 1);
+                    Matrix3D EulerRx2 = new Matrix3D(1, 0, 0, 0, Math.Cos(dEuler2), -Math.Sin(dEuler2), 0, Math.Sin(dEuler2), Math.Cos(dEuler2));
+                    Matrix3D EulerRz3 = new Matrix3D(Math.Cos(dEuler3), -Math.Sin(dEuler3), 0, Math.Sin(dEuler3), Math.Cos(dEuler3), 0, 0, 0, 1);
+                    Matrix3D EulerRM = EulerRz1 * EulerRx2 * EulerRz3;
+
+                    m_FeatureAxisX = new Vector3D(EulerRM.M11, EulerRM.M21, EulerRM.M31);
+                    m_FeatureAxisY = new Vector3D(EulerRM.M12, EulerRM.M22, EulerRM.M32);
+                    m_FeatureAxisZ = new Vector3D(EulerRM.M13, EulerRM.M23, EulerRM.M33);
+                    m_bGetFeatureAxisFail = false;
                     break;
                 default:
                     m_bGetFeatureAxisFail = false;
