@@ -622,6 +622,8 @@ namespace Calleno.MMICommon
                     // The import name width matches ShowImportLayout.
                     m_FileSrc.NameLength = 270;                     //旋轉 (25/feb/2009)
                 }
+                m_DipoleFileSrc.Visible = false;
+                m_FileSrc.Visible = true;
 
                 if (m_FileSrc.InnerDirPath != szSrcPath)
                 {
