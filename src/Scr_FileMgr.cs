@@ -662,9 +662,9 @@ namespace Calleno.MMICommon
             if (m_OBFileList.FileIndex < 0) return;
 
             string szSelectFileName = m_OBFileList.GetFileName(m_OBFileList.FileIndex);
-            // GetCurSubDir returns the folder name without a trailing separator, so in a
-            // sub-folder the folder and file names are joined directly here.
-            string szFilePath = Paths.CncDir.NC + "\\" + GetCurSubDir() + szSelectFileName;
+            // GetCurSubDir returns the folder name without a trailing separator, so the folder
+            // and file names are joined with Path.Combine here.
+            string szFilePath = Paths.CncDir.NC + "\\" + Path.Combine(GetCurSubDir(), szSelectFileName);
 
             if (Machine.isFileInUse(szFilePath))
             {
@@ -684,7 +684,7 @@ namespace Calleno.MMICommon
             if (m_OBFileList.FileIndex < 0) return;
 
             string szSelectFileName = m_OBFileList.GetFileName(m_OBFileList.FileIndex);
-            string szFilePath = Paths.CncDir.NC + "\\" + GetCurSubDir() + szSelectFileName;
+            string szFilePath = Paths.CncDir.NC + "\\" + Path.Combine(GetCurSubDir(), szSelectFileName);
 
             if (Machine.isFileInUse(szFilePath))
             {
@@ -705,7 +705,7 @@ namespace Calleno.MMICommon
                 }
                 else
                 {
-                    string NewPath = Paths.CncDir.NC + "\\" + GetCurSubDir() + InputBox.InputValue;
+                    string NewPath = Paths.CncDir.NC + "\\" + Path.Combine(GetCurSubDir(), InputBox.InputValue);
 
                     m_OBFileList.RenameFile(szFilePath, NewPath);
                     UpdateFileMgrTitle(m_OBFileList.DirPath);
