@@ -126,7 +126,7 @@ OnResize(null);
 
         private void DoExitSelectMainProgram(object sender, EventArgs e)
         {
-            if(Cnc.State.CurrentExeProgram(1)!="NETDNC" || Cnc.State.CurrentExeProgram(1)!="FILEDNC")
+            if(Cnc.State.CurrentExeProgram(1)!="NETDNC" && Cnc.State.CurrentExeProgram(1)!="FILEDNC")
             {
                 RaiseBrowserAction(this, new ActionEventArgs("ResetDNCData"));
             }
