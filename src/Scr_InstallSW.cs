@@ -247,9 +247,9 @@ namespace Calleno.MMICommon
                 TStoppedPara.Method = OcApiTCP.TModifyMethods.INSTALL;
                 frm_TCPFileSendFile.StoppedParameter = TStoppedPara;
                 frm_TCPFileSendFile.Text = ResMap.Lookup("MMI::Setup::Frm_PSetup");
+                m_szReturnErrMsg = "";
                 frm_TCPFileSendFile.Start(Para);
-                // m_szReturnErrMsg is set only by Install_Stopped and is never cleared here, so a
-                // message from an earlier transfer can show again.
+                // m_szReturnErrMsg is cleared before each transfer and set only by Install_Stopped.
                 if (m_szReturnErrMsg.Length != 0)
                 {
                     ShowMessageBox.Show(m_szReturnErrMsg, ResMap.Lookup("MMI::Setup::Frm_PSetup"));
