@@ -498,9 +498,8 @@ namespace Calleno.MMICommon
                 return;
             }
             bool bEdited = EditCell(nCol, nRow);
-            // Assigned, not OR-ed: a cancelled edit clears the flag even if earlier edits were not
-            // saved.
-            m_bLadderFileDirty = bEdited;
+            // OR-ed, not assigned: a cancelled edit keeps the flag set by earlier unsaved edits.
+            m_bLadderFileDirty |= bEdited;
         }
 
 		/// <summary>
