@@ -575,7 +575,14 @@ namespace Calleno.MMICommon
                 {                  
                     // An argument that is not a device expression gives -1 here and shows as "-1"
                     // in the dialog.
-                    szInputBoxValueList.Add(GetDeviceNumber(argValList[i]).ToString());
+                    string szShownValue = GetDeviceNumber(argValList[i]).ToString();
+                    int nBitIndex = GetDeviceBitNumber(argValList[i]);
+                    if (nBitIndex > -1)
+                    {
+                        // Register bit addresses keep their bit index, so "R10.2" shows as "10.2".
+                        szShownValue += "." + nBitIndex.ToString();
+                    }
+                    szInputBoxValueList.Add(szShownValue);
                 }
             }
             else
