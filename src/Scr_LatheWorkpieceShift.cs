@@ -69,6 +69,8 @@ namespace Calleno.MMICommon
         {
             int nXReal = 0;
             int nZReal = 0;
+            m_nX_ID = 0;
+            m_nZ_ID = 0;
             // Rebuilds the axis table on every show, so changes to axis enable, visibility or
             // naming take effect the next time the screen opens.
             ConstructLenAxDB();
@@ -101,8 +103,12 @@ namespace Calleno.MMICommon
             // refuse to write to that axis.
             if (m_nX_ID == 0)
                 m_ocbWorkpieceShift.ComponentProperty["Input_X.Visible"] = "false";
+            else
+                m_ocbWorkpieceShift.ComponentProperty["Input_X.Visible"] = "true";
             if (m_nZ_ID == 0)
                 m_ocbWorkpieceShift.ComponentProperty["Input_Z.Visible"] = "false";
+            else
+                m_ocbWorkpieceShift.ComponentProperty["Input_Z.Visible"] = "true";
 
 
             RefreshScreen();
@@ -200,6 +206,8 @@ namespace Calleno.MMICommon
             string sz_Prefix;
             int n_String;
             int nAxisIndex = 0;
+            Array.Clear(m_s_AxID, 0, m_s_AxID.Length);
+            Array.Clear(m_sz_s_AxName, 0, m_sz_s_AxName.Length);
             // Indexed by AxisName / 100, so hundreds digit 1 is X, 3 is Z and 0 maps to the blank
             // entry.
             string[] sz_AxesCatagory = { " ", "X", "Y", "Z", "A", "B", "C", "U", "V", "W" };
