@@ -54,10 +54,15 @@ namespace Calleno.MMICommon
             {
                 if (isMDIOCTextModify())  
                 {
-                    // Both editors save into the same MDIBlock file, editor 1 first and then
-                    // editor 2.
+                    // The editors save into the same MDIBlock file, editor 1 first, then editor 2,
+                    // then any modified editor for groups 3 and 4.
                     LtMDI_InfoNo[1].m_octMDI.SaveFile(Paths.CncDir.NC + "\\MDIBlock");
                     LtMDI_InfoNo[2].m_octMDI.SaveFile(Paths.CncDir.NC + "\\MDIBlock");
+                    for (int i = 3; i <= Machine.AxesGroup.CurrGpNum; i++)
+                    {
+                        if (LtMDI_InfoNo[i].m_octMDI.Modified)
+                            LtMDI_InfoNo[i].m_octMDI.SaveFile(Paths.CncDir.NC + "\\MDIBlock");
+                    }
                     //判斷 Assign MDIBlock 在不在，更新 MachineState BufProgramName2               
                     if (Cnc.State.SysMainProgram(1) == "MDIBlock")
                         MMIApi.AssignMainProgram(Cnc.State.SysMainProgram(1));
@@ -404,8 +409,11 @@ namespace Calleno.MMICommon
                     LtMDI_InfoNo[i].m_octMDI.OpMode = OCText.EOpMode.Source;
                 }               
                 // 當前顯示恢復
-                LtMDI_InfoNo[SetR21BitRule(m_nPreR21)].m_octMDI.OpMode = OCText.EOpMode.Cache;
-                LtMDI_InfoNo[SetR21BitRule(m_nPreR21)].m_octMDI.OpMode = OCText.EOpMode.Source;
+                int nR21ToNo = SetR21BitRule(m_nPreR21);
+                if (nR21ToNo > Machine.AxesGroup.CurrGpNum || nR21ToNo < 0) // 保留位元
+                    nR21ToNo = 1;
+                LtMDI_InfoNo[nR21ToNo].m_octMDI.OpMode = OCText.EOpMode.Cache;
+                LtMDI_InfoNo[nR21ToNo].m_octMDI.OpMode = OCText.EOpMode.Source;
             }
 
             // Clearing changes where "$2" sits in the file, so its start line is recomputed.
@@ -484,6 +492,8 @@ namespace Calleno.MMICommon
                     if (nPort > 2048)
                     {
                         nPort = SetR21BitRule(nPort);
+                        if (nPort <= 2048 && nPort > Machine.AxesGroup.CurrGpNum)
+                            nPort = 1;
                     }
                     else
                     {
