@@ -459,6 +459,7 @@ namespace Calleno.MMICommon
 			// shown once and then cleared.
 			LoadOCSimuFile(Cnc.RegistryVar.Polling(4030) == 3);
 			LoadOCTextFile(Cnc.RegistryVar.Polling(4030) == 3);
+			m_tmr100ms.Enabled = true;
 			m_tmr300ms.Enabled = true;
             
 			if (m_bFileLoadErr)
@@ -2170,12 +2171,14 @@ namespace Calleno.MMICommon
                 m_scrMonSubData.SecondGroupStartLineNo = m_iAxesGroupStartLineNo[1];
                 // Each text box shows one part of the file: group 1 from the start to "$2", group
                 // 2 from "$2" to the end.
+                String szProg1 = Cnc.State.CurrentExeProgram(1) == "FILEDNC" ? szFileName : Cnc.State.CurrentExeProgram(1);
+                String szProg2 = Cnc.State.CurrentExeProgram(2) == "FILEDNC" ? szFileName : Cnc.State.CurrentExeProgram(2);
                 m_octMonProg.LoadFile(
-	                szDirectoryPath + "\\" + Cnc.State.CurrentExeProgram(1), 
+	                szDirectoryPath + "\\" + szProg1, 
 	                "BOF", 
 	                "$2");
                 m_octMonProg2.LoadFile(
-	                szDirectoryPath + "\\" + Cnc.State.CurrentExeProgram(2), 
+	                szDirectoryPath + "\\" + szProg2, 
 	                "$2", 
 	                "EOF");
             }
