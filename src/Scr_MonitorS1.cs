@@ -189,10 +189,11 @@ namespace Calleno.MMICommon
             }
 
             // The index R21 is used without checking its range or whether the view exists. R21 = 0
-            // refers to slot 0, which is only filled when the layout defines Pan_RunSimulation_0.
+            // is treated as group 1, as in DoRunZoom.
             if (m_bSimuWork)
             {
                 int nCoordID = Cnc.PLC.RRegister.Polling(21);
+                if (nCoordID == 0) nCoordID = 1;
                 m_OCSInfoNoArray[nCoordID].Focus();
             }
             else
