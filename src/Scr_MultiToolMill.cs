@@ -669,7 +669,8 @@ namespace Calleno.MMICommon
                     if (Machine.Axis.isEnable(ax) && Machine.Axis.isVisible(ax)
                         && Machine.Axis.isLinear(ax))
                     {
-                        k++;
+                        if (Machine.Axis.GetName(ax).StartsWith("Z"))
+                            k++;
                         {
                             if (Machine.Axis.GetName(ax) == m_szAxisName)
                             {
@@ -975,13 +976,14 @@ namespace Calleno.MMICommon
             {
                 m_ocbMultiToolTable.ComponentProperty["Lab_Field1.Caption"] = ResMap.Lookup("MMI::Tool4T::ToolRadius");
                 m_ocbMultiToolTable.ComponentProperty["Lab_Field2.Caption"] = ResMap.Lookup("MMI::Tool4T::ToolRadiusWear");
+                m_ocbMultiToolTable.ComponentProperty["Lab_Field3.Caption"] = ResMap.Lookup("MMI::Tool4T::ToolNose");
                 for (i = 1; i <= m_nToolsPerPage; i++)
                 {
-                    for (j = 1; j <= 2; j++)
+                    for (j = 1; j <= 3; j++)
                     {
                         m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field" + j.ToString() + "[" + i.ToString() + "].Visible"] = "True";
                     }
-                    for (j = 3; j <= m_nAxisPerPage; j++)
+                    for (j = 4; j <= m_nAxisPerPage; j++)
                     {
                         m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field" + j.ToString() + "[" + i.ToString() + "].Visible"] = "False";
                         m_ocbMultiToolTable.ComponentProperty["Lab_Field" + j.ToString() + ".Caption"] = "";
