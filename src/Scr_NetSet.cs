@@ -509,6 +509,8 @@ namespace Calleno.MMICommon
 
         private void UpdateIPInfo()
         {
+            if (m_AdapterList == null || m_AdapterList.Count == 0)
+                return;
             m_ocbNetSet.ComponentProperty["Lab_CurPortNum.Caption"] = (m_nCurrentPageIndex + 1).ToString();
             NetworkSetting.CallenoIP_ADAPTER_INFO AdapterInfo = m_AdapterList[m_nCurrentPageIndex];
             m_ocbNetSet.ComponentProperty["Inp_IsEnableDHCP.Value"] = AdapterInfo.nDHCPEnable.ToString();
