@@ -295,7 +295,7 @@ namespace Calleno.MMICommon
         {
             // The code is filled only by GenerateAxisNotchFilterCode and cleared when the screen
             // hides, so identification needs the program generated again after every hide.
-            if (this.m_szNcCode == "")
+            if (string.IsNullOrEmpty(this.m_szNcCode))
             {
                 ShowMessageBox.Show(
                     ResMap.Lookup("MMI::AdjustApplication::NcCodeEmpty"));
