@@ -304,17 +304,17 @@ namespace Calleno.MMICommon
        
         void CreateParamDescriptor()
         {
-            // Builds a grid with one row per supported axis and one column per entry of
-            // m_szParamInfo. Rows follow the order of Machine.Axis.SupportAxesID.
+            // Builds a grid with one row per spindle drive and one column per entry of
+            // m_szParamInfo. Rows follow the order of m_nSpindleAxisIDList.
             m_PDZone = new ParamDescriptorZone(ParamEnum.EParamType.SerialParam,
-            Machine.Axis.SupportAxesID.Count, 5);
+            m_nSpindleAxisIDList.Count, 5);
 
             SerialParamSchemaList PDesciptorInfo = DriverInfoAPI.GetDriverInfoByVendorID(SerialServoEnum.AxisType.SVO, SerialServoEnum.EVendorID.YASKAWA_SIGMA_2); ;
-            if (PDesciptorInfo == null) return;
+            if (PDesciptorInfo == null || m_nSpindleAxisIDList.Count == 0) return;
 
-            for (int i = 0; i < Machine.Axis.SupportAxesID.Count; i++)
+            for (int i = 0; i < m_nSpindleAxisIDList.Count; i++)
             {
-                int nAxisID = Machine.Axis.SupportAxesID[i];
+                int nAxisID = m_nSpindleAxisIDList[i];
 
                 // Axis IDs are one-based and the descriptor index is zero-based.
                 m_PDZone[i, 0].LoadParamInfo(m_szParamInfo[0], PDesciptorInfo, nAxisID-1);
@@ -345,13 +345,12 @@ namespace Calleno.MMICommon
                 return;
             }
 
-            // The row is the spindle's position in m_nSpindleAxisIDList and falls back to row 0
-            // when the spindle is not in that list. The zone rows follow SupportAxesID, so the two
-            // orders must match for the right row to be shown.
+            // The row is the spindle's position in m_nSpindleAxisIDList, the order of the zone
+            // rows, and falls back to row 0 when the spindle is not in that list.
             int nSelectedAxis = 0;
             for (int i = 0; i < m_nSpindleAxisIDList.Count; i++)
             {
-                if (m_nCurSpindleID == m_nSpindleAxisIDList[i])
+                if (m_nCurSpindleID == Machine.SerialServo.GetSpindleIDByAxSpdID(m_nSpindleAxisIDList[i]))
                     nSelectedAxis = i;
             }
 
@@ -488,7 +487,7 @@ namespace Calleno.MMICommon
                 int nAxisIDOrder = 0;
                 for (int i = 0; i < m_nSpindleAxisIDList.Count; i++)
                 {
-                    if (m_nCurSpindleID == m_nSpindleAxisIDList[i])
+                    if (m_nCurSpindleID == Machine.SerialServo.GetSpindleIDByAxSpdID(m_nSpindleAxisIDList[i]))
                         nAxisIDOrder = i;
                 }
 
