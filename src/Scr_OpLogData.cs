@@ -366,7 +366,11 @@ namespace Calleno.MMICommon
                     // record. This limits the time match to records of the searched day.
                     Int32 nLogTimeStampIndex = MMIArray.FindLastIndex(m_LogData, LogDataIndex, FindDateTimeStamp);
                     if (nLogTimeStampIndex != -1)
+                    {
                         LogDataIndex = MMIArray.FindLastIndex(m_LogData, LogDataIndex, LogDataIndex - nLogTimeStampIndex, FindTime);
+                        if (LogDataIndex == -1)
+                            return -1;
+                    }
                     else
                         LogDataIndex = MMIArray.FindLastIndex(m_LogData, LogDataIndex, FindTime);
                 }
@@ -754,19 +758,20 @@ namespace Calleno.MMICommon
                 // The input is matched against these class prefixes in list order, and the first
                 // prefix the input starts with is used. The rest of the input must be a
                 // non-negative number.
-                String[] ALARM = new String[] { "COM", "COR", "MAR", "MOT", "OP", "PLC", "PLCH", "SPD", "MSG", "SERVO", "M2Yas", "M2Syn", "M3Yas", "M3Syn" , "SRI", "BGND","SPLCA","ECAT_D", "ECAT_P_A", "ECAT_P_W", "RBT" , "RBTWRN", "RBTCRI" };
+                String[] ALARM = new String[] { "COM", "COR", "MAR", "MOT", "OP", "PLCH", "PLC", "SPD", "MSG", "SERVO", "M2Yas", "M2Syn", "M3Yas", "M3Syn" , "SRI", "BGND","SPLCA","ECAT_D", "ECAT_P_A", "ECAT_P_W", "RBTWRN", "RBTCRI", "RBT" };
                 String sAlarm;
                 String sAlarmNumber;
                 Boolean bFindAlarmClass = true;
                 for (Int32 nAlarmIndex = 0; nAlarmIndex < ALARM.Length; nAlarmIndex++)
                 {
                     String szAlarm = ALARM[nAlarmIndex];
-                    if (InputBox.InputValue.ToUpper().StartsWith(szAlarm))
+                    if (InputBox.InputValue.ToUpper().StartsWith(szAlarm.ToUpper()))
                     {
                         bFindAlarmClass = false;
                         sAlarm = szAlarm;
                         sAlarmNumber = InputBox.InputValue.Substring(szAlarm.Length);
-                        if (!Num.isNonNegativeInt(sAlarmNumber))
+                        UInt16 nAlarmNo;
+                        if (!Num.isNonNegativeInt(sAlarmNumber) || !UInt16.TryParse(sAlarmNumber, out nAlarmNo))
                         {
                             ShowMessageBox.Show(ResMap.Lookup("MMI::Message::InvalidDataInput"));
                             // Invalid input stops the loop. bFindAlarmClass is already false, so
@@ -802,7 +807,8 @@ namespace Calleno.MMICommon
                 if (InputBox.InputValue.Length > 0)
                 {
                     // The input must be "I" followed by a non-negative number.
-                    if ((Str.NotEqu(InputBox.InputValue.Substring(0, 1), "I")) || (!Num.isNonNegativeInt(InputBox.InputValue.Substring(1))))
+                    UInt16 nIBit;
+                    if ((Str.NotEqu(InputBox.InputValue.Substring(0, 1), "I")) || (!Num.isNonNegativeInt(InputBox.InputValue.Substring(1))) || (!UInt16.TryParse(InputBox.InputValue.Substring(1), out nIBit)))
                     {
                         ShowMessageBox.Show(ResMap.Lookup("MMI::Message::InvalidDataInput"));
                         return;
