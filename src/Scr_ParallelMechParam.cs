@@ -87,6 +87,7 @@ namespace Calleno.MMICommon
             m_ocbNormalParam.RefreshEnabled = false;
             m_ocbOffsetParam.RefreshEnabled = false;
             m_ocbCoordParam.RefreshEnabled = false;
+            m_PrevShowParamType = EParamType.Null;
         }
 
         /// <summary>
