@@ -52,7 +52,7 @@ namespace Calleno.MMICommon
         {
             // m_ActiveParamDisplay is set only when a group is shown. Until then it is null, and
             // the other handlers check for null before using it.
-            m_ActiveParamDisplay.Hide();
+            if (m_ActiveParamDisplay != null) m_ActiveParamDisplay.Hide();
         }
 
         protected internal override void On_KeyDown(Object sender, KeyEventArgs e)
