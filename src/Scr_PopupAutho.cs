@@ -82,11 +82,13 @@ namespace Calleno.MMICommon
             if (m_szFocusComponent == "Inp_UserPassword" || m_szFocusComponent == "Inp_NowPassword"
                 || m_szFocusComponent == "Inp_NewPassword" || m_szFocusComponent == "Inp_ConfirmPassword")
             {
-                // Only letter and digit keys set the flag, so typed password characters stay out
+                // Only letter, digit and symbol keys set the flag, so typed password characters stay out
                 // of the operation log while navigation keys are still logged.
-                if ((e.KeyData >= Keys.A && e.KeyData <= Keys.Z) ||
-                    (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9) ||
-                    (e.KeyData >= Keys.NumPad0 && e.KeyData <= Keys.NumPad9))
+                if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) ||
+                    (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9) ||
+                    (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9) ||
+                    (e.KeyCode >= Keys.Multiply && e.KeyCode <= Keys.Divide) ||
+                    (e.KeyCode >= Keys.OemSemicolon && e.KeyCode <= Keys.OemBackslash))
                 {
                     MMIApi.bProtectOPLogPostKeydown = true;
                 }
