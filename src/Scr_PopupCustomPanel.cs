@@ -95,10 +95,10 @@ namespace Calleno.MMICommon
             ref Int32 nLeft, ref Int32 nTop, ref Int32 nIsShowTitle)
         {
             // Defaults used when the text gives no value or parsing fails.
-            nWidth = (Int32)(400 * ReLayout.HStretch);
-            nHeight = (Int32)(400 * ReLayout.VStretch);
-            nLeft = (Int32)(192 * ReLayout.HStretch);
-            nTop = (Int32)(100 * ReLayout.VStretch);//XML已透過Config檔調整過Y軸長度，開啟視窗時設定Y位置(偏頭部瀏覽器連結時預設Y=100/無上下方瀏覽器連結時設定Y=0)
+            nWidth = 400;
+            nHeight = 400;
+            nLeft = 192;
+            nTop = 100;//XML已透過Config檔調整過Y軸長度，開啟視窗時設定Y位置(偏頭部瀏覽器連結時預設Y=100/無上下方瀏覽器連結時設定Y=0)
             nIsShowTitle = 1;
             szFileName = "";//給予預設值，以免轉換出錯
 
@@ -160,10 +160,10 @@ namespace Calleno.MMICommon
                 }
                 else
                 {//舊版參數輸入方式                    
-                    // Old form "<name>_<width>_<height>": width and height are scaled by the
-                    // stretch factors, unlike the key=value form.
-                    nWidth = (Int32)(Num.IntParse(szInput[nInputLength - 2]) * ReLayout.HStretch);
-                    nHeight = (Int32)(Num.IntParse(szInput[nInputLength - 1]) * ReLayout.VStretch);
+                    // Old form "<name>_<width>_<height>": width and height are used as they
+                    // stand, like the key=value form.
+                    nWidth = Num.IntParse(szInput[nInputLength - 2]);
+                    nHeight = Num.IntParse(szInput[nInputLength - 1]);
                     szFileName = szInput[0];
                     for (int i = 1; i < nInputLength - 2; i++)
                         szFileName += "_" + szInput[i];
@@ -171,10 +171,10 @@ namespace Calleno.MMICommon
             }//try
             catch
             {//舊式解析失敗應給予預設值
-                nWidth = (Int32)(400 * ReLayout.HStretch);
-                nHeight = (Int32)(400 * ReLayout.VStretch);
-                nLeft = (Int32)(192 * ReLayout.HStretch);
-                nTop = (Int32)(100 * ReLayout.VStretch);//XML已透過Config檔調整過Y軸長度，開啟視窗時設定Y位置(偏頭部瀏覽器連結時預設Y=100/無上下方瀏覽器連結時設定Y=0)
+                nWidth = 400;
+                nHeight = 400;
+                nLeft = 192;
+                nTop = 100;//XML已透過Config檔調整過Y軸長度，開啟視窗時設定Y位置(偏頭部瀏覽器連結時預設Y=100/無上下方瀏覽器連結時設定Y=0)
                 nIsShowTitle = 1;
             }
         }
