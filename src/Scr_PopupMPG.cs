@@ -215,7 +215,7 @@ namespace Calleno.MMICommon
         private void ExitMPG(object sender, EventArgs e)
         {
             //清掉r606 
-            Cnc.PLC.RRegister[606] &= 0x11111110;
+            Cnc.PLC.RRegister[606] &= ~1;
             RaiseBackPreScreen();
         }
         private void tmr_300ms_Tick(object sender, EventArgs e)
@@ -276,7 +276,7 @@ namespace Calleno.MMICommon
                     return;
                 }
                 //清掉r606 
-                Cnc.PLC.RRegister[606] &= 0x11111110;
+                Cnc.PLC.RRegister[606] &= ~1;
                 ShowMessageBox.Show(ResMap.Lookup("MMI::MPGShift::Hint"));
                 return;
             }
