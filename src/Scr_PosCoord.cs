@@ -150,30 +150,34 @@ namespace Calleno.MMICommon
             if (szInputString.IndexOf("=") > -1)
             {
                 szValues = szInputString.Split('=');
-                // Only the text before the first '=' names the axis, so input with one '=' sets a
-                // single axis; an unknown name makes the whole entry a no-op.
-                nIndex = Machine.Axis.GetID(szValues[0].Trim());
-                if (nIndex > -1)
+                // The last word before each '=' names the axis and the first word after it is the
+                // value; an unknown name skips that axis.
+                for (int k = 1; k < szValues.Length; k++)
                 {
-                    szAxis = szValues[1];
-                    szAxis = szAxis.Trim();
-                    try
+                    string[] szNameParts = szValues[k - 1].Trim().Split(' ');
+                    nIndex = Machine.Axis.GetID(szNameParts[szNameParts.Length - 1]);
+                    if (nIndex > -1)
                     {
-                        // Unparsable values end the method without touching any axis.
-                        dVal = Convert.ToDouble(szAxis);
-                    }
-                    catch
-                    {
-                        return;
-                    }
+                        szAxis = szValues[k].Trim().Split(' ')[0];
+                        szAxis = szAxis.Trim();
+                        try
+                        {
+                            // Unparsable values end the method without touching this or later axes.
+                            dVal = Convert.ToDouble(szAxis);
+                        }
+                        catch
+                        {
+                            return;
+                        }
 
-                    // A value with a decimal point is taken in user units and scaled by ten to the
-                    // power held in state 261 plus the axis index; e.g. 1.234 with a power of 3
-                    // stores 1234. A value without a point is stored as the raw integer.
-                    if (szAxis.IndexOf(".") != -1)
-                        Cnc.State.RelativePosition[nIndex] = Convert.ToInt32(dVal * Math.Pow(10, Cnc.State[261 + nIndex]));
-                    else
-                        Cnc.State.RelativePosition[nIndex] = Convert.ToInt32(dVal);
+                        // A value with a decimal point is taken in user units and scaled by ten to the
+                        // power held in state 261 plus the axis index; e.g. 1.234 with a power of 3
+                        // stores 1234. A value without a point is stored as the raw integer.
+                        if (szAxis.IndexOf(".") != -1)
+                            Cnc.State.RelativePosition[nIndex] = Convert.ToInt32(dVal * Math.Pow(10, Cnc.State[261 + nIndex]));
+                        else
+                            Cnc.State.RelativePosition[nIndex] = Convert.ToInt32(dVal);
+                    }
                 }
             }
             //keyin format: x1.234 y 2.034 z123.234
