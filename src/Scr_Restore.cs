@@ -253,7 +253,7 @@ namespace Calleno.MMICommon
 
             // An SB package restores as one whole unit: all MB items are cleared and only the SB
             // item is selected. An MB package disables the SB item instead.
-            if (m_szFullFilePath.IndexOf("SB_") > -1)
+            if (m_szFullFilePath.IndexOf("MB_") < 0 && m_szFullFilePath.IndexOf("SB_") > -1)
             {
                 m_CheckBoxMgr.UnSelectAllMBItem(m_ocRestore);
                 m_CheckBoxMgr.SelectCallenoBackUp(m_ocRestore);
@@ -404,11 +404,11 @@ namespace Calleno.MMICommon
                 // The system package is renamed before restore by cutting everything before "SB_"
                 // and swapping that prefix, e.g. "M1_SB_12345678.zip" becomes "SB_12345678.zip"
                 // and then "package_12345678.zip".
-                m_szFileName = m_szFileName.Substring((m_szFileName.IndexOf("SB_")));
-                m_szFileName = m_szFileName.Replace("SB_", "package_");
+                string szPkgFileName = m_szFileName.Substring((m_szFileName.IndexOf("SB_")));
+                szPkgFileName = szPkgFileName.Replace("SB_", "package_");
 
                 RestoreAction tempRestoreActionObj = new RestoreAction();
-                tempRestoreActionObj.SetRestorePath(m_szFullFilePath, m_szFileName);
+                tempRestoreActionObj.SetRestorePath(m_szFullFilePath, szPkgFileName);
                 bRestoreOK = tempRestoreActionObj.DoSBRestoreFile();
             }
             else
