@@ -1045,7 +1045,7 @@ namespace Calleno.MMICommon
         {
             bool bSelectAll = true;
             bool bCheckOther = false;
-            if (m_activeBox.GetType().Name != "CheckBox")
+            if (m_activeBox == null || m_activeBox.GetType().Name != "CheckBox")
                 return;
 
             // Enter and F3 toggle the box here. Space is toggled later by the CheckBox itself, so
