@@ -1220,7 +1220,7 @@ namespace Calleno.MMICommon
             if (m_progressbar != null)
                 m_progressbar = null;
 
-            if (m_PreLoadThread != null)
+            if (m_PreLoadThread != null && !m_CTimeBackgnd.Enabled)
                 m_PreLoadThread = null;
         }
 
