@@ -24,6 +24,8 @@ namespace Calleno.MMICommon
         private OCBrowser m_OCBrowser;
         private Dictionary<SerialServoEnum.EVendorID, ServoInfo> m_ServoInfoList;
         private SerialServoEnum.EVendorID[] VendorOrder;
+        // Vendor shown on each radio button, filled by UpdateBrowserComposing.
+        private SerialServoEnum.EVendorID[] m_RadioBtnVendor = new SerialServoEnum.EVendorID[MAX_OPTIONCOUNT];
         /// <summary>
         /// Static so the parameter pages opened afterwards can read the choice through
         /// SelectedServoType without a reference to this screen.
@@ -164,6 +166,7 @@ namespace Calleno.MMICommon
 
                     m_OCBrowser.ComponentProperty[szRadioBtnVisble] = "True";
                     m_OCBrowser.ComponentProperty[szRadioBtnCation] = ServoInfo.szName;
+                    m_RadioBtnVendor[nRadioBtnCount] = nVendorType;
 
                     ++nVendorOrderIndex;
                     break;
@@ -253,11 +256,20 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// Maps a caption back to a vendor by display name; several Extend IDs share one name, so
-        /// the first match in dictionary order wins.
+        /// Maps a caption back to a vendor, using the vendor recorded for the selected button when
+        /// its caption matches; otherwise the first match by display name in dictionary order wins.
         /// </summary>
         private void StoreSelectVendorType(string szVendorName)
         {
+            for (int nRadioBtnCount = 0; nRadioBtnCount < MAX_OPTIONCOUNT; ++nRadioBtnCount)
+            {
+                string szOption = "SerialServoType.RB_ServoType" + nRadioBtnCount.ToString();
+                if (m_OCBrowser.ComponentProperty[szOption + ".Visible"] == "True" && m_OCBrowser.ComponentProperty[szOption + ".Select"] == "True" && m_OCBrowser.ComponentProperty[szOption + ".Caption"] == szVendorName)
+                {
+                    m_SelectedServoType = m_RadioBtnVendor[nRadioBtnCount];
+                    return;
+                }
+            }
             foreach (var item1 in m_ServoInfoList.Values)
             {
                 if (item1.szName == szVendorName)
