@@ -274,11 +274,12 @@ namespace Calleno.MMICommon
             int axisIdx = 1;
             int spindleIdx = 1;
 
-            // Unlike InitMenu, this loop does not skip axes without reset support. If such an axis
-            // comes before others, the slot numbers here and in InitMenu stop lining up.
+            // Like InitMenu, this loop skips axes without reset support, so the slot numbers here
+            // and in InitMenu line up.
             for (int i = 0; i < AxisServoInfo.GetNumOfSerialServo(); ++i)
             {
                 Machine.SerialServo.AxisInfo tAxisInfo = AxisServoInfo.GetAxisInfo(i);
+                if (!AxisServoInfo.isSupportParamReset(tAxisInfo.nAxisID)) continue;
 
                 if (m_CurAxisType == SerialServoEnum.AxisType.AType_All && Machine.SerialServo.isSpindleAxis(tAxisInfo.nAxisID))
                 {
