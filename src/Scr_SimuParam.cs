@@ -442,6 +442,23 @@ namespace Calleno.MMICommon
                         }
                         break;
                     }
+
+                case "Inp_VertAngle":
+                case "Inp_HoriAngle":
+                case "Inp_XMin":
+                case "Inp_YMin":
+                case "Inp_ZMin":
+                case "Inp_XMax":
+                case "Inp_YMax":
+                case "Inp_ZMax":
+                    {
+                        double dInput;
+                        if (!double.TryParse(szValue, out dInput))
+                        {
+                            return false;
+                        }
+                        break;
+                    }
             }
 
             return true;
