@@ -334,6 +334,10 @@ namespace Calleno.MMICommon
             {
                 case "cnc.lad": return Paths.CncDir.Ladder.Substring(1) + @"\cnc.lad";
                 case "param.dat": return Paths.CncDir.Param.Substring(1) + @"\param.dat";
+                case "cparam1.dat":
+                case "cparam2.dat":
+                case "cparam3.dat":
+                case "cparam4.dat": return Paths.CncDir.Param.Substring(1) + @"\" + tmp;
                 case "paramext.pxt": return Paths.CncDir.SysRes.Substring(1) + @"\paramext.pxt";
                 case "registry.dat": return Paths.CncDir.User.Substring(1) + @"\Registry.dat";
                 case "ecam.xml": return Paths.CncDir.Param.Substring(1) + @"\ECAM.xml";
