@@ -678,15 +678,15 @@ namespace Calleno.MMICommon
             
             axisID = 0;
             // No axis prefix: map the focused column to a machine axis ID by skipping entries that
-            // are unmapped, non-zero AxisType, or have AxisName above 10000.
+            // are not enabled, visible and linear, the same filter as SetupToolParam.
             if (m_szAxisName.Length == 0)
             {
                 int offset = 0;
                 for (row = 1; row <= m_nMaxSupAxisCount; row++)
                 {
-                    if (Machine.Param.AxisCorrespond[row - 1] == 0
-                    || Machine.Param.AxisType[row - 1] != 0 //可能為虛擬軸
-                    || Machine.Param.AxisName[row - 1] > 10000) //轉換軸
+                    if (!Machine.Axis.isEnable(row - 1)
+                    || !Machine.Axis.isVisible(row - 1)
+                    || !Machine.Axis.isLinear(row - 1))
                     {
                         offset++;
                     }
@@ -951,8 +951,7 @@ namespace Calleno.MMICommon
                 for (i = 1; i <= m_nToolsPerPage; i++)
                 {
                     toolNo = PageNo * m_nToolsPerPage + i;
-                    // Rows past the last tool are hidden. The tool variable keeps the previous
-                    // row's tool, so later assignments for that row read from it.
+                    // Rows past the last tool are hidden, along with their input fields.
                     if (toolNo > m_nTotalToolCount)
                         m_ocbToolTable.ComponentProperty["TableLathe.lbl_ToolNo[" + i.ToString() + "].Visible"] = "FALSE";
                     else
@@ -963,6 +962,11 @@ namespace Calleno.MMICommon
                     }
                     if (m_TableType == ToolSetType.Nose)
                     {
+                        for (k = 1; k <= 3; k++)
+                            m_ocbToolTable.ComponentProperty["TableLathe.Inp_Field" + k.ToString() + "[" + i.ToString() + "].Visible"]
+                                = (toolNo > m_nTotalToolCount) ? "FALSE" : "TRUE";
+                        if (toolNo > m_nTotalToolCount)
+                            continue;
                         m_ocbToolTable.ComponentProperty["TableLathe.Inp_Field1[" + i.ToString() + "].Value"]
                             = tool.RadiusGeometry.ToString();
                         m_ocbToolTable.ComponentProperty["TableLathe.Inp_Field1[" + i.ToString() + "].HintLabel"] = "";
@@ -989,7 +993,7 @@ namespace Calleno.MMICommon
                             if (toolNo > m_nTotalToolCount)
                             {
                                 m_ocbToolTable.ComponentProperty["TableLathe.Inp_Field" + k.ToString() + "[" + i.ToString() + "].Visible"] = "FALSE";
-                                break;
+                                continue;
                             }
                             m_ocbToolTable.ComponentProperty["TableLathe.Inp_Field" + k.ToString() + "[" + i.ToString() + "].Visible"] = "TRUE";
                             switch (m_TableType)
@@ -1178,6 +1182,9 @@ namespace Calleno.MMICommon
                 case 3:
                     m_nFloatPoint = 4;
                     Value = Value / 10000;
+                    break;
+                default:
+                    m_nFloatPoint = 0;
                     break;
             }
 
