@@ -146,7 +146,7 @@ namespace Calleno.MMICommon
                         // Clears rows 1 through the page size of the current page, e.g. tools 13
                         // to 24 on page 1 with 12 per page.
                         for (int i = (m_nPageNo * m_nToolsPerPage) + nEmptyToolNo;
-                            i <= (m_nPageNo * m_nToolsPerPage) + m_nToolsPerPage; i++)
+                            i <= (m_nPageNo * m_nToolsPerPage) + m_nToolsPerPage && i <= m_nTotalToolCount; i++)
                         {
                             Cnc.TMillTool t = Cnc.ToolTable.Mill[i];
                             t.LengthGeometry = 0;
