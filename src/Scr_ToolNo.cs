@@ -240,7 +240,7 @@ namespace Calleno.MMICommon
         private void ProcessInputLine(string Value)
         {
             // While cycle start or feed hold is active, only ToolWear and LengthWear accept input;
-            // any other field shows a message and leaves m_szInputLineValue as it was.
+            // any other field shows a message and clears m_szInputLineValue.
             if (Machine.Status.isCycleStartOrFeedHold)
             {
                 switch (m_szToolFieldName)
@@ -251,6 +251,7 @@ namespace Calleno.MMICommon
                         break;
                     default:
                         ShowMessageBox.Show(ResMap.Lookup("MMI::Tool4M::SetToolLengthInthibit"), ResMap.Lookup("MMI::Tool4M::Title"));
+                        m_szInputLineValue = "";
                         break;
                 }
             }
