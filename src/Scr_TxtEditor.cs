@@ -295,9 +295,7 @@ namespace Calleno.MMICommon
                         return;
 
                     // Each pane is saved to the same "_DF_CRC" path, so later panes overwrite
-                    // earlier ones. The ".HMF" suffix can be appended once per pane.
-                    if (bHugeFile)
-                        szFileName += ".HMF";
+                    // earlier ones.
                 }
 
                 string sz1 = "";
@@ -310,6 +308,8 @@ namespace Calleno.MMICommon
                 // RecoverFromDraft then checks that checksum, so a draft cut off partway through
                 // is never restored.
                 szNewName = szFileName.Replace("CRC", sz1);
+                if (bHugeFile)
+                    szNewName += ".HMF";
                 // The previous draft is removed before the new one is moved in, so at most one
                 // checksummed draft is left.
                 File.CheckAndRemove(m_szLastSaveDraftName);
@@ -1212,7 +1212,7 @@ namespace Calleno.MMICommon
             // split into pairs: "P 12 34 56" becomes "K12C34A56". Any other count leaves empty K,
             // C and A addresses.
             int nGcodeIdx = szText.IndexOf("P");
-            int nComma = szText.Length - 1;
+            int nComma = szText.Length;
             string szmra = "";
             string[] KCA = { "", "", "" };
 
@@ -1829,6 +1829,7 @@ namespace Calleno.MMICommon
 
             m_nInBlockEdit = 1;
             m_nBlockStartPos = m_octCurrentFocus.LineNo;
+            m_nBlockEndPos = m_nBlockStartPos;
             SetFenuButton("BlockEnd", EBtn.Enable);
             m_octCurrentFocus.Focus();
         }
@@ -1840,9 +1841,20 @@ namespace Calleno.MMICommon
 
             if (m_nInBlockEdit == 1)
             {
-                m_nBlockEndPos = m_octCurrentFocus.LineNo;
-                // Uses the same 256-per-line offset as the 100 ms tick. The start and end are not
-                // swapped here, so an end line above the start gives a negative length.
+                // The 100 ms tick has already set and ordered the range for the line it last saw,
+                // so the end is taken again only if the cursor moved after that tick.
+                if (m_octCurrentFocus.LineNo != m_nPreLineNo)
+                {
+                    m_nBlockEndPos = m_octCurrentFocus.LineNo;
+
+                    if (m_nBlockEndPos < m_nBlockStartPos)
+                    {
+                        int nExchange = m_nBlockStartPos;
+                        m_nBlockStartPos = m_nBlockEndPos;
+                        m_nBlockEndPos = nExchange;
+                    }
+                }
+                // Uses the same 256-per-line offset as the 100 ms tick.
                 m_octCurrentFocus.SelectionStart = m_nBlockStartPos * 256;	//Fixed Bug Code
                 m_octCurrentFocus.SelectionLength = (m_nBlockEndPos - m_nBlockStartPos) * 256;
                 m_nInBlockEdit = 2;
