@@ -496,7 +496,7 @@ namespace Calleno.MMICommon
             string szResultMgs = "";
             string szSetSSIDUrl = string.Format("{0}{1}/formRepeaterSSIDPassword.cgi", "http://", IP_WIFIMODULE);
             // The password is sent in the client_num form field.
-            string szSetSSIDPOSTData = string.Format("RepeaterSSID={0}&client_num={1}&submit.htm%3Fset_ssid.htm=Send", szSSIDName, szPassword);
+            string szSetSSIDPOSTData = string.Format("RepeaterSSID={0}&client_num={1}&submit.htm%3Fset_ssid.htm=Send", Uri.EscapeDataString(szSSIDName ?? ""), Uri.EscapeDataString(szPassword ?? ""));
             byte[] bPostData = System.Text.Encoding.UTF8.GetBytes(szSetSSIDPOSTData);
             HttpWebRequest oSetSSIDPostRequest = (HttpWebRequest)WebRequest.Create(szSetSSIDUrl);
             oSetSSIDPostRequest.Method = "POST";
@@ -573,7 +573,7 @@ namespace Calleno.MMICommon
             // The first line of the result page must be exactly the success header. Any other page
             // means the scan step did not take effect. The page must have at least three lines for
             // the indexes used here.
-            int nCheckResult = string.Compare(SSIDList[0], szCheckMgsSucess);
+            int nCheckResult = SSIDList.Count < 3 ? -1 : string.Compare(SSIDList[0], szCheckMgsSucess);
             if (nCheckResult != 0)
             {
                 ShowMessageBox.Show("Scan error, please retry Login and Scan.");
@@ -704,6 +704,7 @@ namespace Calleno.MMICommon
         {
             m_ocbWifiSet.ComponentProperty["Lab_TotalPortNum.Caption"] = (m_nMaxAdapterIndex + 1).ToString();
             m_ocbWifiSet.ComponentProperty["Lab_CurPortNum.Caption"] = (m_nCurrentPageIndex + 1).ToString();
+            if (m_nCurrentPageIndex < 0 || m_nCurrentPageIndex >= m_AdapterList.Count) { return; }
 
             NetworkSetting.CallenoIP_ADAPTER_INFO adapterInfo = m_AdapterList[m_nCurrentPageIndex];
             m_ocbWifiSet.ComponentProperty["Inp_IsEnableDHCP.Value"] = adapterInfo.nDHCPEnable.ToString();
