@@ -243,9 +243,10 @@ namespace Calleno.MMICommon
             }
             // Each page shows two tables (top and bottom) of m_nWorkPieceLineCount rows each.
             m_nWorkPiecePageCount = m_nWorkPieceLineCount * 2;
-            // Page count rounds up. Example: 32 workpieces with 6 rows per page gives ceil(32 / 6)
+            // Page count rounds up and includes the external shift row and, when usable, the MPG
+            // shift row. Example: 32 workpieces plus 2 rows with 6 rows per page gives ceil(34 / 6)
             // = 6 pages.
-            m_nWorkPiecePage = (int)Math.Ceiling((double)m_nMaxWorkPieceNum / (double)m_nWorkPiecePageCount);
+            m_nWorkPiecePage = (int)Math.Ceiling((double)(m_nMaxWorkPieceNum + 1 + (Machine.MPGShiftUsable ? 1 : 0)) / (double)m_nWorkPiecePageCount);
 
             m_ocbWorkPiece.LoadPage(Paths.Res.RePath(@"Screen\WorkPiece\Brw_WorkPiece_Main.xml"), true);
 
@@ -1416,6 +1417,11 @@ namespace Calleno.MMICommon
             int nCurWorkPieceIndex;
             int nOffset;
             GetCurWorkPieceIndexAndOffset(out nCurWorkPieceIndex, out nOffset);
+            if (!Checkauthority(nCurWorkPieceIndex))
+            {
+                m_ocbWorkPiece.Focus();
+                return;
+            }
             // A newly built frame, written as the cleared state for the row.
             TWorkpieceFrame wf = new TWorkpieceFrame();
 
