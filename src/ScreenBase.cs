@@ -672,7 +672,7 @@ namespace Calleno.MMICommon
 
 		/// <summary>
 		/// The first Int32 at Param holds the component type. Each helper reads the full block and
-		/// then returns its whole list of infos, so objects already in m_objs can be added again.
+		/// then returns its whole list of infos; objects already in m_objs are skipped.
 		/// </summary>
 		private void CustomComponent_OnAttached( IntPtr Param )
 		{
@@ -685,6 +685,7 @@ namespace Calleno.MMICommon
                     LtView.GetInfos(m_ltviewsInfo);
                     for (int i = 0; i < m_ltviewsInfo.Count; i++)
                     {
+						if (m_objs.Contains(m_ltviewsInfo[i].obj)) continue;
 						m_objs.Add(m_ltviewsInfo[i].obj);
 						( (Calleno.MMICommon.OBControl.OBFileList)m_ltviewsInfo[i].obj ).OnFileSelected +=
                             new Calleno.MMICommon.OBControl.OBFileList.OnFileSelectedEventHandler(OBFileList_OnFileSelected);
@@ -694,13 +695,15 @@ namespace Calleno.MMICommon
 					TextWnd.ReceiveInfoFromOCUSER(Param);
 					TextWnd.GetInfos(m_textsInfo);
 					for (int i = 0; i < m_textsInfo.Count; i++)
-						m_objs.Add(m_textsInfo[i].obj);
+						if (!m_objs.Contains(m_textsInfo[i].obj))
+							m_objs.Add(m_textsInfo[i].obj);
 					break;
 				case CustomComponentType.OCSimu:
 					SimuView.ReceiveInfoFromOCUSER(Param);
 					SimuView.GetInfos(m_simusInfo);
 					for ( int i = 0; i < m_simusInfo.Count; i++ )
-						m_objs.Add( m_simusInfo[ i ].obj );
+						if ( !m_objs.Contains( m_simusInfo[ i ].obj ) )
+							m_objs.Add( m_simusInfo[ i ].obj );
 					break;
 			}
 			// Every object in m_objs is added and brought to the front on each attach, so external
