@@ -246,7 +246,7 @@ namespace Calleno.MMICommon.SerialParam
             EConvertStatus retParamStatus = ConvertSerialParam(eOldVenderID, eNewVenderID, dataList);
 
             // Only a successful conversion relabels the records with the servo's vendor; on
-            // failure the list keeps its old vendor and is still restored below.
+            // failure the list keeps its old vendor and is not restored.
             if (retParamStatus == EConvertStatus.Success)
             {
                 int nVID = (int)eNewVenderID;
@@ -286,6 +286,11 @@ namespace Calleno.MMICommon.SerialParam
                     if (eRetStatus == EConvertStatus.Success)
                     {
                         szHintMsg = ResMap.Lookup("SerialDriveMsg::ConvertStatus::Success");
+                    }
+                    else
+                    {
+                        szHintMsg = tmpAxisInfo.VendorID.ToString() + ResMap.Lookup("SerialDriveMsg::ConvertStatus::Fail");
+                        continue;
                     }
                 }
 
