@@ -90,7 +90,7 @@ namespace Calleno.MMICommon
             {
                 // The binary and text writers are opened here and closed in CreateBackupFiles on
                 // every path after a good init.
-                FileStream FileStm = new FileStream(m_szBackupFilePath, FileMode.OpenOrCreate);
+                FileStream FileStm = new FileStream(m_szBackupFilePath, FileMode.Create);
                 m_BinWriter = new BinaryWriter(FileStm);
                 m_TxtWriter = new StreamWriter(m_szDescriptionFilePath);
             }
@@ -185,6 +185,7 @@ namespace Calleno.MMICommon
             // failure.
             if (0 == m_szBackupFileList.Count || false == bReturnValue)
             {
+                m_szBackupFileList.Clear();
                 return false;
             }
 
