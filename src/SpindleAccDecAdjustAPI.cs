@@ -89,6 +89,11 @@ namespace Calleno.MMICommon
                 ConfirmAdjustState(EAdjustState.AD_FAIL, resultData);
                 return;
             }
+            if (this.GetAccelerateFinishTime() == 0)
+            {
+                ConfirmAdjustState(EAdjustState.AD_FAIL, resultData);
+                return;
+            }
 
 
             // The order of these three figures is the order the caller reads them in:
@@ -143,8 +148,8 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// Time from the first channel 3 sample to speed arrival, in seconds. A zero arrival time
-        /// makes the unsigned difference wrap.
+        /// Time from the first channel 3 sample to speed arrival, in seconds. HandleDumpFinish
+        /// fails the adjustment before this when no arrival was recorded.
         /// </summary>
         private float GetAccelerateTime()
         {
