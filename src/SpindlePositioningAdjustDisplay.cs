@@ -84,11 +84,11 @@ namespace Calleno.MMICommon
             if (szComponentName.StartsWith("Inp_Section2_"))
             {
                 int nCallenoSpindleIndex = 0;
-                // Maps the current spindle to its row in m_PDZone. If no axis ID matches, row 0 is
-                // used.
+                // Maps the current spindle to its row in m_PDZone. If no spindle number matches,
+                // row 0 is used.
                 for (int i = 0; i < m_nCallenoAxisSpindleList.Count; i++)
                 {
-                    if (m_nCurSpindleID == m_nCallenoAxisSpindleList[i])
+                    if (m_nCurSpindleID == m_nCallenoSpindleIDList[i])
                     {
                         nCallenoSpindleIndex = i;
                     }
@@ -253,7 +253,7 @@ namespace Calleno.MMICommon
             // Same ID-to-row lookup as OCB_OnValueChanged. With no match it falls back to row 0.
             for (int i = 0; i < m_nCallenoAxisSpindleList.Count; i++)
             {
-                if (m_nCurSpindleID == m_nCallenoAxisSpindleList[i])
+                if (m_nCurSpindleID == m_nCallenoSpindleIDList[i])
                 {
                     nCallenoSpindleIndex = i;
                 }
