@@ -46,6 +46,8 @@ namespace Calleno.MMICommon.Startup
                   // wait and continues startup.
                   if (lastErr != ERROR_ALREADY_EXISTS)
                       break;
+
+                  WinApi.CloseHandle(Sys.InstanceHandle);
               }
 	  	    }
 
