@@ -294,6 +294,10 @@ namespace Calleno.MMICommon
                 if (m_nRetryNO > m_nRetryMax)
                 {
                     bCancel = true;
+                    while (m_ErrorBox == null)
+                    {
+                        MMI_Thread.Sleep(100);
+                    }
                     m_ErrorBox.Cancel();
                     m_ErrorMsgThread.Join();
                     return;
