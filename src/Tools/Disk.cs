@@ -424,19 +424,18 @@ namespace Calleno.MMICommon.Tools
                         if (SafeCopy(fiSrc.FullName, fiDst.FullName) == false)
                             return false;
                     }
-                    else
-                        SystemCopy(fiSrc.FullName, fiDst.FullName, true);
+                    else if (SystemCopy(fiSrc.FullName, fiDst.FullName, true) == false)
+                        return false;
                 }
                 else
                 {
                     // A new destination may need its folder created before copying.
                     Dir.CheckAndCreate(Path(szDstFile));
-                    SystemCopy(fiSrc.FullName, fiDst.FullName);
+                    if (SystemCopy(fiSrc.FullName, fiDst.FullName) == false)
+                        return false;
                 }
 
-                // The source is removed only after the copy steps finish. In the plain copy
-                // branches the copy result is not checked, so the source can be removed even if
-                // the copy failed.
+                // The source is removed only after the copy steps succeed.
                 if (bRemoveSrc)
                     CheckAndRemove(fiSrc.FullName);
                 return true;
@@ -528,8 +527,10 @@ namespace Calleno.MMICommon.Tools
                     // ".bak2", the ".bak" copy takes its place, and ".bak2" is deleted, so a copy
                     // failure never touches the destination.
                     System.IO.File.Copy(szSrcFile, szDesFile + ".bak", true);
-                    CheckAndMove(szDesFile, szDesFile + ".bak2");   // ensure not overwrite
-                    CheckAndMove(szDesFile + ".bak", szDesFile);  // move to destinate
+                    CheckAndRemove(szDesFile + ".bak2");
+                    if (System.IO.File.Exists(szDesFile))
+                        System.IO.File.Move(szDesFile, szDesFile + ".bak2");   // ensure not overwrite
+                    System.IO.File.Move(szDesFile + ".bak", szDesFile);  // move to destinate
                     CheckAndRemove(szDesFile + ".bak2");
                 }
                 catch (Exception ex)
@@ -1026,8 +1027,10 @@ namespace Calleno.MMICommon.Tools
 
                 // The destination is replaced only after the full copy into ".bak" succeeded,
                 // using the same rotation as the safe copy.
-                File.CheckAndMove(fiDst.FullName, fiDst.FullName + ".bak2");
-                File.CheckAndMove(fiDst.FullName + ".bak", fiDst.FullName);
+                File.CheckAndRemove(fiDst.FullName + ".bak2");
+                if (System.IO.File.Exists(fiDst.FullName))
+                    System.IO.File.Move(fiDst.FullName, fiDst.FullName + ".bak2");
+                System.IO.File.Move(fiDst.FullName + ".bak", fiDst.FullName);
                 File.CheckAndRemove(fiDst.FullName + ".bak2");
             }
             else
