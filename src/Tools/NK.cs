@@ -116,9 +116,16 @@ namespace Calleno.MMICommon.Tools
             }
 
             string[] szImageNames = Disk.File.Name(szImageName).Split('_');
+            if (szImageNames.Length < 3)
+            {
+                return true;
+            }
             string[] szOSVer = szImageNames[2].Split('.');
-            int image_Major = Convert.ToInt32(szOSVer[0]);
-            int image_Minor = Convert.ToInt32(szOSVer[1]);
+            int image_Major, image_Minor;
+            if (szOSVer.Length < 2 || !int.TryParse(szOSVer[0], out image_Major) || !int.TryParse(szOSVer[1], out image_Minor))
+            {
+                return true;
+            }
             bool bIsImageBelowOS7_52 = (image_Major < 7) || ((image_Major == 7) && (image_Minor < 52));
             if (bIsImageBelowOS7_52 == true)
             {
@@ -141,6 +148,7 @@ namespace Calleno.MMICommon.Tools
             {
                 case PlatformEnum.CPUType.AM35x:
                 case PlatformEnum.CPUType.AM335x:
+                case PlatformEnum.CPUType.AM3354:
                 case PlatformEnum.CPUType.iMX6:
                     eResult = Upgrade.ARMImage(szImageName);
                     break;
