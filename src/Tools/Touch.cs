@@ -282,8 +282,8 @@ namespace Calleno.MMICommon.Tools
 
             if (isx86TouchExist())
             {
-                // OS version 6 and up pairs with PMSer and older systems pair with Dmc9x00. The
-                // Add and Remove calls must keep this same split.
+                // OS version 6 and up pairs with PMSer and older systems pair with Dmc9x00.
+                // Types 3 and 4 use PMSer on any version, so older systems disable it too.
                 if (WinOS.Ver >= 6)
                 {
                     Remove_PMSer();
@@ -291,6 +291,7 @@ namespace Calleno.MMICommon.Tools
                 else
                 {
                     Remove_Dmc9x00();
+                    Remove_PMSer();
                 }
                 Remove_TouchKit();
             }
