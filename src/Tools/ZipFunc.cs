@@ -97,10 +97,16 @@ namespace Calleno.MMICommon.Tools
                     ZipEntry entry;
                     while ((entry = ZipFileStream.GetNextEntry()) != null)
                     {
+                        if (entry.IsDirectory || IsRelativeEntryName(entry.Name) == false)
+                        {
+                            continue;
+                        }
 
                         int size = 2048;
                         byte[] data = new byte[2048];
-                        using (FileStream fileStream = new FileStream(Directorys.FullName + "\\" + Disk.File.NameAndExt(entry.Name), FileMode.Create))
+                        string szDstFile = Directorys.FullName + "\\" + entry.Name.Replace('/', '\\');
+                        Disk.Dir.CheckAndCreate(Disk.File.Path(szDstFile));
+                        using (FileStream fileStream = new FileStream(szDstFile, FileMode.Create))
                         {
                             while (true)
                             {
@@ -281,11 +287,12 @@ namespace Calleno.MMICommon.Tools
 
             List<ZipEntry> ZipEntryList = new List<ZipEntry>();
             nIndexOfEntryList = new List<int>();
+            string szDir = szSearchDir.Replace(@"/", @"\").Trim('\\') + "\\";
             for (int i = 0; i < zip.Count; i++)
             {
                 ZipEntry ZipEntry = zip[i];
                 string szname = ZipEntry.Name.Replace(@"/", @"\");  //Zip裡頭Delimiter是/, 需換成 "\"
-                if (szname.IndexOf(szSearchDir) >= 0)
+                if (!ZipEntry.IsDirectory && (szname.StartsWith(szDir) || szname.IndexOf("\\" + szDir) >= 0))
                 {
                     ZipEntryList.Add(ZipEntry);
                     nIndexOfEntryList.Add(i);
