@@ -37,9 +37,8 @@ namespace Calleno.MMICommon
         {
             if (m_bDataValid == false)
             {
-                // This reads ParamGroup.GroupName, and ParamGroup is not assigned in the code
-                // shown.
-                ShowMessageBox.Show(ParamGroup.GroupName + " " + ResMap.Lookup("MMI::Parameter::ParamGroupLoadFail"));
+                // No parameter group is assigned to this table, so the message has no group name.
+                ShowMessageBox.Show(ResMap.Lookup("MMI::Parameter::ParamGroupLoadFail"));
                 return;
             }
 
@@ -77,6 +76,7 @@ namespace Calleno.MMICommon
                             // go to previous page
                             m_nFocusRow = 1;
                             m_nTopRow -= m_nRowsPerPage;
+                            UpdateTitleOfRows();
                             UpdateParamValues();
                         }
                         break;
@@ -92,6 +92,7 @@ namespace Calleno.MMICommon
                             // go to next page
                             m_nFocusRow = 1;
                             m_nTopRow += m_nRowsPerPage;
+                            UpdateTitleOfRows();
                             UpdateParamValues();
                         }
                         else
@@ -180,10 +181,13 @@ namespace Calleno.MMICommon
 
             TParamInfo[] infos = new TParamInfo[m_nTotalRows];
             bool bSuccess = Cnc.GeneralParam.GetParamInfos(VelGlitchParamType, 0, m_nTotalRows, m_DecriptionKeys.Length, ref infos);
-            // When the read fails the zone keeps its default entries, and FillData still goes on
-            // to show them.
+            // When the read fails the data is marked invalid, so FillData shows the load-fail
+            // message instead of the default entries.
             if (bSuccess == false)
+            {
+                m_bDataValid = false;
                 return;
+            }
 
             for (int nRow = 0; nRow < m_nTotalRows; nRow++)
             {
@@ -197,14 +201,17 @@ namespace Calleno.MMICommon
         }
         private void UpdateTitleOfRows()
         {
-            // Titles are written from row 0 up to the end of the current page, and each grid
-            // label's index is the absolute row plus 1.
-            for (int nRow = 0; nRow < m_nTopRow + m_nRowsPerPage; nRow++)
+            // Titles are written for the rows of the current page, and each grid label's index is
+            // the row within the page plus 1.
+            for (int nRow = m_nTopRow; nRow < m_nTopRow + m_nRowsPerPage; nRow++)
             {
+                string szName = string.Format("ParamGrid.Lab_ParamTitle[{0}]", nRow - m_nTopRow + 1);
                 if (nRow >= m_nTotalRows)
-                    return;
+                {
+                    m_ocb.set_ComponentProperty(szName + ".Caption", "");
+                    continue;
+                }
 
-                string szName = string.Format("ParamGrid.Lab_ParamTitle[{0}]", nRow + 1);
                 m_ocb.set_ComponentProperty(szName + ".Caption", ParamInfo[0, nRow].Description);
             }
         }
