@@ -147,10 +147,9 @@ namespace Calleno.MMICommon
                         }
                         else
                         {
-                            // theEntry.Size is -1 when the header does not record a size; cast to
-                            // ulong it becomes very large, so the check fails and the method
-                            // reports low space.
-                            if (Disk.GetFreeSpace(zipFileName.Substring(0, zipFileName.LastIndexOf("\\"))) < (ulong)theEntry.Size)
+                            // theEntry.Size is -1 when the header does not record a size; such
+                            // entries are extracted without the space check.
+                            if (theEntry.Size >= 0 && Disk.GetFreeSpace(strTargetDir) < (ulong)theEntry.Size)
                             {
                                 zipStream.Close();
                                 this.Hide();
@@ -240,6 +239,7 @@ namespace Calleno.MMICommon
                     while ((theEntry = zipStream.GetNextEntry()) != null)
                     {
                         bool isContain = false;
+                        int containIndex = -1;
 
                         // Only names with a separator count as being inside a folder; entries at
                         // the top level are ignored. SharpZipLib 1.x stores "\" as "/".
@@ -255,6 +255,7 @@ namespace Calleno.MMICommon
                                     if ( zipFolderList[i].Name == theEntry.Name.Substring(0, pathPos) ) 
                                     {
                                         isContain = true;
+                                        containIndex = i;
                                         break;
                                     }
                                 }
@@ -281,7 +282,16 @@ namespace Calleno.MMICommon
                                 folderSizeInfo.Name = theEntry.Name.Substring(0, pathPos);
 
                             }
-                            folderSizeInfo.FolderSize += theEntry.Size;
+                            if (containIndex >= 0)
+                            {
+                                FolderSizeInfo listed = zipFolderList[containIndex];
+                                listed.FolderSize += theEntry.Size;
+                                zipFolderList[containIndex] = listed;
+                            }
+                            else
+                            {
+                                folderSizeInfo.FolderSize += theEntry.Size;
+                            }
 
                         }
                     }
@@ -292,13 +302,13 @@ namespace Calleno.MMICommon
                     bool lastNameCon = false;
                     for (int i = zipFolderList.Count - 1; i >= 0; i--)
                     {
-                        if (zipFolderList[i].Name == lastFullName.Substring(0, pathPos))
+                        if (zipFolderList[i].Name == folderSizeInfo.Name)
                         {
                             lastNameCon = true;
                             break;
                         }
                     }
-                    if (!lastNameCon)
+                    if (!lastNameCon && folderSizeInfo.Name != null)
                     {
                         zipFolderList.Add(folderSizeInfo);
                     }
