@@ -112,9 +112,9 @@ namespace Calleno.MMICommon.OBControl
         {
             if ((nIndex < 0) || (nIndex >= m_SubDirList.Count + m_FileList.Count)) return "";
 
-            // Index 0 reads ".." below the top folder even when it holds a real subfolder name.
-            // When subfolders are shown, it already holds "..", so the two agree.
-            if ((nIndex == 0) && (m_bTopFolder == false)) return "..";
+            // Index 0 reads ".." below the top folder when folder rows are listed, even when it
+            // holds a real subfolder name. With no folder rows, index 0 is the first file.
+            if ((nIndex == 0) && (m_bTopFolder == false) && (m_SubDirList.Count > 0)) return "..";
 
             if (nIndex < m_SubDirList.Count)
             {
