@@ -156,7 +156,7 @@ namespace Calleno.MMICommon
             switch (strAction)
             {
                 case "SetType":
-                    eRetVal = SetData("P2", "TYPE");
+                    eRetVal = SetData("P2", Calleno.OpenCNC.SerialServoEnum.ETuningSelect.Spindle.ToString());
                     break;
                 case "ExcuteDataSetting":
                     eRetVal = ExcuteDataSetting();
