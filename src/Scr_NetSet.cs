@@ -210,6 +210,8 @@ namespace Calleno.MMICommon
         {
             // The entry is edited as a local and written back at the end, so the change is kept in
             // the list.
+            if (m_AdapterList == null || m_AdapterList.Count == 0)
+                return;
             NetworkSetting.CallenoIP_ADAPTER_INFO AdapterInfo = m_AdapterList[m_nCurrentPageIndex];
             switch (m_szFocusComponent)
             {

@@ -190,6 +190,7 @@ namespace Calleno.MMICommon
         {
             // The entry is edited through a local variable and stored back into the list at the
             // end, so the change reaches m_AdapterList.
+            if (m_nCurrentPageIndex < 0 || m_nCurrentPageIndex >= m_AdapterList.Count) { return; }
             NetworkSetting.CallenoIP_ADAPTER_INFO adapterInfo = m_AdapterList[m_nCurrentPageIndex];
             switch (m_szFocusComponent)
             {
@@ -626,6 +627,7 @@ namespace Calleno.MMICommon
         {
             // This sets the first adapter to a static address on the module's subnet and applies
             // the whole adapter list at once.
+            if (m_AdapterList.Count == 0) { return; }
             NetworkSetting.CallenoIP_ADAPTER_INFO adapterInfo = m_AdapterList[0];
             adapterInfo.nDHCPEnable = 0;
             adapterInfo.IPAddress = "192.168.2.2";
