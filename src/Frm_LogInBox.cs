@@ -309,11 +309,12 @@ namespace Calleno.MMICommon
 		
 		void SpecialLogInBox_KeyDown(object sender, KeyEventArgs e)
         {
-			// Checks KeyData rather than KeyCode, so only letters and digits pressed with no
-			// modifier raise the flag.
-			if (((int)e.KeyData >= (int)Keys.A && (int)e.KeyData <= (int)Keys.Z) 
-				|| ((int)e.KeyData >= (int)Keys.D0 && (int)e.KeyData <= (int)Keys.D9) 
-				|| ((int)e.KeyData >= (int)Keys.NumPad0 && (int)e.KeyData <= (int)Keys.NumPad9) )
+			// Letter, digit and symbol keys, with or without modifiers, raise the flag.
+			if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) 
+				|| (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9) 
+				|| (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9)
+				|| (e.KeyCode >= Keys.Multiply && e.KeyCode <= Keys.Divide)
+				|| (e.KeyCode >= Keys.OemSemicolon && e.KeyCode <= Keys.OemBackslash) )
 			{
 				MMIApi.bProtectOPLogPostKeydown = true;
 			}
