@@ -130,7 +130,7 @@ namespace Calleno.MMICommon.BackupRestore
                 
                 writer.Flush();
                 
-                FileStream fs = File.Open(szParamFile, FileMode.OpenOrCreate);
+                FileStream fs = File.Open(szParamFile, FileMode.Create);
                 paramTxt.WriteTo(fs);
                 fs.Close();
 
