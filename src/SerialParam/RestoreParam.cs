@@ -199,10 +199,9 @@ namespace Calleno.MMICommon.SerialParam
                                         ((SerialServoEnum.EVendorID)tAxisInfo.VendorID).ToString() +
                                         " Axis-" + Machine.Axis.GetName(tAxisInfo.nAxisID - 1) +
                                         ResMap.Lookup("SerialDriveMsg::ConvertStatus::Fail") + "\n\n";
+                        continue;
                     }
                 }
-                // The records are written even if the conversion failed; the failure only shows up
-                // in the hint text.
                 for (int j = 0; j < allDatas[szKey].Count; ++j)
                 {
                     SerialParamConverter.RestoreDataFormat tmpData = allDatas[szKey][j];
