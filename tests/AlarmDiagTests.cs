@@ -188,6 +188,8 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Fenu, Is.EqualTo("SysLogFindDateTime"));
 
             StringAssert.Contains("Invalid", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogIBit")), "X5", "OK"));
+            StringAssert.Contains("Invalid", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogIBit")), "I70000", "OK"), "a bit number past the log's range");
+            StringAssert.Contains("Invalid", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("FindOPLogAlarm")), "COM70000", "OK"), "an alarm number past the log's range");
 
             TestApp.Ui(() => Cnc.OPLogFlush());
             StringAssert.Contains("exported", TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("ExportLogData")), SaveTo(m_szDir, ""), "OK"));
@@ -265,6 +267,9 @@ namespace MMICommon.Tests
                 Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverDataNo[1].Caption"), Is.EqualTo("1"));
                 Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[1].Caption"), Is.EqualTo("1234"));
                 Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[2].Caption"), Is.EqualTo("-5"));
+                TestApp.Ui(() => values[1] = -1);   // data 1 is unsigned: its 32 bits read as such
+                MMI_Thread.Sleep(500);
+                Assert.That(TestApp.Prop("DriverDataGrid.Lab_DriverData_1[1].Caption"), Is.EqualTo("4294967295"));
             }
             finally { TestApp.Ui(() => { values[1] = 0; values[2] = 0; }); }
         }

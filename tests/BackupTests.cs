@@ -129,6 +129,7 @@ namespace MMICommon.Tests
                 TestApp.Ui(() => { Cnc.Param[401] = nParam + 5; Cnc.State[101] = nAbs + 1000; });
                 MMI_Thread.Sleep(500);
                 Assert.IsTrue(File.Exists(@"\DiskC\AB\isNeedAutoBackup.txt") && File.Exists(@"\DiskA\AB\isNeedAutoBackup.txt"));
+                File.WriteAllText(@"\DiskA\AB\S1_20240101_AB_OCRes_1234ABCD.zip", "");   // the maker-resource auto backup, which no parameter change renews
                 // The next start's auto backup (AB.Action.Start in the last start phase), run here once more.
                 ab.GetMethod("Start").Invoke(Activator.CreateInstance(ab, true), null);
                 WaitAutoBackupEnd();
@@ -137,8 +138,23 @@ namespace MMICommon.Tests
                 using (StreamReader r = new StreamReader(z.GetInputStream(z.Cast<ZipEntry>().Single(e => e.Name.EndsWith("/param.dat")))))
                     Assert.That(r.ReadToEnd(), Does.Contain("401=" + (nParam + 5)));
                 Assert.That(Directory.GetFiles(@"\DiskC\AB", "*_AB_*.zip"), Is.Not.Empty);
+                Assert.IsTrue(File.Exists(@"\DiskA\AB\S1_20240101_AB_OCRes_1234ABCD.zip"), "the maker-resource backup stays");
             }
             finally { TestApp.Ui(() => { Cnc.Param[401] = nParam; Cnc.State[101] = nAbs; }); }
+        }
+
+        [Test]
+        public void RestoreOfABackupNamedLikeASystemPackageShowsItsItems()
+        {
+            BackupAs("SB_T9", i => i == (int)Scr_SelectItem.SelectItem.PARAMETER);
+            string szZip = Directory.GetFiles(m_szDir, "SB_T9_MB_*.zip").Single();
+            TestApp.Home();
+            TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
+            // A restore earlier in the run leaves RESTORE off until the next start.
+            TestApp.Ui(() => Sys.Fenubar.Button["RestoreSys"].Enable());
+            TestApp.Answering(() => TestApp.Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
+            Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
+            Assert.AreEqual("False", TestApp.Prop("BackupItemGroup.CallenoBackup.Select"), "not restored as a whole system");
         }
 
         [Test]

@@ -125,6 +125,9 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_ScreenTitle.Caption"]), Is.EqualTo("Custom title"));
             TestApp.Act("BACKGNDATTR_Lab_Hint.Caption=Custom hint");
             Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_Hint.Caption"]), Is.EqualTo("Custom hint"));
+            // A wrong password runs the actions given for it; a part shorter than the option's search is passed over.
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new Calleno.OpenCNC.Forms.ActionEventArgs("CUSTOMPASS_1234|CORACN:M|INCORACN:PUTMAINTITLE_Wrong")), "9999", "OK");
+            Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_ScreenTitle.Caption"]), Is.EqualTo("Wrong"));
         }
 
         [Test]
@@ -276,8 +279,9 @@ namespace MMICommon.Tests
             try
             {
                 File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "ExamplePlugin.dll"), szDir + "Dll/ExamplePlugin.dll", true);
-                File.WriteAllText(szDir + "Config/DllAction.config", "<Config><DllActionDecl><DllAction><ID>Example</ID><FileName>ExamplePlugin.dll</FileName>" +
-                    "<NameSpace>ExamplePlugin</NameSpace><ClassName>ExampleAction</ClassName><ProcName>Run</ProcName></DllAction></DllActionDecl></Config>");
+                // An empty element and an escaped text are read as they stand.
+                File.WriteAllText(szDir + "Config/DllAction.config", "<Config><DllActionDecl><DllAction/><DllAction><ID>Example</ID><FileName>ExamplePlugin.dll</FileName>" +
+                    "<NameSpace>ExamplePlugin</NameSpace><ClassName>ExampleAction</ClassName><ProcName>Run</ProcName><Note/><Remark>A &amp; B</Remark></DllAction></DllActionDecl></Config>");
                 TestApp.Act("DLL_Example");
                 Assert.That(TestApp.Ui(() => Sys.BackgndBrowser.ComponentProperty["Lab_Hint.Caption"]), Is.EqualTo("Example DllAction on Scr_PosCoord"));
             }

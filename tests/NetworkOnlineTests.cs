@@ -120,7 +120,7 @@ namespace MMICommon.Tests
                 doc.Load(Paths.Res.Maker.Root + "\\Common\\ConfigInfo_Wifi.xml");
                 return doc.SelectSingleNode("//WifiPlace/" + szNode).InnerText;
             };
-            System.Net.HttpListener module = WifiModule.Listen(new[] { "Office", "Shop Floor" });
+            System.Net.HttpListener module = WifiModule.Listen(new[] { "Office", "R&D Floor" });
             try
             {
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoWifiPreSet")), Has.Some.Contains("Preset"));
@@ -130,18 +130,18 @@ namespace MMICommon.Tests
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoLoginWifiMudule")), Is.Empty);
                 Assert.AreEqual(ResMap.Lookup("MMI::WifiSet::LoginSuccess"), TestApp.Prop("Lab_ModuleStatue.Caption"));
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoScanSSID")), Is.Empty);
-                Assert.AreEqual("Shop Floor", TestApp.Prop("SSIDGrid.Inp_SSID[2].Value"));
+                Assert.AreEqual("R&D Floor", TestApp.Prop("SSIDGrid.Inp_SSID[2].Value"));
                 Assert.AreEqual("", TestApp.Prop("SSIDGrid.Inp_SSID[3].Value"));
 
                 TestApp.Act("DoChooseSSID");
                 TestApp.Ui(() => Page("SSIDGrid.Inp_SSID[2]").SetFocusTo("SSIDGrid.Inp_SSID[2]"));
                 TestApp.Act("DoSSIDOk");
-                Assert.AreEqual("Shop Floor", TestApp.Prop("Inp_SSIDName.Value"));
-                Edit("Inp_Password", "secret1");
+                Assert.AreEqual("R&D Floor", TestApp.Prop("Inp_SSIDName.Value"));
+                Edit("Inp_Password", "p+ss&1");
                 Assert.That(TestApp.Answering(() => TestApp.Act("DoWifiConnect")), Has.Some.Contains("Setting the SSID"));
                 Assert.AreEqual(ResMap.Lookup("MMI::WifiSet::WifiSSIDSetOk"), TestApp.Prop("Lab_ConnectStatus.Caption"));
                 Assert.AreEqual("True", saved("WifiSetup"));
-                Assert.AreEqual("Shop Floor", saved("SSIDName"));
+                Assert.AreEqual("R&D Floor", saved("SSIDName"));
             }
             finally
             {
@@ -184,6 +184,8 @@ namespace MMICommon.Tests
             TestApp.Act("DoUndo");
             Assert.AreEqual("0", Dipole("TransferMode"));
             Assert.AreEqual("", Dipole("ServerIP"));
+            TestApp.Answering(() => TestApp.Act("DoKernelConnect"));
+            Assert.AreEqual("", Dipole("ServerIP"), "the edit undone is not written by the next connect");
         }
 
         [Test]

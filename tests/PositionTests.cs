@@ -113,6 +113,12 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(7.25));
             Assert.That(TestApp.Ui(() => Cnc.SystemVar[(int)SysVarStructure.eMPGShift, (int)SysVarStructure.eMPGShift_Start + 1]), Is.EqualTo(1.5));
 
+            // In a cycle the controller takes no offset: the row is not cleared.
+            TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.CYCLE_START);
+            try { ActAnswering("ClearCurrentWorkPieceTable", DialogResult.Yes); }
+            finally { TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.READY); }
+            Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(7.25));
+
             List<string> p = ActAnswering("ClearCurrentWorkPieceTable", DialogResult.Yes);
             Assert.That(p, Has.Some.Contains(ResMap.Lookup("MMI::Message::ClearCurrentWorkPieceTable")));
             Assert.That(TestApp.Ui(() => Cnc.WorkpieceFrame[1].Origin[0]), Is.EqualTo(0.0));
@@ -163,6 +169,11 @@ namespace MMICommon.Tests
             List<string> p = ActAnswering("DoCompleteSetup", DialogResult.Yes);
             Assert.That(p, Has.Some.EqualTo(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear")));
             Assert.That(LastBlocks(), Is.EqualTo(""));
+            TestApp.Ui(() => Cnc.RegistryVar[4757] = 0);   // third point on the first, on the other side of the second
+            Assert.That(ActAnswering("DoCompleteSetup", DialogResult.Yes), Has.Some.EqualTo(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear")));
+            TestApp.Ui(() => Cnc.RegistryVar[4754] = 10000);   // second point on the first
+            Assert.That(ActAnswering("DoCompleteSetup", DialogResult.Yes), Has.Some.EqualTo(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear")));
+            Assert.That(LastBlocks(), Is.EqualTo(""));
         }
 
         [Test]
@@ -184,6 +195,11 @@ namespace MMICommon.Tests
             TestApp.Ui(() => Cnc.PLC.RRegister[31] = 3000);
             TestApp.Act("DoTeachPx2");
             Assert.That(TestApp.Ui(() => Cnc.PLC.RRegister[1026]), Is.EqualTo(2000));
+
+            // A workpiece number that is no number is refused as a frame that cannot be written.
+            Enter("Inp_WorkPieceNo", "abc");
+            Assert.That(ActAnswering("DoLatchAuxCord", DialogResult.Yes), Has.Some.EqualTo(ResMap.Lookup("MMI::Machine::SetInhibit")));
+            Enter("Inp_WorkPieceNo", "1");
 
             // Metric (state 76 'G'): register units of 0.001 mm (parameter 17 = 2) become mm.
             int nUnit = TestApp.Ui(() => Cnc.State[76]);
@@ -266,11 +282,12 @@ namespace MMICommon.Tests
         [Test]
         public void MpgShiftSignalOpensThePopupInAutoAndExitClearsIt()
         {
-            TestApp.Ui(() => Cnc.PLC.RRegister[606] = 1);
+            TestApp.Ui(() => Cnc.PLC.RRegister[606] = 1 | 4);
             MMI_Thread.Sleep(800);
             Assert.That(TestApp.Active, Is.TypeOf<Scr_PopupMPG>());
             TestApp.Act("ExitMPG");
-            Assert.That(TestApp.Ui(() => Cnc.PLC.RRegister[606] & 1), Is.EqualTo(0));
+            Assert.That(TestApp.Ui(() => Cnc.PLC.RRegister[606]), Is.EqualTo(4), "only the shift signal is cleared");
+            TestApp.Ui(() => Cnc.PLC.RRegister[606] = 0);
             Assert.That(TestApp.Active, Is.Not.TypeOf<Scr_PopupMPG>());
         }
     }

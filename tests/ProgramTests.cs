@@ -142,6 +142,24 @@ namespace MMICommon.Tests
             TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
             Assert.That(File.Exists(NcPath("Z_REN")), Is.False);
             Assert.That(TestApp.Ui(() => ((ListView)typeof(OBFileList).GetField("m_FileListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FileList())).Items.Cast<ListViewItem>().Any(i => i.Text == "Z_REN")), Is.False, "the last row goes with its file");
+
+            Directory.CreateDirectory(NcPath("T_SUB"));
+            NcFile("T_SUB/O9", "M30\r\n");
+            NcFile("T_SUBO9", "M30\r\n");
+            try
+            {
+                FocusFile("T_SUB");
+                ActivateFile();
+                FocusFile("O9");
+                TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
+                Assert.That(File.Exists(NcPath("T_SUB/O9")), Is.False, "the file in the folder is deleted");
+                Assert.That(File.Exists(NcPath("T_SUBO9")), Is.True, "not the file named by folder and file joined");
+            }
+            finally
+            {
+                Directory.Delete(NcPath("T_SUB"), true);
+                File.Delete(NcPath("T_SUBO9"));
+            }
         }
     
         [Test]
@@ -247,6 +265,14 @@ namespace MMICommon.Tests
                 b.ProcessKeyInFinish();
             }, "OK");
             StringAssert.Contains("allowed range", szShown);
+            // A range that is no number is refused as well, and the save goes on.
+            TestApp.AnsweringInTurn(() =>
+            {
+                OCBrowser b = (OCBrowser)typeof(Scr_SimuParam).GetField("m_ocbSimuParam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Sys.ScreenManager.ActiveScreen);
+                b.SetFocusTo("Inp_XMin");
+                Sys.BackgndBrowser.ComponentProperty["Inl_Inputbox.Value"] = "abc";
+                b.ProcessKeyInFinish();
+            }, "OK");
             int nPath = TestApp.Ui(() => Cnc.RegistryVar[4001]);
             TestApp.Act("DoOK");
             Assert.That(TestApp.Ui(() => Cnc.RegistryVar[4001]), Is.EqualTo(nPath), "the refused colour is not saved");
@@ -288,6 +314,9 @@ namespace MMICommon.Tests
                 CycleStart(true);
                 MMI_Thread.Sleep(1000);
                 Assert.That(TestApp.Ui(() => Cnc.DNC.GetBufferSize()), Is.EqualTo(nFree - szText.Length), "the whole file went to the controller's DNC buffer");
+                TestApp.Act("DoSelectMainProg");
+                TestApp.Act("ExitSelectMainProg");
+                Assert.That(TestApp.Ui(() => Cnc.DNC.GetBufferSize()), Is.EqualTo(nFree - szText.Length), "leaving the main-program choice during the run keeps the fed data");
                 CycleStart(false);
 
                 DNCVar.DNC_FileName = Path.Combine(szDir, "MISSING.NC");
@@ -366,10 +395,18 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("CycleEditInputOk"));
             Assert.That(TestApp.Ui(() => new[] { "Abs_X", "Abs_Y", "Abs_Z", "R", "F" }.Select(s => CycleInputPage().ComponentProperty["Inp_" + s + ".Value"]).ToArray()),
                 Is.EqualTo(new[] { "10.", "", "-3.", "2.", "100" }));
-            TestApp.Ui(() => CycleInputPage().ComponentProperty["Inp_Abs_Z.Value"] = "-5.");
+            // A value cleared leaves the block.
+            TestApp.Ui(() => { CycleInputPage().ComponentProperty["Inp_Abs_Z.Value"] = "-5."; CycleInputPage().ComponentProperty["Inp_R.Value"] = ""; });
             TestApp.Act("ScrCanCycleDoInputOk");
-            Assert.That(TestApp.Ui(() => EditorText().LineText), Has.Length.EqualTo(2).And.Some.Match(@"^G81 +X10\. Z-5\. R2\. F100;$"));
+            Assert.That(TestApp.Ui(() => EditorText().LineText), Has.Length.EqualTo(2).And.Some.Match(@"^G81 +X10\. Z-5\. F100;$"));
             TestApp.Act("DoSaveFile");
+
+            // A line that ends in an address with no value opens as well.
+            OpenEditor("T_CYCEND", "G81 X10. Z-3. R2. F\r\nM30\r\n");
+            TestApp.Ui(() => EditorText().SetRowColumn(1, 0));
+            TestApp.Act("DoEditCycle");
+            Assert.That(TestApp.Ui(() => Sys.Fenubar.ActiveFenu), Is.EqualTo("CycleEditInputOk"));
+            Assert.That(TestApp.Ui(() => CycleInputPage().ComponentProperty["Inp_Abs_X.Value"]), Is.EqualTo("10."));
         }
 
         [Test]

@@ -166,6 +166,12 @@ namespace MMICommon.Tests
             List<string> msg = Enter("TableMill.Inp_LengthWear[2]", "3.5");
             Assert.That(msg, Is.Not.Empty);
             Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[2].LengthWear), Is.EqualTo(0.02));
+            // The page before the first is the last (tools 97 to 104); clearing it stops at the last tool.
+            int nLast = TestApp.Ui(() => Cnc.ToolTable.Mill.Length);
+            TestApp.Ui(() => { Cnc.TMillTool t = Cnc.ToolTable.Mill[nLast]; t.LengthGeometry = 3; Cnc.ToolTable.Mill[nLast] = t; });
+            TestApp.Ui(() => Sys.ScreenManager.On_KeyDown(null, new KeyEventArgs(Keys.PageUp)));
+            TestApp.Answering(() => TestApp.Act("DoClearToolPage"), DialogResult.Yes, bAnyModal: false);
+            Assert.That(TestApp.Ui(() => Cnc.ToolTable.Mill[nLast].LengthGeometry), Is.EqualTo(0));
         }
 
         [Test]
@@ -175,6 +181,12 @@ namespace MMICommon.Tests
             Assert.That(TestApp.Active, Is.TypeOf<Scr_ToolNo>());
             Enter("ToolNoTable.Inp_Col2[1]", "7");
             Assert.That(TestApp.Ui(() => (int)Cnc.PLC.RRegister[113]), Is.EqualTo(7));
+            // In a cycle an edit is refused and writes nothing, not even the value entered before.
+            int nR103 = TestApp.Ui(() => (int)Cnc.PLC.RRegister[103]);
+            TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.CYCLE_START);
+            try { Assert.That(Enter("ToolNoTable.Inp_Col1[1]", "9"), Is.Not.Empty); }
+            finally { TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.READY); }
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.RRegister[103]), Is.EqualTo(nR103));
         }
 
         [Test]

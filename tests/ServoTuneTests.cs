@@ -119,6 +119,24 @@ namespace MMICommon.Tests
             TestApp.Ui(() => Cnc.State[6] = (int)Cnc.ECncStatus.EStatus_Transferable);
             ActAnswer("DoRestoreParam", 1500);
             Assert.AreEqual(40, TestApp.DriveParam(2, 100));
+
+            // A drive that cannot be reset gets no box: the boxes after it move up, and each still resets its own drive.
+            object drive1 = typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.ServoDrives")
+                .GetMethod("Find", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new[] { typeof(SerialServoEnum.AxisType), typeof(int) }, null)
+                .Invoke(null, new object[] { SerialServoEnum.AxisType.ST_SPINDLE, 1 });
+            System.Reflection.FieldInfo fReset = drive1.GetType().GetField("Reset");
+            fReset.SetValue(drive1, false);
+            try
+            {
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(2, 100, 77);
+                Calleno.KrnlAPI.SerialServo.API.AxisParamPutValue(3, 100, 77);
+                TestApp.Act("DoResetSerialNormal");
+                TestApp.Ui(() => { for (int i = 1; i <= 3; i++) Page().ComponentProperty["AxisItem.Cbx_AxisItem" + i + ".Select"] = i == 1 ? "True" : "False"; });
+                ActAnswer("DoRestoreParam", 1500);
+                Assert.AreEqual(40, TestApp.DriveParam(2, 100));
+                Assert.AreEqual(77, TestApp.DriveParam(3, 100));
+            }
+            finally { fReset.SetValue(drive1, true); }
             TestApp.Ui(() => Cnc.State[6] = nOld);
             // EXIT gives back the screen and the keys under it.
             TestApp.Key(Keys.F5);
