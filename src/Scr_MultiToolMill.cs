@@ -1151,6 +1151,9 @@ namespace Calleno.MMICommon
                     m_nFloatPoint = 4;
                     Value = Value / 10000;
                     break;
+                default:
+                    m_nFloatPoint = 0;
+                    break;
             }
             if (Machine.State.isSI_Unit == false)
             {

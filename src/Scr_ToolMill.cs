@@ -426,6 +426,7 @@ namespace Calleno.MMICommon
                 case 1: m_nFloatPoint = 2; Value /= 100; break; //0.01 mm
                 case 2: m_nFloatPoint = 3; Value /= 1000; break; //0.001 mm
                 case 3: m_nFloatPoint = 4; Value /= 10000; break; //0.0001 mm
+                default: m_nFloatPoint = 0; break;
             }
             //Normalize the value, convert if no "sI" and ctrl precision 0.01 inch
             if (!Machine.State.isSI_Unit)
