@@ -553,8 +553,7 @@ namespace Calleno.MMICommon
                 for (i = 1; i <= m_nToolsPerPage; i++)
                 {
                     n = (PageNo * m_nToolsPerPage) + i;
-                    // Rows past the last tool are hidden. rst still holds the previous tool, so
-                    // that row's cells are filled from it.
+                    // Rows past the last tool are hidden, along with their input fields.
                     if (n > m_nTotalToolCount)
                     {
                         m_ocbMultiToolTable.ComponentProperty["TableMill.lbl_ToolNo[" + i.ToString() + "].Visible"] = "FALSE";
@@ -568,6 +567,11 @@ namespace Calleno.MMICommon
                     }
                     if (m_TableType == ToolSetType.Nose)
                     {
+                        for (k = 1; k <= 3; k++)
+                            m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field" + k.ToString() + "[" + i.ToString() + "].Visible"]
+                                = (n > m_nTotalToolCount) ? "FALSE" : "TRUE";
+                        if (n > m_nTotalToolCount)
+                            continue;
                         m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field1[" + i.ToString() + "].Value"] = rst.RadiusGeometry.ToString();
                         m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field1[" + i.ToString() + "].HintLabel"] = "";
                         m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field2[" + i.ToString() + "].Value"] = rst.RadiusWear.ToString();
@@ -591,7 +595,7 @@ namespace Calleno.MMICommon
                         if (n > m_nTotalToolCount)
                         {
                             m_ocbMultiToolTable.ComponentProperty["TableMill.Inp_Field" + j.ToString() + "[" + i.ToString() + "].Visible"] = "FALSE";
-                            break;
+                            continue;
                         }
                         else
                         {
