@@ -58,9 +58,8 @@ namespace Calleno.MMICommon
         {
             WinApi.ShowCursor(true);    // system->MMI 
             SB.DeinitMsgQueue();
-            // This clears the lowest bit of each hex digit in this register when the form is
-            // disposed.
-            Cnc.PLC.RRegister[606] &= 286331152; //0x11111110
+            // This clears bit 0 (the MPG shift signal) of this register when the form is disposed.
+            Cnc.PLC.RRegister[606] &= ~1;
             base.Dispose(disposing);
         }
 
