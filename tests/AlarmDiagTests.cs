@@ -13,7 +13,7 @@ using Control = System.Windows.Forms.Control;
 
 namespace MMICommon.Tests
 {
-    /// <summary>Alarm, diagnosis, ladder, operator log and information screens (issue 12).</summary>
+    /// <summary>Alarm, diagnosis, ladder, operator log and information screens.</summary>
     [TestFixture]
     public class AlarmDiagTests : TempDirFixture
     {

@@ -7,7 +7,7 @@ using NUnit.Framework;
 
 namespace MMICommon.Tests
 {
-    /// <summary>What the drives and the kernel keep over a restart (issue 47): the drive values saved to their memory, the serial PLC axes' tables.</summary>
+    /// <summary>What the drives and the kernel keep over a restart: the drive values saved to their memory, the serial PLC axes' tables.</summary>
     [TestFixture]
     public class KeptServoTests : AppFixture
     {

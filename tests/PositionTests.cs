@@ -13,7 +13,7 @@ using Control = System.Windows.Forms.Control;
 namespace MMICommon.Tests
 {
     /// <summary>
-    /// Position and work-coordinate screens (issue 8): each job through its entry action, the page and
+    /// Position and work-coordinate screens: each job through its entry action, the page and
     /// the controller stand-in; message boxes are answered from a second thread as an operator would.
     /// </summary>
     [TestFixture]

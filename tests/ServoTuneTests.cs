@@ -8,7 +8,7 @@ using Calleno.OpenCNC;
 
 namespace MMICommon.Tests
 {
-    /// <summary>Serial servo, adjustment and tuning screens (issues 14, 15) on the settings' three serial drives.</summary>
+    /// <summary>Serial servo, adjustment and tuning screens on the settings' three serial drives.</summary>
     [TestFixture]
     public class ServoTuneTests : AppFixture
     {
