@@ -59,7 +59,7 @@ namespace Calleno.MMICommon
         //-------------------------------------------------
         public List<string> GetAllFileName()
         {
-            // Folders are inserted into the list AllFiles returns, not into a copy of it.
+            // AllFiles returns a copy of the data's file list, so folders can be inserted into it.
             List<string> fileNames = m_FileListData.AllFiles;
 
             if (m_FileListView.isFolderSelectable)
