@@ -246,7 +246,7 @@ namespace Calleno.MMICommon
             // Page count rounds up and includes the external shift row and, when usable, the MPG
             // shift row. Example: 32 workpieces plus 2 rows with 6 rows per page gives ceil(34 / 6)
             // = 6 pages.
-            m_nWorkPiecePage = (int)Math.Ceiling((double)(m_nMaxWorkPieceNum + 1 + (Machine.MPGShiftUsable ? 1 : 0)) / (double)m_nWorkPiecePageCount);
+            m_nWorkPiecePage = (int)Math.Ceiling((double)(m_nMaxWorkPieceNum + 1 + (Machine.MPGShiftUsable ? 1 : 0)) / m_nWorkPiecePageCount);
 
             m_ocbWorkPiece.LoadPage(Paths.Res.RePath(@"Screen\WorkPiece\Brw_WorkPiece_Main.xml"), true);
 

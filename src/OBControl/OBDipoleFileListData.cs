@@ -132,7 +132,7 @@ namespace Calleno.MMICommon.OBControl
             // string.
             if ((nIndex < m_SubDirList.Count) || (nIndex >= m_SubDirList.Count + m_FileList.Count)) return "";
             // The size is built from the high and low words as one 64-bit value.
-            return (((ulong)m_FileList[nIndex-m_SubDirList.Count].nFileSizeHigh << 32) + (ulong)m_FileList[nIndex-m_SubDirList.Count].nFileSizeLow).ToString();
+            return (((ulong)m_FileList[nIndex-m_SubDirList.Count].nFileSizeHigh << 32) + m_FileList[nIndex-m_SubDirList.Count].nFileSizeLow).ToString();
         }
 
         public string GetFileDate(int nIndex)
