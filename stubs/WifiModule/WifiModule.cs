@@ -67,10 +67,12 @@ public static class WifiModule
                 answer = LoginPage();
                 break;
             case "form2RepeaterScanSetup.cgi":
-                // 1 starts a site survey, 2 publishes what it found on scan_ssid_result.htm.
+                // 1 runs a site survey, 2 publishes what it found on scan_ssid_result.htm. The survey's
+                // list is published as soon as it is done too: the program drops its post of 2 unread and
+                // asks for the page at once, so the page may be asked for before that post arrives.
                 if (m_bLoggedIn && Field(form, "startScanUplinkAp") == "1")
                     m_Surveyed = networks.ToList();
-                else if (m_bLoggedIn && Field(form, "startScanUplinkAp") == "2" && m_Surveyed != null)
+                if (m_bLoggedIn && (Field(form, "startScanUplinkAp") == "1" || Field(form, "startScanUplinkAp") == "2") && m_Surveyed != null)
                     m_szScanResult = "Site surveyed Access Point List\nSSID\n"
                         + (m_Surveyed.Count == 0 ? "No Wireless SSID Found!\n" : string.Join("\n", m_Surveyed) + "\n");
                 answer = m_bLoggedIn ? m_szScanResult : LoginPage();
