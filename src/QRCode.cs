@@ -65,10 +65,8 @@ namespace Calleno.MMICommon
         =========================================================*/
         public void Encode(EEncodeType EType)
         {   
-            // The worker sets this field under m_QRLock just before encoding, so the type chosen
+            // The worker sets m_EEncodeType under m_QRLock just before encoding, so the type chosen
             // here is the one that gets encoded.
-            EEncodeType RequestedType = EType;
-
             MMI_Thread ThreadEncode ;
 		    // Encoding waits up to m_nServoInfoTimeOut for servo data, so it runs off the calling
 		    // thread. Runs are serialized inside DoEncodeQRCode through m_QRLock.
@@ -76,7 +74,7 @@ namespace Calleno.MMICommon
 		    {
 		        lock (m_QRLock)
 		        {
-		            m_EEncodeType = RequestedType;
+		            m_EEncodeType = EType;
 		            this.DoEncodeQRCode();
 		        }
 		    }));
