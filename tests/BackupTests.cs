@@ -151,7 +151,7 @@ namespace MMICommon.Tests
             TestApp.Home();
             TestApp.Ui(() => Sys.ActionCenter.ChangeFenu("SystemManager"));
             // A restore earlier in the run leaves RESTORE off until the next start.
-            TestApp.Ui(() => Sys.Fenubar.Button["RestoreSys"].Enable());
+            TestApp.EnableInstallKeys();
             TestApp.Answering(() => TestApp.Key(Keys.F2), DialogResult.Yes, m_szDir, Path.GetFileName(szZip));
             Assert.AreEqual("True", TestApp.Prop("BackupItemGroup.Parameter.Select"));
             Assert.AreEqual("False", TestApp.Prop("BackupItemGroup.CallenoBackup.Select"), "not restored as a whole system");

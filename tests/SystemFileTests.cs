@@ -202,7 +202,7 @@ namespace MMICommon.Tests
                 if (bReg) using (var k = Init()) k.SetValue("Launch50", szLaunch); else File.Delete(szAutoRun);
                 File.Delete(@"\DiskC\" + szName);
                 File.Delete(@"\DiskC\SoftwareBackup\temp\" + szName);
-                EnableInstallKeys();
+                TestApp.EnableInstallKeys();
             }
         }
 
@@ -232,18 +232,14 @@ namespace MMICommon.Tests
                 if (Environment.OSVersion.Version.Major < 6) File.Delete(szAutoRun);
                 File.Delete(@"\DiskC\" + szName);
                 File.Delete(@"\DiskC\SoftwareBackup\temp\" + szName);
-                EnableInstallKeys();
+                TestApp.EnableInstallKeys();
             }
         }
 
         /// <summary>The CE image's launch list (HKLM\Init), where an install queues its package.</summary>
         static Microsoft.Win32.RegistryKey Init() { return Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Init", true); }
 
-        /// <summary>The install soft keys an install disables until the restart.</summary>
-        static void EnableInstallKeys()
-        {
-            TestApp.Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
-        }
+
 
         static Calleno.OpenCNC.Forms.OCFenuBar Fenu()
         {
@@ -294,7 +290,7 @@ namespace MMICommon.Tests
                 using (var k = Init()) k.SetValue("Launch50", szLaunch);
                 foreach (string f in Directory.GetFiles(@"\DiskC", "package_*.zip").Except(pkgs).Concat(new[] { @"\DiskC\NK.bin", @"\DiskC\Reboot.img" })) File.Delete(f);
                 TestApp.Ui(() => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "frmReboot").ToList()) f.Close(); });
-                EnableInstallKeys();
+                TestApp.EnableInstallKeys();
             }
         }
 
@@ -334,7 +330,7 @@ namespace MMICommon.Tests
             {
                 using (var k = Init()) k.SetValue("Launch50", szLaunch);
                 if (szPkg != null) File.Delete(szPkg);
-                EnableInstallKeys();
+                TestApp.EnableInstallKeys();
             }
         }
 

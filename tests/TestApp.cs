@@ -183,6 +183,12 @@ namespace MMICommon.Tests
 
         public static string Fenu { get { return Ui(() => Sys.Fenubar.ActiveFenu); } }
 
+        /// <summary>The install soft keys an install or a restore disables until the restart.</summary>
+        public static void EnableInstallKeys()
+        {
+            Ui(() => { foreach (string b in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile", "DeviceInstall" }) Sys.Fenubar.Button[b].Enable(); });
+        }
+
         /// <summary>Back to the first screen and the main soft keys, as the hot keys do first.</summary>
         public static void Home()
         {
