@@ -24,6 +24,9 @@ namespace MMICommon.Tests
         public static void Start()
         {
             if (s_Form != null) return;
+            // Each run starts from fresh device disks (\DiskC with the controller's data, \DiskA), whatever an earlier run wrote there.
+            foreach (string szDisk in new[] { "/DiskC", "/DiskA" })
+                if (System.IO.Directory.Exists(szDisk)) System.IO.Directory.Delete(szDisk, true);
             // Each run starts from the same trial, whatever an earlier run left in the controller's data.
             SetUseTime(TrialHours * 3600L);
             MMI_Thread ui = new MMI_Thread(() => Calleno.MMICommon.Startup.Startup.Run(new[] { "0", "1" }));
