@@ -381,6 +381,15 @@ namespace MMICommon.Tests
                 type("30");
                 TestApp.Act("CUSTOMTABLE_SAVEFILE");
                 Assert.That(File.ReadAllText(szFile), Does.Contain("<Field Name=\"Feed\" Value=\"30\""));
+                // The page's file list reads the files' first lines in its own thread; saves meanwhile still write the table.
+                OBFileListData data = TestApp.Ui(() => (OBFileListData)typeof(OBFileList).GetField("m_FileListArray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(typeof(Scr_CustomXml).GetField("m_OB_FileList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ScreenManager.Screen_CustomXML)));
+                int nRow = data.SubDirList.Count + data.FileList.FindIndex(f => f.Name == Path.GetFileName(szFile));
+                bool bSaved = false;
+                System.Threading.Tasks.Task reader = System.Threading.Tasks.Task.Run(() => { for (int n = 0; n < 5000 && !bSaved; n++) data.GetFileContent(nRow, 5); });
+                int nEmpty = Enumerable.Range(0, 50).Count(n => { TestApp.Act("CUSTOMTABLE_SAVEFILE", 0); return new FileInfo(szFile).Length == 0; });
+                bSaved = true;
+                reader.Wait();
+                Assert.That(nEmpty, Is.Zero);
                 TestApp.Act("CUSTOMTABLE_DELETELINE");
                 TestApp.Act("CUSTOMTABLE_RELOADFILE");
                 Assert.That(TestApp.Ui(() => table.ComponentProperty["L0_Feed.Caption"]), Is.EqualTo("30"));

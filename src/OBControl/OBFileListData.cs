@@ -391,9 +391,10 @@ namespace Calleno.MMICommon.OBControl
                 else
                 {
                     // Files are decoded with the controller's code page, so the preview shows
-                    // names and comments in the same encoding as the panel.
+                    // names and comments in the same encoding as the panel. The list reads in its
+                    // own thread, so a file the program writes meanwhile is shared for writing.
                     Encoding target = Encoding.GetEncoding(ComponentApi.GetCodePage());
-                    using (sr = new StreamReader(m_szPath + "\\" + fi.Name, target))
+                    using (sr = new StreamReader(new FileStream(m_szPath + "\\" + fi.Name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), target))
                     {
                         for (i = 0; i < nLinesNum; i++)
                         {

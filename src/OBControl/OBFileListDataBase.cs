@@ -179,7 +179,8 @@ namespace Calleno.MMICommon.OBControl
             try
             {
                 if (Str.Equ(Disk.File.Ext(szFile), ".zip")) return ZipFunc.GetComment(szFile);
-                using (StreamReader sr = new StreamReader(szFile))
+                // Read in the listing thread: a file the program writes meanwhile is shared for writing.
+                using (StreamReader sr = new StreamReader(new FileStream(szFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     string szLine = sr.ReadLine();
                     return szLine == null ? "" : szLine;
