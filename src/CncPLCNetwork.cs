@@ -34,7 +34,7 @@ namespace Calleno.MMICommon
             m_mcastAddress = IPAddress.Parse("224.168.100.2");
             String strHostName = Dns.GetHostName();
             IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
-            m_szLocalIPAddress = ipEntry.AddressList[0].ToString();
+            m_szLocalIPAddress = Array.Find(ipEntry.AddressList, delegate(IPAddress a) { return a.AddressFamily == AddressFamily.InterNetwork; }).ToString();
 
             m_PLCSend = new CncPLCNetworkSend(m_nNetID,m_nStartRNo, m_nRLength, m_mcastAddress, 11000, m_szLocalIPAddress);
             m_PLCReceive = new CncPLCNetworkReceive(m_nNetID, m_nStartRNo, m_nRLength, m_mcastAddress, 11000, m_szLocalIPAddress);
@@ -135,13 +135,13 @@ namespace Calleno.MMICommon
 
             if (bTimeout == true)
             {
-                nRTimeOut = nRTimeOut & (~nIDBit);
-                nRConnect = nRConnect | nIDBit;
+                nRConnect = nRConnect & (~nIDBit);
+                nRTimeOut = nRTimeOut | nIDBit;
             }
             else
             {
-                nRConnect = nRConnect & (~nIDBit);
-                nRTimeOut = nRTimeOut | nIDBit;
+                nRTimeOut = nRTimeOut & (~nIDBit);
+                nRConnect = nRConnect | nIDBit;
             }
             Cnc.PLC.RRegister[512] = nRTimeOut;
             Cnc.PLC.RRegister[513] = nRConnect;
@@ -157,7 +157,14 @@ namespace Calleno.MMICommon
                 Socket remote = (Socket)iar.AsyncState;
                 int recv = remote.EndReceiveFrom(iar, ref remoteEP);
                 String stringData = System.Text.Encoding.ASCII.GetString(m_bytes, 0, recv);
-                PutRValue(stringData);
+                try
+                {
+                    PutRValue(stringData);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.ToString());
+                }
                 EndPoint remoteSendEP = (EndPoint)ipEP;
                 if (this != null)
                 {
@@ -190,12 +197,8 @@ namespace Calleno.MMICommon
         private void PutRValue(string szXmlString)
         {
 
-            if (!System.IO.File.Exists(szXmlString))
-            {
-                return;
-            }
             int nStartId, nLength, nID;
-            XmlTextReader tR = CallenoDES.XmlReader(szXmlString);
+            XmlTextReader tR = new XmlTextReader(new System.IO.StringReader(szXmlString));
             nID = 0;
             while (tR.Read())
             {
@@ -240,7 +243,7 @@ namespace Calleno.MMICommon
                                     nValue = Num.FastIntParse(tR.Value);
                                 }
                             }
-                            if (nKey > 0)
+                            if (nKey > 0 && nKey < Cnc.PLC.RRegister.Length)
                             {
                                 Cnc.PLC.RRegister[nKey] = nValue;
                             }

@@ -87,9 +87,9 @@ namespace Calleno.MMICommon
                 using (StreamWriter sw = File.AppendText(m_szCurrentPath))
                 {
                     sw.WriteLine(szWriteStr);
+                    sw.Close();
                     //備份
                     File.Copy(m_szCurrentPath, m_szBackUpPath, true);
-                    sw.Close();
                 }
             }
             catch

@@ -51,7 +51,8 @@ namespace Calleno.MMICommon
                                                           "Cbx_Registry",
                                                           "Cbx_SerialPLCAxisParam",
                                                           "Cbx_ECamData", 
-                                                          "Cbx_RotParam"};
+                                                          "Cbx_RotParam",
+                                                          "Cbx_ResString"};
 
         public Scr_ExportItem()
         {
@@ -262,6 +263,7 @@ namespace Calleno.MMICommon
             m_ocbExportItem.ComponentProperty["ExportGroup.Cbx_ParameterExt.Enabled"] = strEanabled;
             m_ocbExportItem.ComponentProperty["ExportGroup.Cbx_MacroAlarm.Enabled"] = strEanabled;
             m_ocbExportItem.ComponentProperty["ExportGroup.Cbx_Registry.Enabled"] = strEanabled;
+            m_ocbExportItem.ComponentProperty["ExportGroup.Cbx_ResString.Enabled"] = strEanabled;
             // A feature the machine lacks stays disabled even when the other boxes are enabled.
             m_ocbExportItem.ComponentProperty["ExportGroup.Cbx_SerialPLCAxisParam.Enabled"] = Machine.isEnableSerialPLCAxis ? strEanabled : false.ToString();
             m_ocbExportItem.ComponentProperty["ExportGroup.Cbx_ECamData.Enabled"] = Machine.isEnableECam ? strEanabled : false.ToString();

@@ -2830,11 +2830,12 @@ namespace Calleno.MMICommon
                 int ngp = Convert.ToInt32(szOCTName.Substring(szOCTName.Length - 1, 1));
 
                 m_OCTInfoNoArray[ngp].bNeverShown = true;
+                octProgEditor = new OCText();
             }
 
 
-            // If no component is registered, octProgEditor is still the value passed in, so the
-            // settings below apply to that object.
+            // If no component is registered, the settings below apply to a new editor that is
+            // never shown.
             octProgEditor.Font = new Font(MMIConfig.ProgFontType, MMIConfig.ScrParam_ProgFontSize * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             octProgEditor.Text = "";
 

@@ -182,7 +182,7 @@ namespace Calleno.MMICommon
 
         /// <summary>
         /// Returns false if the source is missing or decryption fails. Any existing destination is
-        /// deleted first, so on failure the old file is gone. Output is written as text.
+        /// deleted first, so on failure the old file is gone. Output is written byte for byte.
         /// </summary>
         static private bool DecryptFile(string srcFileName, string dstFileName, byte[] TripleDESKey, byte[] TripleDESIV)
         {
@@ -212,11 +212,9 @@ namespace Calleno.MMICommon
                         using (CryptoStream csDecrypt = new CryptoStream(fsEncrypted, ictDecryptor, CryptoStreamMode.Read))
                         {
                             // Read the decrypted bytes from the decrypting stream
-                            // and place them in a string.
-                            string cryptString = new StreamReader(csDecrypt).ReadToEnd();
-
-                            StreamWriter of = new StreamWriter(dstFileName);
-                            of.Write(cryptString);
+                            // and write them to the destination file.
+                            FileStream of = new FileStream(dstFileName, FileMode.Create);
+                            csDecrypt.CopyTo(of);
                             of.Close();
                         }
 

@@ -169,8 +169,7 @@ namespace Calleno.MMICommon
 
                             if (!theEntry.IsDirectory)
                             {
-                                // A failure while writing one file is swallowed. The entry still
-                                // counts as done and extraction goes on with the next entry.
+                                // A failure while writing one file ends the extraction as failed.
                                 try
                                 {
                                     using (FileStream writer = new FileStream(strTargetDir + "\\" + strName, FileMode.Create))
@@ -192,7 +191,9 @@ namespace Calleno.MMICommon
                                 }
                                 catch
                                 {
-
+                                    zipStream.Close();
+                                    this.Hide();
+                                    return ResMap.Lookup("MMI::UnZipFileFail");
                                 }
                                 nProgress++;
                             }

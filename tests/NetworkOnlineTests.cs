@@ -342,5 +342,32 @@ namespace MMICommon.Tests
                 Scr_ClientConf.ConfigFile.SetConfigNodeValue("TransferMode", szMode);
             }
         }
+
+        /// <summary>A PLC network node writes the registers a peer's packet carries and keeps receiving after a bad packet;
+        /// R513 marks the peers heard from, R512 those not heard from in 0.3 s.</summary>
+        [Test]
+        public void PlcNetworkNodeTakesThePeersRegistersAndMarksTimeouts()
+        {
+            int nPort = 41000 + new Random().Next(1000);
+            CncPLCNetworkReceive rx = new CncPLCNetworkReceive(1, 100, 4, System.Net.IPAddress.Parse("224.168.100.2"), nPort, "127.0.0.1");
+            rx.ReceiveBroadcastMessages();
+            Action<string> send = szPacket =>
+            {
+                using (var c = new System.Net.Sockets.UdpClient()) c.Send(System.Text.Encoding.ASCII.GetBytes(szPacket), szPacket.Length, "127.0.0.1", nPort);
+                MMI_Thread.Sleep(300);
+            };
+            Cnc.PLC.RRegister[3000] = 0;
+            send("<RegPacket ID=\"2\"><R N=\"3000\" V=\"7\"/><R N=\"9999999\" V=\"1\"/></RegPacket>");
+            Assert.AreEqual(7, Cnc.PLC.RRegister[3000]);
+            Assert.AreEqual(4, Cnc.PLC.RRegister[513] & 4, "connected");
+            Assert.AreEqual(0, Cnc.PLC.RRegister[512] & 4);
+            send("<RegPacket ID=\"2\"><R N=");
+            send("<RegPacket ID=\"2\"><R N=\"3000\" V=\"8\"/></RegPacket>");
+            Assert.AreEqual(8, Cnc.PLC.RRegister[3000], "still receiving after a bad packet");
+            MMI_Thread.Sleep(400);
+            rx.ReceiveTimer_Tick(null);
+            Assert.AreEqual(4, Cnc.PLC.RRegister[512] & 4, "timed out");
+            Assert.AreEqual(0, Cnc.PLC.RRegister[513] & 4);
+        }
     }
 }

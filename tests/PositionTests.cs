@@ -290,5 +290,15 @@ namespace MMICommon.Tests
             TestApp.Ui(() => Cnc.PLC.RRegister[606] = 0);
             Assert.That(TestApp.Active, Is.Not.TypeOf<Scr_PopupMPG>());
         }
+
+        /// <summary>A function key sets its panel S-bit while held (F9 467, F10 468, F11 469).</summary>
+        [Test]
+        public void FunctionKeySetsItsSBitWhileHeld()
+        {
+            TestApp.Ui(() => MMIApi.CaptureForm_KeyDown(null, new KeyEventArgs(Keys.F10)));
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.SBit[468]), Is.EqualTo(255));
+            TestApp.Ui(() => MMIApi.CaptureForm_KeyUp(null, new KeyEventArgs(Keys.F10)));
+            Assert.That(TestApp.Ui(() => (int)Cnc.PLC.SBit[468]), Is.EqualTo(0));
+        }
     }
 }

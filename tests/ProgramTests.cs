@@ -150,6 +150,8 @@ namespace MMICommon.Tests
             {
                 FocusFile("T_SUB");
                 ActivateFile();
+                TestApp.Ui(() => FileList().CopyFile(NcPath("T_SUB/O9"), NcPath("T_SUB/O8")));
+                Assert.That(TestApp.Ui(() => FileList().GetFileName(((ListView)typeof(OBFileList).GetField("m_FileListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FileList())).Items.Cast<ListViewItem>().ToList().FindIndex(i => i.Text == "O8"))), Is.EqualTo("O8"), "the copy's row, after the folder rows, names its file");
                 FocusFile("O9");
                 TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
                 Assert.That(File.Exists(NcPath("T_SUB/O9")), Is.False, "the file in the folder is deleted");

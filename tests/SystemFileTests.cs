@@ -169,9 +169,11 @@ namespace MMICommon.Tests
             TestApp.Act("DoSysFileExportSelect");
             Assert.That(TestApp.Active.GetType().Name, Is.EqualTo("Scr_ExportItem"));
             TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().set_ComponentProperty("ExportGroup.Cbx_Parameter.Select", "True"));
+            TestApp.Ui(() => Sys.ScreenManager.ActiveScreen.Controls.OfType<Calleno.OpenCNC.Forms.OCBrowser>().First().set_ComponentProperty("ExportGroup.Cbx_ResString.Select", "True"));
             TestApp.Answering(() => TestApp.Act("DoSelectESysFileLoc"), DialogResult.Yes, m_szDir);
             Assert.That(TestApp.Answering(() => TestApp.Act("DoExportSysFile"), DialogResult.Yes, m_szDir), Has.Some.Contains("exported"));
             Assert.AreEqual(File.ReadAllText(Paths.CncDir.Param + "\\param.dat"), File.ReadAllText(Path.Combine(m_szDir, "param.dat")));
+            Assert.That(File.Exists(Path.Combine(m_szDir, "String_CncOps_ENG.str")), Is.True, "the resource strings");
         }
 
         [Test]

@@ -103,7 +103,7 @@ namespace Calleno.MMICommon.OBControl
                 for (int i = 0; i < this.m_FileListView.Items.Count; i++)
                 {
                     ListViewItem item = this.m_FileListView.Items[i];
-                    string targetFileName = this.InnerDirPath + @"\" + item.Text;
+                    string targetFileName = this.InnerDirPath + @"\" + (this.m_bShowExtName ? item.Text : this.GetFileName(i));
                     if (item.Checked)
                     {
                         // A file the machine reports as in use is kept, unless the current folder

@@ -641,7 +641,7 @@ namespace Calleno.MMICommon.OBControl
                 bool exist = File.Exists( szDst );
                 bool status = DiskUI.m_FileCopyBox.CopyTo( szSrc, szDst, true, true );
                 if ( status && exist == false )
-                    InsertFileListItem( m_FileListView, szDst );
+                    InsertFileListItem( m_FileListView, Path.GetFileName( szDst ) );
             }
             catch ( IOException e )
             {
@@ -656,7 +656,7 @@ namespace Calleno.MMICommon.OBControl
                 bool exist = File.Exists( szDst );
                 bool status = DiskUI.m_FileCopyBox.MergeHugeNc( szSrc, szDst, true );
                 if ( status && exist == false )
-                    InsertFileListItem( m_FileListView, szDst );
+                    InsertFileListItem( m_FileListView, Path.GetFileName( szDst ) );
             }
             catch ( IOException e )
             {
@@ -724,7 +724,7 @@ namespace Calleno.MMICommon.OBControl
                 for ( i = 0; i < m_FileListView.Items.Count; i++ )
                 {
                     tmpLVI = m_FileListView.Items[ i ];
-                    string fileName = m_szInnerDirPath + "\\" + tmpLVI.Text;
+                    string fileName = m_szInnerDirPath + "\\" + ( m_bShowExtName ? tmpLVI.Text : GetFileName( i ) );
                     if ( tmpLVI.Checked == true )
                     {
                         // A file that Machine reports as in use is kept and reported, except
@@ -779,7 +779,7 @@ namespace Calleno.MMICommon.OBControl
                 for ( i = m_FileListView.Items.Count - 1; i >= 0; i-- )
                 {
                     tmpLVI = m_FileListView.Items[ i ];
-                    string fileName = m_szInnerDirPath + "\\" + tmpLVI.Text;
+                    string fileName = m_szInnerDirPath + "\\" + ( m_bShowExtName ? tmpLVI.Text : GetFileName( i ) );
                     if ( tmpLVI.Checked == true )
                     {
                         if ( !( Machine.isFileInUse( fileName ) && ( m_szInnerDirPath != Paths.Dir.Macro ) ) )
@@ -1211,8 +1211,9 @@ namespace Calleno.MMICommon.OBControl
         }
 
         /// <summary>
-        /// The new row is placed at the sorted position returned by FindInsertIndex, and FileList
-        /// is updated at the same index to keep the row and data orders aligned.
+        /// The new row is placed at the sorted position returned by FindInsertIndex, after the
+        /// folder rows, and FileList is updated at that row less the folder rows to keep the row
+        /// and data orders aligned.
         /// </summary>
         protected virtual void InsertFileListItem( ListView lvw_List, string szName )
         {
@@ -1224,7 +1225,7 @@ namespace Calleno.MMICommon.OBControl
             try
             {
                 fiFileInfo = new FileInfo( InnerDirPath + "\\" + szName );
-                int nIndex = FindInsertIndex( lvw_List, szName );
+                int nIndex = Math.Max( FindInsertIndex( lvw_List, szName ), m_FileListArray.SubDirList.Count );
                 lviItem = new ListViewItem( szName );
 
                 lvsSize = new ListViewItem.ListViewSubItem();
@@ -1235,7 +1236,7 @@ namespace Calleno.MMICommon.OBControl
                 bool hasWarningTable = false;
                 string mtlineStr = string.Empty;
                 string commentString = string.Empty;
-                srSrdrWarningTable = new StreamReader( DirPath + "\\" + fiFileInfo.Name );
+                srSrdrWarningTable = new StreamReader( fiFileInfo.FullName );
                 if ( srSrdrWarningTable != null )
                 {
                     mtlineStr = srSrdrWarningTable.ReadLine();
@@ -1276,9 +1277,10 @@ namespace Calleno.MMICommon.OBControl
                         lvsMulti.Text = "o";
                     lviItem.SubItems.Insert( 1, lvsMulti );
                 }
+                srSrdrWarningTable.Close();
                 lviItem.ImageIndex = 0;
                 lvw_List.Items.Insert( nIndex, lviItem );
-                m_FileListArray.FileList.Insert( nIndex, fiFileInfo );
+                m_FileListArray.FileList.Insert( nIndex - m_FileListArray.SubDirList.Count, fiFileInfo );   // the folder rows come first
             }
             catch
             {
@@ -1414,6 +1416,8 @@ namespace Calleno.MMICommon.OBControl
         {
             ListViewItem lviItem;
             int nForwardBound, nBackBound, nCenter;  // 二分法
+            if ( lvw_List.Items.Count == 0 )
+                return 0;
             nForwardBound = 0;
             nBackBound = lvw_List.Items.Count - 1;
             nCenter = ( nBackBound - nForwardBound ) / 2 + nForwardBound;
@@ -1756,13 +1760,14 @@ namespace Calleno.MMICommon.OBControl
         #region Event Handler
 
         /// <summary>
-        /// Loading is finished once the file rows (total rows minus folder rows) equal
-        /// FileList.Count. Only then is OnRefreshFinished raised and the timer stopped.
+        /// Loading is finished once the file rows (total rows minus folder rows) equal the files
+        /// in FileList less the one hidden by SetHideFileName. Only then is OnRefreshFinished
+        /// raised and the timer stopped.
         /// </summary>
         private void AddFileListItem_Tick( object sender, EventArgs e )
         {
             AddFileList();
-            bool isFinished = (m_FileListArray.FileList.Count == m_FileListView.Items.Count - m_nSubDirsCount);
+            bool isFinished = (m_FileListArray.FileList.FindAll( f => f.Name != m_szHideFileName ).Count == m_FileListView.Items.Count - m_nSubDirsCount);
             if (isFinished)
             {
                 if ( OnRefreshFinished != null )

@@ -346,9 +346,9 @@ namespace Calleno.MMICommon.Remote
                 m_ListenSocket.Listen(10);
                 m_ListenSocket.BeginAccept(new AsyncCallback(OnConnectRequest), m_ListenSocket);
             }
-            catch
+            catch (Exception e)
             {
-
+                ConsoleDebugOut(e.ToString());
             }
         }
 

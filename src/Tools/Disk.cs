@@ -371,11 +371,14 @@ namespace Calleno.MMICommon.Tools
 
                 // The old file is first moved aside to "<name>tmp", then the new file takes its
                 // name, and only then is the old copy removed. An old "tmp" left behind is cleared
-                // first so the move aside can succeed.
+                // first so the move aside can succeed. A new file that could not take the name
+                // gives it back to the old one.
                 string szTmp = szDstFile + "tmp";
                 CheckAndRemove(szTmp);
                 CheckAndMove(szDstFile, szTmp);
                 CheckAndMove(szNewFile, szDstFile);
+                if (System.IO.File.Exists(szNewFile))
+                    CheckAndMove(szTmp, szDstFile);
                 CheckAndRemove(szTmp);
             }
 

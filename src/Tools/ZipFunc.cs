@@ -125,8 +125,9 @@ namespace Calleno.MMICommon.Tools
                     ZipFileStream.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowMessageBox.Show(ResMap.Lookup("MMI::UnZipFileFail") + "\n" + ex.Message);
             }
         }
 
