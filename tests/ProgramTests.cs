@@ -58,6 +58,12 @@ namespace MMICommon.Tests
             return (OBFileList)scr.GetType().GetField("m_OBFileList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scr);
         }
 
+        /// <summary>The rows of the active screen's file list.</summary>
+        static ListView FileRows()
+        {
+            return (ListView)typeof(OBFileList).GetField("m_FileListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FileList());
+        }
+
         static void FocusFile(string szName)
         {
             TestApp.Ui(() => { OBFileList l = FileList(); l.RefreshFileList(); l.SetFocus(szName); });
@@ -141,7 +147,7 @@ namespace MMICommon.Tests
             FocusFile("Z_REN");
             TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
             Assert.That(File.Exists(NcPath("Z_REN")), Is.False);
-            Assert.That(TestApp.Ui(() => ((ListView)typeof(OBFileList).GetField("m_FileListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FileList())).Items.Cast<ListViewItem>().Any(i => i.Text == "Z_REN")), Is.False, "the last row goes with its file");
+            Assert.That(TestApp.Ui(() => FileRows().Items.Cast<ListViewItem>().Any(i => i.Text == "Z_REN")), Is.False, "the last row goes with its file");
 
             Directory.CreateDirectory(NcPath("T_SUB"));
             NcFile("T_SUB/O9", "M30\r\n");
@@ -151,7 +157,7 @@ namespace MMICommon.Tests
                 FocusFile("T_SUB");
                 ActivateFile();
                 TestApp.Ui(() => FileList().CopyFile(NcPath("T_SUB/O9"), NcPath("T_SUB/O8")));
-                Assert.That(TestApp.Ui(() => FileList().GetFileName(((ListView)typeof(OBFileList).GetField("m_FileListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FileList())).Items.Cast<ListViewItem>().ToList().FindIndex(i => i.Text == "O8"))), Is.EqualTo("O8"), "the copy's row, after the folder rows, names its file");
+                Assert.That(TestApp.Ui(() => FileList().GetFileName(FileRows().Items.Cast<ListViewItem>().ToList().FindIndex(i => i.Text == "O8"))), Is.EqualTo("O8"), "the copy's row, after the folder rows, names its file");
                 FocusFile("O9");
                 TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");
                 Assert.That(File.Exists(NcPath("T_SUB/O9")), Is.False, "the file in the folder is deleted");
