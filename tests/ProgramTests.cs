@@ -140,9 +140,10 @@ namespace MMICommon.Tests
             TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoCopyFile")), "T_COPY");
             Assert.That(File.Exists(NcPath("T_COPY")), Is.True, "copy");
 
+            NcFile("Z_REN", "old\r\n");
             FocusFile("T_COPY");
-            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoRenameFile")), "Z_REN");
-            Assert.That(File.Exists(NcPath("Z_REN")) && !File.Exists(NcPath("T_COPY")), Is.True, "rename");
+            TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoRenameFile")), "Z_REN", "Yes");
+            Assert.That(File.Exists(NcPath("Z_REN")) && !File.Exists(NcPath("T_COPY")), Is.True, "rename over an existing file, agreed");
 
             FocusFile("Z_REN");
             TestApp.AnsweringInTurn(() => Sys.ActionCenter.ProcessOld(null, new ActionEventArgs("DoDelFile")), "Yes");

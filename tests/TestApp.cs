@@ -274,6 +274,7 @@ namespace MMICommon.Tests
                 });
                 MMI_Thread.Sleep(300);
             }
+            NUnit.Framework.Assert.That(r.AsyncWaitHandle.WaitOne(120000), NUnit.Framework.Is.True, "a dialog is left open after " + szShown);
             main.EndInvoke(r);
             MMI_Thread.Sleep(500);
             return szShown;

@@ -859,6 +859,8 @@ namespace Calleno.MMICommon.OBControl
                     szMessage = fiFileInfo_Des.Name + ResMap.Lookup( "MMI::Program::OverWrite" );
                     if ( ShowMessageBox.Show( szMessage, ResMap.Lookup( "MMI::FileMgr::Title" ), buttonModeSelect ) != DialogResult.Yes )
                         return;
+                    if ( !Disk.File.PathEqu( szSrcName, szDesName ) )
+                        fiFileInfo_Des.Delete();
                 }
 
                 fiFileInfo.MoveTo( szDesName );
